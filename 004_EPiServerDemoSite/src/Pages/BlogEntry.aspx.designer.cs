@@ -1,0 +1,7 @@
+namespace EPiServer.DemoSite.Pages
+{
+    public partial class BlogEntry
+    {
+        protected global::EPiServer.DemoSite.UserControls.ClubUserControls.BlogEntry ucBlogEntry;
+    }
+}

@@ -1,0 +1,6 @@
+namespace EPiServer.DemoSite.Pages
+{
+    public class Start : ComposerPageBase
+    {
+    }
+}

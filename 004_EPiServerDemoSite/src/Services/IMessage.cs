@@ -1,0 +1,14 @@
+namespace EPiServer.DemoSite.Services
+{
+    using EPiServer.DemoSite.Services.DTO;
+
+    /// <summary>
+    /// Implementations can be serialized to JSON and report an outcome with text.
+    /// </summary>
+    public interface IMessage : IJsonizableObject
+    {
+        bool IsSuccess { get; set; }
+
+        string Message { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace AnalyticsGadget.Models
+{
+    /// <summary>
+    /// Descending adds a "-" prefix to the sort field.
+    /// </summary>
+    public enum SortDirection
+    {
+        Ascending,
+        Descending
+    }
+}
