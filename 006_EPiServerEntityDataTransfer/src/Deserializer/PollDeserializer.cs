@@ -23,7 +23,7 @@ namespace EPiServer.EntityDataTransfer.Deserializer
             string body = context.RequiredValue<string>("Body");
             // The author is passed to the constructor, so it has to be resolved before the Poll
             // object is created.
-            IAuthor author = (IAuthor)context.Deserialize("User");
+            IAuthor author = (IAuthor)context.Deserialize("Author");
 
             Poll poll = new Poll(header, body, author);
             poll.StartDate = context.RequiredValue<DateTime>("StartDate");

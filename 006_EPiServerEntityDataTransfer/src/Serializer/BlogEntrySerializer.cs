@@ -6,7 +6,6 @@ using EPiServer.Common;
 using EPiServer.Common.Attributes;
 using EPiServer.Common.Categories;
 using EPiServer.Common.Tags;
-using EPiServer.EntityDataTransfer.Enumeration;
 
 namespace EPiServer.EntityDataTransfer.Serializer
 {

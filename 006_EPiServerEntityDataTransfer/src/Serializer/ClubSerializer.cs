@@ -5,7 +5,6 @@ using EPiServer.Community.Poll;
 using EPiServer.Community.Club;
 using EPiServer.Community.Club.Queries;
 using EPiServer.Common.Queries;
-using EPiServer.Common.Collections;
 
 namespace EPiServer.EntityDataTransfer.Serializer
 {

@@ -79,7 +79,7 @@ namespace EPiServer.EntityDataTransfer.Serializer
                     }
                 }
 
-                context.SerializeDataCollection("AttributeValues", attributeValueCollection,
+                context.SerializeDataCollection<KeyValuePair<string, string>>("AttributeValues", attributeValueCollection,
                                  attributeValue =>
                                  {
                                      // The cast must match the element type of the list passed

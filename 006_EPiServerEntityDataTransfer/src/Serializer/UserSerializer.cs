@@ -31,7 +31,7 @@ namespace EPiServer.EntityDataTransfer.Serializer
 
             // Each OpenID is written as a plain data item with its two identifiers, not as a
             // linked entity.
-            context.SerializeDataCollection("OpenIDs", user.OpenIDs, i =>
+            context.SerializeDataCollection<EPiServer.Common.Security.OpenID.OpenID>("OpenIDs", user.OpenIDs, i =>
                                                                          {
                                                                              context.WriteNameValue("ClaimedIdentifier", i.ClaimedIdentifier);
                                                                              context.WriteNameValue("FriendlyIdentifierForDisplay", i.FriendlyIdentifierForDisplay);

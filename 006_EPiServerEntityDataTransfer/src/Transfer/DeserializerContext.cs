@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using EPiServer.Common;
 using EPiServer.Common.Data;
 using EPiServer.EntityDataTransfer.Configuration;
@@ -13,7 +14,7 @@ namespace EPiServer.EntityDataTransfer.Transfer
         /// <summary>
         /// Parsers for the invariant text form of each supported type. A type missing here makes
         /// the lookup in ParseInvariant throw. A bool is true only when the text equals
-        /// bool.TrueString exactly.
+        /// bool.TrueString exactly. A type written by its full name is found in any loaded assembly.
         /// </summary>
         private static Dictionary<Type, Func<string, object>> _parseInvariant = new Dictionary<Type, Func<string, object>>()
             {
@@ -25,7 +26,7 @@ namespace EPiServer.EntityDataTransfer.Transfer
                 { typeof(Guid), s => new Guid(s) },
                 { typeof(int), s => int.Parse(s, CultureInfo.InvariantCulture) },
                 { typeof(string), s => s },
-                { typeof(Type), s => Type.GetType(s) },
+                { typeof(Type), s => Type.GetType(s) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(s)).FirstOrDefault(t => t != null) },
                 { typeof(CultureInfo), s => CultureInfo.GetCultureInfo(s) },   
             };
     

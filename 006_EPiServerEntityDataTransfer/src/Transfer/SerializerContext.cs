@@ -45,7 +45,8 @@ namespace EPiServer.EntityDataTransfer.Transfer
             // "f" writes flags combinations as names joined by ", ", for example "Read, Write", in
             // place of a number.
             _toInvariantString.Add(typeof(Enum), (object e) => { return ((Enum)e).ToString("f"); }); //get the textual representation
-            _toInvariantString.Add(typeof(Type), (object t) => { return ((Type)t).FullName; });
+            // A Type object is of a runtime class derived from Type (System.RuntimeType), the key here.
+            _toInvariantString.Add(typeof(Type).GetType(), (object t) => { return ((Type)t).FullName; });
             _toInvariantString.Add(typeof(CultureInfo), (object ci) => { return ((CultureInfo)ci).Name; });
         }
 

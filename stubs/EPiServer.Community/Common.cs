@@ -1,0 +1,405 @@
+// Stand-in for the community module's common framework (EPiServer.Common and its Data, Queries and
+// Cache namespaces): entities kept in memory, with only the members that the project calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using EPiServer.Common.Attributes;
+using EPiServer.Common.Categories;
+using EPiServer.Common.Data;
+using EPiServer.Common.Security;
+using EPiServer.Common.Tags;
+
+namespace EPiServer.Common
+{
+    public interface IEntity
+    {
+        int ID { get; }
+        Guid UniqueID { get; }
+    }
+
+    [Flags]
+    public enum EntityStatus
+    {
+        None = 0,
+        Approved = 1,
+        Pending = 2,
+        Rejected = 4,
+        Removed = 8,
+        Published = Approved,
+        Visible = Approved,
+        Unapproved = Pending | Rejected
+    }
+
+    /// <summary>An entity not yet stored has the ID -1; the handler that adds it gives it one.</summary>
+    public abstract class EntityBase : IEntity, ICloneable
+    {
+        protected EntityBase() : this(-1) { }
+
+        protected EntityBase(int id)
+        {
+            ID = id;
+            UniqueID = Guid.NewGuid();
+        }
+
+        public int ID { get; internal set; }
+        public Guid UniqueID { get; internal set; }
+
+        public virtual object Clone()
+        {
+            return MemberwiseClone();
+        }
+    }
+
+    public abstract class FrameworkEntityBase : EntityBase
+    {
+        protected FrameworkEntityBase() { }
+        protected FrameworkEntityBase(int id) : base(id) { }
+    }
+
+    public abstract class FrameworkEntityStatusBase : FrameworkEntityBase
+    {
+        private EntityStatus _status = EntityStatus.Approved;
+
+        public EntityStatus Status
+        {
+            get { return _status; }
+            set { _status = value; }
+        }
+    }
+
+    /// <summary>The base of the entities that carry attribute values, tags and categories.</summary>
+    public abstract class ExtendableEntityBase : FrameworkEntityStatusBase, IAttributeExtendableEntity, ITaggableEntity, ICategorizableEntity
+    {
+        private Dictionary<string, List<object>> _attributeValues = new Dictionary<string, List<object>>();
+        private EntityTagCollection _entityTags = new EntityTagCollection();
+        private CategoryCollection _categories = new CategoryCollection();
+
+        public AttributeCollection GetAttributes()
+        {
+            return AttributeHandler.Instance.GetAttributes(GetType());
+        }
+
+        public IList<T> GetAttributeValues<T>(string attributeName)
+        {
+            List<object> values;
+            return _attributeValues.TryGetValue(attributeName, out values) ? values.Cast<T>().ToList() : new List<T>();
+        }
+
+        /// <summary>A list or other sequence sets every value it holds; any other value sets that one value.</summary>
+        public void SetAttributeValue<T>(string attributeName, T value)
+        {
+            var values = value is IEnumerable && !(value is string) ? ((IEnumerable)value).Cast<object>() : new object[] { value };
+            _attributeValues[attributeName] = values.ToList();
+        }
+
+        public TagCollection Tags
+        {
+            get
+            {
+                var tags = new TagCollection();
+                tags.AddRange(_entityTags.Select(t => t.Tag));
+                return tags;
+            }
+        }
+
+        public EntityTagCollection EntityTags
+        {
+            get { return _entityTags; }
+        }
+
+        public CategoryCollection Categories
+        {
+            get { return _categories; }
+        }
+
+        public override object Clone()
+        {
+            var clone = (ExtendableEntityBase)base.Clone();
+            clone._attributeValues = _attributeValues.ToDictionary(p => p.Key, p => p.Value.ToList());
+            clone._entityTags = new EntityTagCollection();
+            clone._entityTags.AddRange(_entityTags);
+            clone._categories = new CategoryCollection();
+            clone._categories.AddRange(_categories);
+            return clone;
+        }
+
+        /// <summary>Stores the tags and categories that are not stored yet.</summary>
+        internal void SaveMetadata()
+        {
+            foreach (var entityTag in _entityTags)
+            {
+                Store.EnsureSaved(entityTag.Tag);
+            }
+            foreach (var category in _categories)
+            {
+                Store.EnsureSaved(category);
+            }
+        }
+    }
+
+    public interface IAuthor : IEntity
+    {
+        string Name { get; }
+        string Email { get; }
+    }
+
+    public abstract class AuthorBase : FrameworkEntityStatusBase, IAuthor
+    {
+        public abstract string Name { get; }
+        public virtual string Email { get; set; }
+    }
+
+    /// <summary>An author who is not a user of the site.</summary>
+    public class GuestAuthor : AuthorBase
+    {
+        private string _name;
+
+        public GuestAuthor(string name)
+        {
+            _name = name;
+        }
+
+        public override string Name { get { return _name; } }
+    }
+
+    /// <summary>A user of the site writing under his own name.</summary>
+    public class UserAuthor : AuthorBase
+    {
+        public UserAuthor(IUser user)
+        {
+            User = user;
+        }
+
+        public IUser User { get; private set; }
+
+        public override string Name
+        {
+            get { return string.IsNullOrEmpty(User.Alias) ? User.UserName : User.Alias; }
+        }
+
+        public override string Email { get { return User.EMail; } }
+    }
+
+    /// <summary>A user of the site writing under a pseudonym.</summary>
+    public class AnonymousAuthor : AuthorBase
+    {
+        private string _name;
+
+        public AnonymousAuthor(IUser user, string name)
+        {
+            User = user;
+            _name = name;
+        }
+
+        public IUser User { get; private set; }
+
+        public override string Name { get { return _name; } }
+    }
+
+    public class AuthorCollection : Cache.CacheableCollectionBase<IAuthor, AuthorCollection> { }
+
+    public class AuthorHandler : IEntityProvider
+    {
+        private readonly EntityList<IAuthor> _authors = new EntityList<IAuthor>();
+
+        public static readonly AuthorHandler Instance = new AuthorHandler();
+
+        /// <summary>The authors through which the user writes, of the given statuses.</summary>
+        public AuthorCollection GetAuthors(IUser user, EntityStatus status)
+        {
+            return _authors.Find<AuthorCollection>(a => UserOf(a) != null && UserOf(a).ID == user.ID && (((AuthorBase)a).Status & status) != 0);
+        }
+
+        public IAuthor AddAuthor(IAuthor author)
+        {
+            Store.EnsureSaved(UserOf(author));
+            return _authors.Add(author);
+        }
+
+        IEntity IEntityProvider.AddEntityInstance(IEntity entity)
+        {
+            return AddAuthor((IAuthor)entity);
+        }
+
+        private static IUser UserOf(IAuthor author)
+        {
+            var userAuthor = author as UserAuthor;
+            return userAuthor != null ? userAuthor.User : author is AnonymousAuthor ? ((AnonymousAuthor)author).User : null;
+        }
+    }
+
+    /// <summary>Tells which entity types of the module carry a feature, such as attributes or tags.</summary>
+    public static class ImplementationModule
+    {
+        public static IEnumerable<Type> GetExtendableTypes(Type featureInterface)
+        {
+            return typeof(ImplementationModule).Assembly.GetTypes()
+                .Where(t => t.IsClass && !t.IsAbstract && featureInterface.IsAssignableFrom(t)).ToList();
+        }
+    }
+
+    /// <summary>The stored entities of one kind, in the order they were added.</summary>
+    internal sealed class EntityList<T> where T : class, IEntity
+    {
+        private readonly List<T> _items = new List<T>();
+        private int _lastId;
+
+        public T Add(T entity)
+        {
+            lock (_items)
+            {
+                ((EntityBase)(object)entity).ID = ++_lastId;
+                _items.Add(entity);
+            }
+            return entity;
+        }
+
+        public void Update(T entity)
+        {
+            lock (_items)
+            {
+                int index = _items.FindIndex(e => e.ID == entity.ID);
+                if (index < 0)
+                {
+                    throw new ArgumentException("No stored entity has the ID " + entity.ID + ".");
+                }
+                _items[index] = entity;
+            }
+        }
+
+        public void Remove(Func<T, bool> match)
+        {
+            lock (_items)
+            {
+                _items.RemoveAll(e => match(e));
+            }
+        }
+
+        public TCollection Find<TCollection>(Func<T, bool> match) where TCollection : ICollection<T>, new()
+        {
+            var result = new TCollection();
+            lock (_items)
+            {
+                foreach (var item in _items.Where(match))
+                {
+                    result.Add(item);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>One page of the matching entities (pages count from 1), and how many match in all.</summary>
+        public TCollection Page<TCollection>(Func<T, bool> match, int page, int pageSize, out int totalItems) where TCollection : ICollection<T>, new()
+        {
+            var all = Find<List<T>>(match);
+            totalItems = all.Count;
+            var result = new TCollection();
+            foreach (var item in all.Skip((int)Math.Min(int.MaxValue, (page - 1) * (long)pageSize)).Take(pageSize))
+            {
+                result.Add(item);
+            }
+            return result;
+        }
+    }
+
+    internal static class Store
+    {
+        /// <summary>Adds an entity that has no ID yet through the provider of its type.</summary>
+        public static void EnsureSaved(IEntity entity)
+        {
+            if (entity != null && entity.ID == -1)
+            {
+                EntityProviderHandler.Instance.GetEntityProvider(entity.GetType()).AddEntityInstance(entity);
+            }
+        }
+    }
+}
+
+namespace EPiServer.Common.Data
+{
+    public interface IEntityProvider
+    {
+        IEntity AddEntityInstance(IEntity entity);
+    }
+
+    /// <summary>Finds the handler that stores each type of entity.</summary>
+    public class EntityProviderHandler
+    {
+        private readonly Dictionary<Type, IEntityProvider> _providers = new Dictionary<Type, IEntityProvider>();
+
+        public static readonly EntityProviderHandler Instance = new EntityProviderHandler();
+
+        private EntityProviderHandler()
+        {
+            _providers[typeof(User)] = SecurityHandler.Instance;
+            _providers[typeof(Group)] = SecurityHandler.Instance;
+            _providers[typeof(AuthorBase)] = AuthorHandler.Instance;
+            _providers[typeof(Tag)] = TagHandler.Instance;
+            _providers[typeof(PredefinedTag)] = TagHandler.Instance;
+            _providers[typeof(Category)] = CategoryHandler.Instance;
+            _providers[typeof(Attributes.Attribute)] = AttributeHandler.Instance;
+            _providers[typeof(Community.Blog.Blog)] = Community.Blog.BlogHandler.Instance;
+            _providers[typeof(Community.Blog.Entry)] = Community.Blog.BlogHandler.Instance;
+            _providers[typeof(Community.Blog.EntryComment)] = Community.Blog.BlogHandler.Instance;
+            _providers[typeof(Community.Club.Club)] = Community.Club.ClubHandler.Instance;
+            _providers[typeof(Community.Poll.Poll)] = Community.Poll.PollHandler.Instance;
+        }
+
+        /// <summary>The provider of the type or of its nearest base type that has one.</summary>
+        public IEntityProvider GetEntityProvider(Type entityType)
+        {
+            for (Type type = entityType; type != null; type = type.BaseType)
+            {
+                IEntityProvider provider;
+                if (_providers.TryGetValue(type, out provider))
+                {
+                    return provider;
+                }
+            }
+            throw new NotSupportedException("No entity provider is registered for " + entityType.FullName + ".");
+        }
+
+        /// <summary>The name under which a type is written, read back with Type.GetType.</summary>
+        public string GetTypeName(Type type)
+        {
+            return type.FullName;
+        }
+    }
+}
+
+namespace EPiServer.Common.Queries
+{
+    /// <summary>A query selects stored entities; a query with no criteria set selects them all.</summary>
+    public abstract class QueryBase
+    {
+        protected internal abstract IEnumerable Execute();
+    }
+
+    public class QueryHandler
+    {
+        public static readonly QueryHandler Instance = new QueryHandler();
+
+        public TCollection GetQueryResult<T, TCollection>(QueryBase query) where TCollection : ICollection<T>, new()
+        {
+            var result = new TCollection();
+            foreach (T item in query.Execute())
+            {
+                result.Add(item);
+            }
+            return result;
+        }
+
+        /// <summary>Query results are not cached here, so there is nothing to remove.</summary>
+        public void RemoveQueryResultCache(QueryBase query)
+        {
+        }
+    }
+}
+
+namespace EPiServer.Common.Cache
+{
+    public class CacheableCollectionBase<T, TCollection> : List<T>
+    {
+    }
+}

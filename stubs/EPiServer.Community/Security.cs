@@ -1,0 +1,158 @@
+// Stand-in for the community module's users and groups (EPiServer.Common.Security), kept in memory.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using EPiServer.Common.Cache;
+using EPiServer.Common.Data;
+using EPiServer.Common.Queries;
+
+namespace EPiServer.Common.Security
+{
+    public interface IGroup : IEntity
+    {
+        string Name { get; }
+    }
+
+    public class Group : FrameworkEntityBase, IGroup
+    {
+        public Group(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; set; }
+    }
+
+    public class GroupCollection : CacheableCollectionBase<IGroup, GroupCollection> { }
+
+    public class OpenIDCollection : List<OpenID.OpenID> { }
+
+    public interface IUser : IEntity, Attributes.IAttributeExtendableEntity
+    {
+        string UserName { get; }
+        string GivenName { get; }
+        string SurName { get; }
+        string EMail { get; }
+        DateTime BirthDate { get; }
+        CultureInfo Culture { get; }
+        string Alias { get; }
+        EntityStatus Status { get; }
+        GroupCollection Groups { get; }
+        OpenIDCollection OpenIDs { get; }
+    }
+
+    public class User : ExtendableEntityBase, IUser
+    {
+        private GroupCollection _groups = new GroupCollection();
+        private OpenIDCollection _openIDs = new OpenIDCollection();
+
+        public User(string userName, string password, string givenName, string surName, string email,
+            DateTime birthDate, CultureInfo culture, string alias, EntityStatus status)
+        {
+            UserName = userName;
+            Password = password;
+            GivenName = givenName;
+            SurName = surName;
+            EMail = email;
+            BirthDate = birthDate;
+            Culture = culture;
+            Alias = alias;
+            Status = status;
+        }
+
+        public string UserName { get; set; }
+        internal string Password { get; set; }
+        public string GivenName { get; set; }
+        public string SurName { get; set; }
+        public string EMail { get; set; }
+        public DateTime BirthDate { get; set; }
+        public CultureInfo Culture { get; set; }
+        public string Alias { get; set; }
+        public GroupCollection Groups { get { return _groups; } }
+        public OpenIDCollection OpenIDs { get { return _openIDs; } }
+
+        public override object Clone()
+        {
+            var clone = (User)base.Clone();
+            clone._groups = new GroupCollection();
+            clone._groups.AddRange(_groups);
+            clone._openIDs = new OpenIDCollection();
+            clone._openIDs.AddRange(_openIDs);
+            return clone;
+        }
+    }
+
+    public class UserCollection : CacheableCollectionBase<IUser, UserCollection> { }
+
+    /// <summary>Selects every stored user.</summary>
+    public class UserQuery : QueryBase
+    {
+        protected internal override IEnumerable Execute()
+        {
+            return SecurityHandler.Instance.Users.Find<UserCollection>(u => true);
+        }
+    }
+
+    public class SecurityHandler : IEntityProvider
+    {
+        internal readonly EntityList<IUser> Users = new EntityList<IUser>();
+        private readonly EntityList<IGroup> _groups = new EntityList<IGroup>();
+
+        public static readonly SecurityHandler Instance = new SecurityHandler();
+
+        /// <summary>User names match regardless of case; null when there is no such user.</summary>
+        public IUser GetUserByUserName(string userName)
+        {
+            return FirstOf(Users.Find<UserCollection>(u => string.Equals(u.UserName, userName, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        public IGroup GetGroupByName(string name)
+        {
+            return FirstOf(_groups.Find<GroupCollection>(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        /// <summary>Stores the user, and first each of his groups that is not stored yet.</summary>
+        public IUser AddUser(IUser user)
+        {
+            foreach (var group in user.Groups)
+            {
+                Store.EnsureSaved(group);
+            }
+            ((User)user).SaveMetadata();
+            return Users.Add(user);
+        }
+
+        public IGroup AddGroup(IGroup group)
+        {
+            return _groups.Add(group);
+        }
+
+        IEntity IEntityProvider.AddEntityInstance(IEntity entity)
+        {
+            return entity is IGroup ? (IEntity)AddGroup((IGroup)entity) : AddUser((IUser)entity);
+        }
+
+        private static T FirstOf<T>(IList<T> items) where T : class
+        {
+            return items.Count > 0 ? items[0] : null;
+        }
+    }
+}
+
+namespace EPiServer.Common.Security.OpenID
+{
+    /// <summary>An OpenID identifier linked to a user.</summary>
+    [Serializable]
+    public class OpenID
+    {
+        public OpenID(string claimedIdentifier, string friendlyIdentifierForDisplay)
+        {
+            ClaimedIdentifier = claimedIdentifier;
+            FriendlyIdentifierForDisplay = friendlyIdentifierForDisplay;
+        }
+
+        public string ClaimedIdentifier { get; private set; }
+        public string FriendlyIdentifierForDisplay { get; private set; }
+    }
+}
