@@ -1,6 +1,5 @@
 using EPiServer.Install.CMS.UI.Wizards;
 using EPiServer.Install.Common;
-using EPiServer.Install.UI.Common;
 using System;
 using System.Reflection;
 using System.IO;
