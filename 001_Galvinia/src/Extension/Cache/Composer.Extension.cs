@@ -283,17 +283,17 @@ namespace Galvinia.Extension.Cache
             {
                 if (num == Controllers.ContainerManager.GetExtensionDataPage().ID)
                 {
-                    Global.CacheManager.SpecializedDataCache.RemoveLocalOnly();
+                    Galvinia.Extension.Global.CacheManager.SpecializedDataCache.RemoveLocalOnly();
                     Controllers.CategoryManager.ExtensionCategories = null;
                 }
                 else if (Controllers.PageDataManager.IsExtensionPage(new PageReference(num)))
                 {
-                    Global.CacheManager.PageVersionCache.RemoveLocalOnly(num);
+                    Galvinia.Extension.Global.CacheManager.PageVersionCache.RemoveLocalOnly(num);
                 }
             }
-            else if (Global.CacheManager.IsComposerCacheObject(cacheKey))
+            else if (Galvinia.Extension.Global.CacheManager.IsComposerCacheObject(cacheKey))
             {
-                cacheObject = Global.CacheManager.GetCacheObject(cacheKey);
+                cacheObject = Galvinia.Extension.Global.CacheManager.GetCacheObject(cacheKey);
                 if (cacheObject != null)
                 {
                     cacheObject.RemoveLocalOnly();
@@ -556,7 +556,7 @@ namespace Galvinia.Extension.Cache
         /// </summary>
         public void RemoveLocalOnly(int pageId)
         {
-            Global.CacheManager.PageVersionCache.RemoveAllPageVersions(pageId);
+            Galvinia.Extension.Global.CacheManager.PageVersionCache.RemoveAllPageVersions(pageId);
         }
 
         public void RemovePublishVersion(PageReference pageRef, string languageBranch)

@@ -1,7 +1,7 @@
 namespace Galvinia.Extension.Cache
 {
     using System.Collections.Generic;
-    using global::Galvinia.Extension.Core.ExtensionGeneric;
+    using static global::Galvinia.Extension.Core.ExtensionGeneric;
     using global::Galvinia.Extension.Core;
 
     /// <summary>

@@ -2,7 +2,7 @@ using System.Web.Caching;
 
 using EPiServer.Core;
 
-using Galvinia.Extension.Core.ExtensionGeneric;
+using static Galvinia.Extension.Core.ExtensionGeneric;
 
 namespace Galvinia.Extension.Cache
 {

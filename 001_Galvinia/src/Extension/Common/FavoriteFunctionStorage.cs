@@ -95,4 +95,14 @@ namespace Galvinia.Extension.Common
 
         #endregion
     }
+
+    /// <summary>
+    /// A block type kept among the favorites.
+    /// </summary>
+    [System.Serializable]
+    public class FavoriteFunctionType
+    {
+        [XmlAttribute]
+        public int TypeId { get; set; }
+    }
 }

@@ -3,7 +3,6 @@ using System.Web.Routing;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.Security;
 using EPiServer;
 using EPiServer.Composer.Configuration;
 using EPiServer.Configuration;

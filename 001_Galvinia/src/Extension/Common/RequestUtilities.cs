@@ -3,9 +3,9 @@ using System.Web;
 using System.Configuration;
 using System.Web.Configuration;
 using System.Web.Security;
-using EPiServer.UriSupport;
+using static EPiServer.UriSupport;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.Core.ExtensionGeneric;
+using static Galvinia.Extension.Core.ExtensionGeneric;
 
 namespace Galvinia.Extension.Common
 {
@@ -36,6 +36,17 @@ namespace Galvinia.Extension.Common
 			// UIUrl.
 			var uriBuilder = new UriBuilder(path) { Scheme = UIUrl.Scheme, Port = UIUrl.Port, Host = UIUrl.Host };
 			return uriBuilder.Uri.AbsoluteUri;
+		}
+
+		/// <summary>
+		/// Tells the browser not to keep the response, so edit screens always show current data.
+		/// </summary>
+		public static void DisableBrowserCache()
+		{
+			HttpResponse response = HttpContext.Current.Response;
+			response.Cache.SetCacheability(HttpCacheability.NoCache);
+			response.Cache.SetNoStore();
+			response.Cache.SetExpires(DateTime.Now.AddDays(-1));
 		}
 
 		public static ViewMode GetViewMode(HttpContext context)

@@ -6,7 +6,7 @@ using EPiServer;
 
 using Galvinia.Extension.Cache;
 using EPiServer.Core;
-using Galvinia.Extension.Core.ExtensionGeneric;
+using static Galvinia.Extension.Core.ExtensionGeneric;
 
 namespace Galvinia.Extension.Controllers
 {

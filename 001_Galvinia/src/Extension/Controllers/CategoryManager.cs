@@ -75,7 +75,7 @@ namespace Galvinia.Extension.Controllers
         {
             get
             {
-                var cats = CacheManager.Get(CACHE_KEY) as ExtensionCategoryCollection;
+                var cats = EPiServer.CacheManager.Get(CACHE_KEY) as ExtensionCategoryCollection;
                 if (cats == null)
                 {
                     cats = LoadExtensionCategoryCollection();
@@ -83,7 +83,7 @@ namespace Galvinia.Extension.Controllers
                     {
                         cats = new ExtensionCategoryCollection();
                     }
-                    CacheManager.Add(CACHE_KEY, cats);
+                    EPiServer.CacheManager.Add(CACHE_KEY, cats);
 
                 }
                 return cats;
@@ -91,9 +91,9 @@ namespace Galvinia.Extension.Controllers
             // Setting null only evicts the cache entry, which forces the next read to reload from
             // storage.
             internal set {
-                CacheManager.Remove(CACHE_KEY);
+                EPiServer.CacheManager.Remove(CACHE_KEY);
                 if (value != null)
-                    CacheManager.Add(CACHE_KEY, value);
+                    EPiServer.CacheManager.Add(CACHE_KEY, value);
             }
         }
 

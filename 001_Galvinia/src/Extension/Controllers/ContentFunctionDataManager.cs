@@ -6,14 +6,11 @@ using EPiServer.BaseLibrary;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
-using EPiServer.ServiceLocation;
 using EPiServer.Web;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.WorkflowObjects;
 using Galvinia.Extension.SpecializedProperties;
 using EPiServer.Security;
 using Galvinia.Extension.Common;
-using EPiServer.Shell.WebForms.Dialogs;
 namespace Galvinia.Extension.Controllers
 {
 	/// <summary>

@@ -6,7 +6,7 @@ using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.Filters;
 using Galvinia.Extension.SpecializedProperties;
-using Galvinia.Extension.Common.GlobalSettings;
+using static Galvinia.Extension.Common.GlobalSettings;
 
 /// <summary>
 /// Get all functionpicker by propertyName

@@ -13,7 +13,7 @@ using System.Web.UI;
 using System.Web;
 using Galvinia.Extension.Cache;
 using Galvinia.Extension.Common;
-using Galvinia.Extension.Common.GlobalSettings;
+using static Galvinia.Extension.Common.GlobalSettings;
 using Galvinia.Extension.SpecializedProperties;
 
 namespace Galvinia.Extension.Controllers

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Galvinia.Extension.Common;
-using Galvinia.Extension.Common.BaseApi;
-using Galvinia.Extension.Common.Helpers;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.Core.Constants;
 using EPiServer;
 using EPiServer.Security;
 

@@ -10,7 +10,6 @@ using EPiServer.Core;
 using System.Web;
 using Galvinia.Extension.UI;
 using EPiServer;
-using EPiServer.Exceptions;
 using EPiServer.DataAccess;
 using System.Data;
 using Galvinia.Extension.UI.WebControls;
@@ -23,7 +22,7 @@ using Galvinia.Extension.Cache;
 using EPiServer.PlugIn;
 using Galvinia.Extension.Core.Personalization;
 using System.Web.Script.Serialization;
-using Galvinia.Extension.Common.GlobalSettings;
+using static Galvinia.Extension.Common.GlobalSettings;
 using EPiServer.Composer.Configuration;
 
 namespace Galvinia.Extension.Controllers
@@ -49,10 +48,10 @@ namespace Galvinia.Extension.Controllers
 
             // The master entry acts only as a dependency key. Removing it from the cache
             // invalidates every cached definition list at once.
-            Object cachedMaster = CacheManager.Get(masterKey);
+            Object cachedMaster = EPiServer.CacheManager.Get(masterKey);
             if (cachedMaster == null)
             {
-                CacheManager.Add(masterKey, new PageDefinitionCollection());
+                EPiServer.CacheManager.Add(masterKey, new PageDefinitionCollection());
             }
 
             PageDefinitionCollection list = null;
@@ -61,21 +60,21 @@ namespace Galvinia.Extension.Controllers
             // the cache, which refreshes the entry for later callers.
             if (useComposerWrapperCache)
             {
-                list = CacheManager.Get(cachekey) as PageDefinitionCollection;
+                list = EPiServer.CacheManager.Get(cachekey) as PageDefinitionCollection;
                 if (list == null)
                 {
                     list = PageDefinition.List(pageTypeId);
                     // The cache dependency throws when its cache key is not in the cache, which is
                     // why the master entry is added first.
                     CacheDependency dependency = new CacheDependency(new String[] { }, new String[] { masterKey });
-                    CacheManager.RuntimeCacheAdd(cachekey, list, dependency);
+                    EPiServer.CacheManager.RuntimeCacheAdd(cachekey, list, dependency);
                 }
             }
             else
             {
                 list = PageDefinition.List(pageTypeId);
                 CacheDependency dependency = new CacheDependency(new String[] { }, new String[] { masterKey });
-                CacheManager.RuntimeCacheAdd(cachekey, list, dependency);
+                EPiServer.CacheManager.RuntimeCacheAdd(cachekey, list, dependency);
             }
             return list;
         }

@@ -671,7 +671,7 @@ namespace Galvinia.Extension.Controllers
             // returns false on every call.
             string key = ExtensionCacheManager.Instance.DynamicPropertyCache.GetExtensionDynamicPropertyCacheKey(pageDefinitionId);
 
-            object cachedResult = CacheManager.Get(key);
+            object cachedResult = EPiServer.CacheManager.Get(key);
 
             bool result = false;
 
@@ -686,7 +686,7 @@ namespace Galvinia.Extension.Controllers
                 if (null != pageDef)
                 {
                     result = pageDef.Type.ID == ExtensionDynamicContentDefinitionType.ID;
-                    CacheManager.Add(key, result);
+                    EPiServer.CacheManager.Add(key, result);
                 }
             }
 

@@ -13,6 +13,7 @@ using EPiServer.DataAccess;
 using EPiServer.DataAbstraction;
 using EPiServer.Personalization;
 using EPiServer.Security;
+using Galvinia.Extension.SpecializedProperties;
 
 namespace Galvinia.Extension.Controllers
 {

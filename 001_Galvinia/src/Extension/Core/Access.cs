@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using Galvinia.Extension.Common;
-using Galvinia.Extension.Common.BaseApi;
-using Galvinia.Extension.Common.Helpers;
 using EPiServer.Security;
 
 namespace Galvinia.Extension.Core

@@ -1,9 +1,9 @@
 using System;
 using System.Web;
+using System.Web.UI;
 using System.Xml;
 using System.Xml.Serialization;
 using Galvinia.Extension.Common;
-using Galvinia.Extension.Common.Base;
 using EPiServer.Core;
 using EPiServer;
 
@@ -13,6 +13,129 @@ namespace Galvinia.Extension.Core
     /// Content function with no content of its own. The message overload shows a friendly error in
     /// its place.
     /// </summary>
+    /// <summary>
+    /// The base of every block's user control. The extension hands it the block's data, the page
+    /// it is shown on and the view mode before it renders; its ExtensionContentArea controls are
+    /// the content areas that can hold other blocks.
+    /// </summary>
+    public class BaseContentFunction : UserControl, IFunctionSource
+    {
+        private static readonly Logger logger = new Logger(typeof(BaseContentFunction));
+        private string _message;
+        private ExtensionGeneric.MessageType _messageType;
+        private bool _messageOnly;
+
+        public ContentFunctionData ContentFunctionData { get; set; }
+
+        public ContentFunctionReference ContentFunctionLink
+        {
+            get { return ContentFunctionData == null ? null : ContentFunctionData.ContentFunctionLink; }
+            set { ContentFunctionData.ContentFunctionLink = value; }
+        }
+
+        /// <summary>
+        /// The page that the block is shown on.
+        /// </summary>
+        public PageData CurrentPage { get; set; }
+
+        public ExtensionGeneric.ViewMode ViewMode { get; set; }
+
+        public bool IsEditMode
+        {
+            get { return ViewMode == ExtensionGeneric.ViewMode.ExtensionEditMode || ViewMode == ExtensionGeneric.ViewMode.ExtensionEditOnPageMode; }
+        }
+
+        /// <summary>
+        /// The position of the block in its content area.
+        /// </summary>
+        public int Index { get; set; }
+
+        /// <summary>
+        /// The content areas of this block, not those of the blocks inside them.
+        /// </summary>
+        public ContentAreaCollection GetAvailableContentAreas()
+        {
+            var areas = new ContentAreaCollection();
+            AddContentAreas(this, areas);
+            return areas;
+        }
+
+        private static void AddContentAreas(Control parent, ContentAreaCollection areas)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is Galvinia.Extension.UI.WebControls.ExtensionContentArea)
+                {
+                    areas.Add((Galvinia.Extension.UI.WebControls.ExtensionContentArea)child);
+                }
+                else if (!(child is BaseContentFunction))
+                {
+                    AddContentAreas(child, areas);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Shows the message in place of the block's content.
+        /// </summary>
+        public void ShowFriendlyErrorMessage(string message)
+        {
+            SetMessage(message, ExtensionGeneric.MessageType.Error);
+            _messageOnly = true;
+        }
+
+        /// <summary>
+        /// Shows the message above the block's content.
+        /// </summary>
+        public void SetMessage(string message, ExtensionGeneric.MessageType messageType)
+        {
+            _message = message;
+            _messageType = messageType;
+        }
+
+        public string Translate(string key)
+        {
+            return EPiServer.Core.LanguageManager.Instance.Translate(key);
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (!string.IsNullOrEmpty(_message))
+            {
+                writer.Write("<div class=\"extension-message extension-{0}\">{1}</div>", _messageType.ToString().ToLowerInvariant(), HttpUtility.HtmlEncode(_message));
+            }
+            if (!_messageOnly)
+            {
+                base.Render(writer);
+            }
+        }
+
+        /// <summary>
+        /// Logs the error; true when the error handling level lets it be handled here, false when
+        /// the caller is to throw it on.
+        /// </summary>
+        public static bool CommonErrorHandler(Type sender, string friendlyErrorMessage, Exception ex)
+        {
+            new Logger(sender ?? typeof(BaseContentFunction)).Error(friendlyErrorMessage, ex);
+            return Galvinia.Extension.Common.GlobalSettings.ErrorHandlingLevelSetting != ExtensionGeneric.ErrorHandlingLevel.AlwaysShow;
+        }
+
+        /// <summary>
+        /// As CommonErrorHandler; a block that handles the error shows the friendly message in
+        /// place of its content, or nothing when the level is to write the log only.
+        /// </summary>
+        public static bool CommonFunctionErrorHandler(Control sender, string friendlyErrorMessage, Exception ex)
+        {
+            bool handled = CommonErrorHandler(sender == null ? typeof(BaseContentFunction) : sender.GetType(), friendlyErrorMessage, ex);
+            var function = sender as BaseContentFunction;
+            if (handled && function != null)
+            {
+                function.ShowFriendlyErrorMessage(Galvinia.Extension.Common.GlobalSettings.ErrorHandlingLevelSetting == ExtensionGeneric.ErrorHandlingLevel.ShowFriendly ? friendlyErrorMessage : null);
+            }
+            return handled;
+        }
+    }
+
     public class EmptyContentFunction : BaseContentFunction
     {
         public EmptyContentFunction() { }

@@ -24,7 +24,6 @@ using Galvinia.Extension.Enterprise;
 using Galvinia.Extension.SpecializedProperties;
 
 using PermanentLinkUtility = EPiServer.Web.PermanentLinkUtility;
-using EPiServer.Web.Hosting;
 using System.Xml;
 
 namespace Galvinia.Extension.Core

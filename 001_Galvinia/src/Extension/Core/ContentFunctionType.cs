@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Xml.Serialization;
-using Galvinia.Extension.Common.GlobalSettings;
+using static Galvinia.Extension.Common.GlobalSettings;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.UI.WebControls;
 using EPiServer;

@@ -1,5 +1,4 @@
 using System;
-using Galvinia.Extension.PropertyTypes;
 using EPiServer;
 using EPiServer.PlugIn;
 

@@ -37,6 +37,11 @@ namespace Galvinia.Extension.Core
             /// Undefined category
             /// </summary>
             Unknown = 0x0,
+
+            /// <summary>
+            /// No category set: the same as Unknown.
+            /// </summary>
+            Empty = Unknown,
             /// <summary>
             /// Content items can only be added to a content area and nothing else
             /// </summary>
@@ -80,8 +85,8 @@ namespace Galvinia.Extension.Core
 
         public enum GlobalFunctionPosition
         {
-            First,
-            Last,
+            Top,
+            Bottom,
             None
         }
 

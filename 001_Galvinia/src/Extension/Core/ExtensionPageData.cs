@@ -15,7 +15,6 @@ using EPiServer.Security;
 using EPiServer.Web;
 using System.Text;
 using System.Linq;
-using Galvinia.Extension.Security;
 
 using Util = Galvinia.Extension.Common.PageDataExtensions;
 

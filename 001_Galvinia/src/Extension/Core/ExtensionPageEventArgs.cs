@@ -1,5 +1,4 @@
 using System;
-using Galvinia.Extension.PropertyTypes;
 using Galvinia.Extension.UI.WebControls;
 using EPiServer.DataAbstraction;
 

@@ -10,30 +10,22 @@ using log4net;
 using EPiServer;
 using EPiServer.BaseLibrary;
 using EPiServer.Core;
-using EPiServer.ServiceLocation;
 using EPiServer.Security;
 using EPiServer.ClientScript;
-using EPiServer.Shell.ViewComposition;
 using EPiServer.UI;
 using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
-using EPiServer.Framework.Web;
 using EPiServer.Web;
-using EPiServer.Web.Routing;
-using EPiServer.UI.Html;
-using EPiServer.UI.Shell.Controls;
-using EPiServer.UI.Shell.Parts;
 using EPiServer.PlugIn;
 
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.SpecializedProperties;
 using Galvinia.Extension.UI.WebControls;
 using Galvinia.Extension.Common;
-using Galvinia.Extension.Common.GlobalSettings;
+using static Galvinia.Extension.Common.GlobalSettings;
 using Galvinia.Extension.Cache;
 
-using Serializer = Galvinia.Extension.Common.Serializer;
-using Galvinia.Extension.Operation;
+using Serializer = Galvinia.Extension.Core.Serializer;
 
 namespace Galvinia.Extension.Core
 {

@@ -1,9 +1,9 @@
 using System;
+using static Galvinia.Extension.Core.ExtensionGeneric;
 using System.Xml.Serialization;
 using Galvinia.Extension.Common;
 using EPiServer.DataAbstraction;
 using EPiServer.Security;
-using ExtensionGeneric;
 
 namespace Galvinia.Extension.Core
 {

@@ -102,4 +102,23 @@ namespace Galvinia.Extension.Core
 
 
     }
+
+    /// <summary>
+    /// A block type allowed in a content area.
+    /// </summary>
+    [Serializable]
+    public class FunctionDefinition
+    {
+        public FunctionDefinition()
+        {
+        }
+
+        public FunctionDefinition(int id)
+        {
+            ID = id;
+        }
+
+        [XmlAttribute]
+        public int ID { get; set; }
+    }
 }

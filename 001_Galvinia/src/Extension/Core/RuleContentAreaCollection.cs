@@ -132,4 +132,52 @@ namespace Galvinia.Extension.Core
         #endregion
     }
 
+    /// <summary>
+    /// The content-area rules of one page type or block type: for each content area, the block
+    /// types allowed in it.
+    /// </summary>
+    [Serializable]
+    public class RuleType
+    {
+        private List<RuleContentArea> _contentAreas = new List<RuleContentArea>();
+
+        [XmlAttribute]
+        public int ID { get; set; }
+
+        [XmlElement(ElementName = "ContentArea")]
+        public List<RuleContentArea> ContentAreas
+        {
+            get { return _contentAreas; }
+            set { _contentAreas = value; }
+        }
+
+        public bool ContainsRule(string contentAreaID, int functionTypeID)
+        {
+            return _contentAreas.Exists(area => area.ID == contentAreaID && area.Contains(functionTypeID));
+        }
+
+        public void AddRule(string contentAreaID, int functionTypeID)
+        {
+            RuleContentArea area = _contentAreas.Find(a => a.ID == contentAreaID);
+            if (area == null)
+            {
+                area = new RuleContentArea(contentAreaID);
+                _contentAreas.Add(area);
+            }
+            area.AddRule(functionTypeID);
+        }
+
+        public void RemoveRule(int functionTypeID)
+        {
+            foreach (RuleContentArea area in _contentAreas)
+            {
+                area.RemoveRule(functionTypeID);
+            }
+        }
+
+        public void RemoveRuleContentArea(string contentAreaID)
+        {
+            _contentAreas.RemoveAll(area => area.ID == contentAreaID);
+        }
+    }
 }

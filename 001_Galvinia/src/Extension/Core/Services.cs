@@ -84,4 +84,11 @@ namespace Galvinia.Extension.Core
 
         void Save(RuleContentAreaCollection categories);
     }
+
+    /// <summary>
+    /// Marks a class whose objects are handed to the browser as JSON.
+    /// </summary>
+    public interface IJsonizableObject
+    {
+    }
 }

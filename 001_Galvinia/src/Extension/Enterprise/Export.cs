@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using EPiServer;
 using EPiServer.Enterprise;
 using EPiServer.Core;
 using EPiServer.Core.Transfer;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using EPiServer;
 using EPiServer.Enterprise;
 using EPiServer.Core;
 using EPiServer.Core.Transfer;
@@ -8,18 +9,13 @@ using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.Cache;
-using Global;
-using Galvinia.Extension.Integration;
 using EPiServer.Web;
 using System.IO;
 using EPiServer.BaseLibrary;
 using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
 using EPiServer.Composer.Install;
-using EPiServer.Composer.Configuration.Foundation;
-using EPiServer.Composer.DataAccess;
 using EPiServer.UI;
-using EPiServer.Composer.Composition.Execution;
 using Galvinia.Extension.UI;
 
 namespace Galvinia.Extension.Enterprise
@@ -170,7 +166,7 @@ namespace Galvinia.Extension.Enterprise
 
             // Categories are only re-initialised when the package has the "[Extension Category]"
             // category.
-            var isImportCategories = _importer.Categories.Cast<Category>().Any(category => category.Name.Equals("[Extension Category]"));
+            var isImportCategories = _importer.Categories.Cast<EPiServer.DataAbstraction.Category>().Any(category => category.Name.Equals("[Extension Category]"));
             if (isImportCategories)
             {
                 logger.Info("Initialize extension categories");
@@ -420,7 +416,7 @@ namespace Galvinia.Extension.Enterprise
             foreach (var cfType in allFunctionType)
             {
                 //if cfType as personalization block
-                var isPB = cfType.PageType.Definitions.Where(pageDef => pageDef.Type.DefinitionType.FullName.Equals(typeof(UI.Edit.Controls.Personalization.PersonalizationContainerProperty).FullName))
+                var isPB = cfType.PageType.Definitions.Where(pageDef => pageDef.Type.DefinitionType.FullName.Equals("Galvinia.Extension.UI.Edit.Controls.Personalization.PersonalizationContainerProperty"))
                     .Select(pageDef => cfType.FunctionTypeID).FirstOrDefault();
                 // FirstOrDefault gives 0 when the type has no such definition, so 0 means not
                 // found.

@@ -13,7 +13,6 @@ using Galvinia.Extension.Handlers;
 using System.Web;
 using EPiServer.DataAbstraction;
 using EPiServer.Composer.Configuration;
-using EPiServer.Composer.Configuration.Foundation;
 using EPiServer.BaseLibrary;
 
 namespace Galvinia.Extension.Enterprise

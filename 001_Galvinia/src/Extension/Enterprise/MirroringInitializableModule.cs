@@ -658,8 +658,8 @@ namespace Galvinia.Extension.Enterprise
             // The local caches are cleared after all saves so that later lookups of specialized
             // data, global functions and page versions do not return values from before the
             // import.
-            Global.CacheManager.GlobalFunctionCache.ClearLocal();
-            Global.CacheManager.PageVersionCache.ClearLocal();
+            Galvinia.Extension.Global.CacheManager.GlobalFunctionCache.ClearLocal();
+            Galvinia.Extension.Global.CacheManager.PageVersionCache.ClearLocal();
       
             Rebuild();
         }

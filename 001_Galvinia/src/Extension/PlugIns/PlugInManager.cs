@@ -50,7 +50,7 @@ namespace Galvinia.Extension.PlugIns
         {
             // Results are cached per attribute type under this key.
             string cacheKey = string.Format("Galvinia::Extension::PlugInManager::LoadExtensionPlugins::{0}", type.FullName);
-            PlugInDescriptor[] items = CacheManager.Get(cacheKey) as PlugInDescriptor[];
+            PlugInDescriptor[] items = EPiServer.CacheManager.Get(cacheKey) as PlugInDescriptor[];
             if (items == null)
             {
                 items = new PlugInDescriptor[0];
@@ -62,7 +62,7 @@ namespace Galvinia.Extension.PlugIns
                     // ever cached and the search runs on each call when plug-ins are found.
                     return iOrderedEnumerable.ToArray();                    
                 }
-                CacheManager.Add(cacheKey, items);                
+                EPiServer.CacheManager.Add(cacheKey, items);                
             }
             return items;
         }

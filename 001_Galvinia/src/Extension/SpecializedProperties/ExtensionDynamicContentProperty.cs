@@ -109,7 +109,7 @@ namespace Galvinia.Extension.SpecializedProperties
 
             try
             {
-                Type type = Type.GetType(controlTypeName);
+                Type type = System.Type.GetType(controlTypeName);
                 // NonPublic is included so that a parameterless constructor that is not public can
                 // still be found.
                 System.Reflection.ConstructorInfo construcInfo = type.GetConstructor(System.Reflection.BindingFlags.Public

@@ -9,7 +9,6 @@ using Galvinia.Extension.Common;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.UI.WebControls;
 
-using PropertyControl = EPiServer.Web.WebControls.Property;
 
 
 namespace Galvinia.Extension.SpecializedProperties

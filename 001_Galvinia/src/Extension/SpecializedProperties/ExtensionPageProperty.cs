@@ -31,10 +31,10 @@ namespace Galvinia.Extension.SpecializedProperties
             // for an unknown name, and the NullReferenceException that follows is not caught here.
             try
             {
-                Type ctrlType = Type.GetType(controlName);
+                Type ctrlType = System.Type.GetType(controlName);
                 // NonPublic is included so the control can be built even when its parameterless
                 // constructor is not public.
-                var ctrlConst = ctrlType.GetConstructor(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, Type.EmptyTypes, null);
+                var ctrlConst = ctrlType.GetConstructor(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, System.Type.EmptyTypes, null);
                 return (IPropertyControl)ctrlConst.Invoke(new object[0]);
             }
             catch (EPiServerException ex)

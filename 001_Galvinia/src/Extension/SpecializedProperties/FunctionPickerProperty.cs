@@ -15,7 +15,6 @@ using EPiServer.Web;
 using System.Web.UI.HtmlControls;
 using System.Web.UI;
 using EPiServer.PlugIn;
-using Galvinia.Extension.Serialization;
 using EPiServer.DataAccess;
 using log4net;
 namespace Galvinia.Extension.SpecializedProperties

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using Galvinia.Extension.Common;
 using EPiServer;
 using EPiServer.Core;
-using EPiServer.Framework.Localization;
 using EPiServer.Globalization;
 using EPiServer.Personalization;
 using EPiServer.UI;
@@ -14,7 +13,7 @@ namespace Galvinia.Extension.UI
 {
     public class EditPageBase:SystemPageBase
     {
-        public EditPageBase():base(0, PageExtensions.CultureSupport.OptionFlag){}
+        public EditPageBase():base(0, EPiServer.Web.PageExtensions.CultureSupport.OptionFlag){}
 
         public EditPageBase(int enable,int disable):base(enable,disable){}
 

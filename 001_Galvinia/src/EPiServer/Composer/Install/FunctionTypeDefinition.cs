@@ -308,7 +308,7 @@ namespace EPiServer.Composer.Install
 
         private string TranslateText(string key)
         {
-            return Globalization.TranslateText(TranslateTextPrefix + key);
+            return Galvinia.Extension.UI.Globalization.TranslateText(TranslateTextPrefix + key);
         }
         #endregion
         

@@ -8,7 +8,6 @@ using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.UI;
-using EPiServer.BlobFactory.Implementation;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.PlugIn;
@@ -192,7 +191,7 @@ namespace EPiServer.Composer.Install
 
         private string TranslateText(string key)
         {
-            return Globalization.TranslateText(TranslateTextPrefix + key);
+            return Galvinia.Extension.UI.Globalization.TranslateText(TranslateTextPrefix + key);
         }
 
         #endregion

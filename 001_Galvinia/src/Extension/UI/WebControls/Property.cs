@@ -11,7 +11,6 @@ using EPiServer.Web;
 using EPiServer.Web.PageExtensions;
 using EPiServer.Web.PropertyControls;
 using EPiServer.Web.WebControls;
-using EPiServer.Core.PropertySettings;
 
 using log4net;
 

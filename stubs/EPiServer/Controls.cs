@@ -1,0 +1,225 @@
+// Stand-in for the CMS's property controls and edit helpers (EPiServer.Web.PropertyControls,
+// EPiServer.Web.WebControls, EPiServer.Editor, EPiServer.Filters, EPiServer.Shell): plain controls
+// that show a property's value, or a text box to edit it.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using System.Reflection;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using EPiServer.Core;
+
+namespace EPiServer.Editor
+{
+    [Flags]
+    public enum EditorToolOption { None = 0, Default = 1, All = 0x7FFFFFFF }
+}
+
+namespace EPiServer.Filters
+{
+    public enum CompareCondition { Equal, NotEqual, GreaterThan, LessThan, Contained, StartsWith, EndsWith }
+    public enum FilterSortOrder { None, Alphabetical }
+}
+
+namespace EPiServer.Web.PropertyControls
+{
+    /// <summary>
+    /// Shows a property: its value when viewed, edit controls in the edit screen. Derived
+    /// controls override CreateDefaultControls, CreateEditControls and ApplyEditChanges.
+    /// </summary>
+    public class PropertyDataControl : CompositeControl, IPropertyControl
+    {
+        public PropertyData PropertyData { get; set; }
+        public PropertyDataCollection Properties { get; set; }
+        public RenderType RenderType { get; set; }
+        public string ValidationGroup { get; set; }
+        public bool IsInlineEdit { get; set; }
+        public Control AttributeSourceControl { get; set; }
+
+        /// <summary>The page whose property this is, when shown on a page.</summary>
+        public PageData CurrentPage
+        {
+            get { var page = Page as Web.PageExtensions.ICurrentPage; return page == null ? null : page.CurrentPage; }
+        }
+
+        /// <summary>Gives the property the value from the edit controls.</summary>
+        protected void SetValue(object value)
+        {
+            PropertyData.Value = value;
+        }
+        public virtual TableRowLayout RowLayout { get { return TableRowLayout.Default; } }
+        public virtual bool DisplayEditUI { get { return PropertyData == null || PropertyData.DisplayEditUI; } }
+
+        public virtual void SetupControl()
+        {
+            EnsureChildControls();
+        }
+
+        public virtual void ApplyChanges()
+        {
+            EnsureChildControls();
+            if (RenderType == RenderType.Edit || RenderType == RenderType.OnPageEdit)
+            {
+                ApplyEditChanges();
+            }
+        }
+
+        protected override void CreateChildControls()
+        {
+            if (PropertyData == null)
+            {
+                return;
+            }
+            switch (RenderType)
+            {
+                case RenderType.Edit:
+                    CreateEditControls();
+                    break;
+                case RenderType.OnPageEdit:
+                    CreateOnPageEditControls();
+                    break;
+                default:
+                    CreateDefaultControls();
+                    break;
+            }
+        }
+
+        public virtual void CreateDefaultControls()
+        {
+            Controls.Add(new LiteralControl(PropertyData.ToWebString()));
+        }
+
+        public virtual void CreateEditControls()
+        {
+        }
+
+        public virtual void CreateOnPageEditControls()
+        {
+            CreateEditControls();
+        }
+
+        public virtual void ApplyEditChanges()
+        {
+        }
+
+        /// <summary>Gives the target the CSS class and style attributes set on the source control.</summary>
+        public void CopyWebAttributes(WebControl target)
+        {
+            var source = AttributeSourceControl as WebControl;
+            if (source != null && target != null)
+            {
+                target.CssClass = string.Join(" ", new[] { target.CssClass, source.CssClass }.Where(c => !string.IsNullOrEmpty(c)));
+                foreach (string key in source.Style.Keys)
+                {
+                    target.Style[key] = source.Style[key];
+                }
+            }
+        }
+
+        /// <summary>Shows the message as a failed validation of the edit form.</summary>
+        public void AddErrorValidator(string message)
+        {
+            var validator = new CustomValidator { ErrorMessage = message, IsValid = false, ValidationGroup = ValidationGroup, Display = ValidatorDisplay.None };
+            Controls.Add(validator);
+            if (Page != null)
+            {
+                Page.Validators.Add(validator);
+            }
+        }
+    }
+
+    /// <summary>The plain edit control: a text box holding the value's text.</summary>
+    public class PropertyTextBoxControl : PropertyDataControl
+    {
+        private TextBox _textBox;
+
+        public override void CreateEditControls()
+        {
+            _textBox = new TextBox { ID = "Value", Text = PropertyData.ToString(), TextMode = PropertyData is PropertyLongString ? TextBoxMode.MultiLine : TextBoxMode.SingleLine };
+            Controls.Add(_textBox);
+        }
+
+        public override void ApplyEditChanges()
+        {
+            PropertyData.ParseToSelf(_textBox.Text);
+        }
+    }
+
+    public class PropertyControlClassFactory
+    {
+        private static readonly PropertyControlClassFactory _instance = new PropertyControlClassFactory();
+
+        public static PropertyControlClassFactory Instance { get { return _instance; } }
+
+        public IPropertyControl CreatePropertyControl(PropertyData property)
+        {
+            return property.CreatePropertyControl();
+        }
+    }
+}
+
+namespace EPiServer.Web.WebControls
+{
+    /// <summary>A control that shows a page's content.</summary>
+    public interface IPageControl
+    {
+    }
+}
+
+namespace EPiServer.Web.PageExtensions
+{
+    public class OnPageEditControl
+    {
+        public bool EditMode { get; set; }
+    }
+}
+
+namespace EPiServer.Shell
+{
+    /// <summary>The edit shell's parts; this stand-in registers no modules.</summary>
+    public class ShellContext
+    {
+        private static readonly ShellContext _instance = new ShellContext();
+
+        public static ShellContext Instance { get { return _instance; } }
+
+        public CompositionContainer Container { get; } = CreateContainer();
+
+        private static CompositionContainer CreateContainer()
+        {
+            var container = new CompositionContainer();
+            container.ComposeExportedValue(new Modules.ModuleTable());
+            return container;
+        }
+    }
+}
+
+namespace EPiServer.Shell.Modules
+{
+    public class ModuleManifest
+    {
+        public string HelpFile { get; set; }
+    }
+
+    public class ShellModule
+    {
+        public Assembly Assembly { get; set; }
+        public ModuleManifest Manifest { get; set; }
+    }
+
+    /// <summary>The shell modules of the site, found by their assembly.</summary>
+    public class ModuleTable
+    {
+        private readonly List<ShellModule> _modules = new List<ShellModule>();
+
+        public void Add(ShellModule module) { _modules.Add(module); }
+
+        public bool TryGetModule(Assembly assembly, out ShellModule module)
+        {
+            module = _modules.FirstOrDefault(m => m.Assembly == assembly);
+            return module != null;
+        }
+    }
+}

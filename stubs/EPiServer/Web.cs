@@ -1,0 +1,272 @@
+// Stand-in for the CMS's web layer (EPiServer.UriSupport, EPiServer.Web.*, the page base classes):
+// addresses are the page template's path with "?id=N" (friendly URLs are not rebuilt), and the
+// base classes find the current page from that id.
+using System;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.UI;
+using EPiServer.Core;
+using EPiServer.Web.PageExtensions;
+
+namespace EPiServer
+{
+    public static class UriSupport
+    {
+        /// <summary>The site's root address, "/" when none is configured.</summary>
+        public static Uri SiteUrl { get { return Configuration.Settings.Instance.SiteUrl; } }
+
+        public static Uri UIUrl { get { return Configuration.Settings.Instance.UIUrl; } }
+
+        /// <summary>An application-relative path ("~/...") as a path from the site root.</summary>
+        public static string ResolveUrlBySettings(string url)
+        {
+            if (url == null || !url.StartsWith("~"))
+            {
+                return url;
+            }
+            string root = HttpRuntime.AppDomainAppVirtualPath ?? "/";
+            return (root.TrimEnd('/') + "/" + url.Substring(1).TrimStart('/'));
+        }
+
+        /// <summary>A path under the edit and admin user interface ("UI/..." relative to its root).</summary>
+        public static string ResolveUrlFromUIBySettings(string url)
+        {
+            return Combine(Configuration.Settings.Instance.UIUrl.ToString(), url);
+        }
+
+        public static string AbsoluteUrlBySettings(string url)
+        {
+            return Combine(SiteUrl.ToString(), ResolveUrlBySettings(url));
+        }
+
+        public static string AbsoluteUrlFromUIBySettings(string url)
+        {
+            return Combine(SiteUrl.ToString(), ResolveUrlFromUIBySettings(url));
+        }
+
+        public static string Combine(string first, string second)
+        {
+            if (string.IsNullOrEmpty(first)) return second ?? string.Empty;
+            if (string.IsNullOrEmpty(second)) return first;
+            if (Uri.IsWellFormedUriString(second, UriKind.Absolute)) return second;
+            return first.TrimEnd('/') + "/" + second.TrimStart('/');
+        }
+
+        /// <summary>The address with the query parameter set to the value (replacing an earlier value).</summary>
+        public static string AddQueryString(string url, string parameter, string value)
+        {
+            var builder = new UrlBuilder(url);
+            builder.QueryCollection[parameter] = value;
+            return builder.ToString();
+        }
+    }
+
+    /// <summary>An address split into its path and query parameters.</summary>
+    public class UrlBuilder
+    {
+        public UrlBuilder(string url)
+        {
+            url = url ?? string.Empty;
+            int query = url.IndexOf('?');
+            Path = query < 0 ? url : url.Substring(0, query);
+            QueryCollection = HttpUtility.ParseQueryString(query < 0 ? string.Empty : url.Substring(query + 1));
+        }
+
+        public string Path { get; set; }
+        public NameValueCollection QueryCollection { get; private set; }
+        public string Query { get { return QueryCollection.ToString(); } }
+
+        public override string ToString()
+        {
+            string query = QueryCollection.ToString();
+            return query.Length == 0 ? Path : Path + "?" + query;
+        }
+    }
+}
+
+namespace EPiServer.Web
+{
+    /// <summary>Converts between internal and external addresses; friendly addresses are not made, so both are the same.</summary>
+    public class UrlRewriteProvider
+    {
+        public bool ConvertToExternal(UrlBuilder url, object internalObject, Encoding toEncoding)
+        {
+            return true;
+        }
+
+        public bool ConvertToInternal(UrlBuilder url, out object internalObject)
+        {
+            internalObject = null;
+            return true;
+        }
+    }
+
+    public static class PermanentLinkUtility
+    {
+        /// <summary>The page with the GUID, or an empty reference.</summary>
+        public static PageReference FindPageReference(Guid pageGuid)
+        {
+            var map = PermanentLinkMapStore.Find(pageGuid) as PermanentPageLinkMap;
+            return map == null ? PageReference.EmptyReference : map.PageReference;
+        }
+
+        public static Guid FindGuid(PageReference pageLink)
+        {
+            var map = PermanentLinkMapStore.Find(pageLink);
+            return map == null ? Guid.Empty : map.Guid;
+        }
+    }
+
+    public class PermanentLinkMap
+    {
+        public Guid Guid { get; set; }
+        public string MappedUrl { get; set; }
+    }
+
+    public class PermanentPageLinkMap : PermanentLinkMap
+    {
+        public PageReference PageReference { get; set; }
+    }
+
+    /// <summary>Finds pages by their permanent GUID and back.</summary>
+    public static class PermanentLinkMapStore
+    {
+        public static PermanentPageLinkMap Find(Guid guid)
+        {
+            lock (Store.Instance)
+            {
+                PageNode node = Store.Instance.Pages.Values.FirstOrDefault(n => n.Versions.Any(v => v.PageGuid == guid));
+                return node == null ? null : Map(node);
+            }
+        }
+
+        public static PermanentPageLinkMap Find(PageReference pageLink)
+        {
+            lock (Store.Instance)
+            {
+                PageNode node = PageReference.IsNullOrEmpty(pageLink) ? null : Store.Instance.Node(pageLink.ID);
+                return node == null ? null : Map(node);
+            }
+        }
+
+        private static PermanentPageLinkMap Map(PageNode node)
+        {
+            PageData page = node.Versions.First();
+            return new PermanentPageLinkMap { Guid = page.PageGuid, PageReference = new PageReference(node.ID), MappedUrl = "?id=" + node.ID };
+        }
+
+        /// <summary>Replaces "~/link/GUID" addresses in the text with the pages' addresses.</summary>
+        public static bool TryToMapped(string url, out string mappedUrl)
+        {
+            mappedUrl = url;
+            Guid guid;
+            string marker = "/link/";
+            int at = url == null ? -1 : url.IndexOf(marker, StringComparison.OrdinalIgnoreCase);
+            if (at < 0 || !Guid.TryParse(url.Substring(at + marker.Length).Split('.', '?')[0], out guid))
+            {
+                return false;
+            }
+            PageReference page = PermanentLinkUtility.FindPageReference(guid);
+            if (PageReference.IsNullOrEmpty(page))
+            {
+                return false;
+            }
+            mappedUrl = DataFactory.Instance.GetPage(page).LinkURL;
+            return true;
+        }
+
+        public static string ToMapped(string url)
+        {
+            string mapped;
+            return TryToMapped(url, out mapped) ? mapped : url;
+        }
+    }
+}
+
+namespace EPiServer.Web.PageExtensions
+{
+    /// <summary>The page extension that sets the content language from the request.</summary>
+    public static class CultureSupport
+    {
+        public const int OptionFlag = 1;
+    }
+
+    public interface ICurrentPage
+    {
+        PageData CurrentPage { get; set; }
+    }
+}
+
+namespace EPiServer
+{
+    /// <summary>A page of the site: its current page is the one whose id the address carries.</summary>
+    public class PageBase : Page, ICurrentPage, IPageSource
+    {
+        private PageData _currentPage;
+
+        public virtual PageData CurrentPage
+        {
+            get
+            {
+                if (_currentPage == null && !PageReference.IsNullOrEmpty(CurrentPageLink))
+                {
+                    _currentPage = DataFactory.Instance.GetPage(CurrentPageLink);
+                }
+                return _currentPage;
+            }
+            set { _currentPage = value; }
+        }
+
+        public virtual PageReference CurrentPageLink
+        {
+            get
+            {
+                PageReference link;
+                string id = HttpContext.Current == null ? null : HttpContext.Current.Request.QueryString["id"];
+                return PageReference.TryParse(id, out link) ? link : PageReference.StartPage;
+            }
+        }
+
+        public PageDataCollection GetChildren(PageReference pageLink) { return DataFactory.Instance.GetChildren(pageLink); }
+        public PageData GetPage(PageReference pageLink) { return DataFactory.Instance.GetPage(pageLink); }
+
+        public string Translate(string key) { return LanguageManager.Instance.Translate(key); }
+
+        public ContextMenu ContextMenu { get; } = new ContextMenu();
+    }
+
+    public class TemplatePage : PageBase
+    {
+        public TemplatePage() { }
+        public TemplatePage(int enable, int disable) { }
+    }
+
+    public class SimplePage : PageBase { }
+
+    /// <summary>A user control on a page of the site, seeing the page's current page.</summary>
+    public class UserControlBase : UserControl, IPageSource
+    {
+        public virtual PageData CurrentPage
+        {
+            get { var page = Page as ICurrentPage; return page == null ? null : page.CurrentPage; }
+        }
+
+        public PageDataCollection GetChildren(PageReference pageLink) { return DataFactory.Instance.GetChildren(pageLink); }
+        public PageData GetPage(PageReference pageLink) { return DataFactory.Instance.GetPage(pageLink); }
+
+        public string Translate(string key) { return LanguageManager.Instance.Translate(key); }
+    }
+}
+
+namespace EPiServer.UI
+{
+    public class SystemPageBase : PageBase
+    {
+        public SystemPageBase() { }
+        public SystemPageBase(int enable, int disable) { }
+    }
+
+    public class SystemUserControlBase : UserControlBase { }
+}
