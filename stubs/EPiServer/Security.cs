@@ -175,3 +175,41 @@ namespace EPiServer.Security
         }
     }
 }
+
+namespace EPiServer.Security
+{
+    /// <summary>
+    /// The sign-in stand-in's roles: named in the site's config, as the provider's "roles" attribute
+    /// "Role=user,user;Role=user". Users sign in through forms authentication with the credentials
+    /// in the same config.
+    /// </summary>
+    public class ConfigRoleProvider : RoleProvider
+    {
+        private readonly Dictionary<string, string[]> _roles = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+
+        public override string ApplicationName { get; set; }
+
+        public override void Initialize(string name, System.Collections.Specialized.NameValueCollection config)
+        {
+            base.Initialize(name, new System.Collections.Specialized.NameValueCollection());
+            foreach (string role in (config["roles"] ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = role.Split('=');
+                _roles[parts[0].Trim()] = parts.Length > 1 ? parts[1].Split(',').Select(u => u.Trim()).Where(u => u.Length > 0).ToArray() : new string[0];
+            }
+        }
+
+        public override string[] GetAllRoles() { return _roles.Keys.ToArray(); }
+        public override bool RoleExists(string roleName) { return _roles.ContainsKey(roleName); }
+        public override string[] GetUsersInRole(string roleName) { string[] users; return _roles.TryGetValue(roleName, out users) ? users : new string[0]; }
+        public override string[] FindUsersInRole(string roleName, string usernameToMatch) { return GetUsersInRole(roleName).Where(u => u.IndexOf(usernameToMatch, StringComparison.OrdinalIgnoreCase) >= 0).ToArray(); }
+        public override bool IsUserInRole(string username, string roleName) { return GetUsersInRole(roleName).Contains(username, StringComparer.OrdinalIgnoreCase); }
+        public override string[] GetRolesForUser(string username) { return _roles.Where(r => r.Value.Contains(username, StringComparer.OrdinalIgnoreCase)).Select(r => r.Key).ToArray(); }
+
+        /// <summary>The roles are those of the config; they are not changed at run time.</summary>
+        public override void CreateRole(string roleName) { throw new NotSupportedException("Roles are named in the site's config."); }
+        public override bool DeleteRole(string roleName, bool throwOnPopulatedRole) { throw new NotSupportedException("Roles are named in the site's config."); }
+        public override void AddUsersToRoles(string[] usernames, string[] roleNames) { throw new NotSupportedException("Roles are named in the site's config."); }
+        public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames) { throw new NotSupportedException("Roles are named in the site's config."); }
+    }
+}

@@ -38,7 +38,12 @@ namespace EPiServer
             {
                 lock (_sync)
                 {
-                    return _instance ?? (_instance = Load());
+                    if (_instance == null)
+                    {
+                        _instance = new Store();
+                        _instance.Load();
+                    }
+                    return _instance;
                 }
             }
         }
@@ -51,9 +56,9 @@ namespace EPiServer
 
         private static string FilePath { get { return Path.Combine(Folder, "cms-store.xml"); } }
 
-        private static Store Load()
+        private void Load()
         {
-            var store = new Store();
+            var store = this;
             if (File.Exists(FilePath))
             {
                 using (var reader = File.OpenRead(FilePath))
@@ -69,8 +74,8 @@ namespace EPiServer
             else
             {
                 store.CreateRoots();
+                store.Save();
             }
-            return store;
         }
 
         /// <summary>An empty site: the root page and the wastebasket under it.</summary>
@@ -309,7 +314,7 @@ namespace EPiServer
                 Acl = node.ACL.Values.Select(e => new AceRecord { Name = e.Name, Access = e.Access, EntityType = e.EntityType }).ToList(),
                 Versions = node.Versions.Select(v => new VersionRecord
                 {
-                    Properties = v.Property.Select(p => new PropertyRecord { Name = p.Name, Type = p.GetType().AssemblyQualifiedName, Value = p.IsNull ? null : p.ToString(), Definition = p.PageDefinitionID }).ToList()
+                    Properties = v.Property.Where(p => !p.IsNull).Select(p => new PropertyRecord { Name = p.Name, Type = p.GetType().FullName + ", " + p.GetType().Assembly.GetName().Name, Value = p.ToString(), Definition = p.PageDefinitionID }).ToList()
                 }).ToList()
             };
         }
