@@ -191,21 +191,27 @@ namespace EPiServer.Core
 
     public enum PropertyDataType { Boolean, Number, FloatNumber, PageType, PageReference, Date, String, LongString, Category, LinkCollection }
 
+    [Serializable]
     public class EPiServerException : ApplicationException
     {
+        protected EPiServerException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
         public EPiServerException() { }
         public EPiServerException(string message) : base(message) { }
         public EPiServerException(string message, Exception inner) : base(message, inner) { }
     }
 
+    [Serializable]
     public class PageNotFoundException : EPiServerException
     {
+        protected PageNotFoundException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
         public PageNotFoundException(PageReference pageLink) : base("Page " + pageLink + " was not found.") { PageLink = pageLink; }
         public PageReference PageLink { get; private set; }
     }
 
+    [Serializable]
     public class AccessDeniedException : EPiServerException
     {
+        protected AccessDeniedException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
         public AccessDeniedException() : base("Access was denied.") { }
     }
 

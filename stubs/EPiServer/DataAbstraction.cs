@@ -123,7 +123,7 @@ namespace EPiServer.DataAbstraction
     [Serializable]
     public class PageDefinition
     {
-        public PageDefinition() { ID = -1; DisplayEditUI = true; Searchable = true; }
+        public PageDefinition() { ID = -1; TypeID = -1; DisplayEditUI = true; Searchable = true; }
 
         public int ID { get; set; }
         public int PageTypeID { get; set; }
@@ -144,8 +144,8 @@ namespace EPiServer.DataAbstraction
         [XmlIgnore]
         public PageDefinitionType Type
         {
-            get { return PageDefinitionType.Load(TypeID); }
-            set { TypeID = value == null ? 0 : value.ID; }
+            get { return TypeID < 0 ? null : PageDefinitionType.Load(TypeID); }
+            set { TypeID = value == null ? -1 : value.ID; }
         }
 
         [XmlIgnore]
@@ -355,7 +355,7 @@ namespace EPiServer.DataAbstraction
 
         public static void ClearCache() { }
 
-        /// <summary>The built-in property types, each stored once.</summary>
+        /// <summary>The built-in property types, each stored once, with their data type's number as ID; other types get IDs from 100.</summary>
         private static void EnsureBuiltIns()
         {
             var data = Store.Instance.Data;
@@ -365,8 +365,9 @@ namespace EPiServer.DataAbstraction
             }
             foreach (PropertyDataType dataType in new[] { PropertyDataType.Boolean, PropertyDataType.Number, PropertyDataType.FloatNumber, PropertyDataType.PageType, PropertyDataType.PageReference, PropertyDataType.Date, PropertyDataType.String, PropertyDataType.LongString, PropertyDataType.Category, PropertyDataType.LinkCollection })
             {
-                data.DefinitionTypes.Add(new PageDefinitionType(++data.LastDefinitionTypeId, dataType, dataType.ToString(), null, null));
+                data.DefinitionTypes.Add(new PageDefinitionType((int)dataType, dataType, dataType.ToString(), null, null));
             }
+            data.LastDefinitionTypeId = Math.Max(data.LastDefinitionTypeId, 99);
         }
     }
 

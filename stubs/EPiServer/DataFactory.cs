@@ -284,6 +284,14 @@ namespace EPiServer
                 Store.Save();
                 saved = Store.ReadOnlyCopy(saved);
             }
+            if (!page.IsReadOnly)
+            {
+                // The page handed in now stands for the version it was saved as.
+                page.PageLink = saved.PageLink;
+                page.ParentLink = saved.ParentLink;
+                page.PageGuid = saved.PageGuid;
+                page.Status = saved.Status;
+            }
             if (isNew)
             {
                 Raise(CreatedPage, createArgs(saved.PageLink, saved));

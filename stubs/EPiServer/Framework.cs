@@ -143,22 +143,14 @@ namespace EPiServer.PlugIn
             return FindTypes(t => t.IsDefined(attributeType, false)).Select(t => new PlugInDescriptor(t)).ToArray();
         }
 
+        /// <summary>In the web application, its bin assemblies (ASP.NET loads them); elsewhere the loaded ones.</summary>
         private static IEnumerable<Assembly> Assemblies()
         {
-            string bin = HttpRuntime.AppDomainAppId != null ? HttpRuntime.BinDirectory : AppDomain.CurrentDomain.BaseDirectory;
-            if (Directory.Exists(bin))
+            if (System.Web.Hosting.HostingEnvironment.IsHosted)
             {
-                foreach (string file in Directory.GetFiles(bin, "*.dll"))
-                {
-                    try
-                    {
-                        Assembly.Load(AssemblyName.GetAssemblyName(file));
-                    }
-                    catch (BadImageFormatException) { }
-                    catch (FileLoadException) { }
-                }
+                return System.Web.Compilation.BuildManager.GetReferencedAssemblies().Cast<Assembly>().ToList();
             }
-            return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic);
+            return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToList();
         }
 
         private static IEnumerable<Type> Types(Assembly assembly)

@@ -165,7 +165,7 @@ namespace EPiServer.Core
 
         public string Translate(string key, string language)
         {
-            return TranslateFallback(key, "[Missing text '" + key + "' for '" + language + "']", language);
+            return TranslateFallback(key, "[Missing text " + key + " for " + language + "]", language);
         }
 
         public string TranslateFallback(string key, string fallback)

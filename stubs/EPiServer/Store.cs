@@ -230,7 +230,9 @@ namespace EPiServer
                 }
                 Pages[node.ID] = node;
                 page.Created = now;
+                page.CreatedBy = PrincipalInfo.Current.Name;
             }
+            page.ChangedBy = PrincipalInfo.Current.Name;
             if (page.PageGuid == Guid.Empty)
             {
                 page.PageGuid = node.Versions.Select(v => v.PageGuid).FirstOrDefault(g => g != Guid.Empty);
