@@ -70,7 +70,8 @@ public class CoreTests
             "area: " + loadedArea.ID + " / " + loadedArea.Description,
             "block type: " + (loadedBlock.FunctionTypeID == blockType.ID),
             "block page: " + loadedBlock.FunctionPageLink.ID + " under shadow " + DataFactory.Instance.GetPage(loadedBlock.FunctionPageLink).ParentLink.ID + " = " + loaded.ShadowPageID,
-            "shadow: " + shadow.PageName + " in a container: " + PageDataManager.IsContainerPage(shadow)));
+            "shadow: " + shadow.PageName + " in a container: " + PageDataManager.IsContainerPage(shadow),
+            "link: " + PageDataManager.BuildExtensionPageLink(DataFactory.Instance.GetPage(pageLink), ExtensionGeneric.ViewMode.ExtensionEditMode, "")));
     }
 
     [Fact]
@@ -82,6 +83,7 @@ public class CoreTests
         Assert.Contains("block type: True", result);
         Assert.Matches(@"block page: \d+ under shadow (\d+) = \1", result);
         Assert.Contains("in a container: True", result);
+        Assert.Matches(@"link: .*/Templates/Article\.aspx\?id=(\d+_\d+)&epslanguage=en&idkeep=True&DE_VM=4&DE_LNK=\1&DE_RND=\d+$", result);
     }
 
     private static void CallLicenceTest()
