@@ -95,7 +95,7 @@ namespace Google.GData.Analytics
         /// <summary>Metrics to sum, for example "ga:visits,ga:pageviews". At least one is required.</summary>
         public string Metrics { get; set; }
 
-        /// <summary>Dimensions to group by, for example "ga:browser"; empty gives one total row.</summary>
+        /// <summary>Dimensions to group by, for example "ga:browser"; none gives one row of totals (if any visit matches).</summary>
         public string Dimensions { get; set; }
 
         /// <summary>Sort keys in order, for example "-ga:visits,ga:browser" ("-" = descending).</summary>
