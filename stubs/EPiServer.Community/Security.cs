@@ -42,7 +42,14 @@ namespace EPiServer.Common.Security
         OpenIDCollection OpenIDs { get; }
     }
 
-    public class User : ExtendableEntityBase, IUser
+    /// <summary>A user who may sign in with OpenID or a password, kept hashed with its salt.</summary>
+    public interface IOpenIdUser : IUser
+    {
+        string Password { get; }
+        string PasswordSalt { get; }
+    }
+
+    public class User : ExtendableEntityBase, IOpenIdUser
     {
         private GroupCollection _groups = new GroupCollection();
         private OpenIDCollection _openIDs = new OpenIDCollection();
@@ -62,7 +69,8 @@ namespace EPiServer.Common.Security
         }
 
         public string UserName { get; set; }
-        internal string Password { get; set; }
+        public string Password { get; set; }
+        public string PasswordSalt { get; set; }
         public string GivenName { get; set; }
         public string SurName { get; set; }
         public string EMail { get; set; }

@@ -356,6 +356,11 @@ namespace EPiServer.Data.Dynamic
         }
 
         /// <summary>The objects whose property of that name equals the value.</summary>
+        public IEnumerable<object> Find(string propertyName, object value)
+        {
+            return Find<object>(propertyName, value);
+        }
+
         public IEnumerable<T> Find<T>(string propertyName, object value)
         {
             return LoadAll<T>().Where(o =>
@@ -461,6 +466,8 @@ namespace EPiServer.Data.Dynamic
     public class DynamicDataStoreFactory
     {
         private static readonly DynamicDataStoreFactory _instance = new DynamicDataStoreFactory();
+
+        public DynamicDataStoreFactory() { }
 
         public static DynamicDataStoreFactory Instance { get { return _instance; } }
 

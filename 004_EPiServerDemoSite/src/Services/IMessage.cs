@@ -11,4 +11,11 @@ namespace EPiServer.DemoSite.Services
 
         string Message { get; set; }
     }
+
+    /// <summary>
+    /// Marks a class whose objects the services hand to the browser as JSON.
+    /// </summary>
+    public interface IJsonizableObject
+    {
+    }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.SessionState;
-using EPiServer.DemoSite.Gadgets.Common;
 using EPiServer.DemoSite.Gadgets.Models.Analytics;
 using EPiServer.DemoSite.Gadgets;
 using EPiServer.Shell.Web;
