@@ -28,7 +28,9 @@ namespace EPiServer.Common
         Removed = 8,
         Published = Approved,
         Visible = Approved,
-        Unapproved = Pending | Rejected
+        Unapproved = Pending | Rejected,
+        Enabled = Approved,
+        Active = Approved | Pending | Rejected
     }
 
     /// <summary>An entity not yet stored has the ID -1; the handler that adds it gives it one.</summary>
@@ -209,6 +211,16 @@ namespace EPiServer.Common
         public AuthorCollection GetAuthors(IUser user, EntityStatus status)
         {
             return _authors.Find<AuthorCollection>(a => UserOf(a) != null && UserOf(a).ID == user.ID && (((AuthorBase)a).Status & status) != 0);
+        }
+
+        /// <summary>Puts the new author in the old one's place (or just stores it when there is no old one) and returns it stored.</summary>
+        public IAuthor ChangeAuthor(IAuthor oldAuthor, IAuthor newAuthor)
+        {
+            if (oldAuthor != null && oldAuthor.ID > 0)
+            {
+                _authors.Remove(a => a.ID == oldAuthor.ID);
+            }
+            return newAuthor.ID > 0 ? newAuthor : AddAuthor(newAuthor);
         }
 
         public IAuthor AddAuthor(IAuthor author)

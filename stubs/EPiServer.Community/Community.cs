@@ -51,7 +51,7 @@ namespace EPiServer.Community.Blog
     public class BlogCollection : CacheableCollectionBase<Blog, BlogCollection> { }
 
     /// <summary>An entry of a blog. Entries are published when they are added.</summary>
-    public class Entry : ExtendableEntityBase
+    public partial class Entry : ExtendableEntityBase
     {
         public Entry(Blog blog, string header, string body, IAuthor author)
         {
@@ -74,7 +74,7 @@ namespace EPiServer.Community.Blog
 
     public class EntryCollection : CacheableCollectionBase<Entry, EntryCollection> { }
 
-    public class EntryComment : FrameworkEntityStatusBase
+    public partial class EntryComment : FrameworkEntityStatusBase
     {
         public EntryComment(Entry entry, string header, string body, IAuthor author)
         {
@@ -92,7 +92,7 @@ namespace EPiServer.Community.Blog
 
     public class EntryCommentCollection : CacheableCollectionBase<EntryComment, EntryCommentCollection> { }
 
-    public class BlogHandler : IEntityProvider
+    public partial class BlogHandler : IEntityProvider
     {
         internal readonly EntityList<Blog> Blogs = new EntityList<Blog>();
         internal readonly EntityList<Entry> Entries = new EntityList<Entry>();
@@ -194,7 +194,7 @@ namespace EPiServer.Community.Club
     }
 
     /// <summary>A club; when it is added it gets a news blog and a message blog of its own.</summary>
-    public class Club : ExtendableEntityBase
+    public partial class Club : ExtendableEntityBase
     {
         public Club(string header, string body, IAuthor author)
         {
@@ -214,7 +214,7 @@ namespace EPiServer.Community.Club
 
     public class ClubCollection : CacheableCollectionBase<Club, ClubCollection> { }
 
-    public class ClubHandler : IEntityProvider
+    public partial class ClubHandler : IEntityProvider
     {
         internal readonly EntityList<Club> Clubs = new EntityList<Club>();
 

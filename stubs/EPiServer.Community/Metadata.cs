@@ -163,6 +163,17 @@ namespace EPiServer.Common.Categories
             return _categories.Find<CategoryCollection>(c => c.Parent == null);
         }
 
+        public ICategory GetCategory(int id)
+        {
+            return _categories.Find<CategoryCollection>(c => c.ID == id).FirstOrDefault();
+        }
+
+        /// <summary>The first category of that name, at any depth.</summary>
+        public ICategory GetCategory(string name)
+        {
+            return _categories.Find<CategoryCollection>(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+        }
+
         public CategoryCollection GetCategories(ICategory parent)
         {
             return _categories.Find<CategoryCollection>(c => c.Parent != null && c.Parent.ID == parent.ID);

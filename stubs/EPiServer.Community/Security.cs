@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using EPiServer.Common.Cache;
 using EPiServer.Common.Data;
 using EPiServer.Common.Queries;
@@ -129,6 +130,40 @@ namespace EPiServer.Common.Security
             }
             ((User)user).SaveMetadata();
             return Users.Add(user);
+        }
+
+        public void UpdateUser(IUser user)
+        {
+            foreach (var group in user.Groups)
+            {
+                Store.EnsureSaved(group);
+            }
+            ((User)user).SaveMetadata();
+            Users.Update(user);
+        }
+
+        public UserCollection GetUsersByEMail(string email)
+        {
+            return Users.Find<UserCollection>(u => string.Equals(u.EMail, email, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public IUser GetUser(int id)
+        {
+            return FirstOf(Users.Find<UserCollection>(u => u.ID == id));
+        }
+
+        /// <summary>The user of an OpenID, by its claimed identifier.</summary>
+        public IUser GetUserByOpenIDClaimedIdentifier(string claimedIdentifier)
+        {
+            return FirstOf(Users.Find<UserCollection>(u => u.OpenIDs.Any(o => string.Equals(o.ClaimedIdentifier, claimedIdentifier, StringComparison.OrdinalIgnoreCase))));
+        }
+
+        /// <summary>True, with the user, when the name and password are those of an approved user.</summary>
+        public bool AuthenticateUser(string userName, string password, out IUser user)
+        {
+            var candidate = GetUserByUserName(userName) as User;
+            user = candidate != null && candidate.Password == password && (candidate.Status & EntityStatus.Approved) != 0 ? candidate : null;
+            return user != null;
         }
 
         public IGroup AddGroup(IGroup group)

@@ -12,7 +12,6 @@ using EPiServer.DemoSite.Pages;
 using EPiServer.Globalization;
 using EPiServer.ServiceLocation;
 using EPiServer.Web;
-using Galvinia.Extension.Pages;
 using EPiServer.DemoSite.PageEntity;
 
 namespace EPiServer.DemoSite.CommunityModules

@@ -12,7 +12,6 @@ using EPiServer.DemoSite.UserControls;
 using EPiServer.Web;
 using EPiServer.Common;
 using Galvinia.Extension.Core;
-using EPiServer.Community.Club.Search;
 namespace EPiServer.DemoSite.ComposerFunctions
 {
   public partial class ClubInfo : BaseContentFunction

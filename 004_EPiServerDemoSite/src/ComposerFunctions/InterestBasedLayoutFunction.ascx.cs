@@ -6,13 +6,7 @@ using System.Web.UI.WebControls;
 using EPiServer.Common.Localizations;
 using EPiServer.Core;
 using EPiServer.SpecializedProperties;
-
-using EPiServer.DemoSite.Raltavel;
 using EPiServer.DemoSite.CustomProperties;
-using EPiServer.DemoSite.ComposerFunctions.OverlookClub;
-
-using EPiServer.Demo.Community.Common;
-using Galvinia.Extension.Attribute;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.UI.WebControls;

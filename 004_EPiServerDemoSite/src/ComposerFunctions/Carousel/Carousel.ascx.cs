@@ -8,7 +8,6 @@ using EPiServer.DemoSite.Extensions;
 using EPiServer.DemoSite.Pages;
 using EPiServer.SpecializedProperties;
 using EPiServer.Web;
-using EPiServer.DemoSite.ComposerFunctions.OverlookClub;
 using Galvinia.Extension.Core;
 
 namespace EPiServer.DemoSite.ComposerFunctions.Carousel

@@ -13,7 +13,6 @@ using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 using EPiServer.Community.Club;
 using EPiServer.Core;
-using EPiServer.Community.Club.Rights;
 using EPiServer.Common.Localizations;
 namespace EPiServer.DemoSite.ComposerFunctions.ClubBlogs
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI.WebControls;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.Enums;
 
 namespace EPiServer.DemoSite.ComposerFunctions.Image
 {

@@ -4,7 +4,6 @@ namespace EPiServer.DemoSite.ComposerFunctions.LatestImages
 	using System.Linq;
 
 	using Galvinia.Extension.Core;
-	using Galvinia.Extension.Utilities;
 
 	using EPiServer.Common;
 	using EPiServer.Core;

@@ -5,7 +5,6 @@ using EPiServer.Core;
 using EPiServer.Demo.FileManager;
 using EPiServer.DemoSite.Extensions;
 using EPiServer.DemoSite.Utilities;
-using EPiServer.DemoSite.Utilities.Enums;
 
 namespace EPiServer.DemoSite.UserControls.ClubUserControls
 {    
