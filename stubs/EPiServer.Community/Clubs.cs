@@ -103,6 +103,7 @@ namespace EPiServer.Community.Club
         {
             Store.EnsureSaved(club.Author);
             Store.EnsureSaved(club.Owner);
+            Store.EnsureSaved(club.Logotype);
             club.SaveMetadata();
             Clubs.Update(club);
         }
@@ -125,7 +126,7 @@ namespace EPiServer.Community.Club
             IEnumerable<Membership> members = Memberships.Find<MembershipCollection>(m => m.Club.ID == club.ID
                 && ((approval & MembershipApproval.Approved) != 0 && m.MembershipType == MembershipType.Member
                     || (approval & MembershipApproval.Unapproved) != 0 && (m.MembershipType == MembershipType.Pending || m.MembershipType == MembershipType.Request)));
-            foreach (var sortOrder in (order ?? new MembershipSortOrder[0]).Reverse())
+            foreach (var sortOrder in Enumerable.Reverse(order ?? new MembershipSortOrder[0]))
             {
                 members = sortOrder.Apply(members, (m, field) => field == MembershipSortField.Created ? (IComparable)m.Created : m.User.UserName);
             }
@@ -197,7 +198,7 @@ namespace EPiServer.Community.Blog
         {
             int all;
             IEnumerable<Entry> entries = GetEntries(blog, publishState, status, 1, int.MaxValue, out all);
-            foreach (var sortOrder in (order ?? new EntrySortOrder[0]).Reverse())
+            foreach (var sortOrder in Enumerable.Reverse(order ?? new EntrySortOrder[0]))
             {
                 entries = sortOrder.Apply(entries, (e, field) => field == EntrySortField.Header ? (IComparable)e.Header : field == EntrySortField.PublishDate ? e.PublicationStart : e.Created);
             }

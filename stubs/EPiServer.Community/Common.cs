@@ -53,10 +53,34 @@ namespace EPiServer.Common
         }
     }
 
-    public abstract class FrameworkEntityBase : EntityBase
+    public abstract class FrameworkEntityBase : EntityBase, Cache.ICacheable
     {
         protected FrameworkEntityBase() { }
         protected FrameworkEntityBase(int id) : base(id) { }
+
+        /// <summary>The key the entity is cached under: its type and ID.</summary>
+        public virtual string[] CacheKey
+        {
+            get { return new[] { GetType().FullName, ID.ToString() }; }
+        }
+    }
+
+    public class EntityCollection : List<IEntity> { }
+
+    /// <summary>A link from one entity to another, such as the club that owns a blog or a gallery.</summary>
+    public class EntityReference
+    {
+        public EntityReference(IEntity entity)
+        {
+            Entity = entity;
+        }
+
+        public IEntity Entity { get; private set; }
+
+        public IEntity GetEntity()
+        {
+            return Entity;
+        }
     }
 
     public abstract class FrameworkEntityStatusBase : FrameworkEntityBase
@@ -234,6 +258,9 @@ namespace EPiServer.Common
             return AddAuthor((IAuthor)entity);
         }
 
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
+
         private static IUser UserOf(IAuthor author)
         {
             var userAuthor = author as UserAuthor;
@@ -333,6 +360,9 @@ namespace EPiServer.Common.Data
     public interface IEntityProvider
     {
         IEntity AddEntityInstance(IEntity entity);
+
+        /// <summary>Builds an entity from a row that a stored procedure returned (the module's own entities live in memory and refuse).</summary>
+        object GetEntityInstance(Type type, System.Data.Common.DbDataReader reader);
     }
 
     /// <summary>Finds the handler that stores each type of entity.</summary>
@@ -356,9 +386,18 @@ namespace EPiServer.Common.Data
             _providers[typeof(Community.Blog.EntryComment)] = Community.Blog.BlogHandler.Instance;
             _providers[typeof(Community.Club.Club)] = Community.Club.ClubHandler.Instance;
             _providers[typeof(Community.Poll.Poll)] = Community.Poll.PollHandler.Instance;
+            _providers[typeof(Community.ImageGallery.ImageGallery)] = Community.ImageGallery.ImageGalleryHandler.Instance;
+            _providers[typeof(Community.ImageGallery.Image)] = Community.ImageGallery.ImageGalleryHandler.Instance;
+            _providers[typeof(Community.ImageGallery.ImageComment)] = Community.ImageGallery.ImageGalleryHandler.Instance;
+            _providers[typeof(Community.Calendar.Calendar)] = Community.Calendar.CalendarHandler.Instance;
+            _providers[typeof(Community.Calendar.Event)] = Community.Calendar.CalendarHandler.Instance;
+            _providers[typeof(Community.Calendar.Registration)] = Community.Calendar.CalendarHandler.Instance;
         }
 
-        /// <summary>The provider of the type or of its nearest base type that has one.</summary>
+        /// <summary>
+        /// The provider of the type or of its nearest base type that has one; for a type of another
+        /// assembly, the provider that assembly defines (a class with a static GetProviderInstance()).
+        /// </summary>
         public IEntityProvider GetEntityProvider(Type entityType)
         {
             for (Type type = entityType; type != null; type = type.BaseType)
@@ -368,6 +407,11 @@ namespace EPiServer.Common.Data
                 {
                     return provider;
                 }
+            }
+            var own = entityType.Assembly.GetTypes().FirstOrDefault(t => typeof(IEntityProvider).IsAssignableFrom(t) && t.GetMethod("GetProviderInstance", Type.EmptyTypes) != null);
+            if (own != null)
+            {
+                return (IEntityProvider)own.GetMethod("GetProviderInstance", Type.EmptyTypes).Invoke(null, null);
             }
             throw new NotSupportedException("No entity provider is registered for " + entityType.FullName + ".");
         }

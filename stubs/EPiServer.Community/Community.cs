@@ -28,7 +28,7 @@ namespace EPiServer.Community.Blog
         Unpublished = 2
     }
 
-    public class Blog : ExtendableEntityBase
+    public partial class Blog : ExtendableEntityBase
     {
         public Blog(string header, string body, IAuthor author)
         {
@@ -167,6 +167,8 @@ namespace EPiServer.Community.Blog
             }
             return entity is EntryComment ? (IEntity)AddEntryComment((EntryComment)entity) : AddBlog((Blog)entity);
         }
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
     }
 }
 
@@ -227,6 +229,9 @@ namespace EPiServer.Community.Club
             club.SaveMetadata();
             club.NewsBlog = AddClubBlog(club, BlogType.ClubNews);
             club.MessageBlog = AddClubBlog(club, BlogType.ClubMessages);
+            club.ImageGallery = ImageGallery.ImageGalleryHandler.Instance.AddImageGallery(new ImageGallery.ImageGallery(club.Header, club.Body, new EntityReference(club)));
+            club.Calendar = Calendar.CalendarHandler.Instance.AddCalendar(new Calendar.Calendar(club.Header, new EntityReference(club)));
+            Store.EnsureSaved(club.Logotype);
             return Clubs.Add(club);
         }
 
@@ -264,9 +269,12 @@ namespace EPiServer.Community.Club
             return AddClub((Club)entity);
         }
 
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
+
         private static Blog.Blog AddClubBlog(Club club, BlogType type)
         {
-            return BlogHandler.Instance.AddBlog(new Blog.Blog(club.Header, club.Body, club.Author) { Type = type });
+            return BlogHandler.Instance.AddBlog(new Blog.Blog(club.Header, club.Body, club.Author) { Type = type, OwnedBy = new EntityReference(club) });
         }
     }
 }
@@ -350,6 +358,9 @@ namespace EPiServer.Community.Poll
         {
             return AddPoll((Poll)entity);
         }
+
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
     }
 }
 

@@ -115,6 +115,9 @@ namespace EPiServer.Common.Attributes
         {
             return AddAttribute((IAttribute)entity);
         }
+
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
     }
 }
 
@@ -190,6 +193,9 @@ namespace EPiServer.Common.Categories
         {
             return AddCategory((ICategory)entity);
         }
+
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
     }
 }
 
@@ -315,5 +321,8 @@ namespace EPiServer.Common.Tags
         {
             return entity is ITag ? (IEntity)AddTag((ITag)entity) : AddPredefinedTag((IPredefinedTag)entity);
         }
+
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
     }
 }

@@ -37,7 +37,7 @@ namespace EPiServer.Common.Comments
 {
     public interface IComment : IEntity
     {
-        IEntity CommentedEntity { get; }
+        EntityReference CommentedEntity { get; }
         string Header { get; }
         string Body { get; }
         IAuthor Author { get; }
@@ -50,14 +50,14 @@ namespace EPiServer.Common.Comments
     {
         public Comment(IEntity commentedEntity, string header, string body, IAuthor author)
         {
-            CommentedEntity = commentedEntity;
+            CommentedEntity = new EntityReference(commentedEntity);
             Header = header;
             Body = body;
             Author = author;
             Created = DateTime.Now;
         }
 
-        public IEntity CommentedEntity { get; set; }
+        public EntityReference CommentedEntity { get; set; }
         public string Header { get; set; }
         public string Body { get; set; }
         public IAuthor Author { get; set; }
@@ -101,10 +101,10 @@ namespace EPiServer.Common.Comments
         /// </summary>
         public CommentCollection GetComments(IEntity entity, IAuthor author, DateTime createdFrom, DateTime createdTo, EntityStatus status, int page, int pageSize, out int totalItems, params CommentSortOrder[] order)
         {
-            var all = _comments.Find<CommentCollection>(c => c.CommentedEntity != null && c.CommentedEntity.GetType() == entity.GetType() && c.CommentedEntity.ID == entity.ID
+            var all = _comments.Find<CommentCollection>(c => c.CommentedEntity != null && c.CommentedEntity.Entity.GetType() == entity.GetType() && c.CommentedEntity.Entity.ID == entity.ID
                 && (c.Status & status) != 0 && c.Created >= createdFrom && c.Created <= createdTo && (author == null || (c.Author != null && c.Author.ID == author.ID)));
             IEnumerable<IComment> sorted = all;
-            foreach (var sortOrder in (order ?? new CommentSortOrder[0]).Reverse())
+            foreach (var sortOrder in Enumerable.Reverse(order ?? new CommentSortOrder[0]))
             {
                 sorted = sortOrder.Apply(sorted, (c, field) => field == CommentSortField.Header ? (IComparable)c.Header : c.Created);
             }
@@ -119,6 +119,9 @@ namespace EPiServer.Common.Comments
         {
             return AddComment((IComment)entity);
         }
+
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
     }
 }
 

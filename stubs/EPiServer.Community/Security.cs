@@ -31,13 +31,14 @@ namespace EPiServer.Common.Security
 
     public interface IUser : IEntity, Attributes.IAttributeExtendableEntity
     {
-        string UserName { get; }
-        string GivenName { get; }
-        string SurName { get; }
-        string EMail { get; }
-        DateTime BirthDate { get; }
-        CultureInfo Culture { get; }
-        string Alias { get; }
+        string UserName { get; set; }
+        string Password { get; set; }
+        string GivenName { get; set; }
+        string SurName { get; set; }
+        string EMail { get; set; }
+        DateTime BirthDate { get; set; }
+        CultureInfo Culture { get; set; }
+        string Alias { get; set; }
         EntityStatus Status { get; }
         GroupCollection Groups { get; }
         OpenIDCollection OpenIDs { get; }
@@ -46,7 +47,6 @@ namespace EPiServer.Common.Security
     /// <summary>A user who may sign in with OpenID or a password, kept hashed with its salt.</summary>
     public interface IOpenIdUser : IUser
     {
-        string Password { get; }
         string PasswordSalt { get; }
     }
 
@@ -109,6 +109,28 @@ namespace EPiServer.Common.Security
         private readonly EntityList<IGroup> _groups = new EntityList<IGroup>();
 
         public static readonly SecurityHandler Instance = new SecurityHandler();
+
+        /// <summary>The stored user whose name the request is signed in under, or null.</summary>
+        public IUser CurrentUser
+        {
+            get
+            {
+                var context = System.Web.HttpContext.Current;
+                var identity = context == null || context.User == null ? null : context.User.Identity;
+                var user = identity == null || !identity.IsAuthenticated ? null : GetUserByUserName(identity.Name);
+                if (user != null)
+                {
+                    Community.OnlineStatus.OnlineStatusHandler.Instance.LogOnUser(user);
+                }
+                return user;
+            }
+        }
+
+        /// <summary>A new user, not stored, to fill in and add.</summary>
+        public IUser NewUser
+        {
+            get { return new User(null, null, null, null, null, DateTime.MinValue, CultureInfo.CurrentCulture, null, EntityStatus.Approved); }
+        }
 
         /// <summary>User names match regardless of case; null when there is no such user.</summary>
         public IUser GetUserByUserName(string userName)
@@ -175,6 +197,9 @@ namespace EPiServer.Common.Security
         {
             return entity is IGroup ? (IEntity)AddGroup((IGroup)entity) : AddUser((IUser)entity);
         }
+
+
+        object IEntityProvider.GetEntityInstance(Type type, System.Data.Common.DbDataReader reader) { throw new NotSupportedException(); }
 
         private static T FirstOf<T>(IList<T> items) where T : class
         {
