@@ -106,10 +106,22 @@ namespace EPiServer.Common
             return AttributeHandler.Instance.GetAttributes(GetType());
         }
 
+        /// <summary>The attribute of that name defined for the entity's type, or null.</summary>
+        public IAttribute GetAttribute(string attributeName)
+        {
+            return GetAttributes().FirstOrDefault(a => a.Name == attributeName);
+        }
+
         public IList<T> GetAttributeValues<T>(string attributeName)
         {
             List<object> values;
             return _attributeValues.TryGetValue(attributeName, out values) ? values.Cast<T>().ToList() : new List<T>();
+        }
+
+        /// <summary>The first value of the attribute, or the type's default when it has none.</summary>
+        public T GetAttributeValue<T>(string attributeName)
+        {
+            return GetAttributeValues<T>(attributeName).FirstOrDefault();
         }
 
         /// <summary>A list or other sequence sets every value it holds; any other value sets that one value.</summary>

@@ -11,6 +11,8 @@ namespace EPiServer.Common.Attributes
     public interface IAttributeExtendableEntity : IEntity
     {
         AttributeCollection GetAttributes();
+        IAttribute GetAttribute(string attributeName);
+        T GetAttributeValue<T>(string attributeName);
         IList<T> GetAttributeValues<T>(string attributeName);
         void SetAttributeValue<T>(string attributeName, T value);
     }
@@ -31,13 +33,13 @@ namespace EPiServer.Common.Attributes
         string Name { get; }
         Type EntityType { get; }
         AttributeDataType DataType { get; }
-        IList<IAttributeValueChoice> Choices { get; }
+        AttributeValueChoiceCollection Choices { get; }
     }
 
     /// <summary>An attribute that entities of one type may carry.</summary>
     public class Attribute : FrameworkEntityBase, IAttribute
     {
-        private List<IAttributeValueChoice> _choices = new List<IAttributeValueChoice>();
+        private AttributeValueChoiceCollection _choices = new AttributeValueChoiceCollection();
 
         public Attribute(string name, Type entityType, Type dataType)
         {
@@ -49,12 +51,13 @@ namespace EPiServer.Common.Attributes
         public string Name { get; private set; }
         public Type EntityType { get; private set; }
         public AttributeDataType DataType { get; private set; }
-        public IList<IAttributeValueChoice> Choices { get { return _choices; } }
+        public AttributeValueChoiceCollection Choices { get { return _choices; } }
 
         public override object Clone()
         {
             var clone = (Attribute)base.Clone();
-            clone._choices = new List<IAttributeValueChoice>(_choices);
+            clone._choices = new AttributeValueChoiceCollection();
+            clone._choices.AddRange(_choices);
             return clone;
         }
     }
@@ -86,6 +89,8 @@ namespace EPiServer.Common.Attributes
             return (T)_value;
         }
     }
+
+    public class AttributeValueChoiceCollection : List<IAttributeValueChoice> { }
 
     public class AttributeCollection : CacheableCollectionBase<IAttribute, AttributeCollection> { }
 

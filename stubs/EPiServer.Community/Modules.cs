@@ -35,7 +35,7 @@ namespace EPiServer.Common.Sorting
 
 namespace EPiServer.Common.Comments
 {
-    public interface IComment : IEntity
+    public interface IComment : Reporting.IReportableEntity
     {
         EntityReference CommentedEntity { get; }
         string Header { get; }
@@ -147,6 +147,9 @@ namespace EPiServer.Common.Reporting
         public IAuthor Author { get; set; }
         public string Description { get; set; }
         public DateTime Created { get; set; }
+
+        /// <summary>The address at which the reported entity was seen.</summary>
+        public string Url { get; set; }
     }
 
     public class ReportCollection : CacheableCollectionBase<Report, ReportCollection> { }

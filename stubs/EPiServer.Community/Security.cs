@@ -29,7 +29,7 @@ namespace EPiServer.Common.Security
 
     public class OpenIDCollection : List<OpenID.OpenID> { }
 
-    public interface IUser : IEntity, Attributes.IAttributeExtendableEntity
+    public interface IUser : IEntity, Attributes.IAttributeExtendableEntity, ICloneable
     {
         string UserName { get; set; }
         string Password { get; set; }
