@@ -420,7 +420,16 @@ namespace EPiServer.Common.Data
                     return provider;
                 }
             }
-            var own = entityType.Assembly.GetTypes().FirstOrDefault(t => typeof(IEntityProvider).IsAssignableFrom(t) && t.GetMethod("GetProviderInstance", Type.EmptyTypes) != null);
+            Type[] types;
+            try
+            {
+                types = entityType.Assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+            var own = types.FirstOrDefault(t => typeof(IEntityProvider).IsAssignableFrom(t) && t.GetMethod("GetProviderInstance", Type.EmptyTypes) != null);
             if (own != null)
             {
                 return (IEntityProvider)own.GetMethod("GetProviderInstance", Type.EmptyTypes).Invoke(null, null);
