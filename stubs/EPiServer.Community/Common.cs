@@ -180,12 +180,21 @@ namespace EPiServer.Common
     {
         string Name { get; }
         string Email { get; }
+        string GetPresentationName(int maxLength, bool htmlEncode);
     }
 
     public abstract class AuthorBase : FrameworkEntityStatusBase, IAuthor
     {
         public abstract string Name { get; }
         public virtual string Email { get; set; }
+
+        /// <summary>The name, cut to at most maxLength characters, HTML-encoded when asked.</summary>
+        public string GetPresentationName(int maxLength, bool htmlEncode)
+        {
+            string name = Name ?? string.Empty;
+            name = name.Length > maxLength ? name.Substring(0, maxLength) : name;
+            return htmlEncode ? System.Web.HttpUtility.HtmlEncode(name) : name;
+        }
     }
 
     /// <summary>An author who is not a user of the site.</summary>

@@ -42,6 +42,7 @@ namespace EPiServer.Common.Security
         EntityStatus Status { get; }
         GroupCollection Groups { get; }
         OpenIDCollection OpenIDs { get; }
+        string GetPresentationName(int maxLength);
     }
 
     /// <summary>A user who may sign in with OpenID or a password, kept hashed with its salt.</summary>
@@ -80,6 +81,14 @@ namespace EPiServer.Common.Security
         public string Alias { get; set; }
         public GroupCollection Groups { get { return _groups; } }
         public OpenIDCollection OpenIDs { get { return _openIDs; } }
+
+        /// <summary>The alias, else the given and surname, else the user name; cut to at most maxLength characters.</summary>
+        public string GetPresentationName(int maxLength)
+        {
+            string fullName = ((GivenName ?? string.Empty) + " " + (SurName ?? string.Empty)).Trim();
+            string name = !string.IsNullOrEmpty(Alias) ? Alias : fullName.Length > 0 ? fullName : UserName ?? string.Empty;
+            return name.Length > maxLength ? name.Substring(0, maxLength) : name;
+        }
 
         public override object Clone()
         {

@@ -168,5 +168,14 @@ namespace EPiServer.Community.Blog
     {
         public string LanguageID { get; set; }
         public string SenderIP { get; set; }
+
+        /// <summary>Whether the user wrote the entry, under his name or a pseudonym.</summary>
+        public bool BelongsToUser(IUser user)
+        {
+            var userAuthor = Author as UserAuthor;
+            var anonymous = Author as AnonymousAuthor;
+            var writer = userAuthor != null ? userAuthor.User : anonymous != null ? anonymous.User : null;
+            return user != null && writer != null && writer.ID == user.ID;
+        }
     }
 }
