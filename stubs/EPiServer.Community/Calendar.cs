@@ -35,7 +35,6 @@ namespace EPiServer.Community.Calendar
             EndDate = endDate;
             ArrangerName = arrangerName;
             Place = place;
-            Created = DateTime.Now;
         }
 
         public Calendar Calendar { get; set; }
@@ -52,7 +51,6 @@ namespace EPiServer.Community.Calendar
         public bool Hidden { get; set; }
         public int MaxNumRegistrations { get; set; }
         public Club.SecurityStatus SecurityStatus { get; set; }
-        public DateTime Created { get; set; }
 
         public int NumRegistrations
         {
@@ -64,9 +62,9 @@ namespace EPiServer.Community.Calendar
 
     /// <summary>Public events are those published and not hidden.</summary>
     [Flags]
-    public enum EventPublishState { Public = 1, NotPublic = 2, All = 3 }
+    public enum EventPublishState { Public = 1, NotPublic = 2 }
 
-    public enum EventSortField { StartDate, EndDate, Created }
+    public enum EventSortField { StartDate }
 
     public class EventSortOrder : SortOrder<EventSortField>
     {
@@ -135,7 +133,7 @@ namespace EPiServer.Community.Calendar
                 && (publishState & (e.Published && !e.Hidden ? EventPublishState.Public : EventPublishState.NotPublic)) != 0);
             foreach (var sortOrder in Enumerable.Reverse(order ?? new EventSortOrder[0]))
             {
-                events = sortOrder.Apply(events, (e, field) => field == EventSortField.StartDate ? e.StartDate : field == EventSortField.EndDate ? e.EndDate : e.Created);
+                events = sortOrder.Apply(events, (e, field) => e.StartDate);
             }
             var result = new EventCollection();
             result.AddRange(events.Skip((int)Math.Min(int.MaxValue, (page - 1) * (long)pageSize)).Take(pageSize));
@@ -158,7 +156,7 @@ namespace EPiServer.Community.Calendar
             return Registrations.Add(registration);
         }
 
-        public RegistrationCollection GetRegistrations(Event evt)
+        private RegistrationCollection GetRegistrations(Event evt)
         {
             return Registrations.Find<RegistrationCollection>(r => r.Event.ID == evt.ID);
         }
@@ -188,7 +186,6 @@ namespace EPiServer.Community.NewsFeed
     [Flags]
     public enum NewsFeedActionCapability
     {
-        None = 0,
         LoginName = 1,
         MiniFeed = 2,
         NewsFeed = 4,
@@ -227,8 +224,6 @@ namespace EPiServer.Community.NewsFeed
         public IEntity Target { get; private set; }
         public DateTime Created { get; private set; }
     }
-
-    public class NewsFeedStoryCollection : CacheableCollectionBase<NewsFeedStory, NewsFeedStoryCollection> { }
 
     public enum NewsFeedType { Public, User, Member }
 
@@ -284,17 +279,6 @@ namespace EPiServer.Community.NewsFeed
             {
                 feed.Stories.Insert(0, story);
             }
-        }
-
-        public NewsFeedStoryCollection GetStories(NewsFeed feed, int page, int pageSize, out int totalItems)
-        {
-            var result = new NewsFeedStoryCollection();
-            lock (feed.Stories)
-            {
-                totalItems = feed.Stories.Count;
-                result.AddRange(feed.Stories.Skip((int)Math.Min(int.MaxValue, (page - 1) * (long)pageSize)).Take(pageSize));
-            }
-            return result;
         }
     }
 }

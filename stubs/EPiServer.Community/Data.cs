@@ -18,10 +18,7 @@ namespace EPiServer.Common.Data
     public enum SupportedOperations
     {
         None = 0,
-        Read = 1,
-        Add = 2,
-        Update = 4,
-        Remove = 8
+        Read = 1
     }
 
     /// <summary>

@@ -84,29 +84,23 @@ namespace EPiServer.Community.ImageGallery
 
     public class ImageCommentCollection : CacheableCollectionBase<ImageComment, ImageCommentCollection> { }
 
-    public enum ImageSortField { Created, EffectiveDate, Name }
+    public enum ImageSortField { Created, EffectiveDate }
 
     public class ImageSortOrder : SortOrder<ImageSortField>
     {
         public ImageSortOrder(ImageSortField field, SortingDirection direction) : base(field, direction) { }
     }
 
-    /// <summary>Proportional keeps the whole image inside the size; ReduceAndCrop fills the size and cuts off the rest.</summary>
-    public enum ThumbnailFormat { Proportional, ReduceAndCrop }
+    /// <summary>ReduceAndCrop fills the size and cuts off the rest.</summary>
+    public enum ThumbnailFormat { ReduceAndCrop }
 
     public class Thumbnail
     {
-        internal Thumbnail(Image image, int width, int height, string url)
+        internal Thumbnail(string url)
         {
-            Image = image;
-            Width = width;
-            Height = height;
             Url = url;
         }
 
-        public Image Image { get; private set; }
-        public int Width { get; private set; }
-        public int Height { get; private set; }
         public string Url { get; private set; }
     }
 
@@ -162,7 +156,7 @@ namespace EPiServer.Community.ImageGallery
             IEnumerable<Image> images = _images.Find<ImageCollection>(i => ids.Contains(i.ImageGallery.ID) && (i.Status & status) != 0);
             foreach (var sortOrder in Enumerable.Reverse(order ?? new ImageSortOrder[0]))
             {
-                images = sortOrder.Apply(images, (i, field) => field == ImageSortField.Name ? (IComparable)i.Name : i.Created);
+                images = sortOrder.Apply(images, (i, field) => field == ImageSortField.EffectiveDate ? i.EffectiveDate : i.Created);
             }
             var list = images.ToList();
             totalItems = list.Count;
@@ -171,31 +165,26 @@ namespace EPiServer.Community.ImageGallery
             return result;
         }
 
-        /// <summary>A thumbnail of the image at the size, written once to ~/ImageGallery/ as a PNG file.</summary>
+        /// <summary>A thumbnail of the image at the size, written once to ~/ImageGallery/ as a PNG file: the image scaled to cover the size, centred and cropped.</summary>
         public Thumbnail GetThumbnail(Image image, int width, int height, ThumbnailFormat format)
         {
-            string name = string.Format("{0}_{1}x{2}_{3}.png", image.ID, width, height, format);
+            string name = string.Format("{0:N}_{1}x{2}_{3}.png", image.UniqueID, width, height, format);
             string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImageGallery");
             string path = Path.Combine(folder, name);
             if (!File.Exists(path))
             {
                 Directory.CreateDirectory(folder);
                 using (var source = new Bitmap(new MemoryStream(image.Data)))
+                using (var thumbnail = new Bitmap(width, height))
+                using (var graphics = Graphics.FromImage(thumbnail))
                 {
-                    double scale = format == ThumbnailFormat.ReduceAndCrop
-                        ? Math.Max((double)width / source.Width, (double)height / source.Height)
-                        : Math.Min((double)width / source.Width, (double)height / source.Height);
-                    int w = Math.Max(1, (int)(source.Width * scale)), h = Math.Max(1, (int)(source.Height * scale));
-                    int outW = format == ThumbnailFormat.ReduceAndCrop ? width : w, outH = format == ThumbnailFormat.ReduceAndCrop ? height : h;
-                    using (var thumbnail = new Bitmap(outW, outH))
-                    using (var graphics = Graphics.FromImage(thumbnail))
-                    {
-                        graphics.DrawImage(source, (outW - w) / 2, (outH - h) / 2, w, h);
-                        thumbnail.Save(path, ImageFormat.Png);
-                    }
+                    double scale = Math.Max((double)width / source.Width, (double)height / source.Height);
+                    int w = Math.Max(1, (int)Math.Ceiling(source.Width * scale)), h = Math.Max(1, (int)Math.Ceiling(source.Height * scale));
+                    graphics.DrawImage(source, (width - w) / 2, (height - h) / 2, w, h);
+                    thumbnail.Save(path, ImageFormat.Png);
                 }
             }
-            return new Thumbnail(image, width, height, "/ImageGallery/" + name);
+            return new Thumbnail("/ImageGallery/" + name);
         }
 
         public ImageComment AddImageComment(ImageComment comment)

@@ -112,14 +112,6 @@ namespace EPiServer.Community.OnlineStatus
                 _online.Remove(user.ID);
             }
         }
-
-        public bool IsOnline(IUser user)
-        {
-            lock (_online)
-            {
-                return user != null && _online.Contains(user.ID);
-            }
-        }
     }
 }
 
