@@ -23,6 +23,11 @@ namespace EPiServer.DemoSite
         Spa,
         Golf,
         Ski,
-        None
+        None,
+
+        /// <summary>
+        /// Another name of Conference, whose bookings count their guests in ranges ("0-10").
+        /// </summary>
+        Guest = Conference
     }
 }

@@ -120,10 +120,13 @@ namespace EPiServer.DemoSite
         PostCard = 5,
 
         /// <summary>
-        /// No pixel size is given for PostCardLarge or PostCardSmall.
+        /// 193x133 pixel, the size of an uploaded club logo
         /// </summary>
         PostCardLarge = 6,
 
+        /// <summary>
+        /// 97x67 pixel
+        /// </summary>
         PostCardSmall = 7,
 
         /// <summary>
@@ -134,7 +137,12 @@ namespace EPiServer.DemoSite
         /// <summary>
         /// 800x800 pixel
         /// </summary>
-        ImageGalleryLarge = 9
+        ImageGalleryLarge = 9,
+
+        /// <summary>
+        /// 90x90 pixel, a user's portrait
+        /// </summary>
+        ThumbnailFormat1 = 10
     }
 
     /// <summary>

@@ -29,6 +29,7 @@ using EPiServer.Common.Queries;
 using EPiServer.Core;
 using EPiServer.Web;
 using EPiServer.Web.Hosting;
+using Club = EPiServer.Community.Club.Club;
 
 namespace EPiServer.DemoSite.Services
 {
@@ -221,7 +222,7 @@ namespace EPiServer.DemoSite.Services
 
         public ClubNewsFeed RemoveGalleryImage(int imageID)
         {
-            Image image = ImageGalleryHandler.Instance.GetImage(imageID);
+            EPiServer.Community.ImageGallery.Image image = ImageGalleryHandler.Instance.GetImage(imageID);
             Club currentClub = image.ImageGallery.GetBelongsToClub();
 
             if (CurrentUser.IsAdmin() || IsOwner(CurrentUser, currentClub) || IsImageOwner(image, CurrentUser))
@@ -670,7 +671,7 @@ namespace EPiServer.DemoSite.Services
             return user != null && (user.IsAdmin() || club.IsClubMember(user));
         }
 
-        private static bool IsImageOwner(Image image, IUser user)
+        private static bool IsImageOwner(EPiServer.Community.ImageGallery.Image image, IUser user)
         {
             return ((UserAuthor)image.Author).User.ID == user.ID;
         }

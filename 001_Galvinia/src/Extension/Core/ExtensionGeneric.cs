@@ -201,6 +201,7 @@ namespace Galvinia.Extension.Core
         public enum MessageType 
         { 
             Info,
+            Information = Info,
             Warning,
             Error 
         };
@@ -230,7 +231,14 @@ namespace Galvinia.Extension.Core
             /// of those modes also matches it; compare with equality.
             /// </summary>
             ExtensionSpecificVersionViewMode = 15,
-            ExtensionSpecificVersionPreviewMode = 16
+            ExtensionSpecificVersionPreviewMode = 16,
+
+            /// <summary>
+            /// Other names of the modes above, as the site's pages and blocks call them.
+            /// </summary>
+            Display = ExtensionNormalMode,
+            Edit = ExtensionEditMode,
+            Preview = ExtensionSpecificVersionPreviewMode
         };
 
         public ExtensionGeneric()

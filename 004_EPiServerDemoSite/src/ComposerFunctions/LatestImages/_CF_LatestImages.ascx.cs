@@ -13,6 +13,7 @@ namespace EPiServer.DemoSite.ComposerFunctions.LatestImages
 	using EPiServer.Community.Club;
 	using EPiServer.Community.ImageGallery;
 	using EPiServer.Common.Sorting;
+	using Image = EPiServer.Community.ImageGallery.Image;
 
 	/// <summary>
 	/// Composer function showing the newest images from one chosen club, or from all public clubs.
