@@ -21,7 +21,7 @@ namespace EPiServer.DemoSite.Pages
         private const string _defaultEmail = "reservations@hotel.example";
         private const string _defaultPhoneNumber = "Default PhoneNumber";
         private const string _defaultCompany = "Default Company";
-        private const string SecuritySeed = "YOUR-SECURITY-SEED";
+        private const string SecuritySeed = Utilities.DefaultSettings.SECURITY_SEED;
 
         protected HtmlGenericControl bookingCompleted;
         protected HtmlGenericControl bookingFailed;

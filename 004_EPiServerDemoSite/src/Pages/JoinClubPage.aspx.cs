@@ -10,7 +10,7 @@ namespace EPiServer.DemoSite.Pages
 {
     public class JoinClubPage : ComposerPageBase
     {
-        private const string SecuritySeed = "YOUR-SECURITY-SEED";
+        private const string SecuritySeed = Utilities.DefaultSettings.SECURITY_SEED;
 
         protected System.Web.UI.WebControls.Label errorMessage;
 

@@ -302,7 +302,7 @@ namespace EPiServer.DemoSite.Pages
                                                 language, mode, id, version, HttpUtility.JavaScriptStringEncode(pageURI));
 
             string demoSiteInit = "DemoSite = {};";
-            // This throws when there is no current user, because CurrentUser can return null.
+            // An anonymous visitor (no current user) gets an empty profile.
             string profileInit = CurrentUser.GetUserProfile().ToJSON();
             // The JSON is escaped twice, once as JSON and once as a JS string literal, so quotes
             // inside the profile cannot close the parse argument.

@@ -46,7 +46,7 @@ namespace EPiServer.DemoSite.UserControls.ClubUserControls
                 {
                     string url = UriSupport.AbsoluteUrlFromUIBySettings(joinClubPage.LinkURL);
                     url = UriSupport.AddQueryString(url, "clubid", CurrentClub.ID.ToString());
-                    string securityCode = string.Format("{0}{1}{2}", string.Empty, CurrentClub.ID, "CLUB_JOIN_SECURITY_SEED_PLACEHOLDER");
+                    string securityCode = string.Format("{0}{1}{2}", string.Empty, CurrentClub.ID, Utilities.DefaultSettings.SECURITY_SEED);
                     string securityHash = securityCode.GetMD5Hash();
                     url = UriSupport.AddQueryString(url, "code", securityHash);
 
