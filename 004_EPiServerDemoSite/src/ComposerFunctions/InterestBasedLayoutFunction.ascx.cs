@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using EPiServer.Common.Localizations;
 using EPiServer.Core;
 using EPiServer.SpecializedProperties;
 using EPiServer.DemoSite.CustomProperties;

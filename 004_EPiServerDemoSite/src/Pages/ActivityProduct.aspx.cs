@@ -1,5 +1,4 @@
 using System;
-using EPiServer.Community.Entity;
 using EPiServer.DemoSite.Extensions;
 
 namespace EPiServer.DemoSite.Pages

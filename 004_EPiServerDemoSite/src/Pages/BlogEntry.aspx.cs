@@ -1,6 +1,5 @@
 using System;
 using EPiServer.Community.Blog;
-using EPiServer.Community.Entity;
 using EPiServer.Data;
 using EPiServer.DemoSite.UserControls.ClubUserControls;
 

@@ -4,7 +4,6 @@ namespace EPiServer.DemoSite.Services
     using System.ServiceModel.Activation;
     using System.ServiceModel.Web;
 
-    using EPiServer.Common.Framework;
     using EPiServer.Community;
     using EPiServer.DemoSite.Services.DTO;
 

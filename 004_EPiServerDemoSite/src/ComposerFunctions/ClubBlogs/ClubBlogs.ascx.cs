@@ -13,7 +13,6 @@ using EPiServer.Enterprise;
 using EPiServer.Security;
 using EPiServer.Web;
 using Galvinia.Extension.Core;
-using EPiServer.Common.Localizations;
 namespace EPiServer.DemoSite.ComposerFunctions.ClubBlogs
 {
   public partial class ClubBlogs : BaseContentFunction

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using EPiServer.Common.Comments;
-using EPiServer.Common.Localizations;
 using EPiServer.Community.Club;
 using EPiServer.Core;
 using EPiServer.Globalization;

@@ -3,9 +3,6 @@ using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using EPiServer.Common.Mail;
-using EPiServer.Community.FrameworkWrapper;
-using EPiServer.Core.Html.StringParsing;
 using EPiServer.Editor;
 using EPiServer.Enterprise;
 using EPiServer.Globalization;
@@ -13,7 +10,6 @@ using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 using EPiServer.Community.Club;
 using EPiServer.Core;
-using EPiServer.Common.Localizations;
 namespace EPiServer.DemoSite.ComposerFunctions.ClubBlogs
 {
   public class ClubListPropertyControl : EPiServer.Web.PropertyControls.PropertyStringControl

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Galvinia.Extension.Core;
-using EPiServer.Core.Html;
 using System.Web.UI.WebControls;
 using EPiServer.DemoSite.Pages;
 using EPiServer.Filters;

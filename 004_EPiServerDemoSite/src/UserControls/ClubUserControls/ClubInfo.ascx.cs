@@ -2,7 +2,6 @@ using System;
 using EPiServer.Community;
 using EPiServer.Community.Club;
 using EPiServer.Core;
-using EPiServer.Demo.FileManager;
 using EPiServer.DemoSite.Extensions;
 using EPiServer.DemoSite.Utilities;
 
