@@ -14,6 +14,7 @@ using EPiServer.Common;
 using Galvinia.Extension.Core;
 namespace EPiServer.DemoSite.ComposerFunctions
 {
+  using PageBase = EPiServer.DemoSite.Pages.PageBase;
   public partial class ClubInfo : BaseContentFunction
   {
     /// <summary>

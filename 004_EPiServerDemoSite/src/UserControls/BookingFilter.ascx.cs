@@ -14,6 +14,7 @@ using EPiServer.DemoSite.Utilities;
 
 namespace EPiServer.DemoSite.UserControls
 {
+    using PageBase = EPiServer.DemoSite.Pages.PageBase;
     /// <summary>
     /// Booking search box. It reads the dates and guest counts from the query string, fills the
     /// fields and redirects to the booking page for the current type. The host page must be a

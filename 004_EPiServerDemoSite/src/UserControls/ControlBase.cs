@@ -15,6 +15,7 @@ using EPiServer.Common.Security;
 
 namespace EPiServer.DemoSite.UserControls
 {
+    using PageBase = EPiServer.DemoSite.Pages.PageBase;
     /// <summary>
     /// Base class for the demo's user controls. It caches the current user and club for the life of
     /// one control instance.

@@ -7,6 +7,7 @@ using EPiServer.Globalization;
 
 namespace EPiServer.DemoSite.UserControls
 {
+	using PageBase = EPiServer.DemoSite.Pages.PageBase;
 	/// <summary>
 	/// Adds Open Graph and Facebook meta tags for the current page to the page head in OnPreRender.
 	/// Nothing is added in edit mode.

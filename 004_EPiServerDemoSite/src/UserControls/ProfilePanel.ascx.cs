@@ -15,6 +15,7 @@ using log4net;
 
 namespace EPiServer.DemoSite.UserControls
 {
+    using PageBase = EPiServer.DemoSite.Pages.PageBase;
     public partial class ProfilePanel : ControlBase
     {
         #region Fields

@@ -15,6 +15,7 @@ using EPiServer.Web;
 using Galvinia.Extension.Core;
 namespace EPiServer.DemoSite.ComposerFunctions.ClubBlogs
 {
+  using PageBase = EPiServer.DemoSite.Pages.PageBase;
   public partial class ClubBlogs : BaseContentFunction
   {
     private const string NumberOfItem = "NumOfItem";

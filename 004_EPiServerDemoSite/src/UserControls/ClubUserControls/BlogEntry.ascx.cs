@@ -13,6 +13,7 @@ using EPiServer.Common.Reporting;
 
 namespace EPiServer.DemoSite.UserControls.ClubUserControls
 {
+    using PageBase = EPiServer.DemoSite.Pages.PageBase;
     /// <summary>
     /// Shows one club blog entry with its comments and lets a signed-in user report it.
     /// </summary>

@@ -11,6 +11,7 @@ using EPiServer.Web;
 
 namespace EPiServer.DemoSite.UserControls.ClubUserControls
 {
+    using PageBase = EPiServer.DemoSite.Pages.PageBase;
     /// <summary>
     /// Class that contain logic of club's blog management.
     /// </summary>

@@ -12,6 +12,7 @@ using EPiServer.Web;
 
 namespace EPiServer.DemoSite.UserControls.ClubUserControls
 {
+    using PageBase = EPiServer.DemoSite.Pages.PageBase;
     public class ClubRegister : ControlBase
     {
         protected System.Web.UI.WebControls.Panel pnlRegisterClub;

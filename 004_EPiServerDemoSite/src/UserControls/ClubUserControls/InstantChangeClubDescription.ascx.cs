@@ -7,6 +7,7 @@ using EPiServer.DemoSite.Pages;
 
 namespace EPiServer.DemoSite.UserControls.ClubUserControls
 {
+	using PageBase = EPiServer.DemoSite.Pages.PageBase;
 	/// <summary>
 	/// A user control used for changing club description instantly
 	/// </summary>
