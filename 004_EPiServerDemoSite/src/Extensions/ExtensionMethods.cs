@@ -740,8 +740,7 @@ namespace EPiServer.DemoSite.Extensions
         /// </summary>
         private static List<IUser> GetAttendees(Event clubEvent)
         {
-            int total;
-            return CalendarHandler.Instance.GetRegistrations(clubEvent, 1, int.MaxValue, out total).Select(r => r.Author).OfType<UserAuthor>().Select(a => a.User).ToList();
+            return CalendarHandler.Instance.GetRegistrations(clubEvent).Select(r => r.Author).OfType<UserAuthor>().Select(a => a.User).ToList();
         }
         #endregion
     }
