@@ -346,15 +346,13 @@ namespace EPiServer.DemoSite.Extensions
         }
 
         /// <summary>
-        /// The club's folder of files, "/Overlook/ClubFiles/{club ID}/", made when it is missing;
-        /// null when the club files folder itself is missing.
+        /// The club's folder of files, "Overlook/ClubFiles/{club ID}/" under the site's root, made
+        /// when it is missing.
         /// </summary>
         public static UnifiedDirectory GetClubFileDirectory(this Club club)
         {
-            string root = string.Format("/{0}/{1}/", DefaultSettings.VPP_NAME, DefaultSettings.CLUB_FILE_FOLDER);
-            var directory = HostingEnvironment.VirtualPathProvider.GetDirectory(root + club.ID + "/") as UnifiedDirectory;
-            var parent = directory == null ? HostingEnvironment.VirtualPathProvider.GetDirectory(root) as UnifiedDirectory : null;
-            return directory ?? (parent == null ? null : parent.CreateSubdirectory(club.ID.ToString()));
+            var root = HostingEnvironment.VirtualPathProvider.GetDirectory(HostingEnvironment.ApplicationVirtualPath ?? "/") as UnifiedDirectory;
+            return root == null ? null : root.CreateSubdirectory(DefaultSettings.VPP_NAME).CreateSubdirectory(DefaultSettings.CLUB_FILE_FOLDER).CreateSubdirectory(club.ID.ToString());
         }
 
         /// <summary>
