@@ -13,9 +13,9 @@ using EPiServer.Enterprise;
 using EPiServer.Security;
 using EPiServer.Web;
 using Galvinia.Extension.Core;
-using EPiServer.Common.Localizations;
 namespace EPiServer.DemoSite.ComposerFunctions.ClubBlogs
 {
+  using PageBase = EPiServer.DemoSite.Pages.PageBase;
   public partial class ClubBlogs : BaseContentFunction
   {
     private const string NumberOfItem = "NumOfItem";
