@@ -198,6 +198,7 @@ namespace EPiServer
         {
             base.Init();
             StartEngine();
+            new Web.UrlRewriteModuleBase().Init(this);
         }
 
         private static void StartEngine()

@@ -78,6 +78,18 @@ namespace EPiServer
         public NameValueCollection QueryCollection { get; private set; }
         public string Query { get { return QueryCollection.ToString(); } }
 
+        /// <summary>The address as a URI; a relative one is taken from the site's root.</summary>
+        public Uri Uri
+        {
+            get { return new Uri(UriSupport.SiteUrl, ToString()); }
+            set
+            {
+                var url = new UrlBuilder(value.ToString());
+                Path = url.Path;
+                QueryCollection = url.QueryCollection;
+            }
+        }
+
         public override string ToString()
         {
             string query = QueryCollection.ToString();
@@ -88,9 +100,15 @@ namespace EPiServer
 
 namespace EPiServer.Web
 {
-    /// <summary>Converts between internal and external addresses; friendly addresses are not made, so both are the same.</summary>
+    /// <summary>
+    /// Converts between internal and external addresses; friendly addresses are not made, so both
+    /// are the same. The internal object of an address with "?id=N" is the page's reference.
+    /// </summary>
     public class UrlRewriteProvider
     {
+        /// <summary>Raised after an address was converted; handlers may change its Url.</summary>
+        public event EventHandler<UrlRewriteEventArgs> ConvertedToInternal;
+
         public bool ConvertToExternal(UrlBuilder url, object internalObject, Encoding toEncoding)
         {
             return true;
@@ -98,9 +116,56 @@ namespace EPiServer.Web
 
         public bool ConvertToInternal(UrlBuilder url, out object internalObject)
         {
-            internalObject = null;
+            PageReference page;
+            internalObject = PageReference.TryParse(url.QueryCollection["id"], out page) ? page : null;
+            var handler = ConvertedToInternal;
+            if (handler != null)
+            {
+                handler(this, new UrlRewriteEventArgs(url) { Internal = internalObject });
+            }
             return true;
         }
+    }
+
+    public class UrlRewriteEventArgs : EventArgs
+    {
+        public UrlRewriteEventArgs(UrlBuilder url) { Url = url; }
+        public UrlBuilder Url { get; private set; }
+        public object Internal { get; set; }
+    }
+
+    /// <summary>
+    /// The module that converts each request's address to the internal one (see UrlRewriteProvider)
+    /// and serves the request from there when it changed. EPiServer.Global starts one per application instance.
+    /// </summary>
+    public class UrlRewriteModuleBase : IHttpModule
+    {
+        /// <summary>Raised when the module starts in an application instance.</summary>
+        public static event EventHandler<UrlRewriteEventArgs> HttpRewriteInit;
+
+        public void Init(HttpApplication application)
+        {
+            var handler = HttpRewriteInit;
+            if (handler != null)
+            {
+                handler(this, new UrlRewriteEventArgs(null));
+            }
+            application.BeginRequest += (sender, e) => Rewrite(((HttpApplication)sender).Context);
+        }
+
+        private static void Rewrite(HttpContext context)
+        {
+            var url = new UrlBuilder(context.Request.Url.ToString());
+            string original = url.ToString();
+            object internalObject;
+            if (Global.UrlRewriteProvider.ConvertToInternal(url, out internalObject) && url.ToString() != original)
+            {
+                Uri target = url.Uri;
+                context.RewritePath(target.AbsolutePath, string.Empty, target.Query.TrimStart('?'));
+            }
+        }
+
+        public void Dispose() { }
     }
 
     public static class PermanentLinkUtility
