@@ -1,5 +1,5 @@
 // Stand-in for the CMS's property controls and edit helpers (EPiServer.Web.PropertyControls,
-// EPiServer.Web.WebControls, EPiServer.Editor, EPiServer.Filters, EPiServer.Shell): plain controls
+// EPiServer.Web.WebControls, EPiServer.Editor, EPiServer.DynamicContent, EPiServer.Filters, EPiServer.Shell): plain controls
 // that show a property's value, or a text box to edit it.
 using System;
 using System.Collections.Generic;
@@ -15,6 +15,32 @@ namespace EPiServer.Editor
 {
     [Flags]
     public enum EditorToolOption { None = 0, Default = 1, All = 0x7FFFFFFF }
+}
+
+namespace EPiServer.Editor.TinyMCE
+{
+    /// <summary>A plug-in of the rich-text editor that adds no button, only start-up options.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TinyMCEPluginNonVisualAttribute : Attribute
+    {
+        public string PlugInName { get; set; }
+        public string Description { get; set; }
+        public bool AlwaysEnabled { get; set; }
+        public string EditorInitConfigurationOptions { get; set; }
+    }
+}
+
+namespace EPiServer.DynamicContent
+{
+    /// <summary>Content that an editor places in rich text: shown as a control or as markup, its settings kept as State.</summary>
+    public interface IDynamicContent
+    {
+        Control GetControl(PageBase hostPage);
+        string Render(PageBase hostPage);
+        PropertyDataCollection Properties { get; }
+        string State { get; set; }
+        bool RendersWithControl { get; }
+    }
 }
 
 namespace EPiServer.Filters
@@ -191,6 +217,7 @@ namespace EPiServer.Shell
         {
             var container = new CompositionContainer();
             container.ComposeExportedValue(new Modules.ModuleTable());
+            container.ComposeExportedValue<Gadgets.IGadgetFactory>(new Gadgets.GadgetFactory());
             return container;
         }
     }

@@ -86,6 +86,14 @@ namespace EPiServer.Core
             return true;
         }
 
+        /// <summary>The page that an internal address ("...?id=N") leads to, or an empty reference.</summary>
+        public static PageReference ParseUrl(string url)
+        {
+            PageReference result;
+            TryParse(url == null ? null : new UrlBuilder(url).QueryCollection["id"], out result);
+            return result;
+        }
+
         public PageReference CreateWritableClone()
         {
             return new PageReference(ID, WorkID, RemoteSite);

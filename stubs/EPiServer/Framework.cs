@@ -112,7 +112,8 @@ namespace EPiServer.Web
     {
         public void Initialize(InitializationEngine context)
         {
-            foreach (Type type in PlugInLocator.FindTypes(t => typeof(PropertyData).IsAssignableFrom(t) && t.IsDefined(typeof(PageDefinitionTypePlugInAttribute), false)))
+            foreach (Type type in PlugInLocator.FindTypes(t => typeof(PropertyData).IsAssignableFrom(t) && t.IsDefined(typeof(PageDefinitionTypePlugInAttribute), false)
+                && !((PageDefinitionTypePlugInAttribute)t.GetCustomAttributes(typeof(PageDefinitionTypePlugInAttribute), false)[0]).RequireLicenseForLoad))
             {
                 if (PageDefinitionType.Load(type.FullName, type.Assembly.GetName().Name) == null)
                 {

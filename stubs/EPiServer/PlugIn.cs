@@ -39,7 +39,11 @@ namespace EPiServer.PlugIn
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class PageDefinitionTypePlugInAttribute : PlugInAttribute { }
+    public class PageDefinitionTypePlugInAttribute : PlugInAttribute
+    {
+        /// <summary>Whether the type is registered only with a licence (there is none: such types are not registered).</summary>
+        public bool RequireLicenseForLoad { get; set; }
+    }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class ScheduledPlugInAttribute : PlugInAttribute

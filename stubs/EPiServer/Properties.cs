@@ -1,4 +1,5 @@
-// Stand-in for the CMS's page properties (EPiServer.Core, EPiServer.SpecializedProperties): a typed
+// Stand-in for the CMS's page properties (EPiServer.Core, EPiServer.SpecializedProperties, the
+// property settings of EPiServer.Core.PropertySettings): a typed
 // value with a name, kept as text when a page is stored (ToString / ParseToSelf).
 using System;
 using System.Collections;
@@ -46,6 +47,12 @@ namespace EPiServer.Core
 
         /// <summary>The page the property belongs to, set when the page is read from the store.</summary>
         internal PageReference OwnerLink { get; set; }
+
+        /// <summary>The property's settings of that type; no settings are stored, so these are the type's default values.</summary>
+        public PropertySettings.IPropertySettings GetSetting(Type settingsType)
+        {
+            return ((PropertySettings.IPropertySettings)Activator.CreateInstance(settingsType)).GetDefaultValues();
+        }
 
         public virtual EditorToolOption EditorToolOptions { get { return EditorToolOption.Default; } set { } }
 
@@ -346,6 +353,118 @@ namespace EPiServer.SpecializedProperties
     [Serializable]
     public class PropertyImageUrl : PropertyUrl { }
 
+    /// <summary>A link of a link collection: its address (a "/link/GUID" address for a page), text and title.</summary>
     [Serializable]
-    public class PropertyLinkCollection : PropertyLongString { }
+    public class LinkItem
+    {
+        public string Href { get; set; }
+        public string Text { get; set; }
+        public string Title { get; set; }
+
+        /// <summary>The address, with a page's permanent address turned into the page's address.</summary>
+        public string GetMappedHref()
+        {
+            return Web.PermanentLinkMapStore.ToMapped(Href);
+        }
+    }
+
+    [Serializable]
+    public class LinkItemCollection : List<LinkItem>
+    {
+        /// <summary>The pages that the links lead to, in link order; links to other addresses are left out.</summary>
+        public PageDataCollection ToPageDataCollection()
+        {
+            var pages = new PageDataCollection();
+            foreach (LinkItem item in this)
+            {
+                PageReference link = PageReference.ParseUrl(item.GetMappedHref());
+                if (!PageReference.IsNullOrEmpty(link))
+                {
+                    pages.Add(DataFactory.Instance.GetPage(link));
+                }
+            }
+            return pages;
+        }
+    }
+
+    /// <summary>A list of links, kept as text with one "href|text|title" line per link.</summary>
+    [Serializable]
+    public class PropertyLinkCollection : PropertyData, IEnumerable<LinkItem>
+    {
+        private LinkItemCollection _value;
+        public override object Value { get { return _value; } set { SetPropertyValue(value, () => _value = value as LinkItemCollection); } }
+        public LinkItemCollection Links { get { return _value; } set { Value = value; } }
+        public override PropertyDataType Type { get { return PropertyDataType.LinkCollection; } }
+        public override Type PropertyValueType { get { return typeof(LinkItemCollection); } }
+        public override bool IsNull { get { return _value == null || _value.Count == 0; } }
+
+        public override string ToString()
+        {
+            return _value == null ? string.Empty : string.Join("\n", _value.Select(l => string.Join("|", new[] { l.Href, l.Text, l.Title }.Select(Uri.EscapeDataString))));
+        }
+
+        public override void ParseToSelf(string value)
+        {
+            var links = new LinkItemCollection();
+            foreach (string line in (value ?? string.Empty).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = line.Split('|').Select(Uri.UnescapeDataString).ToArray();
+                links.Add(new LinkItem { Href = parts[0], Text = parts.Length > 1 ? parts[1] : null, Title = parts.Length > 2 ? parts[2] : null });
+            }
+            Value = links;
+        }
+
+        public override PropertyData Copy()
+        {
+            var copy = (PropertyLinkCollection)base.Copy();
+            copy.ParseToSelf(ToString());
+            copy.IsModified = IsModified;
+            return copy;
+        }
+
+        public IEnumerator<LinkItem> GetEnumerator() { return (_value ?? new LinkItemCollection()).GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
+
+namespace EPiServer.Core.PropertySettings
+{
+    /// <summary>Settings of a property type, with the values used when none are set.</summary>
+    public interface IPropertySettings
+    {
+        IPropertySettings GetDefaultValues();
+    }
+
+    public abstract class PropertySettingsBase : IPropertySettings
+    {
+        public abstract IPropertySettings GetDefaultValues();
+    }
+
+    /// <summary>Names the settings class of a property control.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class PropertySettingsAttribute : Attribute
+    {
+        public PropertySettingsAttribute(Type settingsType, bool useDefaultSettings)
+        {
+            SettingsType = settingsType;
+            UseDefaultSettings = useDefaultSettings;
+        }
+
+        public Type SettingsType { get; private set; }
+        public bool UseDefaultSettings { get; private set; }
+    }
+
+    /// <summary>Names the control that edits the settings in the admin screens.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class PropertySettingsUIAttribute : Attribute
+    {
+        public Type AdminControl { get; set; }
+    }
+
+    /// <summary>The admin control that shows and updates a settings object.</summary>
+    public abstract class PropertySettingsControlBase : System.Web.UI.Control, System.Web.UI.INamingContainer
+    {
+        public abstract void LoadSettingsUI(IPropertySettings propertySettings);
+        public abstract void UpdateSettings(IPropertySettings propertySettings);
+    }
 }

@@ -1,7 +1,9 @@
 // Stand-in for the CMS's dashboard shell (EPiServer.Shell.*): the attributes that describe a gadget
 // (an MVC controller shown on the dashboard), its actions and resources, and the notification a
-// gadget gets when it is removed. The dashboard itself is part of the host and is not rebuilt.
+// gadget gets when it is removed, and the list of gadget kinds. The dashboard itself is part of the host and is not rebuilt.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace EPiServer.Shell.Gadgets
 {
@@ -23,6 +25,45 @@ namespace EPiServer.Shell.Gadgets
     {
         public string TextResourceKey { get; set; }
         public Type ResourceType { get; set; }
+    }
+
+    /// <summary>A kind of gadget that can be added to a dashboard.</summary>
+    public class GadgetTemplate
+    {
+        public string Title { get; set; }
+        public Type ControllerType { get; set; }
+    }
+
+    public class GadgetTemplatesEventArgs : EventArgs
+    {
+        public GadgetTemplatesEventArgs(IList<GadgetTemplate> templates) { GadgetTemplates = templates; }
+        public IList<GadgetTemplate> GadgetTemplates { get; private set; }
+    }
+
+    public interface IGadgetFactory
+    {
+        /// <summary>Raised when the list of gadget kinds is made; handlers may remove kinds from it.</summary>
+        event EventHandler<GadgetTemplatesEventArgs> GettingGadgetTemplates;
+        IList<GadgetTemplate> GetGadgetTemplates();
+    }
+
+    /// <summary>The gadget kinds are the controllers with a Gadget attribute in the application's assemblies.</summary>
+    public class GadgetFactory : IGadgetFactory
+    {
+        public event EventHandler<GadgetTemplatesEventArgs> GettingGadgetTemplates;
+
+        public IList<GadgetTemplate> GetGadgetTemplates()
+        {
+            var templates = PlugIn.PlugInLocator.FindTypes(t => t.IsDefined(typeof(GadgetAttribute), false))
+                .Select(t => new GadgetTemplate { ControllerType = t, Title = ((GadgetAttribute)t.GetCustomAttributes(typeof(GadgetAttribute), false)[0]).Title ?? t.Name })
+                .ToList();
+            var handler = GettingGadgetTemplates;
+            if (handler != null)
+            {
+                handler(this, new GadgetTemplatesEventArgs(templates));
+            }
+            return templates;
+        }
     }
 
     /// <summary>Told when a gadget of the controller is removed from a dashboard.</summary>

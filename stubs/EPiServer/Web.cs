@@ -109,6 +109,8 @@ namespace EPiServer.Web
         /// <summary>Raised after an address was converted; handlers may change its Url.</summary>
         public event EventHandler<UrlRewriteEventArgs> ConvertedToInternal;
 
+        public static bool IsFurlEnabled { get { return false; } }
+
         public bool ConvertToExternal(UrlBuilder url, object internalObject, Encoding toEncoding)
         {
             return true;
@@ -239,6 +241,18 @@ namespace EPiServer.Web
                 return false;
             }
             mappedUrl = DataFactory.Instance.GetPage(page).LinkURL;
+            return true;
+        }
+
+        /// <summary>Maps the address in place; see TryToMapped.</summary>
+        public static bool ToMapped(UrlBuilder url)
+        {
+            string mapped;
+            if (!TryToMapped(url.ToString(), out mapped))
+            {
+                return false;
+            }
+            url.Uri = new Uri(UriSupport.SiteUrl, mapped);
             return true;
         }
 
