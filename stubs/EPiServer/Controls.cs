@@ -1,6 +1,6 @@
 // Stand-in for the CMS's property controls and edit helpers (EPiServer.Web.PropertyControls,
 // EPiServer.Web.WebControls, EPiServer.Editor, EPiServer.DynamicContent, EPiServer.Filters, EPiServer.Shell): plain controls
-// that show a property's value, or a text box to edit it.
+// that show a property's value, or a text box to edit it, a page list and a property view.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -69,6 +69,9 @@ namespace EPiServer.Web.PropertyControls
         {
             get { var page = Page as Web.PageExtensions.ICurrentPage; return page == null ? null : page.CurrentPage; }
         }
+
+        /// <summary>The page the control is shown on, as the source of its current page.</summary>
+        public IPageSource PageSource { get { return Page as IPageSource; } }
 
         /// <summary>Gives the property the value from the edit controls.</summary>
         protected void SetValue(object value)
@@ -144,6 +147,12 @@ namespace EPiServer.Web.PropertyControls
             }
         }
 
+        /// <summary>Gives an edit control the style of the source control.</summary>
+        public void ApplyControlAttributes(WebControl target)
+        {
+            CopyWebAttributes(target);
+        }
+
         /// <summary>Shows the message as a failed validation of the edit form.</summary>
         public void AddErrorValidator(string message)
         {
@@ -163,8 +172,16 @@ namespace EPiServer.Web.PropertyControls
 
         public override void CreateEditControls()
         {
-            _textBox = new TextBox { ID = "Value", Text = PropertyData.ToString(), TextMode = PropertyData is PropertyLongString ? TextBoxMode.MultiLine : TextBoxMode.SingleLine };
+            _textBox = new TextBox { ID = "Value", TextMode = PropertyData is PropertyLongString ? TextBoxMode.MultiLine : TextBoxMode.SingleLine };
+            ApplyControlAttributes(_textBox);
             Controls.Add(_textBox);
+            SetupEditControls();
+        }
+
+        /// <summary>Fills the edit controls from the property's value.</summary>
+        protected virtual void SetupEditControls()
+        {
+            _textBox.Text = PropertyData.ToString();
         }
 
         public override void ApplyEditChanges()
@@ -172,6 +189,10 @@ namespace EPiServer.Web.PropertyControls
             PropertyData.ParseToSelf(_textBox.Text);
         }
     }
+
+    public class PropertyStringControl : PropertyTextBoxControl { }
+
+    public class PropertyLongStringControl : PropertyTextBoxControl { }
 
     public class PropertyControlClassFactory
     {
@@ -191,6 +212,126 @@ namespace EPiServer.Web.WebControls
     /// <summary>A control that shows a page's content.</summary>
     public interface IPageControl
     {
+    }
+
+    /// <summary>A template's container in a page list: the page shown by the template.</summary>
+    public class PageTemplateContainer : Control, INamingContainer, IDataItemContainer
+    {
+        public PageTemplateContainer(PageData page, int index) { CurrentPage = page; DataItemIndex = index; }
+        public PageData CurrentPage { get; private set; }
+        public object DataItem { get { return CurrentPage; } }
+        public int DataItemIndex { get; private set; }
+        public int DisplayIndex { get { return DataItemIndex; } }
+    }
+
+    /// <summary>
+    /// Lists pages through its templates: the DataSource's pages, else the published children of
+    /// PageLink (or of the page that the current page's PageLinkProperty names), at most MaxCount.
+    /// The pages listed are kept in the view state, so the list is rebuilt on a postback.
+    /// </summary>
+    [ParseChildren(true), PersistChildren(false)]
+    public class PageList : Control, INamingContainer, IPageControl
+    {
+        public PageReference PageLink { get; set; }
+        public string PageLinkProperty { get; set; }
+        public int MaxCount { get; set; } = -1;
+        public object DataSource { get; set; }
+
+        [TemplateContainer(typeof(PageTemplateContainer)), PersistenceMode(PersistenceMode.InnerProperty)]
+        public ITemplate HeaderTemplate { get; set; }
+
+        [TemplateContainer(typeof(PageTemplateContainer)), PersistenceMode(PersistenceMode.InnerProperty)]
+        public ITemplate ItemTemplate { get; set; }
+
+        [TemplateContainer(typeof(PageTemplateContainer)), PersistenceMode(PersistenceMode.InnerProperty)]
+        public ITemplate FooterTemplate { get; set; }
+
+        protected override void OnDataBinding(EventArgs e)
+        {
+            base.OnDataBinding(e);
+            List<PageData> pages = Pages();
+            ViewState["Pages"] = pages.Select(p => p.PageLink.ToString()).ToArray();
+            CreateItems(pages, true);
+            ChildControlsCreated = true;
+        }
+
+        protected override void CreateChildControls()
+        {
+            var links = ViewState["Pages"] as string[];
+            if (links != null)
+            {
+                CreateItems(links.Select(l => DataFactory.Instance.GetPage(PageReference.Parse(l))).ToList(), false);
+            }
+        }
+
+        private List<PageData> Pages()
+        {
+            var pages = DataSource as IEnumerable<PageData>;
+            if (pages == null)
+            {
+                PageReference root = PageLink;
+                var current = Page as Web.PageExtensions.ICurrentPage;
+                if (!string.IsNullOrEmpty(PageLinkProperty) && current != null && current.CurrentPage != null)
+                {
+                    root = current.CurrentPage[PageLinkProperty] as PageReference;
+                }
+                pages = PageReference.IsNullOrEmpty(root) ? Enumerable.Empty<PageData>()
+                    : DataFactory.Instance.GetChildren(root).Where(p => p.CheckPublishedStatus(PagePublishedStatus.Published));
+            }
+            return (MaxCount > 0 ? pages.Take(MaxCount) : pages).ToList();
+        }
+
+        private void CreateItems(List<PageData> pages, bool dataBind)
+        {
+            Controls.Clear();
+            ClearChildViewState();
+            if (pages.Count == 0)
+            {
+                return;
+            }
+            AddItem(HeaderTemplate, null, -1, dataBind);
+            for (int i = 0; i < pages.Count; i++)
+            {
+                AddItem(ItemTemplate, pages[i], i, dataBind);
+            }
+            AddItem(FooterTemplate, null, -1, dataBind);
+        }
+
+        private void AddItem(ITemplate template, PageData page, int index, bool dataBind)
+        {
+            if (template == null)
+            {
+                return;
+            }
+            var container = new PageTemplateContainer(page, index);
+            template.InstantiateIn(container);
+            Controls.Add(container);
+            if (dataBind)
+            {
+                container.DataBind();
+            }
+        }
+    }
+
+    /// <summary>Shows a property of the current page (PropertyName) with the property's own control.</summary>
+    public class Property : Control, INamingContainer
+    {
+        public string PropertyName { get; set; }
+
+        protected override void CreateChildControls()
+        {
+            var current = Page as Web.PageExtensions.ICurrentPage;
+            PropertyData property = current == null || current.CurrentPage == null ? null : current.CurrentPage.Property[PropertyName];
+            if (property == null)
+            {
+                return;
+            }
+            IPropertyControl control = property.CreatePropertyControl();
+            control.PropertyData = property;
+            control.RenderType = RenderType.Default;
+            Controls.Add((Control)control);
+            control.SetupControl();
+        }
     }
 }
 

@@ -168,6 +168,11 @@ namespace EPiServer.Core
             return TranslateFallback(key, "[Missing text " + key + " for " + language + "]", language);
         }
 
+        public string Translate(string key, CultureInfo culture)
+        {
+            return Translate(key, culture.TwoLetterISOLanguageName);
+        }
+
         public string TranslateFallback(string key, string fallback)
         {
             return TranslateFallback(key, fallback, Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
