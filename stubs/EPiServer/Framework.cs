@@ -107,11 +107,15 @@ namespace EPiServer.Framework.Initialization
 
 namespace EPiServer.Web
 {
-    /// <summary>The CMS's own start-up module: it registers the property types of the plug-in assemblies.</summary>
+    /// <summary>The CMS's own start-up module: it registers the site's file system and the property types of the plug-in assemblies.</summary>
     public class InitializationModule : IInitializableModule
     {
         public void Initialize(InitializationEngine context)
         {
+            if (System.Web.Hosting.HostingEnvironment.IsHosted)
+            {
+                System.Web.Hosting.HostingEnvironment.RegisterVirtualPathProvider(new Hosting.VirtualPathUnifiedProvider());
+            }
             foreach (Type type in PlugInLocator.FindTypes(t => typeof(PropertyData).IsAssignableFrom(t) && t.IsDefined(typeof(PageDefinitionTypePlugInAttribute), false)
                 && !((PageDefinitionTypePlugInAttribute)t.GetCustomAttributes(typeof(PageDefinitionTypePlugInAttribute), false)[0]).RequireLicenseForLoad))
             {

@@ -298,6 +298,7 @@ namespace EPiServer
         public List<CategoryRecord> Categories = new List<CategoryRecord>();
         public List<DynamicPropertyRecord> DynamicProperties = new List<DynamicPropertyRecord>();
         public List<DynamicDataRecord> DynamicData = new List<DynamicDataRecord>();
+        public List<Web.Hosting.FileSummaryRecord> FileSummaries = new List<Web.Hosting.FileSummaryRecord>();
     }
 
     public class PageRecord
