@@ -241,6 +241,16 @@ namespace EPiServer.Core
             }
         }
 
+        /// <summary>The page ID that stands for no page.</summary>
+        public const int NotFoundPageId = -1;
+
+        /// <summary>The property's value as text, or null when the page has no such property or it is empty.</summary>
+        public string GetPropertyValueString(string name)
+        {
+            PropertyData property = Property[name];
+            return property == null || property.IsNull ? null : property.ToString();
+        }
+
         internal static IEnumerable<PropertyData> BuiltInProperties()
         {
             yield return new PropertyPageReference { Name = "PageLink" };

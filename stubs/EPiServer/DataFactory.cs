@@ -156,6 +156,37 @@ namespace EPiServer
             return args.Children;
         }
 
+        /// <summary>The pages below the page whose categories (the PageCategory property: names or ids, comma-separated) include one of those given.</summary>
+        public PageDataCollection GetPagesByCategories(IEnumerable<string> categories, PageReference pageLink)
+        {
+            var wanted = new HashSet<string>(categories, StringComparer.OrdinalIgnoreCase);
+            var result = new PageDataCollection();
+            foreach (PageReference link in GetDescendents(pageLink))
+            {
+                PageData page = GetPage(link);
+                string pageCategories = page == null ? null : page["PageCategory"] as string;
+                if (pageCategories != null && pageCategories.Split(',').Any(c => wanted.Contains(c.Trim())))
+                {
+                    result.Add(page);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>Removes one version of a page: the one with the reference's WorkID.</summary>
+        public void DeleteVersion(PageReference versionLink)
+        {
+            lock (Store)
+            {
+                PageNode node = Store.Node(versionLink.ID);
+                if (node == null || node.Versions.RemoveAll(v => v.PageLink.WorkID == versionLink.WorkID) == 0)
+                {
+                    throw new PageNotFoundException(versionLink);
+                }
+                Store.Save();
+            }
+        }
+
         /// <summary>Every page below the page, at any depth.</summary>
         public IList<PageReference> GetDescendents(PageReference pageLink)
         {

@@ -110,6 +110,25 @@ namespace EPiServer.Web
     /// <summary>The CMS's own start-up module: it registers the site's file system and the property types of the plug-in assemblies.</summary>
     public class InitializationModule : IInitializableModule
     {
+        private static bool _firstRequestSeen;
+
+        /// <summary>Raised once, at the start of the application's first request.</summary>
+        public static event EventHandler FirstBeginRequest;
+
+        internal static void OnBeginRequest(object sender)
+        {
+            EventHandler handler;
+            lock (typeof(InitializationModule))
+            {
+                handler = _firstRequestSeen ? null : FirstBeginRequest;
+                _firstRequestSeen = true;
+            }
+            if (handler != null)
+            {
+                handler(sender, EventArgs.Empty);
+            }
+        }
+
         public void Initialize(InitializationEngine context)
         {
             if (System.Web.Hosting.HostingEnvironment.IsHosted)
@@ -204,6 +223,7 @@ namespace EPiServer
             base.Init();
             StartEngine();
             new Web.UrlRewriteModuleBase().Init(this);
+            BeginRequest += (sender, e) => Web.InitializationModule.OnBeginRequest(sender);
         }
 
         private static void StartEngine()
