@@ -110,6 +110,7 @@ namespace EPiServer.Web
     /// <summary>The CMS's own start-up module: it registers the site's file system and the property types of the plug-in assemblies.</summary>
     public class InitializationModule : IInitializableModule
     {
+        private static readonly object _sync = new object();
         private static bool _firstRequestSeen;
 
         /// <summary>Raised once, at the start of the application's first request.</summary>
@@ -118,7 +119,7 @@ namespace EPiServer.Web
         internal static void OnBeginRequest(object sender)
         {
             EventHandler handler;
-            lock (typeof(InitializationModule))
+            lock (_sync)
             {
                 handler = _firstRequestSeen ? null : FirstBeginRequest;
                 _firstRequestSeen = true;

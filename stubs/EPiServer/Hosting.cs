@@ -10,7 +10,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.UI;
-using EPiServer.Web.Hosting;
 
 namespace EPiServer.Web.Hosting
 {
@@ -178,6 +177,8 @@ namespace EPiServer.Web.Hosting
 
 namespace EPiServer.Web.WebControls
 {
+    using EPiServer.Web.Hosting;
+
     /// <summary>
     /// The folders (and files, unless HideFilesFromList) below Root (the site's root when empty) as
     /// a tree for a TreeView: a node's value is its name, its data path its virtual path.
