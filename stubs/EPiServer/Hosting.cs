@@ -38,9 +38,7 @@ namespace EPiServer.Web.Hosting
         public string PhysicalPath { get { return HostingEnvironment.MapPath(VirtualPath); } }
         public override string Name { get { return Path.GetFileName(PhysicalPath); } }
         public string Extension { get { return Path.GetExtension(PhysicalPath); } }
-        public DateTime Created { get { return File.GetCreationTime(PhysicalPath); } }
         public DateTime Changed { get { return File.GetLastWriteTime(PhysicalPath); } }
-        public long Length { get { return new FileInfo(PhysicalPath).Length; } }
 
         /// <summary>The file's summary as last saved with FileSystemUtility.UpdateFileSummary.</summary>
         public UnifiedSummary Summary

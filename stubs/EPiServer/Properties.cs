@@ -353,13 +353,12 @@ namespace EPiServer.SpecializedProperties
     [Serializable]
     public class PropertyImageUrl : PropertyUrl { }
 
-    /// <summary>A link of a link collection: its address (a "/link/GUID" address for a page), text and title.</summary>
+    /// <summary>A link of a link collection: its address (a "/link/GUID" address for a page) and text.</summary>
     [Serializable]
     public class LinkItem
     {
         public string Href { get; set; }
         public string Text { get; set; }
-        public string Title { get; set; }
 
         /// <summary>The address, with a page's permanent address turned into the page's address.</summary>
         public string GetMappedHref()
@@ -387,20 +386,19 @@ namespace EPiServer.SpecializedProperties
         }
     }
 
-    /// <summary>A list of links, kept as text with one "href|text|title" line per link.</summary>
+    /// <summary>A list of links, kept as text with one "href|text" line per link (both escaped).</summary>
     [Serializable]
     public class PropertyLinkCollection : PropertyData, IEnumerable<LinkItem>
     {
         private LinkItemCollection _value;
         public override object Value { get { return _value; } set { SetPropertyValue(value, () => _value = value as LinkItemCollection); } }
-        public LinkItemCollection Links { get { return _value; } set { Value = value; } }
         public override PropertyDataType Type { get { return PropertyDataType.LinkCollection; } }
         public override Type PropertyValueType { get { return typeof(LinkItemCollection); } }
         public override bool IsNull { get { return _value == null || _value.Count == 0; } }
 
         public override string ToString()
         {
-            return _value == null ? string.Empty : string.Join("\n", _value.Select(l => string.Join("|", new[] { l.Href, l.Text, l.Title }.Select(Uri.EscapeDataString))));
+            return _value == null ? string.Empty : string.Join("\n", _value.Select(l => string.Join("|", new[] { l.Href, l.Text }.Select(Uri.EscapeDataString))));
         }
 
         public override void ParseToSelf(string value)
@@ -409,7 +407,7 @@ namespace EPiServer.SpecializedProperties
             foreach (string line in (value ?? string.Empty).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] parts = line.Split('|').Select(Uri.UnescapeDataString).ToArray();
-                links.Add(new LinkItem { Href = parts[0], Text = parts.Length > 1 ? parts[1] : null, Title = parts.Length > 2 ? parts[2] : null });
+                links.Add(new LinkItem { Href = parts[0], Text = parts.Length > 1 ? parts[1] : null });
             }
             Value = links;
         }

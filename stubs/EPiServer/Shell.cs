@@ -31,7 +31,6 @@ namespace EPiServer.Shell.Gadgets
     public class GadgetTemplate
     {
         public string Title { get; set; }
-        public Type ControllerType { get; set; }
     }
 
     public class GadgetTemplatesEventArgs : EventArgs
@@ -55,7 +54,7 @@ namespace EPiServer.Shell.Gadgets
         public IList<GadgetTemplate> GetGadgetTemplates()
         {
             var templates = PlugIn.PlugInLocator.FindTypes(t => t.IsDefined(typeof(GadgetAttribute), false))
-                .Select(t => new GadgetTemplate { ControllerType = t, Title = ((GadgetAttribute)t.GetCustomAttributes(typeof(GadgetAttribute), false)[0]).Title ?? t.Name })
+                .Select(t => new GadgetTemplate { Title = ((GadgetAttribute)t.GetCustomAttributes(typeof(GadgetAttribute), false)[0]).Title ?? t.Name })
                 .ToList();
             var handler = GettingGadgetTemplates;
             if (handler != null)
