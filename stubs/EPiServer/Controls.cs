@@ -284,7 +284,10 @@ namespace EPiServer.Web.WebControls
         private void CreateItems(List<PageData> pages, bool dataBind)
         {
             Controls.Clear();
-            ClearChildViewState();
+            if (dataBind)
+            {
+                ClearChildViewState();
+            }
             if (pages.Count == 0)
             {
                 return;
