@@ -252,7 +252,10 @@ namespace EPiServer.Web
             {
                 return false;
             }
-            url.Uri = new Uri(UriSupport.SiteUrl, mapped);
+            var target = new UrlBuilder(mapped);
+            url.Path = target.Path;
+            url.QueryCollection.Clear();
+            url.QueryCollection.Add(target.QueryCollection);
             return true;
         }
 
