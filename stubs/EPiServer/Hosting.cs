@@ -179,7 +179,8 @@ namespace EPiServer.Web.WebControls
 
     /// <summary>
     /// The folders (and files, unless HideFilesFromList) below Root (the site's root when empty) as
-    /// a tree for a TreeView: a node's value is its name, its data path its virtual path.
+    /// a tree for a TreeView: a node's value is its name, its data path its virtual path. A Root
+    /// that does not exist gives an empty tree.
     /// </summary>
     public class FileSystemDataSource : HierarchicalDataSourceControl
     {
@@ -200,8 +201,9 @@ namespace EPiServer.Web.WebControls
 
             public override IHierarchicalEnumerable Select()
             {
-                var root = new Node(new UnifiedDirectory(VirtualPathUtility.ToAbsolute(string.IsNullOrEmpty(_owner.Root) ? "~/" : _owner.Root)), _owner.HideFilesFromList);
-                return _owner.IncludeRoot ? new Nodes { root } : (Nodes)root.GetChildren();
+                var directory = new UnifiedDirectory(VirtualPathUtility.ToAbsolute(string.IsNullOrEmpty(_owner.Root) ? "~/" : _owner.Root));
+                var root = new Node(directory, _owner.HideFilesFromList);
+                return !Directory.Exists(directory.PhysicalPath) ? new Nodes() : _owner.IncludeRoot ? new Nodes { root } : (Nodes)root.GetChildren();
             }
         }
 
