@@ -86,6 +86,14 @@ namespace EPiServer.Core
             return true;
         }
 
+        /// <summary>The page that an internal address ("...?id=N") leads to, or an empty reference.</summary>
+        public static PageReference ParseUrl(string url)
+        {
+            PageReference result;
+            TryParse(url == null ? null : new UrlBuilder(url).QueryCollection["id"], out result);
+            return result;
+        }
+
         public PageReference CreateWritableClone()
         {
             return new PageReference(ID, WorkID, RemoteSite);
@@ -231,6 +239,16 @@ namespace EPiServer.Core
             {
                 _property.Add(builtIn);
             }
+        }
+
+        /// <summary>The page ID that stands for no page.</summary>
+        public const int NotFoundPageId = -1;
+
+        /// <summary>The property's value as text, or null when the page has no such property or it is empty.</summary>
+        public string GetPropertyValueString(string name)
+        {
+            PropertyData property = Property[name];
+            return property == null || property.IsNull ? null : property.ToString();
         }
 
         internal static IEnumerable<PropertyData> BuiltInProperties()

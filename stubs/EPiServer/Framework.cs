@@ -107,12 +107,37 @@ namespace EPiServer.Framework.Initialization
 
 namespace EPiServer.Web
 {
-    /// <summary>The CMS's own start-up module: it registers the property types of the plug-in assemblies.</summary>
+    /// <summary>The CMS's own start-up module: it registers the site's file system and the property types of the plug-in assemblies.</summary>
     public class InitializationModule : IInitializableModule
     {
+        private static readonly object _sync = new object();
+        private static bool _firstRequestSeen;
+
+        /// <summary>Raised once, at the start of the application's first request.</summary>
+        public static event EventHandler FirstBeginRequest;
+
+        internal static void OnBeginRequest(object sender)
+        {
+            EventHandler handler;
+            lock (_sync)
+            {
+                handler = _firstRequestSeen ? null : FirstBeginRequest;
+                _firstRequestSeen = true;
+            }
+            if (handler != null)
+            {
+                handler(sender, EventArgs.Empty);
+            }
+        }
+
         public void Initialize(InitializationEngine context)
         {
-            foreach (Type type in PlugInLocator.FindTypes(t => typeof(PropertyData).IsAssignableFrom(t) && t.IsDefined(typeof(PageDefinitionTypePlugInAttribute), false)))
+            if (System.Web.Hosting.HostingEnvironment.IsHosted)
+            {
+                System.Web.Hosting.HostingEnvironment.RegisterVirtualPathProvider(new Hosting.VirtualPathUnifiedProvider());
+            }
+            foreach (Type type in PlugInLocator.FindTypes(t => typeof(PropertyData).IsAssignableFrom(t) && t.IsDefined(typeof(PageDefinitionTypePlugInAttribute), false)
+                && !((PageDefinitionTypePlugInAttribute)t.GetCustomAttributes(typeof(PageDefinitionTypePlugInAttribute), false)[0]).RequireLicenseForLoad))
             {
                 if (PageDefinitionType.Load(type.FullName, type.Assembly.GetName().Name) == null)
                 {
@@ -198,6 +223,8 @@ namespace EPiServer
         {
             base.Init();
             StartEngine();
+            new Web.UrlRewriteModuleBase().Init(this);
+            BeginRequest += (sender, e) => Web.InitializationModule.OnBeginRequest(sender);
         }
 
         private static void StartEngine()
