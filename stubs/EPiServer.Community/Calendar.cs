@@ -156,7 +156,7 @@ namespace EPiServer.Community.Calendar
             return Registrations.Add(registration);
         }
 
-        private RegistrationCollection GetRegistrations(Event evt)
+        public RegistrationCollection GetRegistrations(Event evt)
         {
             return Registrations.Find<RegistrationCollection>(r => r.Event.ID == evt.ID);
         }

@@ -34,20 +34,6 @@ namespace EPiServer.XForms
             return Store(typeof(XForm)).LoadAll<XForm>().FirstOrDefault(f => f.Id == id);
         }
 
-        public void Save()
-        {
-            if (Id == Guid.Empty)
-            {
-                Id = Guid.NewGuid();
-            }
-            DynamicDataStore store = Store(typeof(XForm));
-            foreach (XForm old in store.LoadAll<XForm>().Where(f => f.Id == Id))
-            {
-                store.Delete(old);
-            }
-            store.Save(this);
-        }
-
         /// <summary>The postings of the form, oldest first.</summary>
         public IList<XFormData> GetPostedData()
         {

@@ -10,7 +10,6 @@ using EPiServer.Core;
 using EPiServer.DemoSite.Extensions;
 using EPiServer.DemoSite.Pages;
 using EPiServer.Globalization;
-using EPiServer.ServiceLocation;
 using EPiServer.Web;
 using EPiServer.DemoSite.PageEntity;
 

@@ -6,7 +6,6 @@ using EPiServer;
 using EPiServer.Core;
 using EPiServer.DemoSite.Extensions;
 using EPiServer.PlugIn;
-using EPiServer.ServiceLocation;
 using EPiServer.Shell;
 using Galvinia.Extension.SpecializedProperties;
 

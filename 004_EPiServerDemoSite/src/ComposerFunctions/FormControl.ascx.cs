@@ -6,7 +6,6 @@ using EPiServer.DemoSite.Extensions;
 using System.Web.UI.WebControls;
 using EPiServer.XForms.WebControls;
 using EPiServer.PlugIn;
-using EPiServer.XForms.Util;
 using EPiServer.Web.WebControls;
 using System.Web;
 using System.Web.UI;

@@ -2,7 +2,6 @@ using Galvinia.Extension.Core;
 using EPiServer.Core;
 using EPiServer.Globalization;
 using EPiServer.DemoSite.Extensions;
-using EPiServer.ServiceLocation;
 
 using System.Web.UI;
 
