@@ -56,8 +56,8 @@ public static class Site
     }
 
     /// <summary>
-    /// Starts the site with the start command (already built) in the folder, waits until it
-    /// answers, and stops it when disposed.
+    /// Starts the site with the start command (already built) in the folder, waits until the
+    /// application answers (nginx answers 502 until then), and stops it when disposed.
     /// </summary>
     public static IDisposable Serve(string outFolder)
     {
@@ -74,7 +74,7 @@ public static class Site
                 using (var response = (HttpWebResponse)WebRequest.Create("http://127.0.0.1:" + port + "/").GetResponse()) { }
                 break;
             }
-            catch (WebException e) when (e.Response != null)
+            catch (WebException e) when (e.Response != null && ((HttpWebResponse)e.Response).StatusCode != HttpStatusCode.BadGateway)
             {
                 break;
             }
