@@ -605,15 +605,6 @@ namespace EPiServer.DemoSite.Extensions
         }
 
         /// <summary>
-        /// The property's value as text; empty when the page has no such property or it is unset.
-        /// </summary>
-        public static string GetPropertyValueString(this PageData page, string propertyName)
-        {
-            object value = page[propertyName];
-            return value == null ? string.Empty : value.ToString();
-        }
-
-        /// <summary>
         /// The page's address with the query parameters (name, value pairs; a null value is left
         /// out), in its friendly form when friendly addresses are on.
         /// </summary>
