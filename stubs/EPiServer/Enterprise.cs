@@ -175,10 +175,11 @@ namespace EPiServer.Enterprise
         public int RecursiveLevel { get; private set; }
     }
 
-    /// <summary>The package file: the exported pages, each with its parent, and the data of the registered handlers.</summary>
+    /// <summary>The package file: page types with their properties, the exported pages, each with its parent, and the data of the registered handlers.</summary>
     [Serializable]
     public class TransferPackage
     {
+        public List<PackagePageType> PageTypes = new List<PackagePageType>();
         public List<PackagePage> Pages = new List<PackagePage>();
         public List<string> HandlerData = new List<string>();
     }
@@ -188,6 +189,45 @@ namespace EPiServer.Enterprise
     {
         [XmlAttribute] public Guid ParentGuid;
         public TransferPageData Page;
+    }
+
+    /// <summary>A page type of a package with its property definitions, each with its type of property.</summary>
+    [Serializable]
+    public class PackagePageType
+    {
+        public DataAbstraction.PageType PageType;
+        public List<PackageDefinition> Definitions = new List<PackageDefinition>();
+
+        /// <summary>Saves the page type over the one of the same name here (or as a new one), and its definitions over those of the same name.</summary>
+        internal void Import()
+        {
+            var existing = DataAbstraction.PageType.Load(PageType.Name);
+            PageType.ID = existing == null ? -1 : existing.ID;
+            PageType.Save();
+            foreach (var item in Definitions)
+            {
+                var type = DataAbstraction.PageDefinitionType.Load(item.Type.DataType, item.Type.TypeName, item.Type.AssemblyName);
+                if (type == null)
+                {
+                    item.Type.ID = -1;
+                    item.Type.Save();
+                    type = item.Type;
+                }
+                var old = PageType.Definitions.FirstOrDefault(d => d.Name == item.Definition.Name);
+                item.Definition.ID = old == null ? -1 : old.ID;
+                item.Definition.PageTypeID = PageType.ID;
+                item.Definition.TypeID = type.ID;
+                item.Definition.TabID = 0;
+                item.Definition.Save();
+            }
+        }
+    }
+
+    [Serializable]
+    public class PackageDefinition
+    {
+        public DataAbstraction.PageDefinition Definition;
+        public DataAbstraction.PageDefinitionType Type;
     }
 
     /// <summary>Exports the pages below SourceRoots (with the roots) to a package.</summary>
@@ -286,13 +326,23 @@ namespace EPiServer.Enterprise
                 handlers[i].DataImporter = this;
                 handlers[i].Read(new MemoryStream(Convert.FromBase64String(package.HandlerData[i])));
             }
+            package.PageTypes.ForEach(t => t.Import());
             foreach (var packagePage in package.Pages)
             {
                 ImportPage(packagePage);
             }
-            if (Imported != null)
+            // Each handler of Imported runs in turn; one that fails (the add-on's handlers reach for the
+            // CMS's own SQL Server database, which is not to be had) leaves its error in the log.
+            foreach (EventHandler handler in Imported == null ? new Delegate[0] : Imported.GetInvocationList())
             {
-                Imported(this, EventArgs.Empty);
+                try
+                {
+                    handler(this, EventArgs.Empty);
+                }
+                catch (Exception e)
+                {
+                    Log.Warning(handler.Method.DeclaringType + ": " + e.Message);
+                }
             }
         }
 
