@@ -1,6 +1,6 @@
 // Stand-in for the CMS's import, export and mirroring entry points (EPiServer.Enterprise.*,
 // EPiServer.Core.Transfer, EPiServer.BaseLibrary, EPiServer.Events): a page package is an XML list
-// of pages with their properties in raw (text) form. Plain: only what the project's handlers use.
+// of page types and of pages with their properties in raw (text) form. Plain: only what the project's handlers use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
