@@ -31,9 +31,9 @@ public class CoreTests
     {
         string site = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
         string store = Path.Combine(site, "site", "App_Data");
-        using (Site.Serve(site)) { }
+        using (Site.Serve(site, out _)) { }
         string first = Site.Run(store, Describe);
-        using (Site.Serve(site)) { }
+        using (Site.Serve(site, out _)) { }
         string second = Site.Run(store, Describe);
 
         Assert.Contains("categories: [Extension Category], [Composer Layout and Content Block Categories], [Composer Global Block Categories]", first);

@@ -59,9 +59,10 @@ public static class Site
     /// Starts the site with the start command (already built) in the folder, waits until the
     /// application answers (nginx answers 502 until then), and stops it when disposed.
     /// </summary>
-    public static IDisposable Serve(string outFolder)
+    public static IDisposable Serve(string outFolder, out string address)
     {
         int port = new Random().Next(20000, 30000);
+        address = "http://127.0.0.1:" + port;
         var start = new ProcessStartInfo("bash", Path.Combine(Root, "start") + " --no-build") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
         start.EnvironmentVariables["OUT"] = outFolder;
         start.EnvironmentVariables["PORT"] = port.ToString();
@@ -71,7 +72,7 @@ public static class Site
         {
             try
             {
-                using (var response = (HttpWebResponse)WebRequest.Create("http://127.0.0.1:" + port + "/").GetResponse()) { }
+                using (var response = (HttpWebResponse)WebRequest.Create(address + "/").GetResponse()) { }
                 break;
             }
             catch (WebException e) when (e.Response != null && ((HttpWebResponse)e.Response).StatusCode != HttpStatusCode.BadGateway)

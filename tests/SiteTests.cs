@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using EPiServer;
+using EPiServer.Core;
+using EPiServer.DataAbstraction;
+using Xunit;
+
+// The demo site (004) served by the start command, on a new store.
+public class SiteTests
+{
+    private static void DescribeStartPage()
+    {
+        Site.Open();
+        PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
+        Site.Result(start.PageName + " | " + PageType.Load(start.PageTypeID).FileName + " | " +
+            string.Join(", ", DataFactory.Instance.GetChildren(start.PageLink).Select(p => p.PageName)));
+    }
+
+    [Fact]
+    public void SetupOnANewSiteImportsTheContentAndMakesItsStartPageTheSites()
+    {
+        string site = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
+        string again;
+        using (Site.Serve(site, out string address))
+        {
+            var client = new WebClient();
+            string step1 = client.DownloadString(address + "/Setup/InstallationStep1.aspx");
+            var form = new NameValueCollection { { "btnFinish", "Install" } };
+            foreach (Match field in Regex.Matches(step1, "name=\"(__\\w+)\"[^>]*value=\"([^\"]*)\""))
+            {
+                form.Add(field.Groups[1].Value, WebUtility.HtmlDecode(field.Groups[2].Value));
+            }
+            try
+            {
+                client.UploadValues(address + "/Setup/InstallationStep1.aspx", form);
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                // Step 2 ends by sending the browser to the start page; its answer is not this test's.
+            }
+            var request = (HttpWebRequest)WebRequest.Create(address + "/Setup/InstallationStep1.aspx");
+            request.AllowAutoRedirect = false;
+            using (var response = (HttpWebResponse)request.GetResponse())
+            {
+                again = response.StatusCode + " " + response.Headers["Location"];
+            }
+        }
+        string start = Site.Run(Path.Combine(site, "site", "App_Data"), DescribeStartPage);
+
+        Assert.StartsWith("Overlook | /Templates/DemoSite/Pages/Start.aspx | ", start);
+        Assert.Contains("Contact us", start);
+        Assert.StartsWith("Redirect", again);
+    }
+}
