@@ -288,6 +288,8 @@ namespace EPiServer.DataAbstraction
             {
                 case PropertyDataType.Boolean: return typeof(PropertyBoolean);
                 case PropertyDataType.Number: return typeof(PropertyNumber);
+                case PropertyDataType.FloatNumber: return typeof(PropertyFloatNumber);
+                case PropertyDataType.LinkCollection: return typeof(SpecializedProperties.PropertyLinkCollection);
                 case PropertyDataType.PageType: return typeof(PropertyPageType);
                 case PropertyDataType.PageReference: return typeof(PropertyPageReference);
                 case PropertyDataType.Date: return typeof(PropertyDate);

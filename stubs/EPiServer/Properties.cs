@@ -172,6 +172,17 @@ namespace EPiServer.Core
     }
 
     [Serializable]
+    public class PropertyFloatNumber : PropertyData
+    {
+        private float? _value;
+        public override object Value { get { return _value; } set { _value = value == null ? (float?)null : Convert.ToSingle(value, CultureInfo.InvariantCulture); IsModified = true; } }
+        public override PropertyDataType Type { get { return PropertyDataType.FloatNumber; } }
+        public override Type PropertyValueType { get { return typeof(float); } }
+        public override string ToString() { return _value == null ? string.Empty : _value.Value.ToString("R", CultureInfo.InvariantCulture); }
+        public override void ParseToSelf(string value) { Value = string.IsNullOrEmpty(value) ? null : (object)float.Parse(value, CultureInfo.InvariantCulture); }
+    }
+
+    [Serializable]
     public class PropertyBoolean : PropertyData
     {
         private bool? _value;
