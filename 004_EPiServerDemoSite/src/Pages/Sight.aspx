@@ -1,0 +1,8 @@
+<%@ Page Language="C#" AutoEventWireup="false" MasterPageFile="~/Templates/DemoSite/MasterPages/Site.master" Inherits="EPiServer.DemoSite.Pages.Sight" %>
+<%@ Register TagPrefix="Extension" Namespace="Galvinia.Extension.UI.WebControls" Assembly="Galvinia.Extension" %>
+<asp:Content ContentPlaceHolderID="BannerRegion" runat="server">
+    <Extension:ExtensionContentArea ID="BannerArea" Description="Banner" runat="server" />
+</asp:Content>
+<asp:Content ContentPlaceHolderID="MainRegion" runat="server">
+    <Extension:ExtensionContentArea ID="MainArea" Description="Main" runat="server" />
+</asp:Content>
