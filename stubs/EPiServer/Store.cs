@@ -69,6 +69,7 @@ namespace EPiServer
                 {
                     store.Pages[record.ID] = record.ToNode();
                 }
+                foreach (PropertyData p in store.Pages.Values.SelectMany(n => n.Versions).SelectMany(v => v.Property)) p.OwnerTab = store.Data.Definitions.Where(d => d.ID == p.PageDefinitionID).Select(d => d.TabID).FirstOrDefault();
                 store.Data.PageRecords = null;
             }
             else
