@@ -1,4 +1,4 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="EPiServer.DemoSite.UserControls.Summary" %>
 <div id="SmartBannerIdentifier" class="summary" runat="server">
-    <div id="SummaryContainer" class="<%# BookingType %>" runat="server"><%= BookingType %></div>
+    <div id="SummaryContainer" runat="server"><%= BookingType %></div>
 </div>
