@@ -24,7 +24,7 @@ public class SiteTests
     public void SetupOnANewSiteImportsTheContentAndMakesItsStartPageTheSites()
     {
         string site = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
-        string again;
+        string again, home;
         using (Site.Serve(site, out string address))
         {
             var client = new WebClient();
@@ -42,6 +42,7 @@ public class SiteTests
             {
                 // Step 2 ends by sending the browser to the start page; its answer is not this test's.
             }
+            home = client.DownloadString(address + "/");
             var request = (HttpWebRequest)WebRequest.Create(address + "/Setup/InstallationStep1.aspx");
             request.AllowAutoRedirect = false;
             using (var response = (HttpWebResponse)request.GetResponse())
@@ -54,5 +55,8 @@ public class SiteTests
         Assert.StartsWith("Overlook | /Templates/DemoSite/Pages/Start.aspx | ", start);
         Assert.Contains("Contact us", start);
         Assert.StartsWith("Redirect", again);
+        // The site's root address shows the start page, to a visitor in view mode.
+        Assert.Contains("Overlook - Overlook", home);
+        Assert.Contains("PageMode: 'ViewMode', PageID: 4,", home);
     }
 }

@@ -321,14 +321,14 @@ namespace EPiServer.Core
         public string CreatedBy { get { return (string)this["PageCreatedBy"]; } set { this["PageCreatedBy"] = value; } }
         public string ChangedBy { get { return (string)this["PageChangedBy"]; } set { this["PageChangedBy"] = value; } }
 
-        /// <summary>The page's address: its template with the page's id.</summary>
+        /// <summary>The page's address: its template with the page's id (and version, unless it is the published one).</summary>
         public string LinkURL
         {
             get
             {
                 PageType pageType = PageType.Load(PageTypeID);
                 string file = pageType == null ? "/default.aspx" : pageType.FileName;
-                return file + (file.Contains("?") ? "&" : "?") + "id=" + PageLink;
+                return file + (file.Contains("?") ? "&" : "?") + "id=" + (Status == VersionStatus.Published ? PageLink.ID.ToString() : PageLink.ToString());
             }
         }
 

@@ -120,6 +120,14 @@ namespace EPiServer.Web
         {
             PageReference page;
             internalObject = PageReference.TryParse(url.QueryCollection["id"], out page) ? page : null;
+            if (internalObject == null && url.Uri.AbsolutePath == "/" && PageReference.StartPage.ID != PageReference.RootPage.ID)
+            {
+                // The site's root address serves the start page.
+                var start = new UrlBuilder(DataFactory.Instance.GetPage(PageReference.StartPage).LinkURL);
+                url.Path = start.Path;
+                url.QueryCollection.Add(start.QueryCollection);
+                internalObject = PageReference.StartPage;
+            }
             var handler = ConvertedToInternal;
             if (handler != null)
             {
