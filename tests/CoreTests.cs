@@ -71,6 +71,7 @@ public class CoreTests
             "block type: " + (loadedBlock.FunctionTypeID == blockType.ID),
             "block page: " + loadedBlock.FunctionPageLink.ID + " under shadow " + DataFactory.Instance.GetPage(loadedBlock.FunctionPageLink).ParentLink.ID + " = " + loaded.ShadowPageID,
             "shadow: " + shadow.PageName + " in a container: " + PageDataManager.IsContainerPage(shadow),
+            "shown to visitors: " + loadedBlock.AccessFilter(ExtensionGeneric.ViewMode.ExtensionNormalMode),
             "link: " + PageDataManager.BuildExtensionPageLink(DataFactory.Instance.GetPage(pageLink), ExtensionGeneric.ViewMode.ExtensionEditMode, "")));
     }
 
@@ -83,6 +84,7 @@ public class CoreTests
         Assert.Contains("block type: True", result);
         Assert.Matches(@"block page: \d+ under shadow (\d+) = \1", result);
         Assert.Contains("in a container: True", result);
+        Assert.Contains("shown to visitors: True", result);
         Assert.Matches(@"link: .*/Templates/Article\.aspx\?id=(\d+_\d+)&epslanguage=en&idkeep=True&DE_VM=4&DE_LNK=\1&DE_RND=\d+$", result);
     }
 

@@ -616,7 +616,7 @@ namespace Galvinia.Extension.Core
 			if (viewMode == ExtensionGeneric.ViewMode.ExtensionNormalMode)
 			{
 				// In normal view mode the function is hidden without read access or outside its
-				// publish window. A missing start or stop date falls back to the current time.
+				// publish window. A missing start date is the current time, a missing stop date never comes.
 				if (!ACL.QueryDistinctAccess(AccessLevel.Read) ||
 					StartPublishTime > DateTime.Now || StopPublishTime < DateTime.Now)
 				{
@@ -794,7 +794,7 @@ namespace Galvinia.Extension.Core
 				if (GetValue("PageStopPublish") != null)
 					return (DateTime)GetValue("PageStopPublish");
 
-				return DateTime.Now;
+				return DateTime.MaxValue;
 			}
 			set
 			{
