@@ -25,6 +25,7 @@ public class SiteTests
     {
         string site = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
         string again, home;
+        HttpStatusCode missing;
         using (Site.Serve(site, out string address))
         {
             var client = new WebClient();
@@ -43,6 +44,15 @@ public class SiteTests
                 // Step 2 ends by sending the browser to the start page; its answer is not this test's.
             }
             home = client.DownloadString(address + "/");
+            try
+            {
+                client.DownloadString(address + "/Templates/DemoSite/Pages/Standard.aspx?id=999");
+                missing = HttpStatusCode.OK;
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                missing = ((HttpWebResponse)e.Response).StatusCode;
+            }
             var request = (HttpWebRequest)WebRequest.Create(address + "/Setup/InstallationStep1.aspx");
             request.AllowAutoRedirect = false;
             using (var response = (HttpWebResponse)request.GetResponse())
@@ -58,5 +68,6 @@ public class SiteTests
         // The site's root address shows the start page, to a visitor in view mode.
         Assert.Contains("Overlook - Overlook", home);
         Assert.Contains("PageMode: 'ViewMode', PageID: 4,", home);
+        Assert.Equal(HttpStatusCode.NotFound, missing);
     }
 }

@@ -225,6 +225,24 @@ namespace EPiServer
             StartEngine();
             new Web.UrlRewriteModuleBase().Init(this);
             BeginRequest += (sender, e) => Web.InitializationModule.OnBeginRequest(sender);
+            Error += (sender, e) => NotFound(((HttpApplication)sender).Context);
+        }
+
+        /// <summary>A request for a page that does not exist is answered 404 Not Found.</summary>
+        private static void NotFound(HttpContext context)
+        {
+            Exception error = context.Server.GetLastError();
+            if (error is HttpUnhandledException && error.InnerException != null)
+            {
+                error = error.InnerException;
+            }
+            if (error is Core.PageNotFoundException)
+            {
+                context.ClearError();
+                context.Response.Clear();
+                context.Response.StatusCode = 404;
+                context.Response.Write(HttpUtility.HtmlEncode(error.Message));
+            }
         }
 
         private static void StartEngine()
