@@ -68,6 +68,7 @@ public class SiteTests
         // The site's root address shows the start page, to a visitor in view mode.
         Assert.Contains("Overlook - Overlook", home);
         Assert.Contains("PageMode: 'ViewMode', PageID: 4,", home);
+        Assert.Contains(">About the hotel</a>", home);
         Assert.Equal(HttpStatusCode.NotFound, missing);
     }
 }
