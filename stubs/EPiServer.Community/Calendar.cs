@@ -275,9 +275,10 @@ namespace EPiServer.Community.NewsFeed
             {
                 throw new ArgumentException("The story has not been stored yet.", "story");
             }
-            lock (feed.Stories)
+            lock (Store.Sync)
             {
                 feed.Stories.Insert(0, story);
+                Store.Save();
             }
         }
     }

@@ -1,9 +1,14 @@
 // Stand-in for the community module's common framework (EPiServer.Common and its Data, Queries and
-// Cache namespaces): entities kept in memory, with only the members that the project calls.
+// Cache namespaces): entities kept in memory and saved to a file in App_Data, with only the members
+// that the project calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using EPiServer.Common.Attributes;
 using EPiServer.Common.Categories;
 using EPiServer.Common.Data;
@@ -299,49 +304,57 @@ namespace EPiServer.Common
         }
     }
 
-    /// <summary>The stored entities of one kind, in the order they were added.</summary>
+    /// <summary>The stored entities of one kind, in the order they were added; kept in the store file under the kind's name.</summary>
     internal sealed class EntityList<T> where T : class, IEntity
     {
-        private readonly List<T> _items = new List<T>();
-        private int _lastId;
+        private readonly Stored _stored = Store.Get<Stored>(typeof(T).FullName);
+
+        internal sealed class Stored
+        {
+            public readonly List<T> Items = new List<T>();
+            public int LastId;
+        }
 
         public T Add(T entity)
         {
-            lock (_items)
+            lock (Store.Sync)
             {
-                ((EntityBase)(object)entity).ID = ++_lastId;
-                _items.Add(entity);
+                ((EntityBase)(object)entity).ID = ++_stored.LastId;
+                _stored.Items.Add(entity);
+                Store.Save();
             }
             return entity;
         }
 
         public void Update(T entity)
         {
-            lock (_items)
+            lock (Store.Sync)
             {
-                int index = _items.FindIndex(e => e.ID == entity.ID);
+                int index = _stored.Items.FindIndex(e => e.ID == entity.ID);
                 if (index < 0)
                 {
                     throw new ArgumentException("No stored entity has the ID " + entity.ID + ".");
                 }
-                _items[index] = entity;
+                _stored.Items[index] = entity;
+                Store.Save();
             }
         }
 
         public void Remove(Func<T, bool> match)
         {
-            lock (_items)
+            lock (Store.Sync)
             {
-                _items.RemoveAll(e => match(e));
+                _stored.Items.RemoveAll(e => match(e));
+                Store.Save();
             }
         }
 
         public TCollection Find<TCollection>(Func<T, bool> match) where TCollection : ICollection<T>, new()
         {
             var result = new TCollection();
-            lock (_items)
+            lock (Store.Sync)
             {
-                foreach (var item in _items.Where(match))
+                foreach (var item in _stored.Items.Where(match))
                 {
                     result.Add(item);
                 }
@@ -363,8 +376,121 @@ namespace EPiServer.Common
         }
     }
 
+    /// <summary>
+    /// The module's stored data: every entity list and the few other stored collections, by name, in
+    /// memory and written as one object graph to App_Data/community-store.bin after each change, read
+    /// back when first used in a new application domain. The folder is the domain's DataDirectory (or
+    /// App_Data under a web application's root); without either the data stays in memory only.
+    /// </summary>
     internal static class Store
     {
+        internal static readonly object Sync = new object();
+        private static Dictionary<string, object> _data;
+
+        private static string FilePath
+        {
+            get
+            {
+                string folder = AppDomain.CurrentDomain.GetData("DataDirectory") as string
+                    ?? (System.Web.Hosting.HostingEnvironment.IsHosted ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data") : null);
+                return folder == null ? null : Path.Combine(folder, "community-store.bin");
+            }
+        }
+
+        /// <summary>The stored object of that name, loaded from the file on first use, or a new one.</summary>
+        public static TStored Get<TStored>(string name) where TStored : class, new()
+        {
+            lock (Sync)
+            {
+                if (_data == null)
+                {
+                    string file = FilePath;
+                    _data = file != null && File.Exists(file) && new FileInfo(file).Length > 0
+                        ? (Dictionary<string, object>)Formatter().Deserialize(new MemoryStream(File.ReadAllBytes(file)))
+                        : new Dictionary<string, object>();
+                }
+                object stored;
+                if (!_data.TryGetValue(name, out stored))
+                {
+                    _data[name] = stored = new TStored();
+                }
+                return (TStored)stored;
+            }
+        }
+
+        /// <summary>Writes all the stored data to the file.</summary>
+        public static void Save()
+        {
+            lock (Sync)
+            {
+                string file = FilePath;
+                if (file == null || _data == null)
+                {
+                    return;
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                using (var stream = File.Create(file))
+                {
+                    Formatter().Serialize(stream, _data);
+                }
+            }
+        }
+
+        /// <summary>A binary formatter that also writes objects of types not marked serializable, field by field.</summary>
+        private static BinaryFormatter Formatter()
+        {
+            return new BinaryFormatter { SurrogateSelector = new FieldSurrogateSelector() };
+        }
+
+        private sealed class FieldSurrogateSelector : ISurrogateSelector, ISerializationSurrogate
+        {
+            private readonly ISerializationSurrogate _surrogate;
+
+            /// <summary>The surrogate is wrapped so that objects referring to each other in a cycle read back.</summary>
+            public FieldSurrogateSelector()
+            {
+                _surrogate = FormatterServices.GetSurrogateForCyclicalReference(this);
+            }
+
+            public ISerializationSurrogate GetSurrogate(Type type, StreamingContext context, out ISurrogateSelector selector)
+            {
+                selector = this;
+                return type.IsSerializable ? null : _surrogate;
+            }
+
+            public void ChainSelector(ISurrogateSelector selector) { throw new NotSupportedException(); }
+
+            public ISurrogateSelector GetNextSelector() { return null; }
+
+            private static IEnumerable<FieldInfo> Fields(Type type)
+            {
+                for (; type != null; type = type.BaseType)
+                {
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        yield return field;
+                    }
+                }
+            }
+
+            public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+            {
+                foreach (var field in Fields(obj.GetType()))
+                {
+                    info.AddValue(field.DeclaringType.FullName + ":" + field.Name, field.GetValue(obj), field.FieldType);
+                }
+            }
+
+            public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+            {
+                foreach (var field in Fields(obj.GetType()))
+                {
+                    field.SetValue(obj, info.GetValue(field.DeclaringType.FullName + ":" + field.Name, field.FieldType));
+                }
+                return obj;
+            }
+        }
+
         /// <summary>Adds an entity that has no ID yet through the provider of its type.</summary>
         public static void EnsureSaved(IEntity entity)
         {

@@ -262,6 +262,7 @@ namespace EPiServer.Community.Club
         {
             Store.EnsureSaved(poll);
             poll.ClubID = club.ID;
+            Store.Save();
         }
 
         IEntity IEntityProvider.AddEntityInstance(IEntity entity)
@@ -335,7 +336,7 @@ namespace EPiServer.Community.Poll
     public class PollHandler : IEntityProvider
     {
         internal readonly EntityList<Poll> Polls = new EntityList<Poll>();
-        private int _lastChoiceId;
+        private readonly EntityList<Choice> _choices = new EntityList<Choice>();
 
         public static readonly PollHandler Instance = new PollHandler();
 
@@ -349,7 +350,7 @@ namespace EPiServer.Community.Poll
             }
             foreach (var choice in poll.Choices.Where(c => c.ID == -1))
             {
-                choice.ID = ++_lastChoiceId;
+                _choices.Add(choice);
             }
             return Polls.Add(poll);
         }

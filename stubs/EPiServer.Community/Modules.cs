@@ -179,7 +179,7 @@ namespace EPiServer.Common.Visits
     /// <summary>Counts visits to entities.</summary>
     public class VisitHandler
     {
-        private readonly Dictionary<string, int> _visits = new Dictionary<string, int>();
+        private readonly Dictionary<string, int> _visits = Store.Get<Dictionary<string, int>>("Visits");
 
         public static readonly VisitHandler Instance = new VisitHandler();
 
@@ -187,17 +187,18 @@ namespace EPiServer.Common.Visits
 
         public void AddVisit(IEntity entity)
         {
-            lock (_visits)
+            lock (Store.Sync)
             {
                 int count;
                 _visits.TryGetValue(Key(entity), out count);
                 _visits[Key(entity)] = count + 1;
+                Store.Save();
             }
         }
 
         public int GetNumVisits(IEntity entity)
         {
-            lock (_visits)
+            lock (Store.Sync)
             {
                 int count;
                 return _visits.TryGetValue(Key(entity), out count) ? count : 0;
