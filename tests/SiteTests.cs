@@ -3,8 +3,11 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using EPiServer;
+using EPiServer.Common;
+using EPiServer.Community.Club;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using Xunit;
@@ -17,7 +20,14 @@ public class SiteTests
         Site.Open();
         PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
         Site.Result(start.PageName + " | " + PageType.Load(start.PageTypeID).FileName + " | " +
-            string.Join(", ", DataFactory.Instance.GetChildren(start.PageLink).Select(p => p.PageName)));
+            string.Join(", ", DataFactory.Instance.GetChildren(start.PageLink).Select(p => p.PageName)) + " | clubs: " + Clubs());
+    }
+
+    // Apart, so that Mono does not make the community's handlers (and read its store) before Open names the folder.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static string Clubs()
+    {
+        return string.Join(", ", ClubHandler.Instance.GetClubs(EntityStatus.Approved, ClubHideStatus.All, null, 1, 10, out int count).Select(c => c.Header + " of " + c.Owner.UserName));
     }
 
     [Fact]
@@ -64,6 +74,8 @@ public class SiteTests
 
         Assert.StartsWith("Overlook | /Templates/DemoSite/Pages/Start.aspx | ", start);
         Assert.Contains("Contact us", start);
+        // The community data, imported through 006 before the site restarted, is still there.
+        Assert.EndsWith(" | clubs: Hiking club of emma", start);
         Assert.StartsWith("Redirect", again);
         // The site's root address shows the start page, to a visitor in view mode.
         Assert.Contains("Overlook - Overlook", home);
