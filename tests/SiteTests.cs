@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using EPiServer;
 using EPiServer.Common;
@@ -20,14 +19,8 @@ public class SiteTests
         Site.Open();
         PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
         Site.Result(start.PageName + " | " + PageType.Load(start.PageTypeID).FileName + " | " +
-            string.Join(", ", DataFactory.Instance.GetChildren(start.PageLink).Select(p => p.PageName)) + " | clubs: " + Clubs());
-    }
-
-    // Apart, so that Mono does not make the community's handlers (and read its store) before Open names the folder.
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    private static string Clubs()
-    {
-        return string.Join(", ", ClubHandler.Instance.GetClubs(EntityStatus.Approved, ClubHideStatus.All, null, 1, 10, out int count).Select(c => c.Header + " of " + c.Owner.UserName));
+            string.Join(", ", DataFactory.Instance.GetChildren(start.PageLink).Select(p => p.PageName)) + " | clubs: " +
+            string.Join(", ", ClubHandler.Instance.GetClubs(EntityStatus.Approved, ClubHideStatus.All, null, 1, 10, out int count).Select(c => c.Header + " of " + c.Owner.UserName)));
     }
 
     [Fact]

@@ -307,7 +307,8 @@ namespace EPiServer.Common
     /// <summary>The stored entities of one kind, in the order they were added; kept in the store file under the kind's name.</summary>
     internal sealed class EntityList<T> where T : class, IEntity
     {
-        private readonly Stored _stored = Store.Get<Stored>(typeof(T).FullName);
+        /// <summary>Read from the store when used, not when the handler is made (the store's folder may not be known yet).</summary>
+        private Stored Data { get { return Store.Get<Stored>(typeof(T).FullName); } }
 
         internal sealed class Stored
         {
@@ -319,8 +320,8 @@ namespace EPiServer.Common
         {
             lock (Store.Sync)
             {
-                ((EntityBase)(object)entity).ID = ++_stored.LastId;
-                _stored.Items.Add(entity);
+                ((EntityBase)(object)entity).ID = ++Data.LastId;
+                Data.Items.Add(entity);
                 Store.Save();
             }
             return entity;
@@ -330,12 +331,12 @@ namespace EPiServer.Common
         {
             lock (Store.Sync)
             {
-                int index = _stored.Items.FindIndex(e => e.ID == entity.ID);
+                int index = Data.Items.FindIndex(e => e.ID == entity.ID);
                 if (index < 0)
                 {
                     throw new ArgumentException("No stored entity has the ID " + entity.ID + ".");
                 }
-                _stored.Items[index] = entity;
+                Data.Items[index] = entity;
                 Store.Save();
             }
         }
@@ -344,7 +345,7 @@ namespace EPiServer.Common
         {
             lock (Store.Sync)
             {
-                _stored.Items.RemoveAll(e => match(e));
+                Data.Items.RemoveAll(e => match(e));
                 Store.Save();
             }
         }
@@ -354,7 +355,7 @@ namespace EPiServer.Common
             var result = new TCollection();
             lock (Store.Sync)
             {
-                foreach (var item in _stored.Items.Where(match))
+                foreach (var item in Data.Items.Where(match))
                 {
                     result.Add(item);
                 }

@@ -179,7 +179,7 @@ namespace EPiServer.Common.Visits
     /// <summary>Counts visits to entities.</summary>
     public class VisitHandler
     {
-        private readonly Dictionary<string, int> _visits = Store.Get<Dictionary<string, int>>("Visits");
+        private Dictionary<string, int> Visits { get { return Store.Get<Dictionary<string, int>>("Visits"); } }
 
         public static readonly VisitHandler Instance = new VisitHandler();
 
@@ -190,8 +190,8 @@ namespace EPiServer.Common.Visits
             lock (Store.Sync)
             {
                 int count;
-                _visits.TryGetValue(Key(entity), out count);
-                _visits[Key(entity)] = count + 1;
+                Visits.TryGetValue(Key(entity), out count);
+                Visits[Key(entity)] = count + 1;
                 Store.Save();
             }
         }
@@ -201,7 +201,7 @@ namespace EPiServer.Common.Visits
             lock (Store.Sync)
             {
                 int count;
-                return _visits.TryGetValue(Key(entity), out count) ? count : 0;
+                return Visits.TryGetValue(Key(entity), out count) ? count : 0;
             }
         }
     }
