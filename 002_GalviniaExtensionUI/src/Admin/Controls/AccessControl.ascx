@@ -1,0 +1,5 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="Galvinia.Extension.UI.Admin.Controls.AccessControl" %>
+<%@ Register TagPrefix="EPiServerUI" Namespace="EPiServer.UI.WebControls" Assembly="EPiServer" %>
+<%@ Register TagPrefix="Extension" Namespace="Galvinia.Extension.UI.Admin.Controls" Assembly="Galvinia.Extension.UI" %>
+<Extension:ExtensionMembershipAccessLevel ID="mal" runat="server" />
+<EPiServerUI:ToolButton ID="UserGroupAddButton" runat="server" Text="Add users/groups" CausesValidation="false" />

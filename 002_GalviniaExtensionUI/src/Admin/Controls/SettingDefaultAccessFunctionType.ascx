@@ -1,0 +1,7 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="Galvinia.Extension.UI.Admin.Controls.SettingDefaultAccessFunctionType" %>
+<%@ Register TagPrefix="EPiServerUI" Namespace="EPiServer.UI.WebControls" Assembly="EPiServer" %>
+<%@ Register TagPrefix="Extension" Namespace="Galvinia.Extension.UI.Admin.Controls" Assembly="Galvinia.Extension.UI" %>
+<asp:Label ID="lblSetDefaultAccessFunctionType" runat="server" Text="Default access rights of new block types" />
+<Extension:ExtensionMembershipAccessLevel ID="malFun" runat="server" />
+<EPiServerUI:ToolButton ID="funUserGroupAddButton" runat="server" Text="Add users/groups" CausesValidation="false" />
+<EPiServerUI:ToolButton ID="DeleteButton" runat="server" Text="Delete" OnClick="OnDelete" CausesValidation="false" />
