@@ -1,0 +1,11 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="Galvinia.Extension.UI.Admin.Controls.FunctionTypeAvailableContentArea" %>
+<%@ Register TagPrefix="EPiServerUI" Namespace="EPiServer.UI.WebControls" Assembly="EPiServer" %>
+<input type="hidden" id="inputHiddenDelete" runat="server" />
+<asp:GridView ID="dataGrid" runat="server" AutoGenerateColumns="false" OnDataBinding="SetHeaders">
+    <Columns>
+        <asp:BoundField DataField="ID" />
+        <asp:BoundField DataField="Description" />
+    </Columns>
+</asp:GridView>
+<EPiServerUI:ToolButton ID="btnReRegisterCA" runat="server" CausesValidation="false" />
+<asp:PlaceHolder ID="actionButtonHolder" runat="server" />
