@@ -10,9 +10,9 @@
 <p><asp:Label ID="lblHelpText" runat="server" AssociatedControlID="txtHelpText" /> <asp:TextBox ID="txtHelpText" runat="server" /></p>
 <p><asp:Label ID="lblDefaultValue" runat="server" /></p>
 <p>
-    <input type="radio" id="radioNoDefault" name="defaultValueType" runat="server" />
-    <input type="radio" id="radioInheritsValue" name="defaultValueType" runat="server" />
-    <input type="radio" id="radioDefaultValue" name="defaultValueType" runat="server" />
+    <input type="radio" id="radioNoDefault" name="defaultValueType" runat="server" /> <%# TranslateText("NoDefaultValue") %>
+    <input type="radio" id="radioInheritsValue" name="defaultValueType" runat="server" /> <%# TranslateText("InheritsValue") %>
+    <input type="radio" id="radioDefaultValue" name="defaultValueType" runat="server" /> <%# TranslateText("CustomDefaultValue") %>
     <asp:TextBox ID="txtDefaultValue" runat="server" />
 </p>
 <p><asp:CheckBox ID="cbValueEntered" runat="server" /> <asp:Label ID="lblValueEntered" runat="server" AssociatedControlID="cbValueEntered" /></p>
