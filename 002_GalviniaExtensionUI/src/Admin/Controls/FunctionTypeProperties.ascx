@@ -6,21 +6,21 @@
         <asp:BoundField DataField="Name" />
         <asp:BoundField DataField="EditCaption" />
         <asp:TemplateField>
-            <ItemTemplate><%# Eval("Type.Name") %></ItemTemplate>
+            <ItemTemplate><%# Eval("Type.Name", "{0}") %></ItemTemplate>
         </asp:TemplateField>
         <asp:TemplateField>
             <ItemTemplate>
-                <asp:LinkButton runat="server" CommandName="MoveUp" CommandArgument='<%# Eval("ID") %>' OnCommand="SortProperty" CausesValidation="false" Text='<%# Galvinia.Extension.UI.Globalization.TranslateText("/admin/categories/moveup", false) %>' />
+                <asp:LinkButton runat="server" CommandName="MoveUp" CommandArgument='<%# Eval("ID", "{0}") %>' OnCommand="SortProperty" CausesValidation="false" Text='<%# Galvinia.Extension.UI.Globalization.TranslateText("/admin/categories/moveup", false) %>' />
             </ItemTemplate>
         </asp:TemplateField>
         <asp:TemplateField>
             <ItemTemplate>
-                <asp:LinkButton runat="server" CommandName="MoveDown" CommandArgument='<%# Eval("ID") %>' OnCommand="SortProperty" CausesValidation="false" Text='<%# Galvinia.Extension.UI.Globalization.TranslateText("/admin/categories/movedown", false) %>' />
+                <asp:LinkButton runat="server" CommandName="MoveDown" CommandArgument='<%# Eval("ID", "{0}") %>' OnCommand="SortProperty" CausesValidation="false" Text='<%# Galvinia.Extension.UI.Globalization.TranslateText("/admin/categories/movedown", false) %>' />
             </ItemTemplate>
         </asp:TemplateField>
         <asp:TemplateField>
             <ItemTemplate>
-                <asp:LinkButton runat="server" CommandArgument='<%# Eval("ID") %>' OnCommand="OnEditFunctionProperty" CausesValidation="false" Text='<%# Galvinia.Extension.UI.Globalization.TranslateText("/button/edit", false) %>' />
+                <asp:LinkButton runat="server" CommandArgument='<%# Eval("ID", "{0}") %>' OnCommand="OnEditFunctionProperty" CausesValidation="false" Text='<%# Galvinia.Extension.UI.Globalization.TranslateText("/button/edit", false) %>' />
             </ItemTemplate>
         </asp:TemplateField>
     </Columns>

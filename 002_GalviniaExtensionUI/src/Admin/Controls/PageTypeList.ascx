@@ -7,19 +7,19 @@
         <Columns>
             <asp:TemplateField>
                 <ItemTemplate>
-                    <asp:LinkButton runat="server" CommandName="MoveUp" CommandArgument='<%# Eval("ID") %>' OnCommand="SortPageType" CausesValidation="false" Text='<%# TranslateText("MoveUp") %>' />
+                    <asp:LinkButton runat="server" CommandName="MoveUp" CommandArgument='<%# Eval("ID", "{0}") %>' OnCommand="SortPageType" CausesValidation="false" Text='<%# TranslateText("MoveUp") %>' />
                 </ItemTemplate>
             </asp:TemplateField>
             <asp:TemplateField>
                 <ItemTemplate>
-                    <asp:LinkButton runat="server" CommandName="MoveDown" CommandArgument='<%# Eval("ID") %>' OnCommand="SortPageType" CausesValidation="false" Text='<%# TranslateText("MoveDown") %>' />
+                    <asp:LinkButton runat="server" CommandName="MoveDown" CommandArgument='<%# Eval("ID", "{0}") %>' OnCommand="SortPageType" CausesValidation="false" Text='<%# TranslateText("MoveDown") %>' />
                 </ItemTemplate>
             </asp:TemplateField>
             <asp:BoundField DataField="Name" />
             <asp:BoundField DataField="Description" />
             <asp:TemplateField>
                 <ItemTemplate>
-                    <asp:LinkButton runat="server" CommandArgument='<%# Eval("ID") %>' OnCommand="OnEditPageType" CausesValidation="false" Text='<%# TranslateText("Edit") %>' />
+                    <asp:LinkButton runat="server" CommandArgument='<%# Eval("ID", "{0}") %>' OnCommand="OnEditPageType" CausesValidation="false" Text='<%# TranslateText("Edit") %>' />
                 </ItemTemplate>
             </asp:TemplateField>
         </Columns>
