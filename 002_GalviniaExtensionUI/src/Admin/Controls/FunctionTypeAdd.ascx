@@ -7,6 +7,6 @@
 <asp:Panel ID="tabPanel" runat="server" />
 <asp:Repeater ID="epiPageList" runat="server">
     <ItemTemplate>
-        <a href="<%# GetEditLink(((EPiServer.Core.PageData)Container.DataItem).PageLink) %>" target="_top"><%# Server.HtmlEncode(((EPiServer.Core.PageData)Container.DataItem).PageName) %></a><br />
+        <%# Server.HtmlEncode(((EPiServer.Core.PageData)Container.DataItem).PageName) %> [<%# ((EPiServer.Core.PageData)Container.DataItem).PageLink %>]<br />
     </ItemTemplate>
 </asp:Repeater>
