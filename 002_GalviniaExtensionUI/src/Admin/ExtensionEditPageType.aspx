@@ -4,7 +4,7 @@
 <asp:Content ContentPlaceHolderID="MainRegion" runat="server">
     <EPiServerUI:RefreshFrame ID="frameUpdater" runat="server" Visible="false" />
     <asp:ValidationSummary ID="Summary" runat="server" />
-    <EPiServerUI:TabStrip ID="actionTab" runat="server" TargetID="TabView">
+    <EPiServerUI:TabStrip ID="actionTab" runat="server" TargetID="TabView" GeneratesPostBack="false">
         <EPiServerUI:Tab ID="Tab1" runat="server" Text="General" />
         <EPiServerUI:Tab ID="Tab2" runat="server" Text="Default values" />
         <EPiServerUI:Tab ID="Tab3" runat="server" Text="Available page types" />

@@ -7,7 +7,7 @@
     <asp:CustomValidator ID="GlobalFunctionNameExisted" runat="server" Display="None" />
     <input type="hidden" id="oInputPageStruct" runat="server" />
     <input type="hidden" id="oInputPageReference" runat="server" />
-    <EPiServerUI:TabStrip ID="TabStrip1" runat="server" TargetID="tabView">
+    <EPiServerUI:TabStrip ID="TabStrip1" runat="server" TargetID="tabView" GeneratesPostBack="false">
         <EPiServerUI:Tab ID="infoTab" runat="server" Text="Information" />
         <EPiServerUI:Tab ID="categoriesTab" runat="server" Text="Categories" />
     </EPiServerUI:TabStrip>
