@@ -13,12 +13,11 @@ using EPiServer.UI.WebControls;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.Data;
 using Galvinia.Extension.PlugIns;
 using Galvinia.Extension.SpecializedProperties;
 using Galvinia.Extension.UI.WebControls;
 using EPiServer.Web;
-using ExtensionPageControl = Galvinia.Extension.UI.WebControls.ExtensionPageControl;
+using ExtensionPageControl = Galvinia.Extension.UI.ExtensionPageControl;
 
 namespace Galvinia.Extension.UI
 {

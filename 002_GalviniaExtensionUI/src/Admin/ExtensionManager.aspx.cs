@@ -9,7 +9,6 @@ using Galvinia.Extension.Common;
 using System.Web.UI.HtmlControls;
 using EPiServer.Core;
 using EPiServer.UI.Admin;
-using Galvinia.Extension.UI.Framework;
 using EPiServer.Web;
 using EPiServer.Web.PageExtensions;
 using Galvinia.Extension.Controllers;

@@ -89,11 +89,11 @@ namespace Galvinia.Extension.UI.Admin
             // Only the two MALArea cases are handled; any other type saves nothing.
             switch (AccessType)
             {
-                case GenericTypes.MALArea.FunctionTypePermission:
+                case GenericTypes.MALArea.FunctionTypeDefinition:
                     ManageAccessHandler.SaveAccessFunctionType(CurrentACL, sidList.PostedAcl, Id);
                     break;
 
-                case GenericTypes.MALArea.PageTypePermission:
+                case GenericTypes.MALArea.PageTypeDefinition:
                     ManageAccessHandler.SaveAccessPageType(CurrentACL, sidList.PostedAcl, Id);
                     break;
             }
@@ -124,11 +124,11 @@ namespace Galvinia.Extension.UI.Admin
 
             switch (AccessType)
             {
-                case GenericTypes.MALArea.FunctionTypePermission:
+                case GenericTypes.MALArea.FunctionTypeDefinition:
                     ManageAccessHandler.SaveAccessFunctionType(CurrentACL, null, Id);
                     break;
 
-                case GenericTypes.MALArea.PageTypePermission:
+                case GenericTypes.MALArea.PageTypeDefinition:
                     ManageAccessHandler.SaveAccessPageType(CurrentACL, null, Id);
                     break;
             }
@@ -146,14 +146,14 @@ namespace Galvinia.Extension.UI.Admin
             var acl = new AccessControlList();
             switch (AccessType)
             {
-                case GenericTypes.MALArea.FunctionTypePermission:
+                case GenericTypes.MALArea.FunctionTypeDefinition:
                     var calFunction = ManageAccessHandler.GetACLOfFunctionType(Id);
                     acl = calFunction;
                     // The result of this Load is not used; only the access list above is.
                     Core.ContentFunctionType.Load(Id);
                     break;
 
-                case GenericTypes.MALArea.PageTypePermission:
+                case GenericTypes.MALArea.PageTypeDefinition:
                     var calPage = ManageAccessHandler.GetACLOfPageType(Id);
                     acl = calPage;
                     EPiServer.DataAbstraction.PageType.Load(Id);

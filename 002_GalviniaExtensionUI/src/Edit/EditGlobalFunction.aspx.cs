@@ -4,7 +4,7 @@ namespace Galvinia.Extension.UI.Edit
     using System.Collections.Generic;
     using System.Globalization;
     using Galvinia.Extension.Common;
-    using Galvinia.Extension.Common.GlobalSettings;
+    using static Galvinia.Extension.Common.GlobalSettings;
     using Galvinia.Extension.Controllers;
     using Galvinia.Extension.Core;
     using EPiServer.Configuration;

@@ -11,7 +11,7 @@ namespace Galvinia.Extension.UI.Edit
     using EPiServer.DataAbstraction;
     using EPiServer.Hosting;
     using EPiServer.Web;
-    using Galvinia.Extension.Common.GlobalSettings;
+    using static Galvinia.Extension.Common.GlobalSettings;
     using Galvinia.Extension.Core;
     using Galvinia.Extension.Controllers;
 

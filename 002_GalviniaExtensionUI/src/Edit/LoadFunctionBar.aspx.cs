@@ -10,7 +10,7 @@ using System.Web.Script.Serialization;
 using System.Web.UI;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.Core.ExtensionGeneric;
+using static Galvinia.Extension.Core.ExtensionGeneric;
 using Galvinia.Extension.Cache;
 using Galvinia.Extension.Controllers;
 using EPiServer.Core;
@@ -130,7 +130,7 @@ namespace Galvinia.Extension.UI.Edit
                     ContentFunctionInstanceCategory fic = ContentFunctionTypeManager.GetFunctionInstanceCategory(funcType);
                     switch (fic)
                     {
-                        case ContentFunctionInstanceCategory.WebControl:
+                        case ContentFunctionInstanceCategory.Content:
                             //内容函数
                             if (!_renderContent)
                             {
@@ -140,8 +140,8 @@ namespace Galvinia.Extension.UI.Edit
                             RenderContentFunctionItem(_contentFTWriter, funcType);
                             break;
 
-                        case ContentFunctionInstanceCategory.WebUserControl:
-                        case ContentFunctionInstanceCategory.UnknownControl:
+                        case ContentFunctionInstanceCategory.Layout:
+                        case ContentFunctionInstanceCategory.Combined:
                             //模板函数
                             if (!_renderLayout)
                             {
@@ -180,7 +180,7 @@ namespace Galvinia.Extension.UI.Edit
                 ContentFunctionInstanceCategory fic = ContentFunctionTypeManager.GetFunctionInstanceCategory(funcType);
                 switch (fic)
                 {
-                    case ContentFunctionInstanceCategory.WebControl:
+                    case ContentFunctionInstanceCategory.Content:
                         //内容函数
                         if (!_renderContent)
                         {
@@ -190,8 +190,8 @@ namespace Galvinia.Extension.UI.Edit
                         RenderContentFunctionItem(_contentFTWriter, funcType);
                         break;
 
-                    case ContentFunctionInstanceCategory.WebUserControl:
-                    case ContentFunctionInstanceCategory.UnknownControl:
+                    case ContentFunctionInstanceCategory.Layout:
+                    case ContentFunctionInstanceCategory.Combined:
                         //模板函数
                         if (!_renderLayout)
                         {

@@ -15,7 +15,7 @@ using EPiServer.Filters;
 using EPiServer.Web;
 using EPiServer.Web.PageExtensions;
 using Galvinia.Extension.Common;
-using Galvinia.Extension.Common.GlobalSettings;
+using static Galvinia.Extension.Common.GlobalSettings;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.UI.Edit.Controls;

@@ -7,7 +7,6 @@ using Galvinia.Extension.Common;
 using Galvinia.ComponentArt.Web.UI;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.Cache;
-using Galvinia.Extension.Localization;
 using Galvinia.Extension.UI.Admin.Controls;
 using Galvinia.Extension.UI.Edit.Controls;
 using Galvinia.Extension.Controllers;
@@ -261,7 +260,7 @@ namespace Galvinia.Extension.UI.Edit
                     throw new NullReferenceException("Could not load content function {" + CurrentPage.PageLink + "}");
                 }
 
-                if (_contentFunction.FunctionType == ExtensionGeneric.ContentFunctionInstanceCategory.GlobalFunction)
+                if (_contentFunction.FunctionType == ExtensionGeneric.ContentFunctionInstanceCategory.Global)
                     _isGlobalFunction = true;
 
                 if (_isGlobalFunction && !IsEditGlobal())

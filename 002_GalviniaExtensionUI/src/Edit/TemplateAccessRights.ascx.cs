@@ -9,7 +9,6 @@ using Galvinia.Extension.Common;
 using Galvinia.ComponentArt.Web.UI;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.Localization;
 using Galvinia.Extension.UI.Admin.Controls;
 using EPiServer.Core;
 using EPiServer.Security;

@@ -238,7 +238,19 @@ namespace Galvinia.Extension.Core
             /// </summary>
             Display = ExtensionNormalMode,
             Edit = ExtensionEditMode,
-            Preview = ExtensionSpecificVersionPreviewMode
+            Preview = ExtensionSpecificVersionPreviewMode,
+
+            /// <summary>
+            /// Other names of the modes above, as the edit screens call them.
+            /// </summary>
+            Normal = ExtensionNormalMode,
+            Default = ExtensionNormalMode,
+            View = ExtensionEditMode,
+            Design = ExtensionEditMode,
+            OnPageEdit = ExtensionEditOnPageMode,
+            Personalise = ExtensionEditOnPageMode,
+            PreviewApproval = ExtensionSpecificVersionPreviewMode,
+            AddNewPage = ExtensionUndefinedMode
         };
 
         public ExtensionGeneric()

@@ -515,16 +515,13 @@ namespace Galvinia.Extension.Core
             this.Page.ClientScript.RegisterClientScriptBlock(typeof(string), "WorkspaceScript", strPageObj);
 
             //----------------------------------------------------------------
-            //101209: Setup extension tool bar manually by System reflection
+            //101209: Setup extension tool bar manually
             //That because current EIPTool can only be get after page is loaded..
             //----------------------------------------------------------------
 
-            string strExtensionToolBarType = "Galvinia.Extension.UI.Edit.Controls.EditToolControl, Galvinia.Extension.UI";
-            // The toolbar is loaded by name at run time. Type.GetType returns null if the assembly
-            // cannot be loaded, and the calls that follow then throw.
-            Type extensionToolBarType = Type.GetType(strExtensionToolBarType);
-            ConstructorInfo extensionToolBarElement = extensionToolBarType.GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
-            UserControlBase extensionToolBar = extensionToolBarElement.Invoke(new Object[] { }) as UserControlBase;
+            // The toolbar (the UI assembly's ExtensionToolButtonControl) is loaded from its markup
+            // at run time, so this assembly needs no reference to the UI assembly.
+            Control extensionToolBar = this.Page.LoadControl("~/Galvinia/Plugin/Extension/UI/Edit/Controls/ExtensionToolButtonControl.ascx");
             (extensionToolBar as IExtensionEditTool).ExtensionPageHandler = this;
             // Index 0 makes the toolbar render before any other form content.
             this.Page.Form.Controls.AddAt(0, extensionToolBar);

@@ -20,7 +20,7 @@ using ScriptManager = EPiServer.ClientScript.ScriptManager;
 
 namespace Galvinia.Extension.UI.Admin.Controls
 {
-  [ExtensionGuiPlugInAttribute(Area = ExtensionPlugInArea.AdminPluginArea,
+  [ExtensionGuiPlugInAttribute(Area = ExtensionPlugInArea.AdminMenu,
       DisplayName = "Categories",
       Description = "Manage EPiServer Composer categories",
       LanguagePath = "/Galvinia/Plugin/Extension/UI/Admin/ExtensionManager/Categories",

@@ -7,7 +7,6 @@ namespace Galvinia.Extension.UI.Admin.Controls
 
     using Galvinia.Extension.Cache;
     using Galvinia.Extension.Common;
-    using Galvinia.Extension.Common.Interface;
     using Galvinia.Extension.Controllers;
 
     using EPiServer;

@@ -7,7 +7,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
     using Galvinia.Extension.Controllers;
     using Galvinia.Extension.PlugIns;
     using Galvinia.Extension.UI.Edit.Controls;
-    using Galvinia.Extension.Common.GlobalSettings;
+    using static Galvinia.Extension.Common.GlobalSettings;
 
     using EPiServer.Core;
     using EPiServer.Security;

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.SpecializedProperties;
-using Galvinia.Extension.UI.Admin.TranslateTextUtils;
 using EPiServer.DataAbstraction;
 
 namespace Galvinia.Extension.UI.Admin.Controls

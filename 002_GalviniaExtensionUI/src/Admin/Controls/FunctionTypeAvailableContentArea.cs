@@ -14,7 +14,6 @@ using EPiServer.Web.Hosting;
 using EPiServer.Security;
 using EPiServer;
 using Galvinia.Extension.Controllers;
-using Galvinia.Extension.PlugIn;
 using Galvinia.Extension.Common;
 using EPiServer.Composer.Extensions;
 #endregion

@@ -10,7 +10,6 @@ using System.Web.UI.HtmlControls;
 using System.Text;
 using EPiServer.UI.WebControls;
 using Galvinia.Extension.Common;
-using Galvinia.Extension.PlugIn;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
 using EPiServer.Security;

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
-using Galvinia.Extension.PlugIn;
 using EPiServer;
 using EPiServer.Caching;
 using EPiServer.DataAbstraction;

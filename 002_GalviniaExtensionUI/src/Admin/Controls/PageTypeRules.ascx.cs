@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Controllers;
-using Galvinia.Extension.UI.Admin.TranslateTextUtils;
 using EPiServer.Composer.Extensions;
 using Galvinia.Extension.Core;
 

@@ -15,7 +15,6 @@ using EPiServer.Core;
 using EPiServer;
 using EPiServer.UI.WebControls;
 using EPiServer.ApplicationModules.Admin.Controls;
-using Galvinia.Extension.Core.Constant;
 using System.IO;
 using Galvinia.Extension.UI.Admin;
 using EPiServer.Security;

@@ -11,7 +11,7 @@ using System.Linq;
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.Enterprise;
-using Galvinia.Extension.UI.Edit.LoadFunctionBar;
+using static Galvinia.Extension.UI.Edit.LoadFunctionBar;
 using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;

@@ -17,11 +17,8 @@ using EPiServer.Framework.Localization;
 using EPiServer.PlugIn;
 using EPiServer.Web;
 using Galvinia.Extension.Controllers;
-using Galvinia.Extension.LanguageProvider;
 using Galvinia.Extension.License;
-using Galvinia.Extension.PageExtension;
 using Galvinia.Extension.PlugIns;
-using Galvinia.Extension.Setup.Groups.PageExtensions;
 using Galvinia.Extension.UI.Edit;
 using EPiServer.Configuration;
 
@@ -137,7 +134,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
           
           ExtensionGuiPlugInAttribute UiExtensionplugInAttribute;
 
-          PlugInDescriptor[] plugInDescriptors = PlugInManager.LoadExtensionPluginByArea(ExtensionPlugInArea.AdminFunctionsMenu);
+          PlugInDescriptor[] plugInDescriptors = PlugInManager.LoadExtensionPluginByArea(ExtensionPlugInArea.Toolbar);
 
           var PlugInCount = 0;
 

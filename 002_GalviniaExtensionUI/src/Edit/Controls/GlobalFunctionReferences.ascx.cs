@@ -19,7 +19,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
     /// Edit plug-in for shared functions; opening it requires Create access on the page.
     /// </summary>
     [ExtensionGuiPlugInAttribute(
-        Area = ExtensionPlugInArea.EditGlobalFunction,
+        Area = ExtensionPlugInArea.Toolbar,
         RequiredAccess = AccessLevel.Create,
         Url = "~/Galvinia/Plugin/Extension/UI/Edit/Controls/GlobalFunctionReferences.ascx",
         DisplayName = "Information",

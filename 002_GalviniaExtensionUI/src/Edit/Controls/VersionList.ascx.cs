@@ -11,13 +11,12 @@ namespace Galvinia.Extension.UI.Edit.Controls
 {
     using global::EPiServer.PlugIn;
     using global::Galvinia.Extension.PlugIns;
-    using global::Galvinia.Extension.UI.Edit.Factory;
 
     /// <summary>
     /// Control used for showing versions of a page, both in the standard edit interface and in the Extension edit interface
     /// </summary>
     [ExtensionGuiPlugInAttribute(
-        Area = ExtensionPlugInArea.ContentEditTools,
+        Area = ExtensionPlugInArea.Toolbar,
         RequiredAccess = AccessLevel.Create,
         Url = "~/Galvinia/Plugin/Extension/UI/Edit/Controls/VersionList.ascx",
         DisplayName = "Versions",
