@@ -8,6 +8,7 @@ using Galvinia.Extension.Common;
 using EPiServer.Core;
 using EPiServer.Personalization;
 using EPiServer.SpecializedProperties;
+using EPiServer.Web.PropertyControls;
 
 namespace Galvinia.Extension.SpecializedProperties
 {
@@ -117,6 +118,32 @@ namespace Galvinia.Extension.SpecializedProperties
 
             // Union already removes duplicates, so Distinct only guards the final result.
             return roles.Distinct();
+        }
+    }
+
+    /// <summary>
+    /// Base of the UI assembly's ExtensionPagePropertyControl, the edit control that
+    /// ExtensionPageProperty names: changes made in on-page edit mode go to ApplyOnPageEditChanges.
+    /// </summary>
+    public class BaseExtensionPagePropertyControl : PropertyDataControl
+    {
+        public override void ApplyChanges()
+        {
+            if (RenderType != RenderType.OnPageEdit)
+            {
+                base.ApplyChanges();
+                return;
+            }
+            EnsureChildControls();
+            ApplyOnPageEditChanges();
+        }
+
+        /// <summary>
+        /// Applies changes made in on-page edit mode; by default the same way as edit-mode changes.
+        /// </summary>
+        public virtual void ApplyOnPageEditChanges()
+        {
+            ApplyEditChanges();
         }
     }
 }

@@ -175,6 +175,19 @@ namespace Galvinia.Extension.UI.Edit.Controls
 			}
 		}
 
+		/// <summary>
+		/// Turns off the control and every web or HTML control below it.
+		/// </summary>
+		private void DisableInput(Control control)
+		{
+			if (control is WebControl)
+				((WebControl)control).Enabled = false;
+			else if (control is HtmlControl)
+				((HtmlControl)control).Disabled = true;
+			foreach (Control child in control.Controls)
+				DisableInput(child);
+		}
+
 		private HtmlTableCell CreateLanguageHeaderCell(EPiServer.DataAbstraction.LanguageBranch branch)
 		{
 			HtmlTableCell cell = new HtmlTableCell();
