@@ -22,12 +22,6 @@ namespace Galvinia.Extension.PlugIns
             set { _area = value; }
         }
 
-        /// <summary>
-        /// Gets or sets whether the plug-in is meant to load only with a licence; the plug-in
-        /// lookup does not read it.
-        /// </summary>
-        public bool RequireLicenseForLoad { get; set; }
-
         #endregion
     }
 }
