@@ -12,7 +12,6 @@ using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
 using EPiServer.PlugIn;
 using EPiServer.Security;
-using EPiServer.ServiceLocation;
 using EPiServer.SpecializedProperties;
 using EPiServer.Web;
 using EPiServer.Web.WebControls;

@@ -9,7 +9,6 @@ using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.Filters;
 using EPiServer.Globalization;
-using EPiServer.ServiceLocation;
 using EPiServer.UI.WebControls;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.Controllers;

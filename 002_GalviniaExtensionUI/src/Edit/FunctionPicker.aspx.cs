@@ -9,8 +9,8 @@ namespace Galvinia.Extension.UI.Edit
     using EPiServer.Configuration;
     using EPiServer.Core;
     using EPiServer.DataAbstraction;
-    using EPiServer.Hosting;
     using EPiServer.Web;
+    using Galvinia.Extension.Common;
     using static Galvinia.Extension.Common.GlobalSettings;
     using Galvinia.Extension.Core;
     using Galvinia.Extension.Controllers;

@@ -10,7 +10,6 @@ using Galvinia.Extension.Common;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.Controllers;
 using EPiServer;
-using EPiServer.Framework.Localization;
 using EPiServer.Web.WebControls;
 using EPiServer.Core;
 using EPiServer.SpecializedProperties;

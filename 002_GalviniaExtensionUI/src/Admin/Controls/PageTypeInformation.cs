@@ -7,7 +7,6 @@ using Galvinia.Extension.Common;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
 using EPiServer;
-using EPiServer.Caching;
 using EPiServer.DataAbstraction;
 using EPiServer.Security;
 using EPiServer.UI.WebControls;

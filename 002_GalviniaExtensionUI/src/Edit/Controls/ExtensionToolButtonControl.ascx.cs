@@ -413,7 +413,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
             Page.Response.Cache.SetExpires(DateTime.Now.AddDays(-1));
 
             //Adding codes below to avoid not expected caching logic on some high volume websites, just remove cache object and bye.
-            CacheManager.Remove(DataFactoryCache.PageCommonCacheKey(pageHandler.CurrentPage.PageLink));
+            EPiServer.CacheManager.Remove(DataFactoryCache.PageCommonCacheKey(pageHandler.CurrentPage.PageLink));
             // Both the common page cache key and the page cache entry are removed so the next read
             // comes from the data store.
             DataFactoryCache.RemovePage(pageHandler.CurrentPage.PageLink);

@@ -4,7 +4,6 @@ using Galvinia.Extension.Common;
 using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
-using EPiServer.Util;
 using EPiServer.Web.WebControls;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;

@@ -168,4 +168,37 @@ namespace Galvinia.Extension.UI.Edit.Controls
             }
         }
     }
+
+    /// <summary>
+    /// Writes a page's versions as the XML the version list reads: one Version element each with
+    /// its edit link, name, status, save date and author, whether it is the version at pageLink,
+    /// and in all-languages mode (displayMode 1) its language.
+    /// </summary>
+    internal static class VersionListHandler
+    {
+        public static string GenerateXml(PageVersionCollection versions, PageReference pageLink, int displayMode, bool readOnly)
+        {
+            StringBuilder builder = new StringBuilder("<Versions>");
+            foreach (PageVersion version in versions)
+            {
+                // Read-only lists, and versions that no longer load, carry an empty link.
+                var page = readOnly ? null : DataFactory.Instance.GetPage(version.ID);
+                var link = page == null ? string.Empty : Controllers.PageDataManager.BuildExtensionPageLink(page, Core.ExtensionGeneric.ViewMode.Edit);
+                builder.Append("<Version>");
+                builder.Append(string.Format("<Link><![CDATA[{0}]]></Link>", link));
+                builder.Append(string.Format("<Name><![CDATA[{0}]]></Name>", version.Name));
+                builder.Append(string.Format("<Status>{0}</Status>", version.Status));
+                builder.Append(string.Format("<Saved>{0:yyyy-MM-dd HH:mm}</Saved>", version.Saved));
+                builder.Append(string.Format("<SavedBy><![CDATA[{0}]]></SavedBy>", version.SavedBy));
+                builder.Append(string.Format("<Current>{0}</Current>", version.ID.CompareToIgnoreWorkID(pageLink) && version.ID.WorkID == pageLink.WorkID));
+                if (displayMode == 1)
+                {
+                    builder.Append(string.Format("<Language>{0}</Language>", version.LanguageBranch));
+                }
+                builder.Append("</Version>");
+            }
+            builder.Append("</Versions>");
+            return builder.ToString();
+        }
+    }
 }
