@@ -241,14 +241,15 @@ namespace Galvinia.Extension.Core
             Preview = ExtensionSpecificVersionPreviewMode,
 
             /// <summary>
-            /// Other names of the modes above, as the edit screens call them.
+            /// Other names of the modes above, as the edit screens call them: View, Design and
+            /// OnPageEdit open the on-page editor, Personalise the view after Save and preview.
             /// </summary>
             Normal = ExtensionNormalMode,
             Default = ExtensionNormalMode,
-            View = ExtensionEditMode,
-            Design = ExtensionEditMode,
+            View = ExtensionEditOnPageMode,
+            Design = ExtensionEditOnPageMode,
             OnPageEdit = ExtensionEditOnPageMode,
-            Personalise = ExtensionEditOnPageMode,
+            Personalise = ExtensionEditMode,
             PreviewApproval = ExtensionSpecificVersionPreviewMode,
             AddNewPage = ExtensionUndefinedMode
         };
