@@ -97,13 +97,12 @@ namespace Galvinia.Extension.UI.Edit
                     if (!string.IsNullOrEmpty(pageIdStr) && !string.IsNullOrEmpty(widgetIdStr))
                     {
                         int pageId = -1;
-                        // The widget ID is always 0; the wid value only has to be present, its
-                        // content is not used.
                         int widgetId = 0;
 
-                        // An unparsable pid leaves pageId at 0 because TryParse sets it on
+                        // An unparsable pid or wid leaves it at 0 because TryParse sets it on
                         // failure, so the check below lets it through as 0.
                         int.TryParse(pageIdStr, out pageId);
+                        int.TryParse(widgetIdStr, out widgetId);
 
                         if (widgetId >= 0 && pageId >= 0)
                         {
@@ -140,10 +139,10 @@ namespace Galvinia.Extension.UI.Edit
             if (!string.IsNullOrEmpty(pageId) && !string.IsNullOrEmpty(widgetId))
             {
                 int globalFunctionId = -1;
-                // The widget ID passed on is always 0, as in the loader above.
                 int globalFunctionWidgetId = 0;
 
                 int.TryParse(pageId, out globalFunctionId);
+                int.TryParse(widgetId, out globalFunctionWidgetId);
 
                 url = GlobalFunctionManager.GetGlobalBlockEditUrl(globalFunctionId, globalFunctionWidgetId);
             }

@@ -218,18 +218,22 @@ namespace Galvinia.Extension.UI.Edit
                 {
                     oPageView5.Controls.Add(ctrl);
                 }
+
+                // The pages that use the shared function are listed on the last tab.
+                _usedInPages = LoadControl("Controls/UsingInPages.ascx") as UsingInPages;
+                oPageView6.Controls.Add(_usedInPages);
             }
         }
 
         private void BuildTabStrip()
         {
             string[]
-                tabs = { "Content", "Scheduling", "Access", "Note", "Preview" }
+                tabs = { "Content", "Scheduling", "Access", "Note", "Preview", "UsedInPages" }
                 ;
 
             oTabStrip.Tabs.Clear();
 
-            int tabLength = _isGlobalFunction ? tabs.Length : tabs.Length - 2;
+            int tabLength = _isGlobalFunction ? tabs.Length : tabs.Length - 3;
 
             for (int i = 0; i < tabLength; i++)
             {

@@ -42,12 +42,9 @@ namespace Galvinia.Extension.UI.Admin.Controls
             get { return btnCancel; }
         }
 
-        /// <summary>
-        /// The getter returns the cancel button, not the value given to the setter.
-        /// </summary>
         public Button ShowButton
         {
-            get { return btnCancel; }
+            get { return showButton; }
             set { showButton = value; }
         }
 
