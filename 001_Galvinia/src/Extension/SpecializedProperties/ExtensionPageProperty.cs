@@ -123,27 +123,9 @@ namespace Galvinia.Extension.SpecializedProperties
 
     /// <summary>
     /// Base of the UI assembly's ExtensionPagePropertyControl, the edit control that
-    /// ExtensionPageProperty names: changes made in on-page edit mode go to ApplyOnPageEditChanges.
+    /// ExtensionPageProperty names.
     /// </summary>
     public class BaseExtensionPagePropertyControl : PropertyDataControl
     {
-        public override void ApplyChanges()
-        {
-            if (RenderType != RenderType.OnPageEdit)
-            {
-                base.ApplyChanges();
-                return;
-            }
-            EnsureChildControls();
-            ApplyOnPageEditChanges();
-        }
-
-        /// <summary>
-        /// Applies changes made in on-page edit mode; by default the same way as edit-mode changes.
-        /// </summary>
-        public virtual void ApplyOnPageEditChanges()
-        {
-            ApplyEditChanges();
-        }
     }
 }
