@@ -115,7 +115,7 @@ namespace Galvinia.Extension.UI.Edit
             base.RegisterClientScriptFile(this.ResolveUrlFromUtil("javascript/common.js"));
 
             var eventBase = new CustomEvent(EventType.PostRender, "function(){try{PagePropertyEditor.OnLoad()}catch(ex){alert('Failed to call PagePropertyEditor.OnLoad.')}}");
-            ScriptManager.Current.AddEventListener(this, eventBase);
+            EPiServer.ClientScript.ScriptManager.Current.AddEventListener(this, eventBase);
         }
 
 
