@@ -15,7 +15,7 @@ using EPiServer.Filters;
 using EPiServer.Web;
 using EPiServer.Web.PageExtensions;
 using Galvinia.Extension.Common;
-using Galvinia.Extension.Common.GlobalSettings;
+using static Galvinia.Extension.Common.GlobalSettings;
 using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.UI.Edit.Controls;
@@ -115,7 +115,7 @@ namespace Galvinia.Extension.UI.Edit
             base.RegisterClientScriptFile(this.ResolveUrlFromUtil("javascript/common.js"));
 
             var eventBase = new CustomEvent(EventType.PostRender, "function(){try{PagePropertyEditor.OnLoad()}catch(ex){alert('Failed to call PagePropertyEditor.OnLoad.')}}");
-            ScriptManager.Current.AddEventListener(this, eventBase);
+            EPiServer.ClientScript.ScriptManager.Current.AddEventListener(this, eventBase);
         }
 
 

@@ -7,7 +7,6 @@ using Galvinia.Extension.Common;
 using Galvinia.ComponentArt.Web.UI;
 using Galvinia.Extension.Core;
 using Galvinia.Extension.Cache;
-using Galvinia.Extension.Localization;
 using Galvinia.Extension.UI.Admin.Controls;
 using Galvinia.Extension.UI.Edit.Controls;
 using Galvinia.Extension.Controllers;
@@ -219,18 +218,22 @@ namespace Galvinia.Extension.UI.Edit
                 {
                     oPageView5.Controls.Add(ctrl);
                 }
+
+                // The pages that use the shared function are listed on the last tab.
+                _usedInPages = LoadControl("Controls/UsingInPages.ascx") as UsingInPages;
+                oPageView6.Controls.Add(_usedInPages);
             }
         }
 
         private void BuildTabStrip()
         {
             string[]
-                tabs = { "Content", "Scheduling", "Access", "Note", "Preview" }
+                tabs = { "Content", "Scheduling", "Access", "Note", "Preview", "UsedInPages" }
                 ;
 
             oTabStrip.Tabs.Clear();
 
-            int tabLength = _isGlobalFunction ? tabs.Length : tabs.Length - 2;
+            int tabLength = _isGlobalFunction ? tabs.Length : tabs.Length - 3;
 
             for (int i = 0; i < tabLength; i++)
             {
@@ -261,7 +264,7 @@ namespace Galvinia.Extension.UI.Edit
                     throw new NullReferenceException("Could not load content function {" + CurrentPage.PageLink + "}");
                 }
 
-                if (_contentFunction.FunctionType == ExtensionGeneric.ContentFunctionInstanceCategory.GlobalFunction)
+                if (_contentFunction.FunctionType == ExtensionGeneric.ContentFunctionInstanceCategory.Global)
                     _isGlobalFunction = true;
 
                 if (_isGlobalFunction && !IsEditGlobal())

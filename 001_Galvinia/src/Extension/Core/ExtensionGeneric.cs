@@ -238,7 +238,20 @@ namespace Galvinia.Extension.Core
             /// </summary>
             Display = ExtensionNormalMode,
             Edit = ExtensionEditMode,
-            Preview = ExtensionSpecificVersionPreviewMode
+            Preview = ExtensionSpecificVersionPreviewMode,
+
+            /// <summary>
+            /// Other names of the modes above, as the edit screens call them: View, Design and
+            /// OnPageEdit open the on-page editor, Personalise the view after Save and preview.
+            /// </summary>
+            Normal = ExtensionNormalMode,
+            Default = ExtensionNormalMode,
+            View = ExtensionEditOnPageMode,
+            Design = ExtensionEditOnPageMode,
+            OnPageEdit = ExtensionEditOnPageMode,
+            Personalise = ExtensionEditMode,
+            PreviewApproval = ExtensionSpecificVersionPreviewMode,
+            AddNewPage = ExtensionUndefinedMode
         };
 
         public ExtensionGeneric()

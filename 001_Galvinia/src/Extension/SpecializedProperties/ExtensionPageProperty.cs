@@ -8,6 +8,7 @@ using Galvinia.Extension.Common;
 using EPiServer.Core;
 using EPiServer.Personalization;
 using EPiServer.SpecializedProperties;
+using EPiServer.Web.PropertyControls;
 
 namespace Galvinia.Extension.SpecializedProperties
 {
@@ -118,5 +119,13 @@ namespace Galvinia.Extension.SpecializedProperties
             // Union already removes duplicates, so Distinct only guards the final result.
             return roles.Distinct();
         }
+    }
+
+    /// <summary>
+    /// Base of the UI assembly's ExtensionPagePropertyControl, the edit control that
+    /// ExtensionPageProperty names.
+    /// </summary>
+    public class BaseExtensionPagePropertyControl : PropertyDataControl
+    {
     }
 }

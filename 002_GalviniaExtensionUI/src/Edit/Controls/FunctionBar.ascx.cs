@@ -8,20 +8,13 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Galvinia.ComponentArt.Web.UI;
 using EPiServer;
-using EPiServer.ApplicationModules.VirtualPath;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
-using EPiServer.Framework.Cache;
-using EPiServer.Framework.Configuration;
-using EPiServer.Framework.Localization;
 using EPiServer.PlugIn;
 using EPiServer.Web;
 using Galvinia.Extension.Controllers;
-using Galvinia.Extension.LanguageProvider;
 using Galvinia.Extension.License;
-using Galvinia.Extension.PageExtension;
 using Galvinia.Extension.PlugIns;
-using Galvinia.Extension.Setup.Groups.PageExtensions;
 using Galvinia.Extension.UI.Edit;
 using EPiServer.Configuration;
 
@@ -137,7 +130,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
           
           ExtensionGuiPlugInAttribute UiExtensionplugInAttribute;
 
-          PlugInDescriptor[] plugInDescriptors = PlugInManager.LoadExtensionPluginByArea(ExtensionPlugInArea.AdminFunctionsMenu);
+          PlugInDescriptor[] plugInDescriptors = PlugInManager.LoadExtensionPluginByArea(ExtensionPlugInArea.Toolbar);
 
           var PlugInCount = 0;
 

@@ -4,7 +4,6 @@ using Galvinia.Extension.Common;
 using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
-using EPiServer.Util;
 using EPiServer.Web.WebControls;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -134,6 +133,25 @@ namespace Galvinia.Extension.UI.Edit.Controls
                 {
                     this.DisableNonLanguageSpecificProperty(child);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Turns off the control and every web or HTML control below it.
+        /// </summary>
+        private void DisableInput(Control control) 
+        {
+            if (control is WebControl) 
+            {
+                ((WebControl)control).Enabled = false;
+            }
+            else if (control is HtmlControl) 
+            {
+                ((HtmlControl)control).Disabled = true;
+            }
+            foreach (Control child in control.Controls) 
+            {
+                this.DisableInput(child);
             }
         }
 
