@@ -327,6 +327,31 @@ namespace EPiServer.Enterprise
                 handlers[i].Read(new MemoryStream(Convert.FromBase64String(package.HandlerData[i])));
             }
             package.PageTypes.ForEach(t => t.Import());
+            // Each page of the package is in the map before any is made: a handler that meets a link to
+            // a page not yet made gives it its new guid there, and the page is made with that guid.
+            foreach (var packagePage in package.Pages)
+            {
+                Guid source = new Guid(packagePage.Page.RawPageData.Property.First(p => p.Name == "PageGUID").Value);
+                if (!LinkGuidMap.ContainsKey(source))
+                {
+                    LinkGuidMap[source] = Guid.Empty;
+                }
+            }
+            // While the import runs it is the current transfer context: the add-on then keeps a page's
+            // imported blocks instead of setting the new page up as one an editor made.
+            BaseLibrary.Context.Current["CurrentITransferContext"] = this;
+            try
+            {
+                ImportPages(package);
+            }
+            finally
+            {
+                BaseLibrary.Context.Current["CurrentITransferContext"] = null;
+            }
+        }
+
+        private void ImportPages(TransferPackage package)
+        {
             foreach (var packagePage in package.Pages)
             {
                 ImportPage(packagePage);
@@ -349,7 +374,7 @@ namespace EPiServer.Enterprise
         private void ImportPage(PackagePage packagePage)
         {
             Guid mappedParent;
-            PageReference parent = LinkGuidMap.TryGetValue(packagePage.ParentGuid, out mappedParent) ? Web.PermanentLinkUtility.FindPageReference(mappedParent) : DestinationRoot;
+            PageReference parent = LinkGuidMap.TryGetValue(packagePage.ParentGuid, out mappedParent) && mappedParent != Guid.Empty ? Web.PermanentLinkUtility.FindPageReference(mappedParent) : DestinationRoot;
             PageReference created = null;
             foreach (RawPage raw in new[] { packagePage.Page.RawPageData }.Concat(packagePage.Page.RawLanguageData ?? new RawPage[0]))
             {
@@ -375,7 +400,8 @@ namespace EPiServer.Enterprise
                     page.Property[property.Name].ParseToSelf(property.Value);
                 }
                 Guid sourceGuid = new Guid(values["PageGUID"].Value);
-                page.PageGuid = KeepIdentity || created != null ? sourceGuid : Guid.Empty;
+                Guid mapped;
+                page.PageGuid = KeepIdentity || created != null ? sourceGuid : LinkGuidMap.TryGetValue(sourceGuid, out mapped) ? mapped : Guid.Empty;
                 created = DataFactory.Instance.Save(page, SaveAction.Publish);
                 LinkGuidMap[sourceGuid] = DataFactory.Instance.GetPage(created).PageGuid;
                 if (SourceRoots.Count == 0 || parent == DestinationRoot)
