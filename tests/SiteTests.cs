@@ -27,7 +27,7 @@ public class SiteTests
     public void SetupOnANewSiteImportsTheContentAndMakesItsStartPageTheSites()
     {
         string site = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
-        string again, home;
+        string again, home, about;
         HttpStatusCode missing;
         using (Site.Serve(site, out string address))
         {
@@ -47,6 +47,7 @@ public class SiteTests
                 // Step 2 ends by sending the browser to the start page; its answer is not this test's.
             }
             home = client.DownloadString(address + "/");
+            about = client.DownloadString(address + "/Templates/DemoSite/Pages/Standard.aspx?id=5");
             try
             {
                 client.DownloadString(address + "/Templates/DemoSite/Pages/Standard.aspx?id=999");
@@ -75,5 +76,17 @@ public class SiteTests
         Assert.Contains("PageMode: 'ViewMode', PageID: 4,", home);
         Assert.Contains(">About the hotel</a>", home);
         Assert.Equal(HttpStatusCode.NotFound, missing);
+        // The start page's blocks show their own values, nested ones too (a club's blocks in dividers).
+        Assert.Contains("class=\"teaser teaserBlue\"", home);
+        Assert.Contains("<h2>Stay and play</h2>", home);
+        Assert.Contains("Welcome to the Overlook", home);
+        Assert.Contains("<h2>News from the hiking club</h2>", home);
+        Assert.Contains("First walk of the season", home);
+        Assert.Contains("<hr class=\"dottedLine\" />", home);
+        Assert.Contains("<h3>A guided hike</h3>", home);
+        Assert.Contains("padding:10px 5px 20px 5px", home);
+        // A function picker on another page shows the start page's text block; a form block its heading.
+        Assert.Contains("Welcome to the Overlook", about);
+        Assert.Contains("Tell us about your stay", about);
     }
 }
