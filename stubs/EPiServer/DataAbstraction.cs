@@ -54,6 +54,41 @@ namespace EPiServer.DataAbstraction
         [XmlIgnore]
         public PageDefinitionCollection Definitions { get { return PageDefinition.List(ID); } }
 
+        [XmlIgnore]
+        public bool IsNew { get { return ID <= 0; } }
+
+        /// <summary>The values new pages of the type start with; set to null to have none.</summary>
+        [XmlIgnore]
+        public PageTypeDefault Defaults
+        {
+            get { return DefaultValues ?? (DefaultValues = new PageTypeDefault()); }
+            set { DefaultValues = value; }
+        }
+
+        public PageTypeDefault DefaultValues { get; set; }
+
+        [XmlIgnore]
+        public bool HasDefaultValues { get { return DefaultValues != null; } }
+
+        private AccessControlList _acl;
+
+        /// <summary>Who may create pages of the type; Save stores it.</summary>
+        [XmlIgnore]
+        public AccessControlList ACL
+        {
+            get
+            {
+                if (_acl == null)
+                {
+                    _acl = new AccessControlList();
+                    AccessEntries.ForEach(r => _acl.Add(new AccessControlEntry(r.Name, r.Access, r.EntityType)));
+                }
+                return _acl;
+            }
+        }
+
+        public List<AceRecord> AccessEntries { get; set; } = new List<AceRecord>();
+
         public static PageType Load(int id)
         {
             lock (Store.Instance) { return Store.Instance.Data.PageTypes.FirstOrDefault(t => t.ID == id); }
@@ -87,6 +122,10 @@ namespace EPiServer.DataAbstraction
                 {
                     GUID = Guid.NewGuid();
                 }
+                if (_acl != null)
+                {
+                    AccessEntries = _acl.Values.Select(e => new AceRecord { Name = e.Name, Access = e.Access, EntityType = e.EntityType }).ToList();
+                }
                 data.PageTypes.RemoveAll(t => t.ID == ID);
                 data.PageTypes.Add(this);
                 Store.Instance.Save();
@@ -98,9 +137,10 @@ namespace EPiServer.DataAbstraction
         {
             lock (Store.Instance)
             {
-                if (Store.Instance.Pages.Values.Any(n => n.Versions.Any(v => v.PageTypeID == ID)))
+                var pages = Store.Instance.Pages.Values.Where(n => n.Versions.Any(v => v.PageTypeID == ID)).Select(n => new PageReference(n.ID)).ToArray();
+                if (pages.Length > 0)
                 {
-                    throw new EPiServerException("The page type " + Name + " is in use and cannot be deleted.");
+                    throw new DataAbstractionException("The page type " + Name + " is in use and cannot be deleted.", pages);
                 }
                 Store.Instance.Data.PageTypes.RemoveAll(t => t.ID == ID);
                 Store.Instance.Data.Definitions.RemoveAll(d => d.PageTypeID == ID);
@@ -111,6 +151,39 @@ namespace EPiServer.DataAbstraction
         public static void ClearCache() { }
 
         public override string ToString() { return Name; }
+    }
+
+    /// <summary>The values a new page of a page type starts with.</summary>
+    public class PageTypeDefault
+    {
+        public string DefaultPageName { get; set; }
+        [XmlIgnore]
+        public TimeSpan StartPublishOffset { get; set; }
+        [XmlIgnore]
+        public TimeSpan StopPublishOffset { get; set; }
+        public long StartPublishOffsetTicks { get { return StartPublishOffset.Ticks; } set { StartPublishOffset = new TimeSpan(value); } }
+        public long StopPublishOffsetTicks { get { return StopPublishOffset.Ticks; } set { StopPublishOffset = new TimeSpan(value); } }
+        public bool VisibleInMenu { get; set; } = true;
+        public int PeerOrder { get; set; } = -1;
+        public Filters.FilterSortOrder ChildOrderRule { get; set; }
+        [XmlIgnore]
+        public PageReference ArchivePageLink { get; set; } = PageReference.EmptyReference;
+        public string ArchivePage { get { return ArchivePageLink.ToString(); } set { PageReference link; ArchivePageLink = PageReference.TryParse(value, out link) ? link : PageReference.EmptyReference; } }
+        public string DefaultFrame { get; set; }
+    }
+
+    /// <summary>A refused change; Parameters tells why (for a page type in use: the pages using it).</summary>
+    public class DataAbstractionException : EPiServerException
+    {
+        public DataAbstractionException(string message, object parameters) : base(message) { Parameters = parameters; }
+
+        public object Parameters { get; private set; }
+    }
+
+    public class TabDefinitionCollection : List<TabDefinition>
+    {
+        public TabDefinitionCollection() { }
+        public TabDefinitionCollection(IEnumerable<TabDefinition> tabs) : base(tabs) { }
     }
 
     public class PageTypeCollection : List<PageType>
@@ -410,9 +483,9 @@ namespace EPiServer.DataAbstraction
             lock (Store.Instance) { return Store.Instance.Data.Tabs.FirstOrDefault(t => t.Name == name); }
         }
 
-        public static List<TabDefinition> List()
+        public static TabDefinitionCollection List()
         {
-            lock (Store.Instance) { return Store.Instance.Data.Tabs.OrderBy(t => t.SortIndex).ToList(); }
+            lock (Store.Instance) { return new TabDefinitionCollection(Store.Instance.Data.Tabs.OrderBy(t => t.SortIndex)); }
         }
 
         public void Save()

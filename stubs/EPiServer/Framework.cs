@@ -165,7 +165,9 @@ namespace EPiServer.PlugIn
 
         public static PlugInDescriptor[] FindPlugInTypes(Type attributeType)
         {
-            return FindTypes(t => t.IsDefined(attributeType, false)).Select(t => new PlugInDescriptor(t)).ToArray();
+            // A plug-in that needs a licence is never loaded: there is no licence.
+            return FindTypes(t => t.IsDefined(attributeType, false) && !t.GetCustomAttributes(typeof(PlugInAttribute), false).Cast<PlugInAttribute>().Any(a => a.RequireLicenseForLoad))
+                .Select(t => new PlugInDescriptor(t)).ToArray();
         }
 
         /// <summary>In the web application, its bin assemblies (ASP.NET loads them); elsewhere the loaded ones.</summary>

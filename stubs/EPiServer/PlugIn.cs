@@ -18,7 +18,8 @@ namespace EPiServer.PlugIn
         ReportMenu = 16,
         DynamicContent = 32,
         AdminConfigMenu = 64,
-        EditTree = 128
+        EditTree = 128,
+        PageEditGenericTab = 256
     }
 
     public abstract class PlugInAttribute : Attribute
@@ -27,6 +28,9 @@ namespace EPiServer.PlugIn
         public string Description { get; set; }
         public string LanguagePath { get; set; }
         public int SortIndex { get; set; }
+
+        /// <summary>Whether the plug-in is loaded only with a licence (there is none: such plug-ins are never loaded).</summary>
+        public bool RequireLicenseForLoad { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -39,11 +43,7 @@ namespace EPiServer.PlugIn
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class PageDefinitionTypePlugInAttribute : PlugInAttribute
-    {
-        /// <summary>Whether the type is registered only with a licence (there is none: such types are not registered).</summary>
-        public bool RequireLicenseForLoad { get; set; }
-    }
+    public class PageDefinitionTypePlugInAttribute : PlugInAttribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class ScheduledPlugInAttribute : PlugInAttribute
@@ -63,6 +63,9 @@ namespace EPiServer.PlugIn
         }
 
         public Type PlugInType { get; private set; }
+
+        /// <summary>A number for the plug-in, the same in every run: made from its type's name.</summary>
+        public int ID { get { return PlugInType.FullName.Aggregate(17, (hash, c) => unchecked(hash * 31 + c)) & 0x7FFFFFFF; } }
         public string TypeName { get { return PlugInType.FullName; } }
         public string AssemblyName { get { return PlugInType.Assembly.GetName().Name; } }
 
@@ -86,6 +89,26 @@ namespace EPiServer.PlugIn
         {
             return new PlugInDescriptor(plugInType);
         }
+    }
+}
+
+namespace EPiServer.PlugIn
+{
+    /// <summary>A plug-in class that lists the plug-ins it stands for itself.</summary>
+    public interface ICustomPlugInLoader
+    {
+        PlugInDescriptor[] List();
+    }
+
+    /// <summary>A plug-in control that loads its data when its tab is first shown.</summary>
+    public interface ICustomPlugInDataLoader
+    {
+        void Data_Load(object sender, EventArgs e);
+    }
+
+    public class PlugInException : Exception
+    {
+        public PlugInException(string message) : base(message) { }
     }
 }
 

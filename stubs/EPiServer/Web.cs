@@ -283,6 +283,12 @@ namespace EPiServer.Web.PageExtensions
         public const int OptionFlag = 1;
     }
 
+    /// <summary>The page extension that loads the current page.</summary>
+    public static class LoadCurrentPage
+    {
+        public const int OptionFlag = 2;
+    }
+
     public interface ICurrentPage
     {
         PageData CurrentPage { get; set; }
@@ -309,15 +315,23 @@ namespace EPiServer
             set { _currentPage = value; }
         }
 
+        private PageReference _currentPageLink;
+
         public virtual PageReference CurrentPageLink
         {
             get
             {
                 PageReference link;
                 string id = HttpContext.Current == null ? null : HttpContext.Current.Request.QueryString["id"];
-                return PageReference.TryParse(id, out link) ? link : PageReference.StartPage;
+                return _currentPageLink ?? (PageReference.TryParse(id, out link) ? link : PageReference.StartPage);
             }
+            set { _currentPageLink = value; _currentPage = null; }
         }
+
+        /// <summary>The client events of the request.</summary>
+        public EPiServer.ClientScript.ScriptManager ScriptManager { get { return EPiServer.ClientScript.ScriptManager.Current; } }
+
+        public string TranslateForScript(string key) { return LanguageManager.Instance.TranslateForScript(key); }
 
         public PageDataCollection GetChildren(PageReference pageLink) { return DataFactory.Instance.GetChildren(pageLink); }
         public PageData GetPage(PageReference pageLink) { return DataFactory.Instance.GetPage(pageLink); }
@@ -347,15 +361,85 @@ namespace EPiServer
         public PageData GetPage(PageReference pageLink) { return DataFactory.Instance.GetPage(pageLink); }
 
         public string Translate(string key) { return LanguageManager.Instance.Translate(key); }
+
+        public string TranslateForScript(string key) { return LanguageManager.Instance.TranslateForScript(key); }
     }
 }
 
 namespace EPiServer.UI
 {
+    /// <summary>
+    /// A page of the edit and admin screens: it shows a SystemMessageContainer at the top of its
+    /// form (unless its markup places one), warns before leaving it with unsaved changes when asked,
+    /// and saves CurrentPage as SavePageHandler says.
+    /// </summary>
     public class SystemPageBase : PageBase
     {
+        private SystemMessageContainer _messageContainer;
+
         public SystemPageBase() { }
         public SystemPageBase(int enable, int disable) { }
+
+        public SystemMessageContainer SystemMessageContainer
+        {
+            get { return _messageContainer ?? (_messageContainer = Find(this) ?? new SystemMessageContainer()); }
+        }
+
+        public bool IsPageLeaveCheckEnabled { get; set; }
+
+        public SavePageHandler SavePageHandler { get; } = new SavePageHandler();
+
+        /// <summary>The address of a file of the edit and admin screens.</summary>
+        public string ResolveUrlFromUI(string path) { return UriSupport.ResolveUrlFromUIBySettings(path); }
+
+        /// <summary>Saves CurrentPage with SavePageHandler.RequestedSaveAction; shows the page after when GoToViewPageAfterSave.</summary>
+        public virtual bool SavePage()
+        {
+            PageReference saved = DataFactory.Instance.Save(CurrentPage, SavePageHandler.RequestedSaveAction);
+            if (SavePageHandler.GoToViewPageAfterSave)
+            {
+                Response.Redirect(DataFactory.Instance.GetPage(saved).LinkURL);
+            }
+            return true;
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (_messageContainer != null && _messageContainer.Parent == null && Form != null)
+            {
+                Form.Controls.AddAt(0, _messageContainer);
+            }
+            if (IsPageLeaveCheckEnabled)
+            {
+                ClientScript.RegisterStartupScript(typeof(SystemPageBase), "pageleave",
+                    "var EPiPageLeave={enabled:true,dirty:false};document.addEventListener('change',function(){EPiPageLeave.dirty=true;});" +
+                    "(function(f){if(!f)return;var s=f.submit;f.submit=function(){EPiPageLeave.enabled=false;s.call(f);};" +
+                    "f.addEventListener('submit',function(){EPiPageLeave.enabled=false;});})(document.forms[0]);" +
+                    "window.addEventListener('beforeunload',function(e){if(EPiPageLeave.enabled&&EPiPageLeave.dirty){e.preventDefault();e.returnValue='';}});", true);
+            }
+        }
+
+        private static SystemMessageContainer Find(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                SystemMessageContainer found = child as SystemMessageContainer ?? Find(child);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>How SystemPageBase.SavePage saves.</summary>
+    public class SavePageHandler
+    {
+        public EPiServer.DataAccess.SaveAction RequestedSaveAction { get; set; } = EPiServer.DataAccess.SaveAction.Save;
+        public bool GoToViewPageAfterSave { get; set; }
+        public bool IgnoreModifiedOnSave { get; set; }
     }
 
     public class SystemUserControlBase : UserControlBase { }
