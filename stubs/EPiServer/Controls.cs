@@ -89,9 +89,13 @@ namespace EPiServer.Web.PropertyControls
         public virtual void ApplyChanges()
         {
             EnsureChildControls();
-            if (RenderType == RenderType.Edit || RenderType == RenderType.OnPageEdit)
+            if (RenderType == RenderType.Edit)
             {
                 ApplyEditChanges();
+            }
+            else if (RenderType == RenderType.OnPageEdit)
+            {
+                ApplyOnPageEditChanges();
             }
         }
 
@@ -131,6 +135,11 @@ namespace EPiServer.Web.PropertyControls
 
         public virtual void ApplyEditChanges()
         {
+        }
+
+        public virtual void ApplyOnPageEditChanges()
+        {
+            ApplyEditChanges();
         }
 
         /// <summary>Gives the target the CSS class and style attributes set on the source control.</summary>
