@@ -202,7 +202,11 @@ namespace EPiServer.Web.PropertyControls
     public class PropertyStringControl : PropertyTextBoxControl { }
 
     public class PropertyLongStringControl : PropertyTextBoxControl { }
+}
 
+namespace EPiServer.Core
+{
+    /// <summary>Makes the control that shows a property.</summary>
     public class PropertyControlClassFactory
     {
         private static readonly PropertyControlClassFactory _instance = new PropertyControlClassFactory();
@@ -328,19 +332,43 @@ namespace EPiServer.Web.WebControls
     /// <summary>Shows a property of the current page (PropertyName) with the property's own control.</summary>
     public class Property : Control, INamingContainer
     {
+        private PropertyData _property;
+
+        public Property() { }
+
+        /// <summary>Shows the given property instead of one of the current page.</summary>
+        public Property(PropertyData property) { _property = property; }
+
         public string PropertyName { get; set; }
+
+        /// <summary>Shows the edit controls instead of the value.</summary>
+        public bool EditMode { get; set; }
+
+        public bool Enabled { get; set; } = true;
+
+        /// <summary>The property shown.</summary>
+        public PropertyData InnerProperty
+        {
+            get
+            {
+                var current = Page as Web.PageExtensions.ICurrentPage;
+                return _property ?? (current == null || current.CurrentPage == null ? null : current.CurrentPage.Property[PropertyName]);
+            }
+        }
+
+        public void EnsurePropertyControlsCreated() { EnsureChildControls(); }
 
         protected override void CreateChildControls()
         {
-            var current = Page as Web.PageExtensions.ICurrentPage;
-            PropertyData property = current == null || current.CurrentPage == null ? null : current.CurrentPage.Property[PropertyName];
+            PropertyData property = InnerProperty;
             if (property == null)
             {
                 return;
             }
             IPropertyControl control = property.CreatePropertyControl();
             control.PropertyData = property;
-            control.RenderType = RenderType.Default;
+            control.RenderType = EditMode ? RenderType.Edit : RenderType.Default;
+            control.Enabled = Enabled;
             Controls.Add((Control)control);
             control.SetupControl();
         }

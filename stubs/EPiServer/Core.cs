@@ -25,6 +25,15 @@ namespace EPiServer.Core
         public PageReference(int pageId, int workId) : this(pageId, workId, null) { }
         public PageReference(int pageId, string remoteSite) : this(pageId, 0, remoteSite) { }
 
+        /// <summary>The page's published version (no version id).</summary>
+        public PageReference(int pageId, bool published) : this(pageId, 0, null) { }
+
+        /// <summary>The page's address with the language given.</summary>
+        public static string OverrideLanguageInUrl(PageReference pageLink, string language)
+        {
+            return UriSupport.AddQueryString(DataFactory.Instance.GetPage(pageLink).LinkURL, "epslanguage", language);
+        }
+
         public PageReference(int pageId, int workId, string remoteSite)
         {
             ID = pageId;
@@ -193,7 +202,7 @@ namespace EPiServer.Core
 
     public enum TableRowLayout { Default, Wide }
 
-    public enum RenderType { Unknown, Default, Standard, Edit, OnPageEdit }
+    public enum RenderType { Unknown, Default, Standard, Edit, OnPageEdit, EditDefaultView }
 
     public enum VersionStatus { NotCreated, CheckedOut, CheckedIn, Published, PreviouslyPublished, Rejected }
 
@@ -209,6 +218,12 @@ namespace EPiServer.Core
     }
 
     [Serializable]
+    /// <summary>An action called off by a handler of its event.</summary>
+    public class EPiServerCancelException : EPiServerException
+    {
+        public EPiServerCancelException(string message) : base(message) { }
+    }
+
     public class PageNotFoundException : EPiServerException
     {
         protected PageNotFoundException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
@@ -322,10 +337,18 @@ namespace EPiServer.Core
         public string ChangedBy { get { return (string)this["PageChangedBy"]; } set { this["PageChangedBy"] = value; } }
 
         /// <summary>The page's address: its template with the page's id (and version, unless it is the published one).</summary>
+        private string _linkUrl;
+
+        /// <summary>The page's address; a set value replaces it for this object.</summary>
         public string LinkURL
         {
+            set { _linkUrl = value; }
             get
             {
+                if (_linkUrl != null)
+                {
+                    return _linkUrl;
+                }
                 PageType pageType = PageType.Load(PageTypeID);
                 string file = pageType == null ? "/default.aspx" : pageType.FileName;
                 return file + (file.Contains("?") ? "&" : "?") + "id=" + (Status == VersionStatus.Published ? PageLink.ID.ToString() : PageLink.ToString());
@@ -343,6 +366,14 @@ namespace EPiServer.Core
         }
 
         public bool IsReadOnly { get; private set; }
+
+        public bool IsModified { get; set; }
+
+        /// <summary>Whether no version of the page has been published yet.</summary>
+        public bool PendingPublish
+        {
+            get { return PageVersion.List(new PageReference(PageLink.ID)).All(v => v.Status != VersionStatus.Published && v.Status != VersionStatus.PreviouslyPublished); }
+        }
 
         public void MakeReadOnly()
         {

@@ -72,7 +72,7 @@ namespace EPiServer.DataAbstraction
 
         private AccessControlList _acl;
 
-        /// <summary>Who may create pages of the type; Save stores it.</summary>
+        /// <summary>Who may create pages of the type (until one is saved: everyone); Save stores it.</summary>
         [XmlIgnore]
         public AccessControlList ACL
         {
@@ -81,13 +81,27 @@ namespace EPiServer.DataAbstraction
                 if (_acl == null)
                 {
                     _acl = new AccessControlList();
-                    AccessEntries.ForEach(r => _acl.Add(new AccessControlEntry(r.Name, r.Access, r.EntityType)));
+                    if (AccessEntries == null)
+                    {
+                        _acl.Add(new AccessControlEntry("Everyone", AccessLevel.Create, SecurityEntityType.Role));
+                    }
+                    else
+                    {
+                        AccessEntries.ForEach(r => _acl.Add(new AccessControlEntry(r.Name, r.Access, r.EntityType)));
+                    }
                 }
                 return _acl;
             }
         }
 
-        public List<AceRecord> AccessEntries { get; set; } = new List<AceRecord>();
+        public List<AceRecord> AccessEntries { get; set; }
+
+        /// <summary>The types that pages of this type may have as children and that the user may create.</summary>
+        public IList<PageType> FilterAllowedChildTypes(IEnumerable<PageType> pageTypes, System.Security.Principal.IPrincipal user)
+        {
+            return pageTypes.Where(t => t.IsAvailable && (AllowedPageTypes.Length == 0 || AllowedPageTypes.Contains(t.ID))
+                && t.ACL.QueryDistinctAccess(user, AccessLevel.Create)).ToList();
+        }
 
         public static PageType Load(int id)
         {
@@ -342,6 +356,9 @@ namespace EPiServer.DataAbstraction
         public string AssemblyName { get; set; }
 
         [XmlIgnore]
+        public string LocalizedName { get { return LanguageManager.Instance.TranslateFallback("/propertytypes/propertytype[@name='" + Name + "']/name", Name); } }
+
+        [XmlIgnore]
         public Type DefinitionType
         {
             get
@@ -473,6 +490,9 @@ namespace EPiServer.DataAbstraction
         public int SortIndex { get; set; }
         public bool DisplayInEditMode { get; set; }
 
+        [XmlIgnore]
+        public string LocalizedName { get { return LanguageManager.Instance.TranslateFallback("/tabs/tab[@name='" + Name + "']/caption", Name); } }
+
         public static TabDefinition Load(int id)
         {
             lock (Store.Instance) { return Store.Instance.Data.Tabs.FirstOrDefault(t => t.ID == id); }
@@ -518,6 +538,15 @@ namespace EPiServer.DataAbstraction
         public bool Selectable { get; set; }
         public int SortOrder { get; set; }
         public Category Parent { get; set; }
+
+        private int? _indent;
+
+        /// <summary>The depth below the root category (its children: 0), unless set.</summary>
+        public int Indent
+        {
+            get { return _indent ?? (Parent == null || Parent.Parent == null ? 0 : Parent.Indent + 1); }
+            set { _indent = value; }
+        }
         public string LocalizedDescription { get { return Description; } }
 
         /// <summary>The child categories; changes to this list are stored with Save.</summary>
@@ -788,6 +817,12 @@ namespace EPiServer.DataAbstraction
         public string Name { get; set; }
         public bool Enabled { get; set; }
         public CultureInfo Culture { get { return CultureInfo.GetCultureInfo(LanguageID); } }
+
+        /// <summary>Who may edit content in the language: the stand-in restricts no language.</summary>
+        public AccessControlList ACL { get; } = new AccessControlList { new AccessControlEntry("Everyone", AccessLevel.FullAccess) };
+
+        /// <summary>The flag icon of the language; the stand-in has none.</summary>
+        public string SystemIconPath { get { return null; } }
 
         public static IList<LanguageBranch> ListEnabled()
         {

@@ -296,10 +296,15 @@ namespace EPiServer
                 Raise(CreatingPage, creating);
                 if (creating.CancelAction)
                 {
-                    throw new EPiServerException(creating.CancelReason ?? "Creating the page was cancelled.");
+                    throw new EPiServerCancelException(creating.CancelReason ?? "Creating the page was cancelled.");
                 }
             }
-            Raise(SavingPage, new SavePageEventArgs(page.PageLink, page, action));
+            var saving = new SavePageEventArgs(page.PageLink, page, action);
+            Raise(SavingPage, saving);
+            if (saving.CancelAction)
+            {
+                throw new EPiServerCancelException(saving.CancelReason ?? "Saving the page was cancelled.");
+            }
             if (publish)
             {
                 Raise(PublishingPage, new SavePageEventArgs(page.PageLink, page, action));
@@ -334,6 +339,9 @@ namespace EPiServer
             }
             return saved.PageLink;
         }
+
+        /// <summary>The versions of the page, in all languages.</summary>
+        public PageVersionCollection ListVersions(PageReference pageLink) { return PageVersion.List(pageLink); }
 
         public void Delete(PageReference pageLink, bool forceDelete)
         {

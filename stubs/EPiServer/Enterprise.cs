@@ -14,6 +14,18 @@ using EPiServer.DataAccess;
 
 namespace EPiServer.Core.Transfer
 {
+    public class ExportSource
+    {
+        public ExportSource(PageReference pageLink, int recursiveLevel)
+        {
+            PageLink = pageLink;
+            RecursiveLevel = recursiveLevel;
+        }
+
+        public PageReference PageLink { get; private set; }
+        public int RecursiveLevel { get; private set; }
+    }
+
     /// <summary>A property in the text form in which packages carry it.</summary>
     [Serializable]
     public class RawProperty
@@ -163,17 +175,6 @@ namespace EPiServer.Enterprise
     }
 
     /// <summary>A page to export, with how many levels below it go along (int.MaxValue: all).</summary>
-    public class ExportSource
-    {
-        public ExportSource(PageReference pageLink, int recursiveLevel)
-        {
-            PageLink = pageLink;
-            RecursiveLevel = recursiveLevel;
-        }
-
-        public PageReference PageLink { get; private set; }
-        public int RecursiveLevel { get; private set; }
-    }
 
     /// <summary>The package file: page types with their properties, the exported pages, each with its parent, and the data of the registered handlers.</summary>
     [Serializable]
@@ -244,7 +245,19 @@ namespace EPiServer.Enterprise
         public List<ExportSource> SourceRoots { get; private set; }
         public Stream Stream { get; set; }
 
+        /// <summary>The file extension of export packages.</summary>
+        public const string PackageExtension = ".episerverdata";
+
         public void Export() { Export(Stream); }
+
+        /// <summary>Writes out what is buffered; the caller closes Stream.</summary>
+        public void Close()
+        {
+            if (Stream != null)
+            {
+                Stream.Flush();
+            }
+        }
 
         public virtual void Export(Stream stream)
         {

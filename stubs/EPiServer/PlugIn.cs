@@ -67,6 +67,9 @@ namespace EPiServer.PlugIn
         /// <summary>A number for the plug-in, the same in every run: made from its type's name.</summary>
         public int ID { get { return PlugInType.FullName.Aggregate(17, (hash, c) => unchecked(hash * 31 + c)) & 0x7FFFFFFF; } }
         public string TypeName { get { return PlugInType.FullName; } }
+
+        /// <summary>Whether the plug-in is switched on: the stand-in switches none off.</summary>
+        public bool Enabled { get { return true; } }
         public string AssemblyName { get { return PlugInType.Assembly.GetName().Name; } }
 
         public PlugInAttribute GetAttribute(Type attributeType)

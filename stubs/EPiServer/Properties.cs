@@ -307,6 +307,13 @@ namespace EPiServer.Core
 
         public PropertyData Get(string name) { return this[name]; }
 
+        /// <summary>Puts the property in under the name, replacing one of that name.</summary>
+        public void Set(string name, PropertyData property) { this[name] = property; }
+
+        public void RemoveAt(int index) { _items.RemoveAt(index); }
+
+        public PropertyDataCollection CreateWritableClone() { return Copy(); }
+
         public PropertyDataCollection Copy()
         {
             var copy = new PropertyDataCollection();

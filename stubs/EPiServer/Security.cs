@@ -75,6 +75,12 @@ namespace EPiServer.Security
             this[entry.Name] = entry;
         }
 
+        /// <summary>The language key of an access level's name.</summary>
+        public static string TranslatableString(AccessLevel access)
+        {
+            return "/admin/security/" + access.ToString().ToLowerInvariant();
+        }
+
         public bool Exists(string name)
         {
             return ContainsKey(name);

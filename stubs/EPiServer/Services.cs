@@ -55,6 +55,11 @@ namespace EPiServer
     {
         public static void RemovePage(PageReference pageLink) { }
 
+        public static void Clear() { }
+
+        /// <summary>The cache key under which things about a page are kept.</summary>
+        public static string PageCommonCacheKey(PageReference pageLink) { return "EPPageCommon:" + pageLink; }
+
         public static string ResolveCacheKey(string cacheKey, out int pageId)
         {
             pageId = 0;
@@ -94,6 +99,7 @@ namespace EPiServer.Configuration
 
         public Uri SiteUrl { get { return new Uri(App("siteUrl", "http://localhost/")); } }
         public Uri UIUrl { get { return new Uri(App("uiUrl", SiteUrl + "UI/")); } }
+        public Uri UtilUrl { get { return new Uri(App("utilUrl", SiteUrl + "Util/")); } }
         public string SiteDisplayName { get { return App("siteDisplayName", "Site"); } }
         public string ConnectionStringName { get { return App("connectionStringName", "EPiServerDB"); } }
         public bool UIShowGlobalizationUserInterface { get; set; } = bool.Parse(App("showGlobalizationUserInterface", "false"));
@@ -231,7 +237,7 @@ namespace EPiServer.Globalization
         }
 
         public static CultureInfo SpecificCulture { get { return CultureInfo.CreateSpecificCulture(PreferredCulture.Name); } }
-        public CultureInfo SpecificCultureInfo { get { return SpecificCulture; } }
+        public static CultureInfo SpecificCultureInfo { get { return SpecificCulture; } }
 
         public void SetCulture()
         {
@@ -266,6 +272,19 @@ namespace EPiServer.Globalization
         }
     }
 
+    /// <summary>The culture that dates and numbers are written in.</summary>
+    public class SystemLanguage
+    {
+        private static readonly SystemLanguage _instance = new SystemLanguage();
+
+        public static SystemLanguage Instance { get { return _instance; } }
+
+        public void SetCulture(string name)
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(name);
+        }
+    }
+
     public static class GlobalizationSettings
     {
         public static string UICultureLanguageCode { get { return ConfigurationManager.AppSettings["cms:uiCulture"] ?? "en"; } }
@@ -287,6 +306,45 @@ namespace EPiServer.Personalization
 
 namespace EPiServer.Personalization.VisitorGroups
 {
+    /// <summary>A group of visitors that content can be personalized for.</summary>
+    public class VisitorGroup
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public string Notes { get; set; }
+    }
+
+    public interface IVisitorGroupRepository
+    {
+        VisitorGroup Load(Guid id);
+        IEnumerable<VisitorGroup> List();
+        void Save(VisitorGroup group);
+    }
+
+    /// <summary>Visitor groups kept in the dynamic data store.</summary>
+    public class VisitorGroupStore : IVisitorGroupRepository
+    {
+        private readonly Data.Dynamic.DynamicDataStore _store;
+
+        public VisitorGroupStore(Data.Dynamic.DynamicDataStoreFactory factory)
+        {
+            _store = factory.GetStore(typeof(VisitorGroup)) ?? factory.CreateStore(typeof(VisitorGroup));
+        }
+
+        public VisitorGroup Load(Guid id) { return List().FirstOrDefault(g => g.Id == id); }
+
+        public IEnumerable<VisitorGroup> List() { return _store.LoadAll<VisitorGroup>().OrderBy(g => g.Name).ToList(); }
+
+        public void Save(VisitorGroup group)
+        {
+            if (group.Id == Guid.Empty)
+            {
+                group.Id = Guid.NewGuid();
+            }
+            _store.Save(group);
+        }
+    }
+
     /// <summary>Tells whether a visitor belongs to a visitor group: a role of that name.</summary>
     public class VisitorGroupHelper
     {

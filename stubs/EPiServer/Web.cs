@@ -36,6 +36,12 @@ namespace EPiServer
             return Combine(Configuration.Settings.Instance.UIUrl.ToString(), url);
         }
 
+        /// <summary>A path under the shared scripts and pages ("Util/..." relative to its root).</summary>
+        public static string ResolveUrlFromUtilBySettings(string url)
+        {
+            return Combine(Configuration.Settings.Instance.UtilUrl.ToString(), url);
+        }
+
         public static string AbsoluteUrlBySettings(string url)
         {
             return Combine(SiteUrl.ToString(), ResolveUrlBySettings(url));
@@ -283,6 +289,27 @@ namespace EPiServer.Web.PageExtensions
         public const int OptionFlag = 1;
     }
 
+    /// <summary>The page extension that saves the current page (SystemPageBase.SavePage).</summary>
+    public static class SaveCurrentPage
+    {
+        public const int OptionFlag = 4;
+    }
+
+    /// <summary>The page extension that sends a request for a page to its own site.</summary>
+    public static class SiteRedirect
+    {
+        public const int OptionFlag = 8;
+    }
+
+    /// <summary>The images of the edit and admin screens' theme.</summary>
+    public static class ThemeUtility
+    {
+        public static string GetImageThemeUrl(Page page, string imagePath)
+        {
+            return UriSupport.ResolveUrlFromUIBySettings("App_Themes/Default/Images/" + imagePath);
+        }
+    }
+
     /// <summary>The page extension that loads the current page.</summary>
     public static class LoadCurrentPage
     {
@@ -301,6 +328,30 @@ namespace EPiServer
     public class PageBase : Page, ICurrentPage, IPageSource
     {
         private PageData _currentPage;
+        private readonly int _enabledOptions;
+        private readonly int _disabledOptions;
+
+        public PageBase() { }
+
+        /// <summary>The page extensions (option flags) to turn on and off; the others are on.</summary>
+        public PageBase(int enable, int disable)
+        {
+            _enabledOptions = enable;
+            _disabledOptions = disable;
+        }
+
+        public bool IsOptionEnabled(int option)
+        {
+            return (_enabledOptions & option) != 0 || (_disabledOptions & option) == 0;
+        }
+
+        /// <summary>Adds a script file to the page.</summary>
+        public void RegisterClientScriptFile(string url)
+        {
+            ClientScript.RegisterClientScriptInclude(typeof(PageBase), url, url);
+        }
+
+        public string ResolveUrlFromUtil(string path) { return UriSupport.ResolveUrlFromUtilBySettings(path); }
 
         public virtual PageData CurrentPage
         {
@@ -344,7 +395,7 @@ namespace EPiServer
     public class TemplatePage : PageBase
     {
         public TemplatePage() { }
-        public TemplatePage(int enable, int disable) { }
+        public TemplatePage(int enable, int disable) : base(enable, disable) { }
     }
 
     public class SimplePage : PageBase { }
@@ -378,7 +429,7 @@ namespace EPiServer.UI
         private SystemMessageContainer _messageContainer;
 
         public SystemPageBase() { }
-        public SystemPageBase(int enable, int disable) { }
+        public SystemPageBase(int enable, int disable) : base(enable, disable) { }
 
         public SystemMessageContainer SystemMessageContainer
         {
@@ -391,6 +442,25 @@ namespace EPiServer.UI
 
         /// <summary>The address of a file of the edit and admin screens.</summary>
         public string ResolveUrlFromUI(string path) { return UriSupport.ResolveUrlFromUIBySettings(path); }
+
+        /// <summary>Copies what the property controls of the page were posted into their properties.</summary>
+        public void PrepareForSave()
+        {
+            Apply(this);
+        }
+
+        private static void Apply(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                var control = child as IPropertyControl;
+                if (control != null)
+                {
+                    control.ApplyChanges();
+                }
+                Apply(child);
+            }
+        }
 
         /// <summary>Saves CurrentPage with SavePageHandler.RequestedSaveAction; shows the page after when GoToViewPageAfterSave.</summary>
         public virtual bool SavePage()

@@ -1,6 +1,7 @@
 // Stand-in for the CMS's forms (EPiServer.XForms): a form is a piece of markup whose named inputs
 // are its fields; forms and their postings are kept in the dynamic data store. The form control
-// shows a form and stores what is posted; the statistics control counts the postings.
+// shows a form and stores what is posted; the statistics control counts the postings and the
+// postings control lists them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +10,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml;
+using System.Collections.Specialized;
+using System.Data;
+using EPiServer.Core;
 using EPiServer.Data.Dynamic;
 using EPiServer.XForms;
 using EPiServer.XForms.WebControls;
@@ -21,6 +25,9 @@ namespace EPiServer.XForms
         public Guid Id { get; set; }
         public string FormName { get; set; }
         public string Document { get; set; }
+
+        [System.Xml.Serialization.XmlIgnore]
+        public string Name { get { return FormName; } }
 
         /// <summary>The names of the form's fields, in the order of the markup.</summary>
         public IList<string> GetFieldNames()
@@ -40,6 +47,12 @@ namespace EPiServer.XForms
             return Store(typeof(XFormData)).LoadAll<XFormData>().Where(d => d.FormId == Id).OrderBy(d => d.DatePosted).ToList();
         }
 
+        /// <summary>The postings made between the dates on the page with the GUID (Guid.Empty: on any page).</summary>
+        public IList<XFormData> GetPostedData(DateTime begin, DateTime end, Guid pageGuid)
+        {
+            return GetPostedData().Where(d => d.DatePosted >= begin && d.DatePosted <= end && (pageGuid == Guid.Empty || d.PageGuid == pageGuid)).ToList();
+        }
+
         internal static DynamicDataStore Store(Type type)
         {
             return DynamicDataStoreFactory.Instance.GetStore(type) ?? DynamicDataStoreFactory.Instance.CreateStore(type);
@@ -49,9 +62,23 @@ namespace EPiServer.XForms
     /// <summary>One posting of a form: the values as "instance" XML, one element per field.</summary>
     public class XFormData
     {
+        public Guid Id { get; set; }
         public Guid FormId { get; set; }
+        public Guid PageGuid { get; set; }
+        public string UserName { get; set; }
         public DateTime DatePosted { get; set; }
         public string DataXml { get; set; }
+
+        /// <summary>The stored posting of the form with the id, or null.</summary>
+        public static XFormData CreateInstance(Guid postingId, Guid formId)
+        {
+            return XForm.Store(typeof(XFormData)).LoadAll<XFormData>().FirstOrDefault(d => d.Id == postingId && d.FormId == formId);
+        }
+
+        public void Delete()
+        {
+            XForm.Store(typeof(XFormData)).Delete(this);
+        }
 
         [System.Xml.Serialization.XmlIgnore]
         public XmlDocument Data
@@ -100,7 +127,18 @@ namespace EPiServer.XForms.WebControls
                 field.InnerText = HttpContext.Current.Request.Form[name] ?? string.Empty;
                 instance.AppendChild(field);
             }
-            var data = new XFormData { FormId = FormDefinition.Id, DatePosted = DateTime.Now, DataXml = document.OuterXml };
+            var source = (Control)this;
+            while (source != null && !(source is IPageSource))
+            {
+                source = source.Parent;
+            }
+            PageData page = source == null ? null : ((IPageSource)source).CurrentPage;
+            var data = new XFormData
+            {
+                Id = Guid.NewGuid(), FormId = FormDefinition.Id, PageGuid = page == null ? Guid.Empty : page.PageGuid,
+                UserName = HttpContext.Current.User == null ? null : HttpContext.Current.User.Identity.Name,
+                DatePosted = DateTime.Now, DataXml = document.OuterXml
+            };
             XForm.Store(typeof(XFormData)).Save(data);
             var handler = AfterSubmitPostedData;
             if (handler != null)
@@ -154,6 +192,139 @@ namespace EPiServer.Web.WebControls
                 }
             }
             return null;
+        }
+    }
+}
+
+namespace EPiServer.XForms
+{
+    /// <summary>The values given to one field of a form, each with the number of postings that gave it.</summary>
+    public class FormFieldStatistic
+    {
+        public FormFieldStatistic(string fieldName)
+        {
+            FieldName = fieldName;
+            Votes = new NameValueCollection();
+        }
+
+        public string FieldName { get; private set; }
+
+        /// <summary>The number of postings per value.</summary>
+        public NameValueCollection Votes { get; private set; }
+
+        /// <summary>Makes the value known, with no posting yet.</summary>
+        public void AddEmptyVote(string value)
+        {
+            if (Votes[value] == null)
+            {
+                Votes[value] = "0";
+            }
+        }
+
+        public void AddVote(string value)
+        {
+            Votes[value] = (int.Parse(Votes[value] ?? "0") + 1).ToString();
+        }
+    }
+}
+
+namespace EPiServer.Core
+{
+    /// <summary>A form chosen for a page: the form's id.</summary>
+    [Serializable]
+    public class PropertyXForm : PropertyString
+    {
+        /// <summary>The stored form, or null.</summary>
+        public XForm Form
+        {
+            get { Guid id; return Guid.TryParse(String, out id) ? XForm.CreateInstance(id) : null; }
+        }
+    }
+}
+
+namespace EPiServer.Web.WebControls
+{
+    /// <summary>
+    /// The postings of the form that the property PropertyName of the page PageLink holds, made
+    /// between BeginDate and EndDate on that page (AllPages: on any page), as a table: PostingID,
+    /// DatePosted, User and a column per field.
+    /// </summary>
+    public class XFormPostings : Control
+    {
+        private DataTable _posts;
+
+        public string PropertyName { get; set; }
+        public PageReference PageLink { get; set; }
+        public bool AllPages { get; set; }
+        public DateTime BeginDate { get; set; } = DateTime.MinValue;
+        public DateTime EndDate { get; set; } = DateTime.MaxValue;
+
+        private PageData SourcePage
+        {
+            get
+            {
+                if (!PageReference.IsNullOrEmpty(PageLink))
+                {
+                    return DataFactory.Instance.GetPage(PageLink);
+                }
+                var current = Page as PageExtensions.ICurrentPage;
+                return current == null ? null : current.CurrentPage;
+            }
+        }
+
+        public Guid FormDefinitionID
+        {
+            get
+            {
+                PageData page = SourcePage;
+                PropertyData property = page == null || PropertyName == null ? null : page.Property[PropertyName];
+                Guid id;
+                return property != null && Guid.TryParse(Convert.ToString(property.Value), out id) ? id : Guid.Empty;
+            }
+        }
+
+        /// <summary>Forgets the postings read, so that Posts reads them again.</summary>
+        public void Clear() { _posts = null; }
+
+        public DataTable Posts
+        {
+            get
+            {
+                if (_posts != null)
+                {
+                    return _posts;
+                }
+                _posts = new DataTable("Posts");
+                _posts.Columns.Add("PostingID");
+                _posts.Columns.Add("DatePosted", typeof(DateTime));
+                _posts.Columns.Add("User");
+                XForm form = XForm.CreateInstance(FormDefinitionID);
+                if (form == null)
+                {
+                    return _posts;
+                }
+                foreach (string name in form.GetFieldNames())
+                {
+                    _posts.Columns.Add(XmlConvert.EncodeLocalName(name)).Caption = name;
+                }
+                PageData page = SourcePage;
+                foreach (XFormData posting in form.GetPostedData(BeginDate, EndDate, AllPages || page == null ? Guid.Empty : page.PageGuid))
+                {
+                    DataRow row = _posts.NewRow();
+                    row["PostingID"] = posting.Id.ToString();
+                    row["DatePosted"] = posting.DatePosted;
+                    row["User"] = posting.UserName;
+                    foreach (XmlNode node in posting.Data.DocumentElement.ChildNodes)
+                    {
+                        if (_posts.Columns.Contains(node.Name))
+                        {
+                            row[node.Name] = node.InnerText;
+                        }
+                    }
+                    _posts.Rows.Add(row);
+                }
+                return _posts;
+            }
         }
     }
 }
