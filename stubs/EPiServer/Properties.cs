@@ -11,6 +11,12 @@ using EPiServer.Editor;
 
 namespace EPiServer.Core
 {
+    /// <summary>A property whose content can be personalized for visitor groups (roles).</summary>
+    public interface IPersonalizedRoles
+    {
+        IEnumerable<string> GetRoles();
+    }
+
     [Serializable]
     public abstract class PropertyData : ICloneable
     {
@@ -44,6 +50,16 @@ namespace EPiServer.Core
         }
         public string EditCaption { get; set; }
         public string TranslateDisplayName() { return EditCaption ?? Name; }
+
+        /// <summary>The help text of the property's definition.</summary>
+        public string TranslateDescription()
+        {
+            var definition = PageDefinitionID > 0 ? DataAbstraction.PageDefinition.Load(PageDefinitionID) : null;
+            return definition == null ? string.Empty : definition.HelpText ?? string.Empty;
+        }
+
+        /// <summary>Whether the page holds the value itself (false for a dynamic property's value inherited from a page above).</summary>
+        public bool IsPropertyData { get; set; } = true;
 
         /// <summary>The page the property belongs to, set when the page is read from the store.</summary>
         internal PageReference OwnerLink { get; set; }
@@ -333,11 +349,6 @@ namespace EPiServer.SpecializedProperties
 {
     using EPiServer.Core;
 
-    /// <summary>A property whose content can be personalized for visitor groups (roles).</summary>
-    public interface IPersonalizedRoles
-    {
-        IEnumerable<string> GetRoles();
-    }
 
     [Serializable]
     public class PropertyXhtmlString : PropertyLongString, IPersonalizedRoles

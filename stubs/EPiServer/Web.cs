@@ -301,9 +301,11 @@ namespace EPiServer.Web.PageExtensions
         public const int OptionFlag = 8;
     }
 
-    /// <summary>The images of the edit and admin screens' theme.</summary>
+    /// <summary>The page extension that applies the edit and admin screens' theme, and the theme's images.</summary>
     public static class ThemeUtility
     {
+        public const int OptionFlag = 16;
+
         public static string GetImageThemeUrl(Page page, string imagePath)
         {
             return UriSupport.ResolveUrlFromUIBySettings("App_Themes/Default/Images/" + imagePath);
