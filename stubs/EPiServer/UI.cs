@@ -471,7 +471,8 @@ namespace EPiServer.UI.WebControls
     /// </summary>
     public class MembershipAccessLevel : WebControl, IPostBackDataHandler
     {
-        private readonly AccessControlList _posted = new AccessControlList();
+        private AccessControlList _posted;
+        private NameValueCollection _postCollection;
 
         public MembershipAccessLevel() : base(HtmlTextWriterTag.Table) { }
 
@@ -480,13 +481,13 @@ namespace EPiServer.UI.WebControls
 
         public AccessControlList RenderAcl { get; set; }
 
-        public AccessControlList PostedAcl { get { return _posted; } }
+        public AccessControlList PostedAcl { get { return _posted ?? (_posted = ReadPosted()); } }
 
         /// <summary>Writes the posted rows into the list: the shown levels are replaced, others kept; an entry left with no access is removed.</summary>
         public void ApplyChangesTo(AccessControlList acl)
         {
             AccessLevel shown = AccessLevelValues.Aggregate(AccessLevel.NoAccess, (all, level) => all | level);
-            foreach (AccessControlEntry entry in _posted.Values)
+            foreach (AccessControlEntry entry in PostedAcl.Values)
             {
                 AccessControlEntry old;
                 AccessLevel access = entry.Access | (acl.TryGetValue(entry.Name, out old) ? old.Access & ~shown : AccessLevel.NoAccess);
@@ -539,9 +540,21 @@ namespace EPiServer.UI.WebControls
 
         public bool LoadPostData(string postDataKey, NameValueCollection postCollection)
         {
-            _posted.Clear();
+            _postCollection = postCollection;
+            _posted = null;
+            return false;
+        }
+
+        /// <summary>The posted rows, read when first asked for (AccessLevelValues may be set after the post is loaded).</summary>
+        private AccessControlList ReadPosted()
+        {
+            var posted = new AccessControlList();
+            NameValueCollection postCollection = _postCollection ?? new NameValueCollection();
             int count;
-            int.TryParse(postCollection[postDataKey], out count);
+            if (!int.TryParse(postCollection[UniqueID], out count))
+            {
+                return posted;
+            }
             for (int i = 0; i <= count; i++)
             {
                 string row = UniqueID + "$" + i + "$";
@@ -558,10 +571,10 @@ namespace EPiServer.UI.WebControls
                 AccessLevel shown = AccessLevelValues.Aggregate(AccessLevel.NoAccess, (all, level) => all | level);
                 if (i == count || postCollection[row + "s"] == "true" || ((AccessLevel)original & shown) != access)
                 {
-                    _posted.Add(new AccessControlEntry(name, access, (SecurityEntityType)type));
+                    posted.Add(new AccessControlEntry(name, access, (SecurityEntityType)type));
                 }
             }
-            return false;
+            return posted;
         }
 
         public void RaisePostDataChangedEvent() { }

@@ -480,7 +480,14 @@ namespace EPiServer.UI
             base.OnPreRender(e);
             if (_messageContainer != null && _messageContainer.Parent == null && Form != null)
             {
-                Form.Controls.AddAt(0, _messageContainer);
+                try
+                {
+                    Form.Controls.AddAt(0, _messageContainer);
+                }
+                catch (HttpException)
+                {
+                    // The form holds <%= %> blocks, so no control can be added to it.
+                }
             }
             if (IsPageLeaveCheckEnabled)
             {
