@@ -73,11 +73,13 @@ namespace EPiServer.ClientScript
             Add(target == "document" || target == "window" ? target : "document.getElementById('" + target + "')", eventType, function);
         }
 
+        /// <summary>The function is looked up when the event happens, so it may be defined later in the page.</summary>
         private void Add(string element, EventType eventType, string function)
         {
-            bool click = eventType == EventType.Click || eventType == EventType.OnClick;
-            string listen = click ? "o.addEventListener('click',f);" : "if(document.readyState==='complete')f();else window.addEventListener('load',f);";
-            _scripts.Add("(function(){var o=" + element + ",f=" + function + ";if(o){" + listen + "}})();");
+            string handler = "function(e){var f=" + function + ";if(typeof f==='function')return f.call(this,e);}";
+            _scripts.Add(eventType == EventType.Click || eventType == EventType.OnClick
+                ? "(function(){var o=" + element + ";if(o)o.addEventListener('click'," + handler + ");})();"
+                : "(function(){var h=" + handler + ";if(document.readyState==='complete')h.call(window);else window.addEventListener('load',h);})();");
         }
 
         private void Register(Page page)
@@ -423,7 +425,6 @@ namespace EPiServer.UI.WebControls
                 }
                 else
                 {
-                    panels[i].Visible = true;
                     var web = panels[i] as WebControl;
                     if (web != null) web.Style["display"] = tabs[i].Active ? string.Empty : "none";
                     else ((HtmlControl)panels[i]).Style["display"] = tabs[i].Active ? string.Empty : "none";
