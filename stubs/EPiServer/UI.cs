@@ -330,9 +330,9 @@ namespace EPiServer.UI.WebControls
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             writer.AddAttribute(HtmlTextWriterAttribute.Class, Active ? "epitab epitabactive" : "epitab");
-            if (Enabled && HasAccess && Attributes["onclick"] == null)
+            if (Enabled && HasAccess)
             {
-                writer.AddAttribute(HtmlTextWriterAttribute.Href, GeneratesPostBack ? Page.ClientScript.GetPostBackClientHyperlink(this, string.Empty) : "#");
+                writer.AddAttribute(HtmlTextWriterAttribute.Href, GeneratesPostBack && Attributes["onclick"] == null ? Page.ClientScript.GetPostBackClientHyperlink(this, string.Empty) : "#");
             }
             base.AddAttributesToRender(writer);
         }
@@ -530,6 +530,7 @@ namespace EPiServer.UI.WebControls
                     writer.Write("<input type=\"text\" name=\"{0}n\" /><select name=\"{0}t\"><option value=\"{1}\">{2}</option><option value=\"{3}\">{4}</option></select><input type=\"hidden\" name=\"{0}o\" value=\"0\" />",
                         row, (int)SecurityEntityType.Role, SecurityEntityType.Role, (int)SecurityEntityType.User, SecurityEntityType.User);
                 }
+                writer.Write("</td>");
                 foreach (AccessLevel level in AccessLevelValues)
                 {
                     bool on = i < entries.Count && (entries[i].Access & level) == level;
