@@ -54,6 +54,55 @@ namespace EPiServer.DataAbstraction
         [XmlIgnore]
         public PageDefinitionCollection Definitions { get { return PageDefinition.List(ID); } }
 
+        [XmlIgnore]
+        public bool IsNew { get { return ID <= 0; } }
+
+        /// <summary>The values new pages of the type start with; set to null to have none.</summary>
+        [XmlIgnore]
+        public PageTypeDefault Defaults
+        {
+            get { return DefaultValues ?? (DefaultValues = new PageTypeDefault()); }
+            set { DefaultValues = value; }
+        }
+
+        public PageTypeDefault DefaultValues { get; set; }
+
+        [XmlIgnore]
+        public bool HasDefaultValues { get { return DefaultValues != null; } }
+
+        private AccessControlList _acl;
+
+        /// <summary>Who may create pages of the type (until one is saved: everyone); Save stores it.</summary>
+        [XmlIgnore]
+        public AccessControlList ACL
+        {
+            get
+            {
+                if (_acl == null)
+                {
+                    _acl = new AccessControlList();
+                    if (AccessEntries == null)
+                    {
+                        _acl.Add(new AccessControlEntry("Everyone", AccessLevel.Create, SecurityEntityType.Role));
+                    }
+                    else
+                    {
+                        AccessEntries.ForEach(r => _acl.Add(new AccessControlEntry(r.Name, r.Access, r.EntityType)));
+                    }
+                }
+                return _acl;
+            }
+        }
+
+        public List<AceRecord> AccessEntries { get; set; }
+
+        /// <summary>The types that pages of this type may have as children and that the user may create.</summary>
+        public IList<PageType> FilterAllowedChildTypes(IEnumerable<PageType> pageTypes, System.Security.Principal.IPrincipal user)
+        {
+            return pageTypes.Where(t => t.IsAvailable && (AllowedPageTypes.Length == 0 || AllowedPageTypes.Contains(t.ID))
+                && t.ACL.QueryDistinctAccess(user, AccessLevel.Create)).ToList();
+        }
+
         public static PageType Load(int id)
         {
             lock (Store.Instance) { return Store.Instance.Data.PageTypes.FirstOrDefault(t => t.ID == id); }
@@ -87,6 +136,10 @@ namespace EPiServer.DataAbstraction
                 {
                     GUID = Guid.NewGuid();
                 }
+                if (_acl != null)
+                {
+                    AccessEntries = _acl.Values.Select(e => new AceRecord { Name = e.Name, Access = e.Access, EntityType = e.EntityType }).ToList();
+                }
                 data.PageTypes.RemoveAll(t => t.ID == ID);
                 data.PageTypes.Add(this);
                 Store.Instance.Save();
@@ -98,9 +151,10 @@ namespace EPiServer.DataAbstraction
         {
             lock (Store.Instance)
             {
-                if (Store.Instance.Pages.Values.Any(n => n.Versions.Any(v => v.PageTypeID == ID)))
+                var pages = Store.Instance.Pages.Values.Where(n => n.Versions.Any(v => v.PageTypeID == ID)).Select(n => new PageReference(n.ID)).ToArray();
+                if (pages.Length > 0)
                 {
-                    throw new EPiServerException("The page type " + Name + " is in use and cannot be deleted.");
+                    throw new DataAbstractionException("The page type " + Name + " is in use and cannot be deleted.", pages);
                 }
                 Store.Instance.Data.PageTypes.RemoveAll(t => t.ID == ID);
                 Store.Instance.Data.Definitions.RemoveAll(d => d.PageTypeID == ID);
@@ -111,6 +165,39 @@ namespace EPiServer.DataAbstraction
         public static void ClearCache() { }
 
         public override string ToString() { return Name; }
+    }
+
+    /// <summary>The values a new page of a page type starts with.</summary>
+    public class PageTypeDefault
+    {
+        public string DefaultPageName { get; set; }
+        [XmlIgnore]
+        public TimeSpan StartPublishOffset { get; set; }
+        [XmlIgnore]
+        public TimeSpan StopPublishOffset { get; set; }
+        public long StartPublishOffsetTicks { get { return StartPublishOffset.Ticks; } set { StartPublishOffset = new TimeSpan(value); } }
+        public long StopPublishOffsetTicks { get { return StopPublishOffset.Ticks; } set { StopPublishOffset = new TimeSpan(value); } }
+        public bool VisibleInMenu { get; set; } = true;
+        public int PeerOrder { get; set; } = -1;
+        public Filters.FilterSortOrder ChildOrderRule { get; set; }
+        [XmlIgnore]
+        public PageReference ArchivePageLink { get; set; } = PageReference.EmptyReference;
+        public string ArchivePage { get { return ArchivePageLink.ToString(); } set { PageReference link; ArchivePageLink = PageReference.TryParse(value, out link) ? link : PageReference.EmptyReference; } }
+        public string DefaultFrame { get; set; }
+    }
+
+    /// <summary>A refused change; Parameters tells why (for a page type in use: the pages using it).</summary>
+    public class DataAbstractionException : EPiServerException
+    {
+        public DataAbstractionException(string message, object parameters) : base(message) { Parameters = parameters; }
+
+        public object Parameters { get; private set; }
+    }
+
+    public class TabDefinitionCollection : List<TabDefinition>
+    {
+        public TabDefinitionCollection() { }
+        public TabDefinitionCollection(IEnumerable<TabDefinition> tabs) : base(tabs) { }
     }
 
     public class PageTypeCollection : List<PageType>
@@ -269,6 +356,9 @@ namespace EPiServer.DataAbstraction
         public string AssemblyName { get; set; }
 
         [XmlIgnore]
+        public string LocalizedName { get { return LanguageManager.Instance.TranslateFallback("/propertytypes/propertytype[@name='" + Name + "']/name", Name); } }
+
+        [XmlIgnore]
         public Type DefinitionType
         {
             get
@@ -400,6 +490,9 @@ namespace EPiServer.DataAbstraction
         public int SortIndex { get; set; }
         public bool DisplayInEditMode { get; set; }
 
+        [XmlIgnore]
+        public string LocalizedName { get { return LanguageManager.Instance.TranslateFallback("/tabs/tab[@name='" + Name + "']/caption", Name); } }
+
         public static TabDefinition Load(int id)
         {
             lock (Store.Instance) { return Store.Instance.Data.Tabs.FirstOrDefault(t => t.ID == id); }
@@ -410,9 +503,9 @@ namespace EPiServer.DataAbstraction
             lock (Store.Instance) { return Store.Instance.Data.Tabs.FirstOrDefault(t => t.Name == name); }
         }
 
-        public static List<TabDefinition> List()
+        public static TabDefinitionCollection List()
         {
-            lock (Store.Instance) { return Store.Instance.Data.Tabs.OrderBy(t => t.SortIndex).ToList(); }
+            lock (Store.Instance) { return new TabDefinitionCollection(Store.Instance.Data.Tabs.OrderBy(t => t.SortIndex)); }
         }
 
         public void Save()
@@ -445,6 +538,15 @@ namespace EPiServer.DataAbstraction
         public bool Selectable { get; set; }
         public int SortOrder { get; set; }
         public Category Parent { get; set; }
+
+        private int? _indent;
+
+        /// <summary>The depth below the root category (its children: 0), unless set.</summary>
+        public int Indent
+        {
+            get { return _indent ?? (Parent == null || Parent.Parent == null ? 0 : Parent.Indent + 1); }
+            set { _indent = value; }
+        }
         public string LocalizedDescription { get { return Description; } }
 
         /// <summary>The child categories; changes to this list are stored with Save.</summary>
@@ -715,6 +817,12 @@ namespace EPiServer.DataAbstraction
         public string Name { get; set; }
         public bool Enabled { get; set; }
         public CultureInfo Culture { get { return CultureInfo.GetCultureInfo(LanguageID); } }
+
+        /// <summary>Who may edit content in the language: the stand-in restricts no language.</summary>
+        public AccessControlList ACL { get; } = new AccessControlList { new AccessControlEntry("Everyone", AccessLevel.FullAccess) };
+
+        /// <summary>The flag icon of the language; the stand-in has none.</summary>
+        public string SystemIconPath { get { return null; } }
 
         public static IList<LanguageBranch> ListEnabled()
         {

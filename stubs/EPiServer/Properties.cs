@@ -11,6 +11,12 @@ using EPiServer.Editor;
 
 namespace EPiServer.Core
 {
+    /// <summary>A property whose content can be personalized for visitor groups (roles).</summary>
+    public interface IPersonalizedRoles
+    {
+        IEnumerable<string> GetRoles();
+    }
+
     [Serializable]
     public abstract class PropertyData : ICloneable
     {
@@ -44,6 +50,16 @@ namespace EPiServer.Core
         }
         public string EditCaption { get; set; }
         public string TranslateDisplayName() { return EditCaption ?? Name; }
+
+        /// <summary>The help text of the property's definition.</summary>
+        public string TranslateDescription()
+        {
+            var definition = PageDefinitionID > 0 ? DataAbstraction.PageDefinition.Load(PageDefinitionID) : null;
+            return definition == null ? string.Empty : definition.HelpText ?? string.Empty;
+        }
+
+        /// <summary>Whether the page holds the value itself (false for a dynamic property's value inherited from a page above).</summary>
+        public bool IsPropertyData { get; set; } = true;
 
         /// <summary>The page the property belongs to, set when the page is read from the store.</summary>
         internal PageReference OwnerLink { get; set; }
@@ -307,6 +323,13 @@ namespace EPiServer.Core
 
         public PropertyData Get(string name) { return this[name]; }
 
+        /// <summary>Puts the property in under the name, replacing one of that name.</summary>
+        public void Set(string name, PropertyData property) { this[name] = property; }
+
+        public void RemoveAt(int index) { _items.RemoveAt(index); }
+
+        public PropertyDataCollection CreateWritableClone() { return Copy(); }
+
         public PropertyDataCollection Copy()
         {
             var copy = new PropertyDataCollection();
@@ -326,11 +349,6 @@ namespace EPiServer.SpecializedProperties
 {
     using EPiServer.Core;
 
-    /// <summary>A property whose content can be personalized for visitor groups (roles).</summary>
-    public interface IPersonalizedRoles
-    {
-        IEnumerable<string> GetRoles();
-    }
 
     [Serializable]
     public class PropertyXhtmlString : PropertyLongString, IPersonalizedRoles

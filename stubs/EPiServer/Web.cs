@@ -36,6 +36,12 @@ namespace EPiServer
             return Combine(Configuration.Settings.Instance.UIUrl.ToString(), url);
         }
 
+        /// <summary>A path under the shared scripts and pages ("Util/..." relative to its root).</summary>
+        public static string ResolveUrlFromUtilBySettings(string url)
+        {
+            return Combine(Configuration.Settings.Instance.UtilUrl.ToString(), url);
+        }
+
         public static string AbsoluteUrlBySettings(string url)
         {
             return Combine(SiteUrl.ToString(), ResolveUrlBySettings(url));
@@ -283,6 +289,35 @@ namespace EPiServer.Web.PageExtensions
         public const int OptionFlag = 1;
     }
 
+    /// <summary>The page extension that saves the current page (SystemPageBase.SavePage).</summary>
+    public static class SaveCurrentPage
+    {
+        public const int OptionFlag = 4;
+    }
+
+    /// <summary>The page extension that sends a request for a page to its own site.</summary>
+    public static class SiteRedirect
+    {
+        public const int OptionFlag = 8;
+    }
+
+    /// <summary>The page extension that applies the edit and admin screens' theme, and the theme's images.</summary>
+    public static class ThemeUtility
+    {
+        public const int OptionFlag = 16;
+
+        public static string GetImageThemeUrl(Page page, string imagePath)
+        {
+            return UriSupport.ResolveUrlFromUIBySettings("App_Themes/Default/Images/" + imagePath);
+        }
+    }
+
+    /// <summary>The page extension that loads the current page.</summary>
+    public static class LoadCurrentPage
+    {
+        public const int OptionFlag = 2;
+    }
+
     public interface ICurrentPage
     {
         PageData CurrentPage { get; set; }
@@ -295,6 +330,30 @@ namespace EPiServer
     public class PageBase : Page, ICurrentPage, IPageSource
     {
         private PageData _currentPage;
+        private readonly int _enabledOptions;
+        private readonly int _disabledOptions;
+
+        public PageBase() { }
+
+        /// <summary>The page extensions (option flags) to turn on and off; the others are on.</summary>
+        public PageBase(int enable, int disable)
+        {
+            _enabledOptions = enable;
+            _disabledOptions = disable;
+        }
+
+        public bool IsOptionEnabled(int option)
+        {
+            return (_enabledOptions & option) != 0 || (_disabledOptions & option) == 0;
+        }
+
+        /// <summary>Adds a script file to the page.</summary>
+        public void RegisterClientScriptFile(string url)
+        {
+            ClientScript.RegisterClientScriptInclude(typeof(PageBase), url, url);
+        }
+
+        public string ResolveUrlFromUtil(string path) { return UriSupport.ResolveUrlFromUtilBySettings(path); }
 
         public virtual PageData CurrentPage
         {
@@ -309,15 +368,23 @@ namespace EPiServer
             set { _currentPage = value; }
         }
 
+        private PageReference _currentPageLink;
+
         public virtual PageReference CurrentPageLink
         {
             get
             {
                 PageReference link;
                 string id = HttpContext.Current == null ? null : HttpContext.Current.Request.QueryString["id"];
-                return PageReference.TryParse(id, out link) ? link : PageReference.StartPage;
+                return _currentPageLink ?? (PageReference.TryParse(id, out link) ? link : PageReference.StartPage);
             }
+            set { _currentPageLink = value; _currentPage = null; }
         }
+
+        /// <summary>The client events of the request.</summary>
+        public EPiServer.ClientScript.ScriptManager ScriptManager { get { return EPiServer.ClientScript.ScriptManager.Current; } }
+
+        public string TranslateForScript(string key) { return LanguageManager.Instance.TranslateForScript(key); }
 
         public PageDataCollection GetChildren(PageReference pageLink) { return DataFactory.Instance.GetChildren(pageLink); }
         public PageData GetPage(PageReference pageLink) { return DataFactory.Instance.GetPage(pageLink); }
@@ -330,7 +397,7 @@ namespace EPiServer
     public class TemplatePage : PageBase
     {
         public TemplatePage() { }
-        public TemplatePage(int enable, int disable) { }
+        public TemplatePage(int enable, int disable) : base(enable, disable) { }
     }
 
     public class SimplePage : PageBase { }
@@ -347,15 +414,111 @@ namespace EPiServer
         public PageData GetPage(PageReference pageLink) { return DataFactory.Instance.GetPage(pageLink); }
 
         public string Translate(string key) { return LanguageManager.Instance.Translate(key); }
+
+        public string TranslateForScript(string key) { return LanguageManager.Instance.TranslateForScript(key); }
     }
 }
 
 namespace EPiServer.UI
 {
+    /// <summary>
+    /// A page of the edit and admin screens: it shows a SystemMessageContainer at the top of its
+    /// form (unless its markup places one), warns before leaving it with unsaved changes when asked,
+    /// and saves CurrentPage as SavePageHandler says.
+    /// </summary>
     public class SystemPageBase : PageBase
     {
+        private SystemMessageContainer _messageContainer;
+
         public SystemPageBase() { }
-        public SystemPageBase(int enable, int disable) { }
+        public SystemPageBase(int enable, int disable) : base(enable, disable) { }
+
+        public SystemMessageContainer SystemMessageContainer
+        {
+            get { return _messageContainer ?? (_messageContainer = Find(this) ?? new SystemMessageContainer()); }
+        }
+
+        public bool IsPageLeaveCheckEnabled { get; set; }
+
+        public SavePageHandler SavePageHandler { get; } = new SavePageHandler();
+
+        /// <summary>The address of a file of the edit and admin screens.</summary>
+        public string ResolveUrlFromUI(string path) { return UriSupport.ResolveUrlFromUIBySettings(path); }
+
+        /// <summary>Copies what the property controls of the page were posted into their properties.</summary>
+        public void PrepareForSave()
+        {
+            Apply(this);
+        }
+
+        private static void Apply(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                var control = child as IPropertyControl;
+                if (control != null)
+                {
+                    control.ApplyChanges();
+                }
+                Apply(child);
+            }
+        }
+
+        /// <summary>Saves CurrentPage with SavePageHandler.RequestedSaveAction; shows the page after when GoToViewPageAfterSave.</summary>
+        public virtual bool SavePage()
+        {
+            PageReference saved = DataFactory.Instance.Save(CurrentPage, SavePageHandler.RequestedSaveAction);
+            if (SavePageHandler.GoToViewPageAfterSave)
+            {
+                Response.Redirect(DataFactory.Instance.GetPage(saved).LinkURL);
+            }
+            return true;
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (_messageContainer != null && _messageContainer.Parent == null && Form != null)
+            {
+                try
+                {
+                    Form.Controls.AddAt(0, _messageContainer);
+                }
+                catch (HttpException)
+                {
+                    // The form holds <%= %> blocks, so no control can be added to it.
+                }
+            }
+            if (IsPageLeaveCheckEnabled)
+            {
+                ClientScript.RegisterStartupScript(typeof(SystemPageBase), "pageleave",
+                    "var EPiPageLeave={enabled:true,dirty:false};document.addEventListener('change',function(){EPiPageLeave.dirty=true;});" +
+                    "(function(f){if(!f)return;var s=f.submit;f.submit=function(){EPiPageLeave.enabled=false;s.call(f);};" +
+                    "f.addEventListener('submit',function(){EPiPageLeave.enabled=false;});})(document.forms[0]);" +
+                    "window.addEventListener('beforeunload',function(e){if(EPiPageLeave.enabled&&EPiPageLeave.dirty){e.preventDefault();e.returnValue='';}});", true);
+            }
+        }
+
+        private static SystemMessageContainer Find(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                SystemMessageContainer found = child as SystemMessageContainer ?? Find(child);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>How SystemPageBase.SavePage saves.</summary>
+    public class SavePageHandler
+    {
+        public EPiServer.DataAccess.SaveAction RequestedSaveAction { get; set; } = EPiServer.DataAccess.SaveAction.Save;
+        public bool GoToViewPageAfterSave { get; set; }
+        public bool IgnoreModifiedOnSave { get; set; }
     }
 
     public class SystemUserControlBase : UserControlBase { }
