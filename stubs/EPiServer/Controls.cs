@@ -255,6 +255,16 @@ namespace EPiServer.Web.WebControls
             ChildControlsCreated = true;
         }
 
+        /// <summary>A list that its page did not bind binds itself before it is shown.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (ViewState["Pages"] == null)
+            {
+                DataBind();
+            }
+        }
+
         protected override void CreateChildControls()
         {
             var links = ViewState["Pages"] as string[];

@@ -30,10 +30,10 @@ namespace EPiServer
             return (root.TrimEnd('/') + "/" + url.Substring(1).TrimStart('/'));
         }
 
-        /// <summary>A path under the edit and admin user interface ("UI/..." relative to its root).</summary>
+        /// <summary>A path under the edit and admin user interface ("UI/..." relative to its root); a path from the site root stays as it is.</summary>
         public static string ResolveUrlFromUIBySettings(string url)
         {
-            return Combine(Configuration.Settings.Instance.UIUrl.ToString(), url);
+            return url != null && url.StartsWith("/") ? url : Combine(Configuration.Settings.Instance.UIUrl.ToString(), url);
         }
 
         public static string AbsoluteUrlBySettings(string url)

@@ -54,14 +54,14 @@ namespace EPiServer.DemoSite.Pages
             {
                 // Without a booking page reference on the current page,
                 // the link points to the current page instead.
-                result = HyperlinkAppender.Instance.ModifyHyperLink(string.Format("{0}{1}", Settings.Instance.SiteUrl.OriginalString, CurrentPage.LinkURL),
+                result = HyperlinkAppender.Instance.ModifyHyperLink(new Uri(Settings.Instance.SiteUrl, CurrentPage.LinkURL).ToString(),
                     string.Format("checkindate={0:MM/dd/yyyy}&checkoutdate={1:MM/dd/yyyy}&adults={2}&children={3}",
                     DateTime.Now, DateTime.Now, currentNumberOfAdults, DefaultNumberOfChildren));
             }
             else
             {
                 PageData databookingPage = DataFactory.Instance.GetPage(bookingPageReference);
-                result = HyperlinkAppender.Instance.ModifyHyperLink(string.Format("{0}{1}", Settings.Instance.SiteUrl.OriginalString, databookingPage.LinkURL),
+                result = HyperlinkAppender.Instance.ModifyHyperLink(new Uri(Settings.Instance.SiteUrl, databookingPage.LinkURL).ToString(),
                     string.Format("checkindate={0:MM/dd/yyyy}&checkoutdate={1:MM/dd/yyyy}&adults={2}&children={3}",
                     DateTime.Now, DateTime.Now, currentNumberOfAdults, DefaultNumberOfChildren));
             }

@@ -179,7 +179,7 @@ namespace EPiServer.DemoSite.UserControls
             if (destinationPage == null || PageReference.IsNullOrEmpty(destinationPage.PageLink))
             {
                 url = HyperlinkAppender.Instance.ModifyHyperLink(
-                    string.Format("{0}{1}", Settings.Instance.SiteUrl.OriginalString, CurrentPage.LinkURL),
+                    new Uri(Settings.Instance.SiteUrl, CurrentPage.LinkURL).ToString(),
                         string.Format("checkindate={0:yyyy-MM-dd}&checkoutdate={1:yyyy-MM-dd}&adults={2}&children={3}",
                             checkInDate, checkOutDate, ddlAdults.SelectedValue, ddlChildren.SelectedValue));
             }
@@ -188,7 +188,7 @@ namespace EPiServer.DemoSite.UserControls
                 var page = DataFactory.Instance.GetPage(destinationPage.PageLink);
 
                 url = HyperlinkAppender.Instance.ModifyHyperLink(
-                    string.Format("{0}{1}", Settings.Instance.SiteUrl.OriginalString, page.LinkURL),
+                    new Uri(Settings.Instance.SiteUrl, page.LinkURL).ToString(),
                         string.Format("checkindate={0:yyyy-MM-dd}&checkoutdate={1:yyyy-MM-dd}&adults={2}&children={3}",
                             checkInDate, checkOutDate, ddlAdults.SelectedValue, ddlChildren.SelectedValue));
             }

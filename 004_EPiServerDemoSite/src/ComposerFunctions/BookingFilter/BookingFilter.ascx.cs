@@ -38,14 +38,14 @@ namespace EPiServer.DemoSite.ComposerFunctions.BookingFilter
 			string url;
 			if (bookingPage == null || bookingPage.IsNull)
 			{
-				url = HyperlinkAppender.Instance.ModifyHyperLink(string.Format("{0}{1}", Settings.Instance.SiteUrl.OriginalString, CurrentPage.LinkURL),
+				url = HyperlinkAppender.Instance.ModifyHyperLink(new Uri(Settings.Instance.SiteUrl, CurrentPage.LinkURL).ToString(),
 																string.Format("checkindate={0:MM/dd/yyyy}&checkoutdate={1:MM/dd/yyyy}&adults={2}&children={3}",
 																				DateTime.Now, DateTime.Now, adults, DefaultChildren));
 			}
 			else
 			{
 				PageData bookingPageData = DataFactory.Instance.GetPage(bookingPage.PageLink);
-				url = HyperlinkAppender.Instance.ModifyHyperLink(string.Format("{0}{1}", Settings.Instance.SiteUrl.OriginalString, bookingPageData.LinkURL),
+				url = HyperlinkAppender.Instance.ModifyHyperLink(new Uri(Settings.Instance.SiteUrl, bookingPageData.LinkURL).ToString(),
 																string.Format("checkindate={0:MM/dd/yyyy}&checkoutdate={1:MM/dd/yyyy}&adults={2}&children={3}",
 																				DateTime.Now, DateTime.Now, adults, DefaultChildren));
 			}

@@ -74,7 +74,7 @@ namespace EPiServer.Overlook.Mobile
                         {
                             // PathAndQuery is cut at the slash index found in AbsolutePath, so any
                             // query string is carried over.
-                            e.Url.Uri = new Uri(Settings.Instance.SiteUrl + "/Templates/DemoSite/Mobile" + e.Url.Uri.PathAndQuery.Substring(lastSlash));
+                            e.Url.Uri = new Uri(Settings.Instance.SiteUrl, "/Templates/DemoSite/Mobile" + e.Url.Uri.PathAndQuery.Substring(lastSlash));
                         }
                     }
                 }

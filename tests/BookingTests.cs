@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using EPiServer;
+using EPiServer.Core;
+using EPiServer.DataAbstraction;
+using EPiServer.DataAccess;
+using EPiServer.Framework.Initialization;
+using EPiServer.Security;
+using EPiServer.SpecializedProperties;
+using Xunit;
+
+// Booking, newsletter, mobile site, map and housekeeping (issue 11) on a site set up by its installer,
+// with the booking pages made through the CMS's API.
+public class BookingTests
+{
+    private const string Mobile = "Mozilla/5.0 (iPhone; CPU iPhone OS 4_3 like Mac OS X) AppleWebKit/533.17.9 (KHTML, like Gecko) Version/5.0.2 Mobile/8J2 Safari/6533.18.5";
+    private const string Desktop = "Mozilla/5.0 (X11; Linux x86_64; rv:60.0) Gecko/20100101 Firefox/60.0";
+
+    private static PageData Find(string name)
+    {
+        return DataFactory.Instance.GetDescendents(PageReference.StartPage).Select(l => DataFactory.Instance.GetPage(l)).First(p => p.PageName == name);
+    }
+
+    private static PageType Type(string name, string file, params object[] definitions)
+    {
+        PageType type = PageType.Load(name);
+        if (type == null)
+        {
+            type = new PageType { Name = name, FileName = file };
+            type.Save();
+        }
+        for (int i = 0; i < definitions.Length; i += 2)
+        {
+            new PageDefinition { PageTypeID = type.ID, Name = (string)definitions[i], Type = PageDefinitionType.Load((PropertyDataType)definitions[i + 1]) }.Save();
+        }
+        return type;
+    }
+
+    private static PageReference Save(PageData page, params object[] values)
+    {
+        page = page.IsReadOnly ? DataFactory.Instance.GetPage(page.PageLink).CreateWritableClone() : page;
+        for (int i = 0; i < values.Length; i += 2)
+        {
+            page[(string)values[i]] = values[i + 1];
+        }
+        return DataFactory.Instance.Save(page, SaveAction.Publish, AccessLevel.NoAccess);
+    }
+
+    private static PageReference New(PageType type, PageReference parent, string name, params object[] values)
+    {
+        PageData page = DataFactory.Instance.GetDefaultPageData(parent, type.ID);
+        page.PageName = name;
+        return Save(page, values);
+    }
+
+    /// <summary>The booking pages, the newsletter, the club registration and an ordinary page, with the numbers the search reads on the products.</summary>
+    private static void MakeBookingPages()
+    {
+        Site.Open();
+        PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
+        PageData room = Find("Lake view room"), meeting = Find("Meeting room");
+        foreach (var name in new[] { room.PageTypeName, meeting.PageTypeName })
+        {
+            Type(name, null, "NumberOfAdults", PropertyDataType.Number, "NumberOfChildren", PropertyDataType.Number, "CommunityCategory", PropertyDataType.String);
+        }
+        Type(start.PageTypeName, null, "AccomodationBookingPage", PropertyDataType.PageReference, "ConferenceBookingPage", PropertyDataType.PageReference,
+            "BookingActionPage", PropertyDataType.PageReference, "ClubRegisterPage", PropertyDataType.PageReference, "MenuList", PropertyDataType.LinkCollection);
+        PageType booking = Type("Booking page", "/Templates/DemoSite/Pages/Booking.aspx", "Heading", PropertyDataType.String, "BookingType", PropertyDataType.String, "SearchRoot", PropertyDataType.PageReference);
+        PageType action = Type("Booking action page", "/Templates/DemoSite/Pages/BookingAction.aspx", "Heading", PropertyDataType.String);
+        PageType newsletter = Type("Newsletter", "/Templates/DemoSite/Pages/Newsletter.aspx", "Heading", PropertyDataType.String, "ProductPages", PropertyDataType.LinkCollection,
+            "BookingType", PropertyDataType.String, "BookingPage", PropertyDataType.PageReference);
+        PageType club = Type("Club registration", "/Templates/DemoSite/Pages/ClubRegisterPage.aspx");
+        PageType ordinary = Type("Ordinary page", "/Templates/DemoSite/Pages/OrdinaryPage.aspx", "Heading", PropertyDataType.String, "MainBody", PropertyDataType.LongString);
+
+        Save(room, "NumberOfAdults", 2, "NumberOfChildren", 1, "CommunityCategory", "Rooms");
+        Save(meeting, "NumberOfAdults", 20, "CommunityCategory", "Conferences", "AvailableFrom", new DateTime(2026, 1, 1), "AvailableTo", new DateTime(2027, 12, 31));
+        PageReference rooms = New(booking, start.PageLink, "Book a room", "BookingType", "Accommodation", "SearchRoot", room.ParentLink);
+        PageReference conferences = New(booking, start.PageLink, "Book a conference", "BookingType", "Conference", "SearchRoot", meeting.ParentLink);
+        PageReference done = New(action, start.PageLink, "Your booking", "Heading", "Thank you for your booking");
+        PageReference register = New(club, start.PageLink, "Register a club");
+        Func<PageData, LinkItem> link = p => new LinkItem { Href = "/link/" + p.PageGuid.ToString("N") + ".aspx", Text = p.PageName };
+        PageReference letter = New(newsletter, start.PageLink, "Summer newsletter", "Heading", "Summer at the Overlook",
+            "ProductPages", new LinkItemCollection { link(room), link(meeting) }, "BookingType", "Accommodation", "BookingPage", rooms);
+        PageReference getting = New(ordinary, start.PageLink, "Getting here", "Heading", "Getting here", "MainBody", "<p>Take the lake road.</p>");
+        Save(start, "AccomodationBookingPage", rooms, "ConferenceBookingPage", conferences, "BookingActionPage", done,
+            "ClubRegisterPage", register, "MenuList", new LinkItemCollection { link(Find("About the hotel")), link(DataFactory.Instance.GetPage(getting)) });
+        Site.Result(string.Join(" ", rooms.ID, conferences.ID, done.ID, letter.ID, getting.ID, room.PageLink.ID, meeting.PageLink.ID));
+    }
+
+    /// <summary>A request with the user agent, the cookie and (when given) the posted form; the answer's text, status and headers.</summary>
+    private static string Send(string url, string agent, NameValueCollection form, out HttpWebResponse answer, string cookie = null)
+    {
+        var request = (HttpWebRequest)WebRequest.Create(url);
+        request.UserAgent = agent;
+        request.AllowAutoRedirect = false;
+        if (cookie != null)
+        {
+            request.Headers["Cookie"] = cookie;
+        }
+        if (form != null)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => k + "=" + Uri.EscapeDataString(form[k] ?? ""))));
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            using (var stream = request.GetRequestStream()) { stream.Write(body, 0, body.Length); }
+        }
+        try
+        {
+            answer = (HttpWebResponse)request.GetResponse();
+        }
+        catch (WebException e) when (e.Response != null)
+        {
+            answer = (HttpWebResponse)e.Response;
+        }
+        using (var reader = new StreamReader(answer.GetResponseStream())) { return reader.ReadToEnd(); }
+    }
+
+    /// <summary>The page's own form fields (view state and the like) with the given ones, as a postback sends them.</summary>
+    private static NameValueCollection PostBack(string page, params string[] fields)
+    {
+        var form = new NameValueCollection();
+        foreach (Match field in Regex.Matches(page, "name=\"(__\\w+)\"[^>]*value=\"([^\"]*)\""))
+        {
+            form[field.Groups[1].Value] = WebUtility.HtmlDecode(field.Groups[2].Value);
+        }
+        for (int i = 0; i < fields.Length; i += 2)
+        {
+            form[fields[i]] = fields[i + 1];
+        }
+        return form;
+    }
+
+    /// <summary>A set-up site with the booking pages, in the folder; the ids of MakeBookingPages.</summary>
+    public static int[] NewSite(string folder)
+    {
+        using (Site.Serve(folder, out string address))
+        {
+            string step1 = new WebClient().DownloadString(address + "/Setup/InstallationStep1.aspx");
+            Send(address + "/Setup/InstallationStep1.aspx", Desktop, PostBack(step1, "btnFinish", "Install"), out HttpWebResponse installed);
+            Send(address + "/", Desktop, null, out installed);
+        }
+        return Site.Run(Path.Combine(folder, "site", "App_Data"), MakeBookingPages).Split(' ').Select(int.Parse).ToArray();
+    }
+
+    [Fact]
+    public void BookingSearchesProductsBooksAndMailsTheReceiptWithTheClubLink()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
+        int[] id = NewSite(folder);
+        HttpWebResponse answer;
+        string redirect, found, none, booked, failed, mail, registered, newsletter;
+        using (Site.Serve(folder, out string address))
+        {
+            string rooms = address + "/Templates/DemoSite/Pages/Booking.aspx?id=" + id[0];
+            string filter = Send(rooms, Desktop, null, out answer);
+            Send(rooms, Desktop, PostBack(filter, "__EVENTTARGET", "BookingFilter$btnGo", "BookingFilter$txtCheckInDate", "06/01/2026",
+                "BookingFilter$txtCheckOutDate", "06/05/2026", "BookingFilter$ddlAdults", "2", "BookingFilter$ddlChildren", "1"), out answer);
+            redirect = answer.Headers["Location"];
+            found = Send(redirect, Desktop, null, out answer);
+            none = Send(rooms + "&checkindate=01/10/2028&checkoutdate=01/12/2028&adults=3&children=2", Desktop, null, out answer);
+            string conference = Send(address + "/Templates/DemoSite/Pages/Booking.aspx?id=" + id[1] + "&checkindate=09/10/2026&checkoutdate=09/11/2026&adults=11-20", Desktop, null, out answer);
+            var book = new NameValueCollection();
+            foreach (Match field in Regex.Matches(conference, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\""))
+            {
+                book[field.Groups[1].Value] = WebUtility.HtmlDecode(field.Groups[2].Value);
+            }
+            book["fullName"] = "Ann Lake";
+            book["email"] = "ann@firm.example";
+            book["company"] = "Firm";
+            string action = address + Regex.Match(conference, "<form method=\"post\" action=\"(/[^\"]+BookingAction[^\"]+)\"").Groups[1].Value;
+            booked = Send(action, Desktop, book, out answer);
+            book["fromDate"] = "";
+            failed = Send(action, Desktop, book, out answer);
+            mail = File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "site", "App_Data", "mail")).Single());
+            string link = Regex.Match(mail.Replace("=\r\n", "").Replace("=3D", "="), "http://\\S+ClubRegisterPage\\.aspx\\?\\S+").Value;
+            string register = Send(link, Desktop, null, out answer);
+            string email = Regex.Match(register, "name=\"([^\"]*\\$Email)\"").Groups[1].Value;
+            Send(link, Desktop, PostBack(register, email, "ann@firm.example", email.Replace("Email", "Password"), "secret", email.Replace("Email", "Confirm"), "OK"), out answer);
+            registered = answer.StatusCode + " " + answer.Headers["Location"];
+            newsletter = Send(address + "/Templates/DemoSite/Pages/Newsletter.aspx?id=" + id[3], Desktop, null, out answer);
+        }
+
+        // The filter sends the search to the booking page, with one slash after the host.
+        Assert.Matches("^http://127\\.0\\.0\\.1:\\d+/Templates/DemoSite/Pages/Booking\\.aspx\\?id=" + id[0] + "&checkindate=06/01/2026&checkoutdate=06/05/2026&adults=2&children=1$", redirect);
+        Assert.Contains("Lake view room", found);
+        Assert.DoesNotContain("Meeting room", found);
+        Assert.Contains("Nothing is available", none);
+        Assert.DoesNotContain("Lake view room", none);
+        string number = Regex.Match(booked, "class=\"reservationNumber\">(\\d+)<").Groups[1].Value;
+        Assert.Matches("^[1-9]\\d{4}$", number);
+        Assert.Contains("Meeting room", booked);
+        Assert.Contains("The booking could not be made.", failed);
+        Assert.Contains("To: ann@firm.example", mail);
+        Assert.Contains(number, mail);
+        // The mail's club-registration link is valid: following it registers the company's club.
+        Assert.StartsWith("Redirect", registered);
+        Assert.Contains("clubid=", registered);
+        Assert.Contains(">Lake view room</a>", newsletter);
+        Assert.Contains(">Meeting room</a>", newsletter);
+        Assert.Contains("/Templates/DemoSite/Pages/Booking.aspx?id=" + id[0] + "&amp;checkindate=", newsletter);
+    }
+}
