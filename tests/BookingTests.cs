@@ -10,16 +10,33 @@ using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
-using EPiServer.Framework.Initialization;
 using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 using Xunit;
 
 // Booking, newsletter, mobile site, map and housekeeping (issue 11) on a site set up by its installer,
 // with the booking pages made through the CMS's API.
-public class BookingTests
+public class BookingTests : IClassFixture<BookingTests.BookingSite>
 {
-    private const string Mobile = "Mozilla/5.0 (iPhone; CPU iPhone OS 4_3 like Mac OS X) AppleWebKit/533.17.9 (KHTML, like Gecko) Version/5.0.2 Mobile/8J2 Safari/6533.18.5";
+    /// <summary>One set-up site with the booking pages for the tests of this class.</summary>
+    public class BookingSite
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
+        public readonly int[] Id;
+        public BookingSite() { Id = NewSite(Folder); }
+    }
+
+    private readonly string folder;
+    private readonly int[] id;
+
+    public BookingTests(BookingSite site)
+    {
+        folder = site.Folder;
+        id = site.Id;
+    }
+
+    // A browser of the kind that Mono's list of browsers (browscap.ini) knows as a mobile device.
+    private const string Mobile = "Mozilla/5.0 (iPhone; U; CPU iPhone OS 2_2 like Mac OS X; en-us) AppleWebKit/525.18.1 (KHTML, like Gecko) Version/3.1.1 Mobile/5H11 Safari/525.20";
     private const string Desktop = "Mozilla/5.0 (X11; Linux x86_64; rv:60.0) Gecko/20100101 Firefox/60.0";
 
     private static PageData Find(string name)
@@ -151,8 +168,6 @@ public class BookingTests
     [Fact]
     public void BookingSearchesProductsBooksAndMailsTheReceiptWithTheClubLink()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
-        int[] id = NewSite(folder);
         HttpWebResponse answer;
         string redirect, found, none, booked, failed, mail, registered, newsletter;
         using (Site.Serve(folder, out string address))
@@ -204,5 +219,36 @@ public class BookingTests
         Assert.Contains(">Lake view room</a>", newsletter);
         Assert.Contains(">Meeting room</a>", newsletter);
         Assert.Contains("/Templates/DemoSite/Pages/Booking.aspx?id=" + id[0] + "&amp;checkindate=", newsletter);
+    }
+
+    [Fact]
+    public void MobileBrowsersGetTheMobileTemplatesUntilTheyChooseTheRegularSite()
+    {
+        HttpWebResponse answer;
+        string mobile, ordinary, desktop, regular, cookie, back;
+        using (Site.Serve(folder, out string address))
+        {
+            mobile = Send(address + "/", Mobile, null, out answer);
+            ordinary = Send(address + "/Templates/DemoSite/Pages/OrdinaryPage.aspx?id=" + id[4], Mobile, null, out answer);
+            desktop = Send(address + "/", Desktop, null, out answer);
+            // The button posts back to the address the browser shows.
+            Send(address + "/", Mobile, PostBack(mobile, "ctl00$RegularSite", "Regular site"), out answer);
+            regular = answer.StatusCode + " " + answer.Headers["Location"];
+            cookie = answer.Headers["Set-Cookie"];
+            back = Send(address + "/", Mobile, null, out answer, cookie.Split(';')[0]);
+        }
+
+        Assert.Contains("<body class=\"mobile\">", mobile);
+        Assert.Contains("<h1>Welcome to the Overlook</h1>", mobile);
+        Assert.Contains(">Getting here</a></li></ul>", mobile);
+        Assert.Contains("value=\"Regular site\"", mobile);
+        Assert.Contains("<body class=\"mobile\">", ordinary);
+        Assert.Contains("Take the lake road.", ordinary);
+        Assert.DoesNotContain("class=\"mobile\"", desktop);
+        Assert.Contains("id=\"topMenu\"", desktop);
+        Assert.Equal("Redirect /Templates/DemoSite/Pages/Start.aspx?id=4", regular);
+        Assert.StartsWith("epimobile=epimobile=false;", cookie);
+        Assert.DoesNotContain("class=\"mobile\"", back);
+        Assert.Contains("id=\"topMenu\"", back);
     }
 }
