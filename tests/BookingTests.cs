@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -10,6 +11,7 @@ using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
+using EPiServer.Framework.Initialization;
 using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 using Xunit;
@@ -250,5 +252,83 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
         Assert.StartsWith("epimobile=epimobile=false;", cookie);
         Assert.DoesNotContain("class=\"mobile\"", back);
         Assert.Contains("id=\"topMenu\"", back);
+    }
+
+    private static Assembly DemoSite()
+    {
+        return Assembly.LoadFrom(Path.Combine(Site.Root, "004_EPiServerDemoSite", "bin", "Debug", "net48", "EPiServer.DemoSite.dll"));
+    }
+
+    /// <summary>Gives "About the hotel" three versions (the published one, the one before and a draft), runs the scheduled job as the scheduler does and lists what is left.</summary>
+    private static void CleanUpThreeVersions()
+    {
+        Site.Open();
+        PageReference about = new PageReference(Find("About the hotel").PageLink.ID);
+        PageData published = DataFactory.Instance.GetPage(about).CreateWritableClone();
+        published["MainBody"] = "<p>Forty-two rooms.</p>";
+        DataFactory.Instance.Save(published, SaveAction.Publish | SaveAction.ForceNewVersion, AccessLevel.NoAccess);
+        PageData draft = DataFactory.Instance.GetPage(about).CreateWritableClone();
+        draft["MainBody"] = "<p>Draft.</p>";
+        DataFactory.Instance.Save(draft, SaveAction.Save | SaveAction.ForceNewVersion, AccessLevel.NoAccess);
+        string before = string.Join(",", PageVersion.List(about).Select(v => v.Status));
+        Type job = DemoSite().GetTypes().Single(t => t.IsDefined(typeof(EPiServer.PlugIn.ScheduledPlugInAttribute), false));
+        string result = (string)job.GetMethod("Execute").Invoke(null, null);
+        Site.Result(before + " | " + result + " | " + string.Join(",", PageVersion.List(about).Select(v => v.Status)) + " | " +
+            DataFactory.Instance.GetPage(about)["MainBody"] + " | " + PageVersion.List(PageReference.StartPage).Count);
+    }
+
+    [Fact]
+    public void TheCleanUpJobKeepsOnlyThePublishedVersions()
+    {
+        string[] result = Site.Run(Path.Combine(folder, "site", "App_Data"), CleanUpThreeVersions).Split(new[] { " | " }, StringSplitOptions.None);
+
+        Assert.Equal("PreviouslyPublished,Published,CheckedOut", result[0]);
+        Assert.Equal("Success", result[1]);
+        Assert.Equal("Published", result[2]);
+        Assert.Equal("<p>Forty-two rooms.</p>", result[3]);
+        Assert.Equal("1", result[4]);
+    }
+
+    /// <summary>
+    /// In a domain of the served site's configuration (its database): a comment on the product page's
+    /// entity, made as the comment service makes it, then the page deleted; whether the entity is stored before and after.
+    /// </summary>
+    private static void DeleteCommentedProductPage()
+    {
+        // The connection string is read before System.Web takes over the configuration (see Site.Open).
+        EPiServer.Common.Data.DatabaseHandler.Instance.RunInTransaction(() => { });
+        Site.Open();
+        Assembly site = DemoSite();
+        new InitializationEngine(HostType.WebApplication).Initialize();
+        // The web application's first request, on which the site's modules hook the page events.
+        typeof(EPiServer.Web.InitializationModule).GetMethod("OnBeginRequest", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
+        PageData hike = Find("Guided hike");
+        Type handler = site.GetType("EPiServer.DemoSite.PageEntity.PageEntityHandler");
+        object entity = Activator.CreateInstance(site.GetType("EPiServer.DemoSite.PageEntity.ProductPageEntity"), hike.PageGuid, EPiServer.Mail.Core.Site.SiteHandler.Instance.CurrentSite);
+        entity = handler.GetMethod("AddPageEntity", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new[] { entity });
+        EPiServer.Common.Comments.CommentHandler.Instance.AddComment(new EPiServer.Common.Comments.Comment((EPiServer.Common.IEntity)entity, "Great", "A fine walk.", null));
+        Func<string> stored = () => handler.GetMethod("GetPageEntityByGUID").Invoke(null, new object[] { hike.PageGuid }) == null ? "none" : "stored";
+        string before = stored();
+        DataFactory.Instance.Delete(hike.PageLink, true);
+        Site.Result(before + " " + stored());
+    }
+
+    [Fact]
+    public void DeletingAProductPageRemovesItsPageEntity()
+    {
+        // A site of its own, from the shared site's stores.
+        string own = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
+        Directory.CreateDirectory(Path.Combine(own, "site", "App_Data"));
+        foreach (string file in Directory.GetFiles(Path.Combine(folder, "site", "App_Data")))
+        {
+            File.Copy(file, Path.Combine(own, "site", "App_Data", Path.GetFileName(file)));
+        }
+        string result;
+        using (Site.Serve(own, out string address))
+        {
+            result = EntityTransfer.Program.InNewDomain(Path.Combine(own, "site", "web.config"), Path.Combine(own, "site", "App_Data"), DeleteCommentedProductPage);
+        }
+
+        Assert.Equal("stored none", result);
     }
 }

@@ -33,17 +33,24 @@ namespace EPiServer.Common.Data
 
         public static readonly DatabaseHandler Instance = new DatabaseHandler();
 
+        private static string _connectionString;
+
+        /// <summary>Read once: outside a web server, Mono's System.Web takes over the configuration once it is touched.</summary>
         private static string ConnectionString
         {
             get
             {
+                if (_connectionString != null)
+                {
+                    return _connectionString;
+                }
                 string name = ConfigurationManager.AppSettings["cms:connectionStringName"] ?? "EPiServerDB";
                 var setting = ConfigurationManager.ConnectionStrings[name];
                 if (setting == null)
                 {
                     throw new ConfigurationErrorsException("The site's config has no connection string named " + name + ".");
                 }
-                return setting.ConnectionString;
+                return _connectionString = setting.ConnectionString;
             }
         }
 
