@@ -331,4 +331,54 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
 
         Assert.Equal("stored none", result);
     }
+
+    /// <summary>The club pages named on the start page, then the site's URI provider's addresses for the imported club and its blog, entry, gallery, calendar and event.</summary>
+    private static void DescribeCommunityUris()
+    {
+        Site.Open();
+        PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
+        PageType club = Type("Club page", "/Templates/DemoSite/Pages/ClubHome.aspx");
+        Type(start.PageTypeName, null, "ClubPage", PropertyDataType.PageReference, "ClubBlogPage", PropertyDataType.PageReference,
+            "ClubEventPage", PropertyDataType.PageReference, "BlogEntryPage", PropertyDataType.PageReference);
+        Save(start, "ClubPage", New(club, start.PageLink, "Club"), "ClubBlogPage", New(club, start.PageLink, "Club blog"),
+            "ClubEventPage", New(club, start.PageLink, "Club events"), "BlogEntryPage", New(club, start.PageLink, "Blog entry"));
+        var provider = (EPiServer.Common.Uri.UriProvider)Activator.CreateInstance(DemoSite().GetType("EPiServer.DemoSite.CommunityModules.UriProvider"));
+        var hiking = EPiServer.Community.Club.ClubHandler.Instance.GetClubs(EPiServer.Common.EntityStatus.Approved, EPiServer.Community.Club.ClubHideStatus.All, null, 1, 10, out int count).Single();
+        var entry = EPiServer.Community.Blog.BlogHandler.Instance.GetEntries(hiking.NewsBlog, EPiServer.Community.Blog.EntryPublishState.Published, EPiServer.Common.EntityStatus.Approved, 1, 1, out count).FirstOrDefault();
+        var events = EPiServer.Community.Calendar.CalendarHandler.Instance.AddEvent(new EPiServer.Community.Calendar.Event(hiking.Calendar, "Night walk", "", null, DateTime.Now, DateTime.Now.AddHours(2), "Emma", "Lake"));
+        Func<object, string> uri = o => { Uri u = provider.GetUri(o); return u == null ? "null" : u.PathAndQuery; };
+        Site.Result(string.Join(" | ", uri(hiking), uri(hiking.NewsBlog), entry == null ? "no entry" : uri(entry), uri(hiking.ImageGallery), uri(hiking.Calendar), uri(events), uri("text")));
+    }
+
+    [Fact]
+    public void TheSitesUriProviderGivesTheClubPagesAddresses()
+    {
+        string[] uris = Site.Run(Path.Combine(folder, "site", "App_Data"), DescribeCommunityUris).Split(new[] { " | " }, StringSplitOptions.None);
+
+        Assert.Matches("^/Templates/DemoSite/Pages/ClubHome\\.aspx\\?id=\\d+&clubid=\\d+$", uris[0]);
+        string clubid = uris[0].Substring(uris[0].IndexOf("&clubid="));
+        Assert.Matches("ClubHome\\.aspx\\?id=\\d+" + clubid + "$", uris[1]);
+        Assert.Matches("ClubHome\\.aspx\\?id=\\d+" + clubid + "&entryid=\\d+$", uris[2]);
+        Assert.Equal(uris[0], uris[3]);
+        Assert.Matches("ClubHome\\.aspx\\?id=\\d+" + clubid + "$", uris[4]);
+        Assert.Equal(uris[4], uris[5]);
+        Assert.NotEqual(uris[0], uris[1]);
+        Assert.Equal("null", uris[6]);
+    }
+
+    /// <summary>The rich-text editor's plug-ins in the site's assembly, as the editor finds them, with their start-up options.</summary>
+    private static void DescribeEditorPlugIns()
+    {
+        Site.Result(string.Join(" | ", DemoSite().GetTypes()
+            .SelectMany(t => t.GetCustomAttributes(typeof(EPiServer.Editor.TinyMCE.TinyMCEPluginNonVisualAttribute), false).Cast<EPiServer.Editor.TinyMCE.TinyMCEPluginNonVisualAttribute>())
+            .Select(a => a.PlugInName + " " + a.AlwaysEnabled + " " + a.EditorInitConfigurationOptions)));
+    }
+
+    [Fact]
+    public void TheEditorPlugInAllowsFramesAndLists()
+    {
+        string plugIns = Site.Run(Path.Combine(folder, "site", "App_Data"), DescribeEditorPlugIns);
+
+        Assert.Equal("ExtendedValidElements True { extended_valid_elements: 'iframe[class|src|frameborder=0|alt|title|width|height|align|name],ul,li' }", plugIns);
+    }
 }
