@@ -98,8 +98,8 @@ public static class Site
 
         public void Dispose()
         {
-            Process.Start("kill", "-INT " + _server.Id).WaitForExit();
-            _server.WaitForExit(30000);
+            Process.Start("kill", "-TERM " + _server.Id).WaitForExit();
+            _server.WaitForExit(60000);
         }
     }
 
