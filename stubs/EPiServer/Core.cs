@@ -289,6 +289,8 @@ namespace EPiServer.Core
             yield return new PropertyString { Name = "PageChangedBy" };
             yield return new PropertyNumber { Name = "PagePeerOrder" };
             yield return new PropertyString { Name = "PageExternalURL" };
+            // How the page's children are ordered (a FilterSortOrder number); none unless set.
+            yield return new PropertyNumber { Name = "PageChildOrderRule", Value = 0 };
         }
 
         public PropertyDataCollection Property { get { return _property; } }

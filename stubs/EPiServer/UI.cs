@@ -353,6 +353,7 @@ namespace EPiServer.UI.WebControls
     /// control child of the target. With GeneratesPostBack the other panels are not rendered; without,
     /// they are hidden and the tabs switch in the browser.
     /// </summary>
+    [ParseChildren(false), PersistChildren(true)]
     public class TabStrip : WebControl, INamingContainer, IPostBackDataHandler
     {
         public TabStrip() : base(HtmlTextWriterTag.Div) { }

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<input type="text" id="youtubePickerSelectedUrl" runat="server" />
