@@ -1,0 +1,426 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Principal;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using EPiServer;
+using EPiServer.Core;
+using EPiServer.Data.Dynamic;
+using EPiServer.Personalization.VisitorGroups;
+using VisitorGroup = Galvinia.Extension.Core.Personalization.VisitorGroup;
+using Galvinia.Extension.Controllers;
+using Galvinia.Extension.Core;
+using Galvinia.Extension.Core.Personalization;
+using StoredGroup = EPiServer.Personalization.VisitorGroups.VisitorGroup;
+using Xunit;
+
+// Editing pages built of blocks (issue 8): the add-on's edit screens (002 Edit/*) on a site set up
+// by its installer, run over HTTP by a signed-in editor as the screens' own forms post.
+public class EditTests : IClassFixture<EditTests.EditSite>
+{
+    /// <summary>One set-up site, served for all the tests of this class.</summary>
+    public sealed class EditSite : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
+        public readonly string Address;
+        private readonly IDisposable _served;
+
+        public EditSite()
+        {
+            using (Site.Serve(Folder, out string address))
+            {
+                var browser = new Browser(address, null);
+                string step1 = browser.Get("/Setup/InstallationStep1.aspx");
+                browser.Post("/Setup/InstallationStep1.aspx", Browser.Form(step1, "btnFinish", "Install"));
+                browser.Get("/");
+            }
+            Site.Run(Path.Combine(Folder, "site", "App_Data"), Prepare);
+            _served = Site.Serve(Folder, out Address);
+        }
+
+        public string Store { get { return File.ReadAllText(Path.Combine(Folder, "site", "App_Data", "cms-store.xml")); } }
+
+        public void Dispose() { _served.Dispose(); }
+    }
+
+    /// <summary>
+    /// What an administrator sets before editors start: the page properties editors may change in
+    /// the page properties dialog, two visitor groups, and the start page's image block made global.
+    /// </summary>
+    private static void Prepare()
+    {
+        Site.Start();
+        PageDataManager.SetAllowedBuildinProperties("PageName,PageVisibleInMenu");
+        var groups = new VisitorGroupStore(DynamicDataStoreFactory.Instance);
+        groups.Save(new StoredGroup { Name = "WebEditors", Notes = "Editors of the site" });
+        groups.Save(new StoredGroup { Name = "Night owls", Notes = "Visitors after midnight" });
+        PageData image = DataFactory.Instance.GetDescendents(PageReference.RootPage).Select(l => DataFactory.Instance.GetPage(l)).First(p => p.PageName.StartsWith("CF__4_") && p.PageTypeName == "[ExtensionSys] Image");
+        ContentFunctionData.Load(new ContentFunctionReference(image.PageLink)).SaveAsGlobal("Lighthouse picture", "The lighthouse at dusk", true);
+    }
+
+    private readonly EditSite site;
+    private const string UI = "/Galvinia/Plugin/Extension/UI/Edit/";
+
+    public EditTests(EditSite site) { this.site = site; }
+
+    /// <summary>A signed-in browser: keeps the sign-in cookie, does not follow redirects.</summary>
+    private sealed class Browser
+    {
+        private readonly CookieContainer _jar = new CookieContainer();
+        private readonly string _address;
+        public HttpStatusCode Status;
+        public string Location;
+
+        public Browser(string address, string user)
+        {
+            _address = address;
+            if (user != null)
+            {
+                Post("/Login.aspx", new NameValueCollection { { "username", user }, { "password", user } });
+            }
+        }
+
+        public string Get(string path) { return Send(path, null); }
+
+        public string Post(string path, NameValueCollection form) { return Send(path, form); }
+
+        private string Send(string path, NameValueCollection form)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(path.StartsWith("http") ? path : _address + path);
+            request.CookieContainer = _jar;
+            request.AllowAutoRedirect = false;
+            request.Timeout = 300000;
+            if (form != null)
+            {
+                byte[] body = Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => Uri.EscapeDataString(k) + "=" + Uri.EscapeDataString(form[k] ?? ""))));
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                using (var stream = request.GetRequestStream()) { stream.Write(body, 0, body.Length); }
+            }
+            HttpWebResponse answer;
+            try { answer = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { answer = (HttpWebResponse)e.Response; }
+            Status = answer.StatusCode;
+            Location = answer.Headers["Location"];
+            using (var reader = new StreamReader(answer.GetResponseStream())) { return reader.ReadToEnd(); }
+        }
+
+        /// <summary>The page's form fields as the browser posts them (checked boxes, first or selected options), with the given ones.</summary>
+        public static NameValueCollection Form(string page, params string[] fields)
+        {
+            var form = new NameValueCollection();
+            foreach (Match input in Regex.Matches(page, "<input\\b[^<]*>"))
+            {
+                var attributes = Regex.Matches(input.Value, "(\\w+)=\"([^\"]*)\"").Cast<Match>().GroupBy(a => a.Groups[1].Value).ToDictionary(a => a.Key, a => WebUtility.HtmlDecode(a.First().Groups[2].Value));
+                string type = attributes.ContainsKey("type") ? attributes["type"] : "text";
+                if (!attributes.ContainsKey("name") || type == "submit" || type == "button" || type == "image" || ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")))
+                {
+                    continue;
+                }
+                form[attributes["name"]] = attributes.ContainsKey("value") ? attributes["value"] : type == "checkbox" ? "on" : "";
+            }
+            foreach (Match area in Regex.Matches(page, "<textarea[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+            {
+                form[WebUtility.HtmlDecode(area.Groups[1].Value)] = WebUtility.HtmlDecode(area.Groups[2].Value).TrimStart('\r', '\n');
+            }
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                form[fields[i]] = fields[i + 1];
+            }
+            return form;
+        }
+    }
+
+    private static string Field(string page, string name)
+    {
+        return Browser.Form(page)[name];
+    }
+
+    private static string SubmitName(string page, string text)
+    {
+        return Regex.Match(page, "<input type=\"submit\" name=\"([^\"]+)\" value=\"" + text + "\"").Groups[1].Value;
+    }
+
+    /// <summary>The block links of each area of a posted structure, as "area: type|kind|link ...".</summary>
+    private static string Areas(string structure)
+    {
+        return Areas(XDocument.Parse(structure).Root);
+    }
+
+    private static string Areas(XElement structure)
+    {
+        return string.Join("; ", structure.Elements("ca").Select(ca => ca.Attribute("id").Value + ": " + string.Join(" ", ca.Elements("cf").Select(cf => cf.Element("a").Value))));
+    }
+
+    /// <summary>The stored versions of a page, newest last, each with its status and its structure.</summary>
+    private IEnumerable<XElement> Versions(int id)
+    {
+        return XDocument.Parse(site.Store).Root.Element("PageRecords").Elements("PageRecord").Single(p => (int)p.Element("ID") == id).Element("Versions").Elements("VersionRecord");
+    }
+
+    /// <summary>The first block page (a "CF__" page) of the block type.</summary>
+    private int Block(string type)
+    {
+        return (int)XDocument.Parse(site.Store).Root.Element("PageRecords").Elements("PageRecord")
+            .First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] " + type && Property(v, "PageName").StartsWith("CF__")))
+            .Element("ID");
+    }
+
+    private static string Property(XElement version, string name)
+    {
+        return (string)version.Element("Properties").Elements("PropertyRecord").FirstOrDefault(p => (string)p.Attribute("Name") == name)?.Element("Value");
+    }
+
+    [Fact]
+    public void TheToolbarSavesAMovedBlockAndPublishesIt()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string edit = site.Address + "/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8";
+        // Saving unchanged goes on to the newest version, the one whose structure names its blocks' pages.
+        string page = editor.Get(edit);
+        editor.Post(edit, Browser.Form(page, "__EVENTTARGET", "ctl00$ctl06$btnSave"));
+        string newest = editor.Location;
+        page = editor.Get(newest);
+        string toolbar = string.Join(" ", Regex.Matches(page, "id=\"ctl00_ctl06_(btn\\w+)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+        XDocument structure = XDocument.Parse(Field(page, "ctl00$hiddenPageStruct"));
+        XElement text = structure.Root.Elements("ca").Single(a => (string)a.Attribute("id") == "MainArea").Element("cf");
+        text.Remove();
+        structure.Root.Elements("ca").Single(a => (string)a.Attribute("id") == "NavigationArea").AddFirst(text);
+        editor.Post(newest, Browser.Form(page, "ctl00$hiddenPageStruct", structure.ToString(), "ctl00$hiddenExtensionPageDirty", "True", "__EVENTTARGET", "ctl00$ctl06$btnSave"));
+        string saved = editor.Location;
+        page = editor.Get(saved);
+        string moved = Areas(Field(page, "ctl00$hiddenPageStruct"));
+        string before = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Start.aspx?id=4");
+        editor.Post(saved, Browser.Form(page, "__EVENTTARGET", "ctl00$ctl06$btnSaveAndPublish"));
+        string published = editor.Location;
+        string after = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Start.aspx?id=4");
+
+        Assert.Equal("btnSave btnSaveAndView btnSaveAndPublish btnCancel btnPageSettings", toolbar);
+        Assert.Matches("Start\\.aspx\\?id=4_\\d+&.*DE_VM=8", saved);
+        Assert.StartsWith("NavigationArea: 4|Content|28_29 11|Content|31_32", moved.Substring(moved.IndexOf("NavigationArea")));
+        Assert.DoesNotContain("id=\"ctl00_NavigationRegion_NavigationArea_ctl01_Header\"", before);
+        Assert.Contains("Start.aspx?id=4&issaved=true", published);
+        Assert.Contains("id=\"ctl00_NavigationRegion_NavigationArea_ctl01_Header\"", after);
+    }
+
+    [Fact]
+    public void SaveExtensionPageStoresThePostedStructureAsANewVersion()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string structure = Field(editor.Get("/Templates/DemoSite/Pages/Standard.aspx?id=5&DE_VM=8"), "ctl00$hiddenPageStruct");
+        XDocument posted = XDocument.Parse(structure);
+        XElement rss = posted.Root.Elements("ca").Single(a => (string)a.Attribute("id") == "MainArea").Element("cf");
+        rss.Remove();
+        posted.Root.Elements("ca").Single(a => (string)a.Attribute("id") == "NavigationArea").Add(rss);
+        int before = Versions(5).Count();
+        editor.Post(UI + "SaveExtensionPage.aspx", new NameValueCollection { { "pid", "5" }, { "wid", "5" }, { "pss", posted.ToString() } });
+        HttpStatusCode status = editor.Status;
+        List<string> stored = Versions(5).Select(v => Areas(XDocument.Parse(Property(v, "ExtensionPageProperty")).Root.Element("pagestructure"))).ToList();
+
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Equal(before + 1, stored.Count);
+        Assert.StartsWith("NavigationArea: 27|Content|46_47; MainArea: 24|Layout|48_49", stored[0]);
+        Assert.StartsWith("NavigationArea: 27|Content|46_47 9|Content|47_48; MainArea: 24|Layout|48_49", stored.Last());
+    }
+
+    [Fact]
+    public void ThePagePropertiesDialogRenamesThePage()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string dialog = UI + "PagePropertyEditor.aspx?pid=12";
+        string form = editor.Get(dialog);
+        string name = Field(form, "ctl00$MainRegion$commonPropertyForm$PageName$Value");
+        string done = editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$PageName$Value", "Write to us", SubmitName(form, "Save"), "Save"));
+        string page = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Contact.aspx?id=12");
+
+        Assert.Equal("Contact us", name);
+        Assert.Contains("PagePropertySaveCompleteEvent", done);
+        Assert.Contains("PageName:\"Write to us\"", done);
+        Assert.Contains("<title>Write to us", page);
+    }
+
+    [Fact]
+    public void TheBlockDialogSavesContentSchedulingAndNoteAndReadsThemBack()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string text = UI + "PropertyEdit.aspx?pid=" + Block("Text");
+        string form = editor.Get(text);
+        string tabs = string.Join(" ", Regex.Matches(form, "GalviniaTabStrip_Select[^>]*>([^<]+)<").Cast<Match>().Select(m => m.Groups[1].Value));
+        editor.Post(text, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$Heading$Value", "Welcome to the lake",
+            "ctl00$MainRegion$advancedPropertyForm$PageStopPublish$Value", "2030-01-01T00:00:00", "ctl00$MainRegion$txtNote", "Shorter for the summer", SubmitName(form, "Save"), "Save"));
+        string again = editor.Get(text);
+        string image = editor.Get(UI + "PropertyEdit.aspx?pid=" + Block("YouTube"));
+        string page = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Start.aspx?id=4");
+
+        Assert.Equal(HttpStatusCode.OK, editor.Status);
+        Assert.Contains("Content", tabs);
+        Assert.Equal("Welcome to the lake", Field(again, "ctl00$MainRegion$commonPropertyForm$Heading$Value"));
+        Assert.StartsWith("2030-01-01T00:00:00", Field(again, "ctl00$MainRegion$advancedPropertyForm$PageStopPublish$Value"));
+        Assert.Equal("Shorter for the summer", Field(again, "ctl00$MainRegion$txtNote").Trim());
+        Assert.Contains("Welcome to the lake", page);
+        // The site's own property editor: the YouTube picker's input.
+        Assert.Contains("name=\"ctl00$MainRegion$commonPropertyForm$YouTubeLink$ctl00$youtubePickerSelectedUrl\"", image);
+    }
+
+    [Fact]
+    public void ThePaletteFeedListsBlocksGlobalBlocksAndTemplatesAndDeletesATemplate()
+    {
+        var admin = new Browser(site.Address, "admin");
+        string start = admin.Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+        string save = UI + "TemplatePropertyEditor.aspx?id=4&tid=4&saveastemplate=true";
+        string form = admin.Get(save);
+        string empty = admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "", "ctl00$MainRegion$oInputPageStruct", Field(start, "ctl00$hiddenPageStruct"),
+            "ctl00$MainRegion$oInputPageReference", "4", SubmitName(form, "Save"), "Save"));
+        string made = admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Short-lived", "ctl00$MainRegion$oInputPageStruct", Field(start, "ctl00$hiddenPageStruct"),
+            "ctl00$MainRegion$oInputPageReference", "4", SubmitName(form, "Save"), "Save"));
+        string feed = admin.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en");
+        string template = Regex.Match(feed, "<template name=\"Short-lived\"[^>]* pid=\"(\\d+)\"").Groups[1].Value;
+        string after = admin.Get(UI + "LoadFunctionBar.aspx?action=DELETE&pageid=" + template + "&epslanguage=en");
+
+        Assert.DoesNotContain("TemplatePropertySaveOKEvent", empty);
+        Assert.Contains("TemplatePropertySaveOKEvent", made);
+        Assert.Contains("name=\"Content blocks\"", feed);
+        Assert.Contains("<contentfunction name=\"[ExtensionSys] Text\"", feed);
+        Assert.Contains("name=\"Layout blocks\"", feed);
+        Assert.Matches("categorytype=\"global\"[^>]*>.*Lighthouse picture", feed);
+        Assert.Contains("categorytype=\"clipboard\"", feed);
+        Assert.Contains("categorytype=\"recyclebin\"", feed);
+        Assert.NotEqual("", template);
+        Assert.DoesNotContain("name=\"Short-lived\"", after);
+    }
+
+    [Fact]
+    public void APageSavedAsTemplateIsEditedAndANewPageIsMadeFromIt()
+    {
+        var admin = new Browser(site.Address, "admin");
+        string start = admin.Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+        string save = UI + "TemplatePropertyEditor.aspx?id=4&tid=4&saveastemplate=true";
+        string form = admin.Get(save);
+        admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Hotel page", "ctl00$MainRegion$txtTemplateDesc", "Like the start page",
+            "ctl00$MainRegion$oInputPageStruct", Field(start, "ctl00$hiddenPageStruct"), "ctl00$MainRegion$oInputPageReference", "4", SubmitName(form, "Save"), "Save"));
+        string twice = admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Hotel page",
+            "ctl00$MainRegion$oInputPageStruct", Field(start, "ctl00$hiddenPageStruct"), "ctl00$MainRegion$oInputPageReference", "4", SubmitName(form, "Save"), "Save"));
+        Match template = Regex.Match(admin.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "<template name=\"Hotel page\"[^>]* pid=\"(\\d+)\" wid=\"(\\d+)\"");
+        string id = template.Groups[1].Value, link = id + "_" + template.Groups[2].Value;
+        string edit = UI + "TemplatePropertyEditor.aspx?id=" + id + "&tid=" + link;
+        form = admin.Get(edit);
+        admin.Post(edit, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Lake page", SubmitName(form, "Save"), "Save"));
+        string rights = admin.Get(UI + "TemplateAccessRights.aspx?id=" + id + "&pid=" + id + "&wid=" + template.Groups[2].Value);
+        string create = UI + "ExtensionNewPage.aspx?id=4";
+        string choose = admin.Get(create);
+        string button = Regex.Match(choose, "__doPostBack\\(&#39;([^&]+)&#39;[^>]*>Lake page<").Groups[1].Value;
+        string made = admin.Post(create, Browser.Form(choose, "__EVENTTARGET", button));
+        string created = Regex.Match(made, "UpdateCreatedPageLink:([^']+)'").Groups[1].Value;
+        string page = admin.Get(created + "&DE_VM=8");
+
+        Assert.Contains("Hotel page", twice);
+        Assert.DoesNotContain("TemplatePropertySaveOKEvent", twice);
+        Assert.Equal("Lake page", Field(admin.Get(edit), "ctl00$MainRegion$txtTemplateName"));
+        Assert.Equal("Lake page", Field(rights, "ctl00$MainRegion$txtTemplateName"));
+        Assert.Matches("CF__" + id + "_\\d+_\\d+", rights);
+        Assert.Matches("^/Templates/DemoSite/Pages/Start\\.aspx\\?id=\\d+_\\d+", created);
+        Assert.Contains("<title>Lake page", page);
+        // The new page has its own copies of the template's blocks, placed in the same areas.
+        Assert.Equal(Areas(Field(start, "ctl00$hiddenPageStruct")).Length, Areas(Field(page, "ctl00$hiddenPageStruct")).Length);
+    }
+
+    [Fact]
+    public void AGlobalBlockIsRenamedAndANameInUseIsRefused()
+    {
+        var editor = new Browser(site.Address, "editor");
+        Match global = Regex.Match(editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "name=\"Lighthouse picture\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
+        string query = "?id=4&pid=" + global.Groups[1].Value + "&wid=" + global.Groups[2].Value;
+        string opened = editor.Get(UI + "EditGlobalFunction.aspx" + query);
+        HttpStatusCode openedStatus = editor.Status;
+        string dialog = UI + "GlobalFunctionPropertyEditor.aspx" + query;
+        string form = editor.Get(dialog);
+        string name = Field(form, "ctl00$MainRegion$txtGlobalFunctionName");
+        string renamed = editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$txtGlobalFunctionName", "Lighthouse at dusk", SubmitName(form, "Save"), "Save"));
+        string feed = editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en");
+
+        Assert.Equal(HttpStatusCode.OK, openedStatus);
+        Assert.Contains("fid", opened);
+        Assert.Equal("Lighthouse picture", name);
+        Assert.Contains("GlobalFunctionPropertySaveCompleteEvent", renamed);
+        Assert.Contains("name=\"Lighthouse at dusk\"", feed);
+    }
+
+    [Fact]
+    public void TheFunctionPickerShowsThePagesBlocksAndTheReportOpens()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string picker = editor.Get(UI + "FunctionPicker.aspx?page=4");
+        HttpStatusCode pickerStatus = editor.Status;
+        string report = editor.Get(UI + "Reports/FunctionPickerReport.aspx");
+
+        Assert.Equal(HttpStatusCode.OK, pickerStatus);
+        Assert.Contains("Overlook", picker);
+        Assert.Equal(HttpStatusCode.OK, editor.Status);
+        Assert.Contains("ReportView", report);
+    }
+
+    [Fact]
+    public void TheVisitorGroupListShowsTheGroupsOfTheStore()
+    {
+        string list = new Browser(site.Address, "editor").Get(UI + "Controls/Personalization/VisitorGroupList.aspx");
+
+        Assert.Contains("<div>Night owls</div>", list);
+        Assert.Contains("<div>WebEditors</div>", list);
+    }
+
+    [Fact]
+    public void EditModesNeedEditRights()
+    {
+        string visitor = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+        string editor = new Browser(site.Address, "editor").Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+
+        Assert.DoesNotContain("hiddenPageStruct", visitor);
+        Assert.DoesNotContain("btnSave", visitor);
+        Assert.Contains("hiddenPageStruct", editor);
+    }
+
+    /// <summary>A structure of two areas, one block holding a nested area, written and read back by the add-on's serializer.</summary>
+    private static void RoundTripStructure()
+    {
+        Site.Open();
+        const string cf = "<cf index=\"0\" guid=\"{0}\" vgcid=\"00000000-0000-0000-0000-000000000000\" pid=\"{1}\" wid=\"{1}\" remoteSite=\"\"><a href=\"~/Templates/DemoSite/ComposerFunctions/{2}.ascx?id={1}\">{3}</a>{4}</cf>";
+        string xml = "<page sid=\"0\" pid=\"4\" wid=\"9\" remoteSite=\"\" guid=\"" + Guid.NewGuid() + "\" shadowguid=\"" + Guid.NewGuid() + "\">"
+            + "<ca desc=\"Main\" id=\"MainArea\">" + string.Format(cf, Guid.NewGuid(), 19, "Divider_50_50", "23|Layout|33_34",
+                "<ca desc=\"Left\" id=\"LeftArea\">" + string.Format(cf, Guid.NewGuid(), 20, "ClubInfo", "18|Content|34_35", "") + "</ca>") + "</ca>"
+            + "<ca desc=\"Navigation\" id=\"NavigationArea\">" + string.Format(cf, Guid.NewGuid(), 14, "Text", "4|Content|28_29", "") + "</ca></page>";
+        ExtensionPageData read = Serializer.Deserialize<ExtensionPageData>(xml);
+        string written = read.Serialize();
+        Site.Result(read.AreaCount + " " + Areas(written) + " | " + string.Join(",", XDocument.Parse(written).Descendants("cf").Select(c => (string)c.Attribute("pid")))
+            + " | " + (Serializer.Deserialize<ExtensionPageData>(written).Serialize() == written));
+    }
+
+    [Fact]
+    public void APageStructureReadsBackAsItWasWritten()
+    {
+        Assert.Equal("2 MainArea: 23|Layout|33_34; NavigationArea: 4|Content|28_29 | 19,20,14 | True", Site.Run(Site.NewStore(), RoundTripStructure));
+    }
+
+    /// <summary>The container that a visitor in the given roles is shown.</summary>
+    private static void ChooseContainers()
+    {
+        var containers = new List<PersonalizationContainer>
+        {
+            new PersonalizationContainer { ContainerID = "owls", VisitorGroupList = new List<VisitorGroup> { new VisitorGroup { VisitorGroupName = "Night owls" } } },
+            new PersonalizationContainer { ContainerID = "editors", VisitorGroupList = new List<VisitorGroup> { new VisitorGroup { VisitorGroupName = "WebEditors" } } },
+            new PersonalizationContainer { ContainerID = "everyone", IsDefaultContent = true },
+        };
+        Func<string[], string> choose = roles => PersonalizeFunctionManager.Instance.FindMatchedContainer(containers, new VisitorGroupHelper(), new GenericPrincipal(new GenericIdentity("x"), roles)).ContainerID;
+        Site.Result(choose(new[] { "WebEditors" }) + " " + choose(new[] { "Night owls", "WebEditors" }) + " " + choose(new string[0]));
+    }
+
+    [Fact]
+    public void TheFirstMatchingVisitorGroupChoosesTheContainerElseTheDefault()
+    {
+        Assert.Equal("editors owls everyone", Site.Run(Site.NewStore(), ChooseContainers));
+    }
+}
