@@ -59,8 +59,10 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         var groups = new VisitorGroupStore(DynamicDataStoreFactory.Instance);
         groups.Save(new StoredGroup { Name = "WebEditors", Notes = "Editors of the site" });
         groups.Save(new StoredGroup { Name = "Night owls", Notes = "Visitors after midnight" });
-        PageData image = DataFactory.Instance.GetDescendents(PageReference.RootPage).Select(l => DataFactory.Instance.GetPage(l)).First(p => p.PageName.StartsWith("CF__4_") && p.PageTypeName == "[ExtensionSys] Image");
-        ContentFunctionData.Load(new ContentFunctionReference(image.PageLink)).SaveAsGlobal("Lighthouse picture", "The lighthouse at dusk", true);
+        // The start page's text block, found in the store file: other blocks hold the site's own property types, which this domain does not load.
+        XElement text = XDocument.Load(Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "cms-store.xml")).Root.Element("PageRecords").Elements("PageRecord")
+            .First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] Text" && Property(v, "PageName").StartsWith("CF__4_")));
+        ContentFunctionData.Load(new ContentFunctionReference((int)text.Element("ID"))).SaveAsGlobal("Welcome text", "The hotel's welcome", true);
     }
 
     private readonly EditSite site;
@@ -176,16 +178,24 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         return (string)version.Element("Properties").Elements("PropertyRecord").FirstOrDefault(p => (string)p.Attribute("Name") == name)?.Element("Value");
     }
 
+    /// <summary>
+    /// The start page in the on-page editor at its newest version that names its blocks' pages, as
+    /// the version list links it. (The published version the installer leaves names its blocks by
+    /// their package links only; viewing the page makes versions that name the blocks' pages.)
+    /// </summary>
+    private string NewestStartPage(Browser browser, out string link)
+    {
+        browser.Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+        string version = Property(Versions(4).Last(v => !Property(v, "ExtensionPageProperty").Contains("pid=\"0\"")), "PageLink");
+        link = "/Templates/DemoSite/Pages/Start.aspx?id=" + version + "&DE_VM=8";
+        return browser.Get(link);
+    }
+
     [Fact]
     public void TheToolbarSavesAMovedBlockAndPublishesIt()
     {
         var editor = new Browser(site.Address, "editor");
-        string edit = site.Address + "/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8";
-        // Saving unchanged goes on to the newest version, the one whose structure names its blocks' pages.
-        string page = editor.Get(edit);
-        editor.Post(edit, Browser.Form(page, "__EVENTTARGET", "ctl00$ctl06$btnSave"));
-        string newest = editor.Location;
-        page = editor.Get(newest);
+        string page = NewestStartPage(editor, out string newest);
         string toolbar = string.Join(" ", Regex.Matches(page, "id=\"ctl00_ctl06_(btn\\w+)\"").Cast<Match>().Select(m => m.Groups[1].Value));
         XDocument structure = XDocument.Parse(Field(page, "ctl00$hiddenPageStruct"));
         XElement text = structure.Root.Elements("ca").Single(a => (string)a.Attribute("id") == "MainArea").Element("cf");
@@ -224,7 +234,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
 
         Assert.Equal(HttpStatusCode.OK, status);
         Assert.Equal(before + 1, stored.Count);
-        Assert.StartsWith("NavigationArea: 27|Content|46_47; MainArea: 24|Layout|48_49", stored[0]);
+        Assert.StartsWith("NavigationArea: 27|Content|46_47; MainArea: 9|Content|47_48 24|Layout|48_49", stored[0]);
         Assert.StartsWith("NavigationArea: 27|Content|46_47 9|Content|47_48; MainArea: 24|Layout|48_49", stored.Last());
     }
 
@@ -241,7 +251,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Equal("Contact us", name);
         Assert.Contains("PagePropertySaveCompleteEvent", done);
         Assert.Contains("PageName:\"Write to us\"", done);
-        Assert.Contains("<title>Write to us", page);
+        Assert.Matches("<title>\\s*Write to us", page);
     }
 
     [Fact]
@@ -271,7 +281,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     public void ThePaletteFeedListsBlocksGlobalBlocksAndTemplatesAndDeletesATemplate()
     {
         var admin = new Browser(site.Address, "admin");
-        string start = admin.Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+        string start = NewestStartPage(admin, out _);
         string save = UI + "TemplatePropertyEditor.aspx?id=4&tid=4&saveastemplate=true";
         string form = admin.Get(save);
         string empty = admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "", "ctl00$MainRegion$oInputPageStruct", Field(start, "ctl00$hiddenPageStruct"),
@@ -287,7 +297,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Contains("name=\"Content blocks\"", feed);
         Assert.Contains("<contentfunction name=\"[ExtensionSys] Text\"", feed);
         Assert.Contains("name=\"Layout blocks\"", feed);
-        Assert.Matches("categorytype=\"global\"[^>]*>.*Lighthouse picture", feed);
+        Assert.Matches("categorytype=\"global\"[^>]*>.*Welcome text", feed);
         Assert.Contains("categorytype=\"clipboard\"", feed);
         Assert.Contains("categorytype=\"recyclebin\"", feed);
         Assert.NotEqual("", template);
@@ -298,10 +308,10 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     public void APageSavedAsTemplateIsEditedAndANewPageIsMadeFromIt()
     {
         var admin = new Browser(site.Address, "admin");
-        string start = admin.Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+        string start = NewestStartPage(admin, out _);
         string save = UI + "TemplatePropertyEditor.aspx?id=4&tid=4&saveastemplate=true";
         string form = admin.Get(save);
-        admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Hotel page", "ctl00$MainRegion$txtTemplateDesc", "Like the start page",
+        admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Hotel page", "ctl00$MainRegion$txtTemplateDesc", "Like the start page", "ctl00$MainRegion$chkEnabled", "on",
             "ctl00$MainRegion$oInputPageStruct", Field(start, "ctl00$hiddenPageStruct"), "ctl00$MainRegion$oInputPageReference", "4", SubmitName(form, "Save"), "Save"));
         string twice = admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Hotel page",
             "ctl00$MainRegion$oInputPageStruct", Field(start, "ctl00$hiddenPageStruct"), "ctl00$MainRegion$oInputPageReference", "4", SubmitName(form, "Save"), "Save"));
@@ -309,8 +319,10 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         string id = template.Groups[1].Value, link = id + "_" + template.Groups[2].Value;
         string edit = UI + "TemplatePropertyEditor.aspx?id=" + id + "&tid=" + link;
         form = admin.Get(edit);
-        admin.Post(edit, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Lake page", SubmitName(form, "Save"), "Save"));
-        string rights = admin.Get(UI + "TemplateAccessRights.aspx?id=" + id + "&pid=" + id + "&wid=" + template.Groups[2].Value);
+        admin.Post(edit, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Lake page", "ctl00$MainRegion$chkEnabled", "on", SubmitName(form, "Save"), "Save"));
+        // Editing publishes a new version of the template; the palette names it.
+        Match edited = Regex.Match(admin.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "<template name=\"Lake page\"[^>]* pid=\"(\\d+)\" wid=\"(\\d+)\"");
+        string rights = admin.Get(UI + "TemplateAccessRights.aspx?id=" + id + "&pid=" + id + "&wid=" + edited.Groups[2].Value);
         string create = UI + "ExtensionNewPage.aspx?id=4";
         string choose = admin.Get(create);
         string button = Regex.Match(choose, "__doPostBack\\(&#39;([^&]+)&#39;[^>]*>Lake page<").Groups[1].Value;
@@ -320,34 +332,36 @@ public class EditTests : IClassFixture<EditTests.EditSite>
 
         Assert.Contains("Hotel page", twice);
         Assert.DoesNotContain("TemplatePropertySaveOKEvent", twice);
-        Assert.Equal("Lake page", Field(admin.Get(edit), "ctl00$MainRegion$txtTemplateName"));
+        Assert.Equal(id, edited.Groups[1].Value);
+        Assert.Equal("Lake page", Field(admin.Get(UI + "TemplatePropertyEditor.aspx?id=" + id + "&tid=" + id + "_" + edited.Groups[2].Value), "ctl00$MainRegion$txtTemplateName"));
         Assert.Equal("Lake page", Field(rights, "ctl00$MainRegion$txtTemplateName"));
         Assert.Matches("CF__" + id + "_\\d+_\\d+", rights);
         Assert.Matches("^/Templates/DemoSite/Pages/Start\\.aspx\\?id=\\d+_\\d+", created);
-        Assert.Contains("<title>Lake page", page);
+        Assert.Matches("<title>\\s*Lake page", page);
         // The new page has its own copies of the template's blocks, placed in the same areas.
-        Assert.Equal(Areas(Field(start, "ctl00$hiddenPageStruct")).Length, Areas(Field(page, "ctl00$hiddenPageStruct")).Length);
+        Func<string, string> kinds = structure => Regex.Replace(Areas(structure), "\\|[\\w_]+\\|[\\d_]+", "");
+        Assert.Equal(kinds(Field(start, "ctl00$hiddenPageStruct")), kinds(Field(page, "ctl00$hiddenPageStruct")));
     }
 
     [Fact]
     public void AGlobalBlockIsRenamedAndANameInUseIsRefused()
     {
         var editor = new Browser(site.Address, "editor");
-        Match global = Regex.Match(editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "name=\"Lighthouse picture\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
+        Match global = Regex.Match(editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "name=\"Welcome text\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
         string query = "?id=4&pid=" + global.Groups[1].Value + "&wid=" + global.Groups[2].Value;
         string opened = editor.Get(UI + "EditGlobalFunction.aspx" + query);
         HttpStatusCode openedStatus = editor.Status;
         string dialog = UI + "GlobalFunctionPropertyEditor.aspx" + query;
         string form = editor.Get(dialog);
         string name = Field(form, "ctl00$MainRegion$txtGlobalFunctionName");
-        string renamed = editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$txtGlobalFunctionName", "Lighthouse at dusk", SubmitName(form, "Save"), "Save"));
+        string renamed = editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$txtGlobalFunctionName", "Welcome words", SubmitName(form, "Save"), "Save"));
         string feed = editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en");
 
         Assert.Equal(HttpStatusCode.OK, openedStatus);
         Assert.Contains("fid", opened);
-        Assert.Equal("Lighthouse picture", name);
+        Assert.Equal("Welcome text", name);
         Assert.Contains("GlobalFunctionPropertySaveCompleteEvent", renamed);
-        Assert.Contains("name=\"Lighthouse at dusk\"", feed);
+        Assert.Contains("name=\"Welcome words\"", feed);
     }
 
     [Fact]
