@@ -365,17 +365,23 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     }
 
     [Fact]
-    public void TheFunctionPickerShowsThePagesBlocksAndTheReportOpens()
+    public void AFunctionPickerPicksABlockOfAnotherPageAndTheReportListsIt()
     {
         var editor = new Browser(site.Address, "editor");
         string picker = editor.Get(UI + "FunctionPicker.aspx?page=4");
-        HttpStatusCode pickerStatus = editor.Status;
-        string report = editor.Get(UI + "Reports/FunctionPickerReport.aspx");
+        string block = UI + "PropertyEdit.aspx?pid=" + Block("Function picker");
+        string form = editor.Get(block);
+        string image = Block("Image").ToString();
+        editor.Post(block, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$FunctionPicker$Value", "4|" + image, SubmitName(form, "Save"), "Save"));
+        string picked = Field(editor.Get(block), "ctl00$MainRegion$commonPropertyForm$FunctionPicker$Display");
+        string report = Regex.Replace(Regex.Replace(editor.Get(UI + "Reports/FunctionPickerReport.aspx"), "<[^>]+>", " "), "\\s+", " ");
+        string page = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Standard.aspx?id=5");
 
-        Assert.Equal(HttpStatusCode.OK, pickerStatus);
-        Assert.Contains("Overlook", picker);
-        Assert.Equal(HttpStatusCode.OK, editor.Status);
-        Assert.Contains("ReportView", report);
+        // The picker shows the page's areas to choose a block from.
+        Assert.Matches("BannerArea<(.|\\n)*NavigationArea<(.|\\n)*MainArea<", picker);
+        Assert.Equal("Overlook [4] / [ExtensionSys] Image [" + image + "]", picked);
+        Assert.Matches("Function picker \\[\\d+_\\d+\\] =&gt; Overlook \\[4_\\d+\\]/\\[ExtensionSys\\] Image \\[" + image + "_", report);
+        Assert.Contains("lighthouse", page);
     }
 
     [Fact]
