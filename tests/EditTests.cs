@@ -59,10 +59,11 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         var groups = new VisitorGroupStore(DynamicDataStoreFactory.Instance);
         groups.Save(new StoredGroup { Name = "WebEditors", Notes = "Editors of the site" });
         groups.Save(new StoredGroup { Name = "Night owls", Notes = "Visitors after midnight" });
-        // The start page's text block, found in the store file: other blocks hold the site's own property types, which this domain does not load.
-        XElement text = XDocument.Load(Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "cms-store.xml")).Root.Element("PageRecords").Elements("PageRecord")
-            .First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] Text" && Property(v, "PageName").StartsWith("CF__4_")));
-        ContentFunctionData.Load(new ContentFunctionReference((int)text.Element("ID"))).SaveAsGlobal("Welcome text", "The hotel's welcome", true);
+        // The start page's text and line blocks, found in the store file: other blocks hold the site's own property types, which this domain does not load.
+        var pages = XDocument.Load(Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "cms-store.xml")).Root.Element("PageRecords").Elements("PageRecord").ToList();
+        Func<string, int> block = type => (int)pages.First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] " + type && Property(v, "PageName").StartsWith("CF__4_"))).Element("ID");
+        ContentFunctionData.Load(new ContentFunctionReference(block("Text"))).SaveAsGlobal("Welcome text", "The hotel's welcome", true);
+        ContentFunctionData.Load(new ContentFunctionReference(block("Horizontal line"))).SaveAsGlobal("Thin line", "A line between blocks", true);
     }
 
     private readonly EditSite site;
@@ -330,7 +331,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         string created = Regex.Match(made, "UpdateCreatedPageLink:([^']+)'").Groups[1].Value;
         string page = admin.Get(created + "&DE_VM=8");
 
-        Assert.Contains("Hotel page", twice);
+        Assert.Contains("A template of that name already exists.", twice);
         Assert.DoesNotContain("TemplatePropertySaveOKEvent", twice);
         Assert.Equal(id, edited.Groups[1].Value);
         Assert.Equal("Lake page", Field(admin.Get(UI + "TemplatePropertyEditor.aspx?id=" + id + "&tid=" + id + "_" + edited.Groups[2].Value), "ctl00$MainRegion$txtTemplateName"));
@@ -354,12 +355,15 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         string dialog = UI + "GlobalFunctionPropertyEditor.aspx" + query;
         string form = editor.Get(dialog);
         string name = Field(form, "ctl00$MainRegion$txtGlobalFunctionName");
+        string taken = editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$txtGlobalFunctionName", "Thin line", SubmitName(form, "Save"), "Save"));
         string renamed = editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$txtGlobalFunctionName", "Welcome words", SubmitName(form, "Save"), "Save"));
         string feed = editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en");
 
         Assert.Equal(HttpStatusCode.OK, openedStatus);
         Assert.Contains("fid", opened);
         Assert.Equal("Welcome text", name);
+        Assert.Contains("A global block of that name already exists.", taken);
+        Assert.DoesNotContain("GlobalFunctionPropertySaveCompleteEvent", taken);
         Assert.Contains("GlobalFunctionPropertySaveCompleteEvent", renamed);
         Assert.Contains("name=\"Welcome words\"", feed);
     }
