@@ -210,6 +210,12 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         editor.Post(saved, Browser.Form(page, "__EVENTTARGET", "ctl00$ctl06$btnSaveAndPublish"));
         string published = editor.Location;
         string after = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Start.aspx?id=4");
+        string contact = "/Templates/DemoSite/Pages/Contact.aspx?id=12&DE_VM=8";
+        editor.Post(contact, Browser.Form(editor.Get(contact), "__EVENTTARGET", "ctl00$ctl06$btnSaveAndView"));
+        string viewed = editor.Location;
+        string view = editor.Get(viewed);
+        editor.Post(contact, Browser.Form(editor.Get(contact), "__EVENTTARGET", "ctl00$ctl06$btnCancel"));
+        string cancelled = editor.Location;
 
         Assert.Equal("btnSave btnSaveAndView btnSaveAndPublish btnCancel btnPageSettings", toolbar);
         Assert.Matches("Start\\.aspx\\?id=4_\\d+&.*DE_VM=8", saved);
@@ -217,6 +223,11 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.DoesNotContain("id=\"ctl00_NavigationRegion_NavigationArea_ctl01_Header\"", before);
         Assert.Contains("Start.aspx?id=4&issaved=true", published);
         Assert.Contains("id=\"ctl00_NavigationRegion_NavigationArea_ctl01_Header\"", after);
+        // Save and view shows the saved version with the publish button; cancel goes back to the page.
+        Assert.Matches("Contact\\.aspx\\?id=12_\\d+&.*DE_VM=4.*&issaved=true", viewed);
+        Assert.Contains("id=\"ctl00_ctl06_btnSaveAndPublish\"", view);
+        Assert.DoesNotContain("id=\"ctl00_ctl06_btnSave\"", view);
+        Assert.Matches("Contact\\.aspx\\?id=12&DE_RND=\\d+$", cancelled);
     }
 
     [Fact]
