@@ -75,6 +75,8 @@ public class SiteTests
         Assert.Contains("Overlook - Overlook", home);
         Assert.Contains("PageMode: 'ViewMode', PageID: 4,", home);
         Assert.Contains(">About the hotel</a>", home);
+        // The footer lists the children of the page the start page names.
+        Assert.Contains("<h3>Rooms and activities</h3>", home);
         Assert.Equal(HttpStatusCode.NotFound, missing);
         // The start page's blocks show their own values, nested ones too (a club's blocks in dividers).
         Assert.Contains("class=\"teaser teaserBlue\"", home);
