@@ -178,7 +178,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
 		/// <summary>
 		/// Turns off the control and every web or HTML control below it.
 		/// </summary>
-		private void DisableInput(Control control)
+		internal static void DisableInput(Control control)
 		{
 			if (control is WebControl)
 				((WebControl)control).Enabled = false;

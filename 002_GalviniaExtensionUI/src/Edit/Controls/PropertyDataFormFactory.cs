@@ -126,32 +126,13 @@ namespace Galvinia.Extension.UI.Edit.Controls
                     ((Property)child).EnsurePropertyControlsCreated();
                     if (!((Property)child).InnerProperty.IsLanguageSpecific) 
                     {
-                        this.DisableInput(child);
+                        PropertyDataForm.DisableInput(child);
                     }
                 }
                 else 
                 {
                     this.DisableNonLanguageSpecificProperty(child);
                 }
-            }
-        }
-
-        /// <summary>
-        /// Turns off the control and every web or HTML control below it.
-        /// </summary>
-        private void DisableInput(Control control) 
-        {
-            if (control is WebControl) 
-            {
-                ((WebControl)control).Enabled = false;
-            }
-            else if (control is HtmlControl) 
-            {
-                ((HtmlControl)control).Disabled = true;
-            }
-            foreach (Control child in control.Controls) 
-            {
-                this.DisableInput(child);
             }
         }
 
@@ -383,7 +364,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
             this.EnsureChildControls();
             if (this._disableInputFields) 
             {
-                this.DisableInput(this);
+                PropertyDataForm.DisableInput(this);
             }
         }
 
