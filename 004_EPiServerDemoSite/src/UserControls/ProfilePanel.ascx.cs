@@ -36,6 +36,7 @@ namespace EPiServer.DemoSite.UserControls
         {
             get
             {
+                if (PageBase.ClubPage == null) return string.Empty;
                 var url = PageBase.ClubPage.LinkURL;
                 url = UriSupport.AddQueryString(url, "clubid", "{CLUB_ID}");
 

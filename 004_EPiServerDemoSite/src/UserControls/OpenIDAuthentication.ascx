@@ -1,0 +1,8 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="EPiServer.DemoSite.UserControls.OpenIDAuthentication" %>
+<asp:Panel ID="panelOpenIdLogin" CssClass="openIdLogin" runat="server">
+    <asp:TextBox ID="txtOpenID" runat="server" />
+    <asp:CustomValidator ID="openidValidator" ControlToValidate="txtOpenID" Display="Dynamic" runat="server" />
+    <asp:Button ID="btnLoginOpenID" Text="Log in" OnClick="btnLoginOpenID_Click" runat="server" />
+    <asp:HiddenField ID="txtUsername" runat="server" />
+    <asp:HiddenField ID="txtUserID" runat="server" />
+</asp:Panel>
