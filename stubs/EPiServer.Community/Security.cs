@@ -135,10 +135,10 @@ namespace EPiServer.Common.Security
             }
         }
 
-        /// <summary>A new user, not stored, to fill in and add.</summary>
+        /// <summary>A new user, not stored, to fill in and add; he is active (the site joins only active users to clubs).</summary>
         public IUser NewUser
         {
-            get { return new User(null, null, null, null, null, DateTime.MinValue, CultureInfo.CurrentCulture, null, EntityStatus.Approved); }
+            get { return new User(null, null, null, null, null, DateTime.MinValue, CultureInfo.CurrentCulture, null, EntityStatus.Active); }
         }
 
         /// <summary>User names match regardless of case; null when there is no such user.</summary>

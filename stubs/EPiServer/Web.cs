@@ -31,9 +31,10 @@ namespace EPiServer
         }
 
         /// <summary>A path under the edit and admin user interface ("UI/..." relative to its root).</summary>
+        /// <summary>The address relative to the UI folder; a path from the site's root stays as it is.</summary>
         public static string ResolveUrlFromUIBySettings(string url)
         {
-            return Combine(Configuration.Settings.Instance.UIUrl.ToString(), url);
+            return url != null && url.StartsWith("/") ? url : Combine(Configuration.Settings.Instance.UIUrl.ToString(), url);
         }
 
         public static string AbsoluteUrlBySettings(string url)

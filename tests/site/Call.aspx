@@ -9,7 +9,7 @@
     // Runs a community service operation in-process, inside a request of the running site (Mono's
     // WCF hosting cannot read their wrapped JSON requests): ?service=ClubService&op=PostWall with the
     // operation's parameters as form fields; writes the result as JSON. ?op=pages adds the site's
-    // community pages once (the page types of 004's club templates, linked from the start page).
+    // community pages once (the page types of 004's club templates, linked from the start page); ?op=club sets a club's interests and security status (no page of the site does).
     protected void Page_Load(object sender, EventArgs e)
     {
         Response.ContentType = "application/json";
@@ -33,6 +33,14 @@
             DataFactory.Instance.Save(writable, SaveAction.Publish, AccessLevel.NoAccess);
             Response.Write(string.Join(",", made.Select(m => m.Name + "=" + m.Link)));
             HttpRuntime.UnloadAppDomain(); // the site keeps the start page it read first
+            return;
+        }
+        if (Request["op"] == "club")
+        {
+            var club = (EPiServer.Community.Club.Club)EPiServer.Community.Club.ClubHandler.Instance.GetClub(int.Parse(Request["club"])).Clone();
+            club.SetAttributeValue("Interests", Request["interests"]);
+            club.SecurityStatus = (EPiServer.Community.Club.SecurityStatus)Enum.Parse(typeof(EPiServer.Community.Club.SecurityStatus), Request["security"]);
+            EPiServer.Community.Club.ClubHandler.Instance.UpdateClub(club);
             return;
         }
         Type service = Type.GetType("EPiServer.DemoSite.Services." + Request["service"] + ", EPiServer.DemoSite", true);

@@ -645,8 +645,10 @@ namespace EPiServer.DemoSite.Extensions
 
         private static Uri ToImageUri(GalleryImage image, ImageSize size)
         {
-            return new Uri(image == null ? Styles.Images + "noThumbnail-medium.png"
-                : ImageGalleryHandler.Instance.GetThumbnail(image, ImageSizes[(int)size, 0], ImageSizes[(int)size, 1], ThumbnailFormat.ReduceAndCrop).Url, UriKind.RelativeOrAbsolute);
+            string url = image == null ? Styles.Images + "noThumbnail-medium.png"
+                : ImageGalleryHandler.Instance.GetThumbnail(image, ImageSizes[(int)size, 0], ImageSizes[(int)size, 1], ThumbnailFormat.ReduceAndCrop).Url;
+            // Mono reads a path from the root as a file address unless told it is relative.
+            return new Uri(url, url.StartsWith("/") ? UriKind.Relative : UriKind.RelativeOrAbsolute);
         }
 
         private static string GetAttributeText(IAttributeExtendableEntity entity, string name)
