@@ -1,5 +1,6 @@
 <%@ Page Language="C#" %>
 <%@ Import Namespace="System.Linq" %>
+<%@ Import Namespace="System.Collections.Generic" %>
 <%@ Import Namespace="EPiServer" %>
 <%@ Import Namespace="EPiServer.Core" %>
 <%@ Import Namespace="EPiServer.DataAbstraction" %>
@@ -8,7 +9,8 @@
 <script runat="server">
     // Runs a community service operation in-process, inside a request of the running site (Mono's
     // WCF hosting cannot read their wrapped JSON requests): ?service=ClubService&op=PostWall with the
-    // operation's parameters as form fields; writes the result as JSON. ?op=pages adds the site's
+    // wrapped JSON request the service takes, sent as text/plain (Mono's script module takes JSON
+    // posts to pages for page methods; uploads: the multipart form); writes the result as JSON. ?op=pages adds the site's
     // community pages once (the page types of 004's club templates, linked from the start page); ?op=club sets a club's interests and security status (no page of the site does).
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -44,11 +46,13 @@
             return;
         }
         Type service = Type.GetType("EPiServer.DemoSite.Services." + Request["service"] + ", EPiServer.DemoSite", true);
-        System.Reflection.MethodInfo method = service.GetMethod(Request["op"]);
-        object[] args = method.GetParameters().Select(p => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, Request.Form[p.Name])
-            : Convert.ChangeType(Request.Form[p.Name], p.ParameterType)).ToArray();
+        // The contract's parameter names are those the service's clients send.
+        System.Reflection.MethodInfo method = service.GetInterfaces().Select(i => i.GetMethod(Request["op"])).First(m => m != null);
+        var json = new System.Web.Script.Serialization.JavaScriptSerializer();
+        var body = !Request.ContentType.StartsWith("multipart") ? json.Deserialize<Dictionary<string, object>>(new System.IO.StreamReader(Request.InputStream).ReadToEnd()) : null;
+        object[] args = method.GetParameters().Select(p => json.ConvertToType(body[p.Name], p.ParameterType)).ToArray();
         object result = method.Invoke(Activator.CreateInstance(service), args);
         var stream = result as System.IO.Stream;
-        Response.Write(stream != null ? new System.IO.StreamReader(stream).ReadToEnd() : new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(result));
+        Response.Write(stream != null ? new System.IO.StreamReader(stream).ReadToEnd() : json.Serialize(result));
     }
 </script>

@@ -575,7 +575,7 @@ namespace EPiServer.DemoSite.Services
 
             Club club = ClubHandler.Instance.GetClub(clubID);
 
-            if (club == null)
+            if (club == null || !IsAdminOrOwner(CurrentUser, club))
             {
                 return clubFileResult;
             }
