@@ -61,7 +61,8 @@ public static class Site
     /// </summary>
     public static IDisposable Serve(string outFolder, out string address)
     {
-        int port = new Random().Next(20000, 30000);
+        // Sites served at the same time by test classes running in parallel get ports of their own.
+        int port = new Random(Guid.NewGuid().GetHashCode()).Next(20000, 30000);
         address = "http://127.0.0.1:" + port;
         var start = new ProcessStartInfo("bash", Path.Combine(Root, "start") + " --no-build") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
         start.EnvironmentVariables["OUT"] = outFolder;
