@@ -30,8 +30,7 @@ namespace EPiServer
             return (root.TrimEnd('/') + "/" + url.Substring(1).TrimStart('/'));
         }
 
-        /// <summary>A path under the edit and admin user interface ("UI/..." relative to its root).</summary>
-        /// <summary>The address relative to the UI folder; a path from the site's root stays as it is.</summary>
+        /// <summary>A path under the edit and admin user interface ("UI/..." relative to its root); a path from the site's root stays as it is.</summary>
         public static string ResolveUrlFromUIBySettings(string url)
         {
             return url != null && url.StartsWith("/") ? url : Combine(Configuration.Settings.Instance.UIUrl.ToString(), url);
