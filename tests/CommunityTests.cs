@@ -433,7 +433,9 @@ public class CommunityTests : IClassFixture<CommunitySite>
         secretOwner.LogIn("wes@example.org", "pw");
         secretOwner.Call("ClubService", "InviteMemberByEmail", "{'listEmail':'xia@example.org','messageInvation':'Hi','clubId':" + closed + ",'enableSsl':false}");
         swimmer.Get(Regex.Match(_site.Mails().Last(m => m.Contains("To: xia@example.org")), "http://\\S+").Value);
+        string followed = swimmer.Url;
 
+        Assert.Contains("/ClubHome.aspx?id=", followed); // the invitation was taken: the membership waits
         Assert.Contains("\"DisplayName\":\"xia \"", owner.Call("ClubService", "GetClubMembers", "{'clubID':" + open + ",'query':'xia'}"));
         Assert.Contains("\"Items\":[]", owner.Call("ClubService", "GetClubMembers", "{'clubID':" + membership + ",'query':'xia'}"));
         Assert.Contains("\"Items\":[]", owner.Call("ClubService", "GetClubMembers", "{'clubID':" + closed + ",'query':'xia'}"));
