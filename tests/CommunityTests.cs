@@ -413,7 +413,7 @@ public class CommunityTests : IClassFixture<CommunitySite>
         Assert.Contains("The invitation was sent to another e-mail address.", someoneElse);
         Assert.Contains("The invitation link is not valid.", otherClub);
         Assert.Contains("/ClubHome.aspx?id=", joined);
-        Assert.Contains("The e-mail address does not match the registration link.", badRegistration);
+        Assert.Contains("This link is not valid for this e-mail address.", badRegistration);
     }
 
     [Fact]
