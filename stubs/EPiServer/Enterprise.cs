@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using EPiServer.BaseLibrary;
 using EPiServer.Core;
@@ -410,7 +411,7 @@ namespace EPiServer.Enterprise
                     : DataFactory.Instance.CreateLanguageBranch(created, new LanguageSelector(values["PageLanguageBranch"].Value));
                 foreach (RawProperty property in raw.Property.Where(p => !p.IsNull && page.Property[p.Name] != null && !IsIdentity(p.Name)))
                 {
-                    page.Property[property.Name].ParseToSelf(property.Value);
+                    page.Property[property.Name].ParseToSelf(KeepIdentity ? property.Value : MapLinks(property.Value));
                 }
                 Guid sourceGuid = new Guid(values["PageGUID"].Value);
                 Guid mapped;
@@ -422,6 +423,27 @@ namespace EPiServer.Enterprise
                     SourceRoots.Add(new PageReference(created.ID));
                 }
             }
+        }
+
+        /// <summary>
+        /// The value with its permanent links ("/link/GUID", escaped or not) to pages of the package led
+        /// to the guids those pages get here (given now to a page not made yet).
+        /// </summary>
+        private string MapLinks(string value)
+        {
+            return value == null ? null : Regex.Replace(value, "((?:/|%2F)link(?:/|%2F))([0-9a-f]{8}-?(?:[0-9a-f]{4}-?){3}[0-9a-f]{12})", m =>
+            {
+                Guid source = new Guid(m.Groups[2].Value), mapped;
+                if (!LinkGuidMap.TryGetValue(source, out mapped))
+                {
+                    return m.Value;
+                }
+                if (mapped == Guid.Empty)
+                {
+                    LinkGuidMap[source] = mapped = Guid.NewGuid();
+                }
+                return m.Groups[1].Value + mapped.ToString("N");
+            }, RegexOptions.IgnoreCase);
         }
 
         private static bool IsIdentity(string name)
