@@ -16,25 +16,24 @@ using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 using Xunit;
 
-// Booking, newsletter, mobile site, map and housekeeping (issue 11) on a site set up by its installer,
-// with the booking pages made through the CMS's API.
+// Booking, newsletter, mobile site, map and housekeeping (issue 11) on a site set up by its installer.
 public class BookingTests : IClassFixture<BookingTests.BookingSite>
 {
-    /// <summary>One set-up site with the booking pages for the tests of this class.</summary>
+    /// <summary>One set-up site for the tests of this class.</summary>
     public class BookingSite
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
-        public readonly int[] Id;
-        public BookingSite() { Id = NewSite(Folder); }
+        public BookingSite() { NewSite(Folder); }
     }
 
     private readonly string folder;
-    private readonly int[] id;
+
+    // The setup's booking pages for rooms and conferences, its booking action, newsletter and ordinary page.
+    private readonly int[] id = { 50, 51, 53, 55, 56 };
 
     public BookingTests(BookingSite site)
     {
         folder = site.Folder;
-        id = site.Id;
     }
 
     // A browser of the kind that Mono's list of browsers (browscap.ini) knows as a mobile device.
@@ -44,72 +43,6 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
     private static PageData Find(string name)
     {
         return DataFactory.Instance.GetDescendents(PageReference.StartPage).Select(l => DataFactory.Instance.GetPage(l)).First(p => p.PageName == name);
-    }
-
-    private static PageType Type(string name, string file, params object[] definitions)
-    {
-        PageType type = PageType.Load(name);
-        if (type == null)
-        {
-            type = new PageType { Name = name, FileName = file };
-            type.Save();
-        }
-        for (int i = 0; i < definitions.Length; i += 2)
-        {
-            new PageDefinition { PageTypeID = type.ID, Name = (string)definitions[i], Type = PageDefinitionType.Load((PropertyDataType)definitions[i + 1]) }.Save();
-        }
-        return type;
-    }
-
-    private static PageReference Save(PageData page, params object[] values)
-    {
-        page = page.IsReadOnly ? DataFactory.Instance.GetPage(page.PageLink).CreateWritableClone() : page;
-        for (int i = 0; i < values.Length; i += 2)
-        {
-            page[(string)values[i]] = values[i + 1];
-        }
-        return DataFactory.Instance.Save(page, SaveAction.Publish, AccessLevel.NoAccess);
-    }
-
-    private static PageReference New(PageType type, PageReference parent, string name, params object[] values)
-    {
-        PageData page = DataFactory.Instance.GetDefaultPageData(parent, type.ID);
-        page.PageName = name;
-        return Save(page, values);
-    }
-
-    /// <summary>The booking pages, the newsletter, the club registration and an ordinary page, with the numbers the search reads on the products.</summary>
-    private static void MakeBookingPages()
-    {
-        Site.Open();
-        PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
-        PageData room = Find("Lake view room"), meeting = Find("Meeting room");
-        foreach (var name in new[] { room.PageTypeName, meeting.PageTypeName })
-        {
-            Type(name, null, "NumberOfAdults", PropertyDataType.Number, "NumberOfChildren", PropertyDataType.Number, "CommunityCategory", PropertyDataType.String);
-        }
-        Type(start.PageTypeName, null, "AccomodationBookingPage", PropertyDataType.PageReference, "ConferenceBookingPage", PropertyDataType.PageReference,
-            "BookingActionPage", PropertyDataType.PageReference, "ClubRegisterPage", PropertyDataType.PageReference, "MenuList", PropertyDataType.LinkCollection);
-        PageType booking = Type("Booking page", "/Templates/DemoSite/Pages/Booking.aspx", "Heading", PropertyDataType.String, "BookingType", PropertyDataType.String, "SearchRoot", PropertyDataType.PageReference);
-        PageType action = Type("Booking action page", "/Templates/DemoSite/Pages/BookingAction.aspx", "Heading", PropertyDataType.String);
-        PageType newsletter = Type("Newsletter", "/Templates/DemoSite/Pages/Newsletter.aspx", "Heading", PropertyDataType.String, "ProductPages", PropertyDataType.LinkCollection,
-            "BookingType", PropertyDataType.String, "BookingPage", PropertyDataType.PageReference);
-        PageType club = Type("Club registration", "/Templates/DemoSite/Pages/ClubRegisterPage.aspx");
-        PageType ordinary = Type("Ordinary page", "/Templates/DemoSite/Pages/OrdinaryPage.aspx", "Heading", PropertyDataType.String, "MainBody", PropertyDataType.LongString);
-
-        Save(room, "NumberOfAdults", 2, "NumberOfChildren", 1, "CommunityCategory", "Rooms");
-        Save(meeting, "NumberOfAdults", 20, "CommunityCategory", "Conferences", "AvailableFrom", new DateTime(2026, 1, 1), "AvailableTo", new DateTime(2027, 12, 31));
-        PageReference rooms = New(booking, start.PageLink, "Book a room", "BookingType", "Accommodation", "SearchRoot", room.ParentLink);
-        PageReference conferences = New(booking, start.PageLink, "Book a conference", "BookingType", "Conference", "SearchRoot", meeting.ParentLink);
-        PageReference done = New(action, start.PageLink, "Your booking", "Heading", "Thank you for your booking");
-        PageReference register = New(club, start.PageLink, "Register a club");
-        Func<PageData, LinkItem> link = p => new LinkItem { Href = "/link/" + p.PageGuid.ToString("N") + ".aspx", Text = p.PageName };
-        PageReference letter = New(newsletter, start.PageLink, "Summer newsletter", "Heading", "Summer at the Overlook",
-            "ProductPages", new LinkItemCollection { link(room), link(meeting) }, "BookingType", "Accommodation", "BookingPage", rooms);
-        PageReference getting = New(ordinary, start.PageLink, "Getting here", "Heading", "Getting here", "MainBody", "<p>Take the lake road.</p>");
-        Save(start, "AccomodationBookingPage", rooms, "ConferenceBookingPage", conferences, "BookingActionPage", done,
-            "ClubRegisterPage", register, "MenuList", new LinkItemCollection { link(Find("About the hotel")), link(DataFactory.Instance.GetPage(getting)) });
-        Site.Result(string.Join(" ", rooms.ID, conferences.ID, done.ID, letter.ID, getting.ID, room.PageLink.ID, meeting.PageLink.ID));
     }
 
     /// <summary>A request with the user agent, the cookie and (when given) the posted form; the answer's text, status and headers.</summary>
@@ -155,8 +88,8 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
         return form;
     }
 
-    /// <summary>A set-up site with the booking pages, in the folder; the ids of MakeBookingPages.</summary>
-    public static int[] NewSite(string folder)
+    /// <summary>A site set up by its installer, in the folder.</summary>
+    private static void NewSite(string folder)
     {
         using (Site.Serve(folder, out string address))
         {
@@ -164,7 +97,6 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
             Send(address + "/Setup/InstallationStep1.aspx", Desktop, PostBack(step1, "btnFinish", "Install"), out HttpWebResponse installed);
             Send(address + "/", Desktop, null, out installed);
         }
-        return Site.Run(Path.Combine(folder, "site", "App_Data"), MakeBookingPages).Split(' ').Select(int.Parse).ToArray();
     }
 
     [Fact]
@@ -332,16 +264,10 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
         Assert.Equal("stored none", result);
     }
 
-    /// <summary>The club pages named on the start page, then the site's URI provider's addresses for the imported club and its blog, entry, gallery, calendar and event.</summary>
+    /// <summary>The site's URI provider's addresses for the imported club and its blog, entry, gallery, calendar and event, on the club pages the start page names.</summary>
     private static void DescribeCommunityUris()
     {
         Site.Open();
-        PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
-        PageType club = Type("Club page", "/Templates/DemoSite/Pages/ClubHome.aspx");
-        Type(start.PageTypeName, null, "ClubPage", PropertyDataType.PageReference, "ClubBlogPage", PropertyDataType.PageReference,
-            "ClubEventPage", PropertyDataType.PageReference, "BlogEntryPage", PropertyDataType.PageReference);
-        Save(start, "ClubPage", New(club, start.PageLink, "Club"), "ClubBlogPage", New(club, start.PageLink, "Club blog"),
-            "ClubEventPage", New(club, start.PageLink, "Club events"), "BlogEntryPage", New(club, start.PageLink, "Blog entry"));
         var provider = (EPiServer.Common.Uri.UriProvider)Activator.CreateInstance(DemoSite().GetType("EPiServer.DemoSite.CommunityModules.UriProvider"));
         var hiking = EPiServer.Community.Club.ClubHandler.Instance.GetClubs(EPiServer.Common.EntityStatus.Approved, EPiServer.Community.Club.ClubHideStatus.All, null, 1, 10, out int count).Single();
         var entry = EPiServer.Community.Blog.BlogHandler.Instance.GetEntries(hiking.NewsBlog, EPiServer.Community.Blog.EntryPublishState.Published, EPiServer.Common.EntityStatus.Approved, 1, 1, out count).FirstOrDefault();
@@ -355,14 +281,13 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
     {
         string[] uris = Site.Run(Path.Combine(folder, "site", "App_Data"), DescribeCommunityUris).Split(new[] { " | " }, StringSplitOptions.None);
 
-        Assert.Matches("^/Templates/DemoSite/Pages/ClubHome\\.aspx\\?id=\\d+&clubid=\\d+$", uris[0]);
+        Assert.Matches("^/Templates/DemoSite/Pages/ClubHome\\.aspx\\?id=57&clubid=\\d+$", uris[0]);
         string clubid = uris[0].Substring(uris[0].IndexOf("&clubid="));
-        Assert.Matches("ClubHome\\.aspx\\?id=\\d+" + clubid + "$", uris[1]);
-        Assert.Matches("ClubHome\\.aspx\\?id=\\d+" + clubid + "&entryid=\\d+$", uris[2]);
+        Assert.Equal("/Templates/DemoSite/Pages/ClubBlog.aspx?id=58" + clubid, uris[1]);
+        Assert.Matches("^/Templates/DemoSite/Pages/BlogEntry\\.aspx\\?id=60" + clubid + "&entryid=\\d+$", uris[2]);
         Assert.Equal(uris[0], uris[3]);
-        Assert.Matches("ClubHome\\.aspx\\?id=\\d+" + clubid + "$", uris[4]);
+        Assert.Equal("/Templates/DemoSite/Pages/ClubEvent.aspx?id=59" + clubid, uris[4]);
         Assert.Equal(uris[4], uris[5]);
-        Assert.NotEqual(uris[0], uris[1]);
         Assert.Equal("null", uris[6]);
     }
 
