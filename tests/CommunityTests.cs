@@ -27,13 +27,13 @@ public sealed class CommunitySite : IDisposable
         var visitor = new CommunityTests.Visitor(Address);
         visitor.PostBack("/Setup/InstallationStep1.aspx", null, "btnFinish", "Install");
         File.Copy(Path.Combine(Site.Root, "tests", "site", "Call.aspx"), Path.Combine(Folder, "site", "Call.aspx"));
-        foreach (Match page in Regex.Matches(visitor.Send("/Call.aspx?op=pages", "text/plain", new byte[0]), @"(\w+)Page=(\d+)_"))
+        // The community pages that setup makes (Setup/Overlook.episerverdata).
+        foreach (var page in new Dictionary<string, string> { { "Club", "ClubHome.aspx?id=57" }, { "ClubBlog", "ClubBlog.aspx?id=58" },
+            { "ClubEvent", "ClubEvent.aspx?id=59" }, { "BlogEntry", "BlogEntry.aspx?id=60" }, { "JoinClub", "JoinClubPage.aspx?id=61" },
+            { "ClubRegister", "ClubRegisterPage.aspx?id=54" }, { "NoAccess", "NoClubAccess.aspx?id=62" } })
         {
-            Pages[page.Groups[1].Value] = "/Templates/DemoSite/Pages/" + new Dictionary<string, string> { { "Club", "ClubHome" }, { "ClubBlog", "ClubBlog" },
-                { "ClubEvent", "ClubEvent" }, { "BlogEntry", "BlogEntry" }, { "JoinClub", "JoinClubPage" }, { "ClubRegister", "ClubRegisterPage" },
-                { "NoAccess", "NoClubAccess" } }[page.Groups[1].Value] + ".aspx?id=" + page.Groups[2].Value;
+            Pages[page.Key] = "/Templates/DemoSite/Pages/" + page.Value;
         }
-        visitor.Get("/"); // the site starts again (it keeps the start page it read first)
     }
 
     public string[] Mails()

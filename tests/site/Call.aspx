@@ -10,33 +10,10 @@
     // Runs a community service operation in-process, inside a request of the running site (Mono's
     // WCF hosting cannot read their wrapped JSON requests): ?service=ClubService&op=PostWall with the
     // wrapped JSON request the service takes, sent as text/plain (Mono's script module takes JSON
-    // posts to pages for page methods; uploads: the multipart form); writes the result as JSON. ?op=pages adds the site's
-    // community pages once (the page types of 004's club templates, linked from the start page); ?op=club sets a club's interests and security status (no page of the site does).
+    // posts to pages for page methods; uploads: the multipart form); writes the result as JSON. ?op=club sets a club's interests and security status (no page of the site does).
     protected void Page_Load(object sender, EventArgs e)
     {
         Response.ContentType = "application/json";
-        if (Request["op"] == "pages")
-        {
-            if (PageType.Load("ClubHome") != null) return;
-            var links = new[] { "ClubPage:ClubHome", "ClubBlogPage:ClubBlog", "ClubEventPage:ClubEvent", "BlogEntryPage:BlogEntry",
-                "JoinClubPage:JoinClubPage", "ClubRegisterPage:ClubRegisterPage", "NoAccessPage:NoClubAccess" };
-            PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
-            var made = links.Select(l => l.Split(':')).Select(l =>
-            {
-                var type = new PageType { Name = l[1], FileName = "/Templates/DemoSite/Pages/" + l[1] + ".aspx" };
-                type.Save();
-                PageData page = DataFactory.Instance.GetDefaultPageData(start.PageLink, type.ID);
-                page.PageName = l[1];
-                new PageDefinition { PageTypeID = start.PageTypeID, Name = l[0], EditCaption = l[0], Type = PageDefinitionType.Load(PropertyDataType.PageReference) }.Save();
-                return new { Name = l[0], Link = DataFactory.Instance.Save(page, SaveAction.Publish, AccessLevel.NoAccess) };
-            }).ToList();
-            PageData writable = DataFactory.Instance.GetPage(PageReference.StartPage).CreateWritableClone();
-            made.ForEach(m => writable[m.Name] = m.Link);
-            DataFactory.Instance.Save(writable, SaveAction.Publish, AccessLevel.NoAccess);
-            Response.Write(string.Join(",", made.Select(m => m.Name + "=" + m.Link)));
-            HttpRuntime.UnloadAppDomain(); // the site keeps the start page it read first
-            return;
-        }
         if (Request["op"] == "club")
         {
             var club = (EPiServer.Community.Club.Club)EPiServer.Community.Club.ClubHandler.Instance.GetClub(int.Parse(Request["club"])).Clone();
