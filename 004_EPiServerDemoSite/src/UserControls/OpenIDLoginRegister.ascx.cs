@@ -203,7 +203,7 @@ namespace EPiServer.DemoSite.UserControls
                                 user.SetAttributeValue<string>("LivesIn", this.hdfCountry.Value);
                             }
 
-                            if (claimedIdentifier != null && friendlyIdentifier != null)
+                            if (!string.IsNullOrEmpty(claimedIdentifier) && !string.IsNullOrEmpty(friendlyIdentifier))
                                 user.OpenIDs.Add(new OpenID(claimedIdentifier, friendlyIdentifier));
 
                             SecurityHandler.Instance.UpdateUser(user);
