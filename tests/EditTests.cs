@@ -334,7 +334,18 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         admin.Post(edit, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", "Lake page", "ctl00$MainRegion$chkEnabled", "on", SubmitName(form, "Save"), "Save"));
         // Editing publishes a new version of the template; the palette names it.
         Match edited = Regex.Match(admin.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "<template name=\"Lake page\"[^>]* pid=\"(\\d+)\" wid=\"(\\d+)\"");
-        string rights = admin.Get(UI + "TemplateAccessRights.aspx?id=" + id + "&pid=" + id + "&wid=" + edited.Groups[2].Value);
+        string access = UI + "TemplateAccessRights.aspx?id=" + id + "&pid=" + id + "&wid=" + edited.Groups[2].Value;
+        string rights = admin.Get(access);
+        // The template's first block: editors may only read it and add to it; the grid's script marks the rows it posts.
+        string block = admin.Post(access, Browser.Form(rights, "__EVENTTARGET", "ctl00$MainRegion$TreeViewAccess", "__EVENTARGUMENT", "sel|0_0_0"));
+        NameValueCollection grid = Browser.Form(block, "ctl00$MainRegion$SaveButton", "Save");
+        grid.Remove("ctl00$MainRegion$ctl00_MainRegion_mal_p_3_4");
+        grid.Remove("ctl00$MainRegion$ctl00_MainRegion_mal_p_3_8");
+        foreach (string row in grid.AllKeys.Where(k => k.Contains("mal_p_") && k.EndsWith("_save")))
+        {
+            grid[row] = "true";
+        }
+        string saved = admin.Post(access, grid);
         string create = UI + "ExtensionNewPage.aspx?id=4";
         string choose = admin.Get(create);
         string button = Regex.Match(choose, "__doPostBack\\(&#39;([^&]+)&#39;[^>]*>Lake page<").Groups[1].Value;
@@ -348,6 +359,8 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Equal("Lake page", Field(admin.Get(UI + "TemplatePropertyEditor.aspx?id=" + id + "&tid=" + id + "_" + edited.Groups[2].Value), "ctl00$MainRegion$txtTemplateName"));
         Assert.Equal("Lake page", Field(rights, "ctl00$MainRegion$txtTemplateName"));
         Assert.Matches("CF__" + id + "_\\d+_\\d+", rights);
+        Assert.Equal("WebEditors", Field(block, "ctl00$MainRegion$HiddenUserOrGroupName3"));
+        Assert.Equal("1 2", string.Join(" ", Browser.Form(saved).AllKeys.Where(k => k.Contains("mal_p_3_") && !k.EndsWith("save")).Select(k => Browser.Form(saved)[k])));
         Assert.Matches("^/Templates/DemoSite/Pages/Start\\.aspx\\?id=\\d+_\\d+", created);
         Assert.Matches("<title>\\s*Lake page", page);
         // The new page has its own copies of the template's blocks, placed in the same areas.
