@@ -288,6 +288,7 @@ namespace EPiServer.Core
             yield return new PropertyString { Name = "PageCreatedBy" };
             yield return new PropertyString { Name = "PageChangedBy" };
             yield return new PropertyNumber { Name = "PagePeerOrder" };
+            yield return new PropertyNumber { Name = "PageChildOrderRule", Value = 0 };
             yield return new PropertyString { Name = "PageExternalURL" };
         }
 

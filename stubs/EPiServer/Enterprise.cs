@@ -116,7 +116,8 @@ namespace EPiServer.Core.Transfer
             return new TransferPageData { RawPageData = TransferPageData.ToRawPage(page), RawLanguageData = new RawPage[0] };
         }
 
-        /// <summary>Saves the page: over the page of the same GUID when there is one here, else as a new page under its parent.</summary>
+        /// <summary>Saves the page: over the page of the same GUID when there is one here, else as a new page under
+    /// its parent (under the root when its parent is not here: the caller moves it).</summary>
         public PageReference Import(TransferPageData page, Security.AccessLevel access)
         {
             var values = page.RawPageData.Property.ToDictionary(p => p.Name, StringComparer.OrdinalIgnoreCase);
@@ -127,8 +128,9 @@ namespace EPiServer.Core.Transfer
                 guid = mapped;
             }
             PageReference existing = Web.PermanentLinkUtility.FindPageReference(guid);
+            PageReference parent = PageReference.Parse(values["PageParentLink"].Value);
             PageData target = PageReference.IsNullOrEmpty(existing)
-                ? DataFactory.Instance.GetDefaultPageData(PageReference.Parse(values["PageParentLink"].Value), DataAbstraction.PageType.Load(values["PageTypeName"].Value).ID)
+                ? DataFactory.Instance.GetDefaultPageData(Store.Instance.Pages.ContainsKey(parent.ID) ? parent : PageReference.RootPage, DataAbstraction.PageType.Load(values["PageTypeName"].Value).ID)
                 : DataFactory.Instance.GetPage(existing).CreateWritableClone();
             foreach (RawProperty property in page.RawPageData.Property.Where(p => !p.IsNull && target.Property[p.Name] != null && p.Name != "PageLink" && p.Name != "PageParentLink" && p.Name != "PageWorkStatus"))
             {
@@ -198,6 +200,13 @@ namespace EPiServer.Enterprise
     {
         public DataAbstraction.PageType PageType;
         public List<PackageDefinition> Definitions = new List<PackageDefinition>();
+
+        internal static PackagePageType Of(DataAbstraction.PageType pageType)
+        {
+            var item = new PackagePageType { PageType = pageType };
+            item.Definitions.AddRange(pageType.Definitions.Select(d => new PackageDefinition { Definition = d, Type = d.Type }));
+            return item;
+        }
 
         /// <summary>Saves the page type over the one of the same name here (or as a new one), and its definitions over those of the same name.</summary>
         internal void Import()
@@ -281,7 +290,12 @@ namespace EPiServer.Enterprise
                         }
                         handlers.ForEach(h => h.PageTransfering(raw));
                     }
-                    package.Pages.Add(new PackagePage { ParentGuid = DataFactory.Instance.GetPage(DataFactory.Instance.GetPage(link).ParentLink).PageGuid, Page = page });
+                    PageData exported = DataFactory.Instance.GetPage(link);
+                    package.Pages.Add(new PackagePage { ParentGuid = DataFactory.Instance.GetPage(exported.ParentLink).PageGuid, Page = page });
+                    if (!package.PageTypes.Any(t => t.PageType.ID == exported.PageTypeID))
+                    {
+                        package.PageTypes.Add(PackagePageType.Of(DataAbstraction.PageType.Load(exported.PageTypeID)));
+                    }
                 }
             }
             foreach (var handler in handlers)
@@ -333,12 +347,6 @@ namespace EPiServer.Enterprise
         public virtual void Import(Stream stream)
         {
             var package = (TransferPackage)new XmlSerializer(typeof(TransferPackage)).Deserialize(stream);
-            var handlers = RegisterTransferHandler.Collect(this is Mirroring.MirroringDataImporter ? TypeOfTransfer.MirroringImporting : TypeOfTransfer.Importing, this);
-            for (int i = 0; i < handlers.Count && i < package.HandlerData.Count; i++)
-            {
-                handlers[i].DataImporter = this;
-                handlers[i].Read(new MemoryStream(Convert.FromBase64String(package.HandlerData[i])));
-            }
             package.PageTypes.ForEach(t => t.Import());
             // Each page of the package is in the map before any is made: a handler that meets a link to
             // a page not yet made gives it its new guid there, and the page is made with that guid.
@@ -347,7 +355,7 @@ namespace EPiServer.Enterprise
                 Guid source = new Guid(packagePage.Page.RawPageData.Property.First(p => p.Name == "PageGUID").Value);
                 if (!LinkGuidMap.ContainsKey(source))
                 {
-                    LinkGuidMap[source] = Guid.Empty;
+                    LinkGuidMap[source] = KeepIdentity ? source : Guid.Empty;
                 }
             }
             // While the import runs it is the current transfer context: the add-on then keeps a page's
@@ -368,6 +376,13 @@ namespace EPiServer.Enterprise
             foreach (var packagePage in package.Pages)
             {
                 ImportPage(packagePage);
+            }
+            // The registered handlers read their data once the package's pages are here.
+            var handlers = RegisterTransferHandler.Collect(this is Mirroring.MirroringDataImporter ? TypeOfTransfer.MirroringImporting : TypeOfTransfer.Importing, this);
+            for (int i = 0; i < handlers.Count && i < package.HandlerData.Count; i++)
+            {
+                handlers[i].DataImporter = this;
+                handlers[i].Read(new MemoryStream(Convert.FromBase64String(package.HandlerData[i])));
             }
             // Each handler of Imported runs in turn; one that fails (the add-on's handlers reach for the
             // CMS's own SQL Server database, which is not to be had) leaves its error in the log.
@@ -393,10 +408,7 @@ namespace EPiServer.Enterprise
             {
                 foreach (RawProperty property in raw.Property)
                 {
-                    if (ImportPropertyEvent != null)
-                    {
-                        ImportPropertyEvent(this, new TransformPropertyEventArgs(property));
-                    }
+                    RaiseImportProperty(property);
                 }
                 var values = raw.Property.ToDictionary(p => p.Name, StringComparer.OrdinalIgnoreCase);
                 var pageType = DataAbstraction.PageType.Load(values["PageTypeName"].Value);
@@ -405,14 +417,17 @@ namespace EPiServer.Enterprise
                     Log.Warning("The page type " + values["PageTypeName"].Value + " is missing; the page " + values["PageName"].Value + " was not imported.");
                     return;
                 }
-                PageData page = created == null
+                Guid sourceGuid = new Guid(values["PageGUID"].Value);
+                PageReference kept = KeepIdentity ? Web.PermanentLinkUtility.FindPageReference(sourceGuid) : null;
+                PageData page = created == null && !PageReference.IsNullOrEmpty(kept)
+                    ? DataFactory.Instance.GetPage(kept).CreateWritableClone()
+                    : created == null
                     ? DataFactory.Instance.GetDefaultPageData(parent, pageType.ID, new LanguageSelector(values["PageLanguageBranch"].Value))
                     : DataFactory.Instance.CreateLanguageBranch(created, new LanguageSelector(values["PageLanguageBranch"].Value));
                 foreach (RawProperty property in raw.Property.Where(p => !p.IsNull && page.Property[p.Name] != null && !IsIdentity(p.Name)))
                 {
                     page.Property[property.Name].ParseToSelf(property.Value);
                 }
-                Guid sourceGuid = new Guid(values["PageGUID"].Value);
                 Guid mapped;
                 page.PageGuid = KeepIdentity || created != null ? sourceGuid : LinkGuidMap.TryGetValue(sourceGuid, out mapped) ? mapped : Guid.Empty;
                 created = DataFactory.Instance.Save(page, SaveAction.Publish);
@@ -421,6 +436,14 @@ namespace EPiServer.Enterprise
                 {
                     SourceRoots.Add(new PageReference(created.ID));
                 }
+            }
+        }
+
+        protected virtual void RaiseImportProperty(RawProperty property)
+        {
+            if (ImportPropertyEvent != null)
+            {
+                ImportPropertyEvent(this, new TransformPropertyEventArgs(property));
             }
         }
 
@@ -460,10 +483,43 @@ namespace EPiServer.Enterprise.Mirroring
     public enum MirrorType { All, PageAsRoot, Incremental }
     public enum MirrorLanguages { All, Specific }
 
-    /// <summary>Raised when a mirroring job runs; this stand-in has no mirroring server, so nothing runs it.</summary>
+    /// <summary>Runs mirroring jobs: the target of a job is a second site, which imports the package with a MirroringDataImporter.</summary>
     public static class MirroringManager
     {
         public static event EventHandler ExecutingMirror;
+
+        /// <summary>Writes the mirroring package of the tree under root: each destination gets a content package
+        /// listing the tree's pages, ExecutingMirror lets the add-on list more, and every listed page is exported.</summary>
+        public static void Mirror(MirroringInfo info, PageReference root, Stream stream)
+        {
+            var packages = new List<ContentPackage>();
+            foreach (var destination in info.GetDestinations())
+            {
+                var package = new ContentPackage { Id = Guid.NewGuid() };
+                ClassFactory.CreateItemList<object, IItem>(destination.Id, true).Add(package);
+                var items = ClassFactory.CreateItemList<object, IItem>(package.Id, true);
+                var tree = Diff.TreeFactory.CreateNode(root, new Util.FilteredPageSource(null, null, LanguageSelector.MasterLanguage()), false);
+                int index = 0;
+                foreach (var diff in new Diff.TreeMerge { Recurse = true, IncludeRoot = true }.Merge(tree, null, info.UpdatedPagesWithDynamicProperties))
+                {
+                    diff.Id = Guid.NewGuid();
+                    diff.Index = ++index;
+                    items.Add(diff);
+                }
+                packages.Add(package);
+            }
+            Execute(info);
+            var exporter = new MirroringDataExporter();
+            foreach (var diff in packages.SelectMany(p => ClassFactory.CreateItemList<object, IItem>(p.Id, false)).Select(i => (Diff.TreeDiffInfo)i.Value).Where(d => d.NewNode != null))
+            {
+                if (!exporter.SourceRoots.Any(r => r.PageLink.ID == diff.NewNode.PageReference.ID))
+                {
+                    exporter.SourceRoots.Add(new ExportSource(diff.NewNode.PageReference, 0));
+                }
+            }
+            exporter.Export(stream);
+            info.Save();
+        }
 
         public static void Execute(MirroringInfo info)
         {
@@ -518,9 +574,23 @@ namespace EPiServer.Enterprise.Mirroring
         }
     }
 
+    /// <summary>Imports a mirroring package on the target: the pages keep their GUIDs, and a page already here is updated.</summary>
     public class MirroringDataImporter : DataImporter
     {
         public static new event EventHandler<TransformPropertyEventArgs> ImportPropertyEvent;
+
+        public MirroringDataImporter()
+        {
+            KeepIdentity = true;
+        }
+
+        protected override void RaiseImportProperty(RawProperty property)
+        {
+            if (ImportPropertyEvent != null)
+            {
+                ImportPropertyEvent(this, new TransformPropertyEventArgs(property));
+            }
+        }
     }
 }
 
@@ -670,7 +740,8 @@ namespace EPiServer.BaseLibrary
         {
             private readonly List<KeyValuePair<TKey, TItem>> _items = new List<KeyValuePair<TKey, TItem>>();
             public void Add(TItem item) { _items.Add(new KeyValuePair<TKey, TItem>(default(TKey), item)); }
-            public IEnumerator<KeyValuePair<TKey, TItem>> GetEnumerator() { return _items.GetEnumerator(); }
+            // A copy: a mirroring handler adds to the list it walks.
+            public IEnumerator<KeyValuePair<TKey, TItem>> GetEnumerator() { return _items.ToList().GetEnumerator(); }
             IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
         }
     }

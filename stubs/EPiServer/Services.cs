@@ -67,11 +67,15 @@ namespace EPiServer
         }
     }
 
-    /// <summary>The search index; this stand-in keeps none, so indexing does nothing.</summary>
+    /// <summary>The search index; this stand-in keeps none: indexing a page writes a trace line (category "LazyIndexer") naming it.</summary>
     public static class LazyIndexer
     {
         public static void IndexNow() { }
-        public static void IndexPage(int pageId) { }
+
+        public static void IndexPage(int pageId)
+        {
+            System.Diagnostics.Trace.WriteLine("Indexed page " + pageId + ": " + DataFactory.Instance.GetPage(new PageReference(pageId)).PageName, "LazyIndexer");
+        }
     }
 }
 
