@@ -210,6 +210,7 @@ public class TransferTests
         string result = Site.Run(Site.NewStore(), Reindex);
 
         string[] indexed = result.Split('\n').Where(l => l.StartsWith("LazyIndexer: Indexed page")).Select(l => l.Substring(l.IndexOf(':', 20) + 2).Trim()).ToArray();
+        Assert.Equal("8 pages built of blocks were indexed.", result.Split('\n')[0]);
         Assert.Equal(new[] { "About the hotel", "Sights", "The old lighthouse", "Rooms and activities", "Lake view room", "Guided hike", "Meeting room", "Contact us" }, indexed);
     }
 }
