@@ -288,6 +288,8 @@ namespace EPiServer.Core
             yield return new PropertyString { Name = "PageCreatedBy" };
             yield return new PropertyString { Name = "PageChangedBy" };
             yield return new PropertyNumber { Name = "PagePeerOrder" };
+            // The order of the page's children: none set (kept as stored) unless a page says otherwise.
+            yield return new PropertyNumber(0) { Name = "PageChildOrderRule" };
             yield return new PropertyString { Name = "PageExternalURL" };
         }
 

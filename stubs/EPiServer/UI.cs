@@ -208,7 +208,7 @@ namespace EPiServer.UI
         {
             if (!string.IsNullOrEmpty(Heading))
             {
-                writer.Write("<h1 class=\"epi-systemheading\">{0}{1}</h1>", HttpUtility.HtmlEncode(Text(Heading)),
+                writer.Write("<h1 class=\"epi-systemheading\">{0}{1}</h1>", HttpUtility.HtmlEncode(Text(PageBase.PageKey(Page, Heading))),
                     string.IsNullOrEmpty(Name) ? string.Empty : " " + HttpUtility.HtmlEncode(Name));
             }
             if (!string.IsNullOrEmpty(HelpFile))
@@ -353,6 +353,7 @@ namespace EPiServer.UI.WebControls
     /// control child of the target. With GeneratesPostBack the other panels are not rendered; without,
     /// they are hidden and the tabs switch in the browser.
     /// </summary>
+    [ParseChildren(false)]
     public class TabStrip : WebControl, INamingContainer, IPostBackDataHandler
     {
         public TabStrip() : base(HtmlTextWriterTag.Div) { }

@@ -389,7 +389,15 @@ namespace EPiServer
         public PageDataCollection GetChildren(PageReference pageLink) { return DataFactory.Instance.GetChildren(pageLink); }
         public PageData GetPage(PageReference pageLink) { return DataFactory.Instance.GetPage(pageLink); }
 
-        public string Translate(string key) { return LanguageManager.Instance.Translate(key); }
+        /// <summary>A key's text; a key "#name" is the page's own: /admin/{the page class, in lower case}/name.</summary>
+        public string Translate(string key) { return LanguageManager.Instance.Translate(PageKey(this, key)); }
+
+        internal static string PageKey(Page page, string key)
+        {
+            if (page == null || !key.StartsWith("#")) return key;
+            Type type = page.GetType().Namespace == "ASP" ? page.GetType().BaseType : page.GetType();
+            return "/admin/" + type.Name.ToLowerInvariant() + "/" + key.Substring(1);
+        }
 
         public ContextMenu ContextMenu { get; } = new ContextMenu();
     }

@@ -103,7 +103,7 @@ namespace Galvinia.Extension.UI.Admin
             // Name uniqueness is checked case-insensitively against all page types and added as an
             // extra validator, so a duplicate blocks the save like any other validation error.
             if (!IsPageNameUnique())
-                Page.Validators.Add(new StaticValidator(String.Format(Globalization.TranslateText("#notuniquename"), PageTypeName.Text)));
+                Page.Validators.Add(new StaticValidator(String.Format(Translate("#notuniquename"), PageTypeName.Text)));
             if (Page.IsValid)
             {
                 PageTypeData.Name = PageTypeName.Text.Trim();
@@ -142,13 +142,13 @@ namespace Galvinia.Extension.UI.Admin
                 PageTypeData.Save();
                 // The new ID is known only after Save, so a new type redirects to its own edit
                 // URL.
-                Response.Redirect("EditPageType.aspx?refreshframe=true&typeId=" + PageTypeData.ID);
+                Response.Redirect("ExtensionEditPageType.aspx?refreshframe=true&typeId=" + PageTypeData.ID);
             }
         }
 
         protected void CancelButton_Click(object sender, System.EventArgs e)
         {
-            Response.Redirect("EditPageType.aspx?typeId=" + PageTypeData.ID);
+            Response.Redirect("ExtensionEditPageType.aspx?typeId=" + PageTypeData.ID);
         }
 
         /// <summary>
