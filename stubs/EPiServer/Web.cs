@@ -483,9 +483,33 @@ namespace EPiServer.UI
             return true;
         }
 
+        /// <summary>The container goes into the form before view state is read, so the form's controls keep their places in it.</summary>
+        protected override void OnInitComplete(EventArgs e)
+        {
+            base.OnInitComplete(e);
+            if (Find(this) == null)
+            {
+                _messageContainer = SystemMessageContainer;
+                PlaceMessageContainer();
+            }
+        }
+
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
+            PlaceMessageContainer();
+            if (IsPageLeaveCheckEnabled)
+            {
+                ClientScript.RegisterStartupScript(typeof(SystemPageBase), "pageleave",
+                    "var EPiPageLeave={enabled:true,dirty:false};document.addEventListener('change',function(){EPiPageLeave.dirty=true;});" +
+                    "(function(f){if(!f)return;var s=f.submit;f.submit=function(){EPiPageLeave.enabled=false;s.call(f);};" +
+                    "f.addEventListener('submit',function(){EPiPageLeave.enabled=false;});})(document.forms[0]);" +
+                    "window.addEventListener('beforeunload',function(e){if(EPiPageLeave.enabled&&EPiPageLeave.dirty){e.preventDefault();e.returnValue='';}});", true);
+            }
+        }
+
+        private void PlaceMessageContainer()
+        {
             if (_messageContainer != null && _messageContainer.Parent == null && Form != null)
             {
                 try
@@ -496,14 +520,6 @@ namespace EPiServer.UI
                 {
                     // The form holds <%= %> blocks, so no control can be added to it.
                 }
-            }
-            if (IsPageLeaveCheckEnabled)
-            {
-                ClientScript.RegisterStartupScript(typeof(SystemPageBase), "pageleave",
-                    "var EPiPageLeave={enabled:true,dirty:false};document.addEventListener('change',function(){EPiPageLeave.dirty=true;});" +
-                    "(function(f){if(!f)return;var s=f.submit;f.submit=function(){EPiPageLeave.enabled=false;s.call(f);};" +
-                    "f.addEventListener('submit',function(){EPiPageLeave.enabled=false;});})(document.forms[0]);" +
-                    "window.addEventListener('beforeunload',function(e){if(EPiPageLeave.enabled&&EPiPageLeave.dirty){e.preventDefault();e.returnValue='';}});", true);
             }
         }
 
