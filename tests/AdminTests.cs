@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Administering the add-on (issue 9) over HTTP as an administrator, on a site set up by its installer.
+// The console's tabs (page types, categories, settings) need a licence and are not loaded; the jobs
+// run on the pages of their own that the add-on has: ExtensionEditPageType and Install.
+public class AdminTests : IClassFixture<AdminTests.SetUpSite>
+{
+    /// <summary>One site set up by its installer, for the tests of this class.</summary>
+    public class SetUpSite
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
+        public SetUpSite()
+        {
+            using (Site.Serve(Folder, out string address))
+            {
+                var browser = new Browser(address);
+                browser.Post("/Setup/InstallationStep1.aspx", browser.Get("/Setup/InstallationStep1.aspx"), "btnFinish", "Install");
+                browser.Get("/");
+            }
+        }
+    }
+
+    private const string Admin = "/Galvinia/Plugin/Extension/UI/Admin/";
+    private readonly string folder;
+
+    public AdminTests(SetUpSite site)
+    {
+        folder = site.Folder;
+    }
+
+    /// <summary>A browser signed in as the administrator: it keeps its cookies and posts a page's form back.</summary>
+    private class Browser
+    {
+        private readonly string address;
+        private readonly CookieContainer cookies = new CookieContainer();
+        public HttpWebResponse Answer;
+
+        public Browser(string address, bool signIn = false)
+        {
+            this.address = address;
+            if (signIn)
+            {
+                Send("/Login.aspx", "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes("username=admin&password=admin"));
+            }
+        }
+
+        public string Get(string path) { return Send(path, null, null); }
+
+        /// <summary>Posts the page's form back: its fields as shown, changed by the given ones.</summary>
+        public string Post(string path, string page, params string[] fields)
+        {
+            NameValueCollection form = Form(page, fields);
+            return Send(path, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => Uri.EscapeDataString(k) + "=" + Uri.EscapeDataString(form[k])))));
+        }
+
+        /// <summary>Posts the page's form back as multipart data with an XML file in the field.</summary>
+        public string Upload(string path, string page, string fileField, string xml, params string[] fields)
+        {
+            NameValueCollection form = Form(page, fields);
+            string boundary = "----" + Guid.NewGuid().ToString("N");
+            var body = new StringBuilder();
+            foreach (string key in form.AllKeys)
+            {
+                body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + key + "\"\r\n\r\n" + form[key] + "\r\n");
+            }
+            body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"ComposerData.xml\"\r\nContent-Type: text/xml\r\n\r\n" + xml + "\r\n--" + boundary + "--\r\n");
+            return Send(path, "multipart/form-data; boundary=" + boundary, Encoding.UTF8.GetBytes(body.ToString()));
+        }
+
+        private static NameValueCollection Form(string page, string[] fields)
+        {
+            var form = new NameValueCollection();
+            foreach (Match input in Regex.Matches(page, "<input [^>]*>"))
+            {
+                string type = Regex.Match(input.Value, "type=\"(\\w+)\"").Groups[1].Value;
+                string name = Regex.Match(input.Value, "name=\"([^\"]*)\"").Groups[1].Value;
+                if (name.Length > 0 && (type == "hidden" || type == "text" || ((type == "checkbox" || type == "radio") && input.Value.Contains("checked"))))
+                {
+                    form[WebUtility.HtmlDecode(name)] = WebUtility.HtmlDecode(Regex.Match(input.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+                }
+            }
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                form[fields[i]] = fields[i + 1];
+            }
+            return form;
+        }
+
+        private string Send(string path, string contentType, byte[] body)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(address + path);
+            request.CookieContainer = cookies;
+            request.AllowAutoRedirect = false;
+            if (body != null)
+            {
+                request.Method = "POST";
+                request.ContentType = contentType;
+                using (var stream = request.GetRequestStream()) { stream.Write(body, 0, body.Length); }
+            }
+            try
+            {
+                Answer = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                Answer = (HttpWebResponse)e.Response;
+            }
+            using (var reader = new StreamReader(Answer.GetResponseStream())) { return reader.ReadToEnd(); }
+        }
+    }
+
+    private static string Text(string page)
+    {
+        return WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(page, "<script.*?</script>", "", RegexOptions.Singleline), "<[^>]+>", " "));
+    }
+
+    /// <summary>The value of the check box whose label is the text.</summary>
+    private static string Box(string page, string list, string label)
+    {
+        return Regex.Match(page, "name=\"([^\"]*" + list + "\\$\\d+)\" value=\"([^\"]*)\"[^>]*/><label[^>]*>" + Regex.Escape(label) + "<").Groups[2].Value;
+    }
+
+    private static string BoxName(string page, string list, string label)
+    {
+        return Regex.Match(page, "name=\"([^\"]*" + list + "\\$\\d+)\" value=\"([^\"]*)\"[^>]*/><label[^>]*>" + Regex.Escape(label) + "<").Groups[1].Value;
+    }
+
+    [Fact]
+    public void PageTypesAreMadeAndEditedOnTheirPageAndOneInUseIsNotDeleted()
+    {
+        string console, made, empty, duplicate, refused;
+        string location;
+        using (Site.Serve(folder, out string address))
+        {
+            var browser = new Browser(address, true);
+            console = browser.Get(Admin + "ExtensionManager.aspx");
+            string edit = Admin + "ExtensionEditPageType.aspx";
+            browser.Post(edit, browser.Get(edit), "ctl00$MainRegion$PageTypeName", "Lakeside page", "ctl00$MainRegion$PageTypeFileName", "/Templates/DemoSite/Pages/Standard.aspx",
+                "ctl00$MainRegion$PageTypeDescription", "A page by the lake", "ctl00$MainRegion$PageTypeSortOrder", "120", "ctl00$MainRegion$ApplyButton", "Save");
+            location = browser.Answer.Headers["Location"];
+            string saved = location.Substring(location.IndexOf(Admin));
+            made = browser.Get(saved);
+            empty = browser.Post(saved, made, "ctl00$MainRegion$PageTypeName", "", "ctl00$MainRegion$ApplyButton", "Save");
+            duplicate = browser.Post(saved, made, "ctl00$MainRegion$PageTypeName", "[ExtensionSys] Standard page", "ctl00$MainRegion$ApplyButton", "Save");
+            string standard = edit + "?typeId=" + Regex.Match(made, "name=\"ctl00\\$MainRegion\\$(\\d+)\"[^>]*/>\\[ExtensionSys\\] Standard page<").Groups[1].Value;
+            refused = browser.Post(standard, browser.Get(standard), "ctl00$MainRegion$DeletePageTypeButton", "Delete");
+        }
+
+        // The console opens; its tabs need a licence and none is loaded.
+        Assert.Contains("id=\"ctl00_MainRegion_tabStrip\">\n</div>", console);
+        Assert.Contains("ExtensionEditPageType.aspx?refreshframe=true&typeId=", location);
+        Assert.Contains("value=\"Lakeside page\"", made);
+        Assert.Contains("value=\"A page by the lake\"", made);
+        Assert.Contains("Name is required.", Text(empty));
+        Assert.Contains("There is already a page type named [ExtensionSys] Standard page.", Text(duplicate));
+        Assert.Contains("The page type is used by these pages and cannot be deleted:", Text(refused));
+        Assert.Contains("About the hotel [5]", Text(refused));
+    }
+
+    [Fact]
+    public void BlockTypesAndPageTypesGoInAPackageThatAnEmptySiteImports()
+    {
+        string package, before, imported, after;
+        using (Site.Serve(folder, out string address))
+        {
+            var browser = new Browser(address, true);
+            string install = browser.Get(Admin + "Install.aspx");
+            package = browser.Post(Admin + "Install.aspx", install,
+                BoxName(install, "functionList", "[ExtensionSys] Text"), Box(install, "functionList", "[ExtensionSys] Text"),
+                BoxName(install, "functionList", "[ExtensionSys] Divider 50-50"), Box(install, "functionList", "[ExtensionSys] Divider 50-50"),
+                BoxName(install, "pageList", "[ExtensionSys] Standard page"), Box(install, "pageList", "[ExtensionSys] Standard page"),
+                Regex.Match(install, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Export\"").Groups[1].Value, "Export");
+        }
+        string empty = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
+        using (Site.Serve(empty, out string address))
+        {
+            var browser = new Browser(address, true);
+            // The package converts a page type of the same name that the site has.
+            string edit = Admin + "ExtensionEditPageType.aspx";
+            browser.Post(edit, browser.Get(edit), "ctl00$MainRegion$PageTypeName", "[ExtensionSys] Standard page", "ctl00$MainRegion$PageTypeFileName", "/Templates/DemoSite/Pages/Standard.aspx",
+                "ctl00$MainRegion$PageTypeSortOrder", "10", "ctl00$MainRegion$ApplyButton", "Save");
+            before = browser.Get(Admin + "Install.aspx");
+            imported = browser.Upload(Admin + "Install.aspx", before, "ctl00$MainRegion$file", package, "ctl00$MainRegion$ImportButton", "Import");
+            after = browser.Get(Admin + "Install.aspx");
+        }
+
+        Assert.Contains("<FunctionType Name=\"[ExtensionSys] Text\"", package);
+        Assert.Contains("<PageTypeName>[ExtensionSys] Standard page</PageTypeName>", package);
+        Assert.DoesNotContain(">[ExtensionSys] Text<", before);
+        Assert.DoesNotContain(">[ExtensionSys] Standard page<", before);
+        Assert.Contains("Block types that failed: 0", Text(imported));
+        Assert.Contains("Page types that failed: 0", Text(imported));
+        Assert.Contains(">[ExtensionSys] Text<", after);
+        Assert.Contains(">[ExtensionSys] Divider 50-50<", after);
+        Assert.NotEqual("", Box(after, "pageList", "[ExtensionSys] Standard page"));
+    }
+}
