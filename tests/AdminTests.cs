@@ -154,7 +154,7 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
         }
 
         // The console opens; its tabs need a licence and none is loaded.
-        Assert.Contains("id=\"ctl00_MainRegion_tabStrip\">\n</div>", console);
+        Assert.Matches("id=\"ctl00_MainRegion_tabStrip\">\\s*</div>", console);
         Assert.Contains("ExtensionEditPageType.aspx?refreshframe=true&typeId=", location);
         Assert.Contains("value=\"Lakeside page\"", made);
         Assert.Contains("value=\"A page by the lake\"", made);
