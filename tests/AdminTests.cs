@@ -57,7 +57,7 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
         public string Post(string path, string page, params string[] fields)
         {
             NameValueCollection form = Form(page, fields);
-            return Send(path, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => Uri.EscapeDataString(k) + "=" + Uri.EscapeDataString(form[k])))));
+            return Send(path, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.SelectMany(k => form.GetValues(k).Select(v => Uri.EscapeDataString(k) + "=" + Uri.EscapeDataString(v))))));
         }
 
         /// <summary>Posts the page's form back as multipart data with an XML file in the field.</summary>
@@ -88,7 +88,8 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
             }
             for (int i = 0; i < fields.Length; i += 2)
             {
-                form[fields[i]] = fields[i + 1];
+                // A name given twice posts both values (check boxes of one name).
+                if (Array.IndexOf(fields, fields[i]) < i) form.Add(fields[i], fields[i + 1]); else form[fields[i]] = fields[i + 1];
             }
             return form;
         }
@@ -200,5 +201,26 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
         Assert.Contains(">[ExtensionSys] Text<", after);
         Assert.Contains(">[ExtensionSys] Divider 50-50<", after);
         Assert.NotEqual("", Box(after, "pageList", "[ExtensionSys] Standard page"));
+    }
+
+    [Fact]
+    public void AGroupGivenAccessToAPageTypeIsStored()
+    {
+        string saved;
+        using (Site.Serve(folder, out string address))
+        {
+            var browser = new Browser(address, true);
+            string edit = Admin + "ExtensionEditPageType.aspx";
+            string type = Regex.Match(browser.Get(edit), "name=\"ctl00\\$MainRegion\\$(\\d+)\"[^>]*/>\\[ExtensionSys\\] Contact page<").Groups[1].Value;
+            string access = Admin + "MembershipAccessLevel.aspx?type=PageTypeDefinition&oid=" + type;
+            string row = "ctl00$MainRegion$sidList$0$";
+            browser.Post(access, browser.Get(access), "ctl00$MainRegion$sidList", "1", row + "n", "Lake guides", row + "t", "1", row + "o", "0",
+                row + "a", "1", row + "a", "2", "ctl00$MainRegion$SaveButton", "Save");
+            saved = browser.Get(access);
+        }
+
+        Assert.Contains("name=\"ctl00$MainRegion$sidList$0$n\" value=\"Lake guides\"", saved);
+        Assert.Contains("name=\"ctl00$MainRegion$sidList$0$a\" value=\"2\" checked", saved);
+        Assert.DoesNotContain("name=\"ctl00$MainRegion$sidList$0$a\" value=\"4\" checked", saved);
     }
 }

@@ -67,6 +67,9 @@ namespace EPiServer.Security
     {
         public AccessControlList() : base(StringComparer.OrdinalIgnoreCase) { }
 
+        /// <summary>A list read back from view state.</summary>
+        protected AccessControlList(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+
         /// <summary>The page the list belongs to; Save stores the list on it.</summary>
         public PageReference PageLink { get; set; }
 
