@@ -223,4 +223,40 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
         Assert.Contains("name=\"ctl00$MainRegion$sidList$0$a\" value=\"2\" checked", saved);
         Assert.DoesNotContain("name=\"ctl00$MainRegion$sidList$0$a\" value=\"4\" checked", saved);
     }
+
+    /// <summary>A new page of the standard page type, saved as a template.</summary>
+    private static void MakeTemplate()
+    {
+        Site.Start();
+        // The template list is read first, as the site's screens do (SaveAsTemplatePage finds the
+        // template container from the page it is given unless the container is already known).
+        Galvinia.Extension.Controllers.TemplateManager.List();
+        var data = EPiServer.DataFactory.Instance;
+        EPiServer.Core.PageData page = data.GetDefaultPageData(EPiServer.Core.PageReference.StartPage, EPiServer.DataAbstraction.PageType.Load("[ExtensionSys] Standard page").ID);
+        page.PageName = "Lake walk";
+        EPiServer.Core.PageReference link = data.Save(page, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
+        Site.Result(Galvinia.Extension.Controllers.TemplateManager.SaveAsTemplatePage(link, "Lake template", "A walk by the lake", "", true).ToString());
+    }
+
+    [Fact]
+    public void TemplatesAreExportedInAPackageWithTheirPages()
+    {
+        Site.Run(Path.Combine(folder, "site", "App_Data"), MakeTemplate);
+        string package, type;
+        Match box;
+        using (Site.Serve(folder, out string address))
+        {
+            var browser = new Browser(address, true);
+            string install = browser.Get(Admin + "Install.aspx");
+            box = Regex.Match(install, "name=\"([^\"]*templateList\\$\\d+)\" value=\"([^\"]*)\"[^>]*/><label[^>]*>(Lake template)<");
+            package = browser.Post(Admin + "Install.aspx", install, box.Groups[1].Value, box.Groups[2].Value,
+                Regex.Matches(install, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Export\"")[1].Groups[1].Value, "Export");
+            type = browser.Answer.ContentType + " " + browser.Answer.Headers["Content-Disposition"];
+        }
+
+        // The template is listed by its name; the package holds its page.
+        Assert.True(box.Success);
+        Assert.StartsWith("binary/octet-stream attachment; filename=extension", type);
+        Assert.Contains("Lake template", package);
+    }
 }
