@@ -5,6 +5,10 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using EPiServer.Core;
+using EPiServer.DataAbstraction;
+using Galvinia.Extension.Controllers;
+using Galvinia.Extension.Core;
 using Xunit;
 
 // Administering the add-on (issue 9) over HTTP as an administrator, on a site set up by its installer.
@@ -258,5 +262,60 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
         Assert.True(box.Success);
         Assert.StartsWith("binary/octet-stream attachment; filename=extension", type);
         Assert.Contains("Lake template", package);
+    }
+
+    /// <summary>
+    /// What the page type and block type tabs do, through the add-on's classes they call: the
+    /// tabs need a licence. Convert a page type back to a standard one, move a page type up, make
+    /// a block type with two properties and allow it in a content area of another block type.
+    /// </summary>
+    private static void RunPageAndBlockTypeTabs()
+    {
+        Site.Start();
+        var result = new StringBuilder();
+        // Converting to a page type with content areas reads the areas from the template's markup,
+        // which only the web application can (the install page's import does it, over HTTP).
+        PageType sight = PageType.Load("[ExtensionSys] Sight page");
+        PageTypeManager.ConvertToStandardPageType(sight);
+        result.Append(PageTypeManager.IsExtensionPageType(sight.ID) + " " + PageTypeManager.List().Contains(sight) + " | ");
+
+        PageTypeCollection types = PageTypeManager.List();
+        string second = types[1].Name;
+        PageTypeManager.MoveUp(types, types[1]);
+        result.Append(second + " first: " + (PageTypeManager.List()[0].Name == second) + " | ");
+
+        PageType block = ContentFunctionTypeManager.Create("Lake notice", "A notice by the lake", "~/Templates/DemoSite/ComposerFunctions/Text.ascx", 500, new ContentAreaCollection());
+        foreach (string name in new[] { "Heading", "MainBody" })
+        {
+            ContentFunctionTypeManager.AddProperty(block, name, name, "", DefaultValueType.None, "", PageDefinitionType.Load(PropertyDataType.String), false, true, false, false);
+        }
+        ContentFunctionTypeManager.Update("Lake notices", "Notices by the lake", "~/Templates/DemoSite/ComposerFunctions/Text.ascx", true, block.ID);
+        block = PageType.Load(block.ID);
+        result.Append(block.Name + ", " + string.Join(" ", ContentFunctionTypeManager.ListNormalProperty(block).Cast<PageDefinition>().Select(d => d.Name)) + " | ");
+
+        // The rules of a block type's area (a divider's left area) take the new block type.
+        PageType divider = PageType.Load("[ExtensionSys] Divider 50-50");
+        string area = ContentAreaManager.GetAvailableContentAreasViaProperty(divider)[0].ID;
+        RuleContentAreaCollection rules = RuleContentAreaManager.XMLRuleContentAreaList();
+        RuleType rule = rules.SingleOrDefault(r => r.ID == divider.ID);
+        if (rule == null)
+        {
+            rules.Add(rule = new RuleType { ID = divider.ID });
+        }
+        rule.AddRule(area, block.ID);
+        RuleContentAreaManager.SaveRuleContentAreaCollection(rules);
+        result.Append(area + " " + RuleContentAreaManager.XMLRuleContentAreaList().Single(r => r.ID == divider.ID).ContainsRule(area, block.ID));
+        Site.Result(result.ToString());
+    }
+
+    [Fact]
+    public void BehindTheLicenceTheTypeTabsClassesConvertMoveAndStoreRules()
+    {
+        string[] result = Site.Run(Path.Combine(folder, "site", "App_Data"), RunPageAndBlockTypeTabs).Split(new[] { " | " }, StringSplitOptions.None);
+
+        Assert.Equal("False False", result[0]);
+        Assert.EndsWith(" first: True", result[1]);
+        Assert.Equal("[ExtensionSys] Lake notices, Heading MainBody", result[2]);
+        Assert.EndsWith(" True", result[3]);
     }
 }
