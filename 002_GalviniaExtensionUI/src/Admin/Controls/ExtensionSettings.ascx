@@ -1,6 +1,7 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="Galvinia.Extension.UI.Admin.Controls.ExtensionSettings" %>
 <%@ Register TagPrefix="EPiServerUI" Namespace="EPiServer.UI.WebControls" Assembly="EPiServer" %>
 <%@ Register TagPrefix="Extension" TagName="SettingDefaultAccessFunctionType" Src="SettingDefaultAccessFunctionType.ascx" %>
+<%@ Register TagPrefix="Extension" TagName="SettingDefaultAccessPageType" Src="SettingDefaultAccessPageType.ascx" %>
 <%@ Register TagPrefix="Extension" TagName="SettingAccessPersonalizationFunction" Src="SettingAccessPersonalizationFunction.ascx" %>
 <p><%# TranslateText("RootCategory") %> <asp:DropDownList ID="cmbListCategory" runat="server" /></p>
 <p><%# TranslateText("ErrorHandlingLevel") %> <asp:DropDownList ID="cmbHandlingLevel" runat="server" /></p>
@@ -10,6 +11,7 @@
 <input type="hidden" id="listGroups" runat="server" />
 <div id="controlAccessFunctionType" runat="server">
     <Extension:SettingDefaultAccessFunctionType ID="defaultAccessFunctionType" runat="server" />
+    <Extension:SettingDefaultAccessPageType ID="defaultAccessPageType" runat="server" />
     <Extension:SettingAccessPersonalizationFunction ID="PersonalizationFunctionTypeAccess" runat="server" />
     <EPiServerUI:ToolButton ID="malPageTypeDelete" runat="server" Text="Delete" CausesValidation="false" />
 </div>

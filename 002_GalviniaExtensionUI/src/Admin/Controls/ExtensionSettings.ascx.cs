@@ -31,6 +31,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
 
 
         protected SettingDefaultAccessFunctionType defaultAccessFunctionType;
+        protected SettingDefaultAccessPageType defaultAccessPageType;
         protected SettingAccessPersonalizationFunction PersonalizationFunctionTypeAccess;
 
         protected DropDownList cmbListCategory;
@@ -62,6 +63,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
             PopulateEditablePageProperties();
             PopulateBuildinProperties();
             defaultAccessFunctionType.DataBind();
+            defaultAccessPageType.DataBind();
             PersonalizationFunctionTypeAccess.DataBind();
         }
 
@@ -190,7 +192,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
 
         public void SaveDefaultAccessPageType()
         {
-
+            defaultAccessPageType.SaveDefaultAccessPageType(null);
         }
 
 
@@ -235,6 +237,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
 
 
             SaveDefaultAccessFunctionType();
+            SaveDefaultAccessPageType();
             SaveAccessPersonalizationFunction();
 
             Galvinia.Extension.Core.ExtensionGeneric.ErrorHandlingLevel warningLevel = (Galvinia.Extension.Core.ExtensionGeneric.ErrorHandlingLevel)Enum.Parse(typeof(Galvinia.Extension.Core.ExtensionGeneric.ErrorHandlingLevel),

@@ -24,9 +24,9 @@ namespace Galvinia.Extension.UI.Admin.Controls
         /// <summary>
         /// These captions are also the translation keys for the tab text. Their order fixes the tab
         /// and panel index. Index 0 must stay the information tab, because new page types show only
-        /// tab 0 and LoadDefaultControls fills panels 0 to 2 by position.
+        /// tab 0 and LoadDefaultControls fills panels 0 to 3 by position.
         /// </summary>
-        private List<string> tabCaptions = new List<string>(new string[] { "Information", "AvailableAreas", "Rules" });
+        private List<string> tabCaptions = new List<string>(new string[] { "Information", "AvailableAreas", "Rules", "Access" });
         private const string TranslateTextPrefix = "Extension/UI/Admin/ExtensionManager/PageTypeSettings/";
 
         protected string ConfirmText;
@@ -314,7 +314,12 @@ namespace Galvinia.Extension.UI.Admin.Controls
             PageTypeControl ruleControl = (PageTypeControl)this.LoadControl("PageTypeRules.ascx");
             ruleControl.ID = "pageTypeRules";
             ruleControl.PageTypeControlRef = this;
-            panels[2].Controls.Add(ruleControl);            
+            panels[2].Controls.Add(ruleControl);
+
+            PageTypeControl accessControl = (PageTypeControl)this.LoadControl("PageTypeAccess.ascx");
+            accessControl.ID = "pageTypeAccess";
+            accessControl.PageTypeControlRef = this;
+            panels[3].Controls.Add(accessControl);
         }
 
         public void SetNextCurrentLookTab()
