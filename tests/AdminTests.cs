@@ -172,10 +172,12 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
     [Fact]
     public void BlockTypesAndPageTypesGoInAPackageThatAnEmptySiteImports()
     {
-        string package, before, imported, after;
+        string package, before, imported, after, control;
         using (Site.Serve(folder, out string address))
         {
             var browser = new Browser(address, true);
+            // The install control (Install.ascx) has a page of its own beside the install page's code.
+            control = browser.Get("/Galvinia/Plugin/Extension/UI/EPiServer/Composer/Install.aspx");
             string install = browser.Get(Admin + "Install.aspx");
             package = browser.Post(Admin + "Install.aspx", install,
                 BoxName(install, "functionList", "[ExtensionSys] Text"), Box(install, "functionList", "[ExtensionSys] Text"),
@@ -196,6 +198,7 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
             after = browser.Get(Admin + "Install.aspx");
         }
 
+        Assert.Contains(">[ExtensionSys] Divider 50-50</label>", control);
         Assert.Contains("<FunctionType Name=\"[ExtensionSys] Text\"", package);
         Assert.Contains("<PageTypeName>[ExtensionSys] Standard page</PageTypeName>", package);
         Assert.DoesNotContain(">[ExtensionSys] Text<", before);
