@@ -321,4 +321,59 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
         Assert.Equal("[ExtensionSys] Lake notices, Heading MainBody", result[2]);
         Assert.EndsWith(" True", result[3]);
     }
+
+    /// <summary>
+    /// What the categories and settings tabs do, through the add-on's classes they call (the tabs
+    /// need a licence): three categories under the two roots, a block type put in one and the
+    /// category deleted; admin groups, error level and the default access of new page types, the
+    /// posted entries merged into the stored ones.
+    /// </summary>
+    private static void RunCategoryAndSettingsTabs()
+    {
+        Site.Start();
+        var result = new StringBuilder();
+        Category blocks = CategoryManager.GetFunctionBlockRootCategory(), global = CategoryManager.GetGlobalBlockRootCategory();
+        ExtensionCategory lake = CategoryManager.CreateExtensionCategory("Lake blocks", "Blocks about the lake", blocks);
+        CategoryManager.CreateExtensionCategory("Forest blocks", "Blocks about the forest", blocks);
+        CategoryManager.CreateExtensionCategory("Shared lake blocks", "Shared blocks about the lake", global);
+        int text = PageType.Load("[ExtensionSys] Text").ID;
+        CategoryManager.AddFunctionTypeToCategory(text, lake.ID);
+        result.Append(string.Join(", ", CategoryManager.GetListExtensionCategory().Cast<Category>().Select(c => c.Name)) + " | ");
+        result.Append(string.Join(", ", CategoryManager.GetListGlobalFunctionCategory().Cast<Category>().Select(c => c.Name)) + " | ");
+        result.Append(string.Join(", ", CategoryManager.ListContentFunctionTypesInCategory(lake.ID).Select(t => t.Name)) + " | ");
+        CategoryManager.RemoveFunctionType(text);
+        Category.Find(lake.ID).Delete();
+        result.Append(CategoryManager.GetListExtensionCategory().Cast<Category>().Any(c => c.Name == "Lake blocks") + " | ");
+
+        DefaultAccessManager.SaveDefaultExtensionAdminGroups(new[] { "WebAdmins", "Lake guides" });
+        PageDataManager.SetErrorHandlingLevel(ExtensionGeneric.ErrorHandlingLevel.WriteLog);
+        // Two saves of the grid: the second one's posted entries are merged into the first one's.
+        foreach (var posted in new[] { "WebEditors=Read", "Lake guides=Read, Create", "WebEditors=Read, Create" })
+        {
+            var acl = new EPiServer.Security.AccessControlList();
+            acl.Add(new EPiServer.Security.AccessControlEntry(posted.Substring(0, posted.IndexOf('=')),
+                (EPiServer.Security.AccessLevel)Enum.Parse(typeof(EPiServer.Security.AccessLevel), posted.Substring(posted.IndexOf('=') + 1))));
+            ManageAccessHandler.SaveDefaultAccessPageType(ManageAccessHandler.LoadDefaultAccessPageType(), acl);
+        }
+        result.Append(string.Join(" ", DefaultAccessManager.LoadDefaultExtensionAdminGroups()) + " | " + PageDataManager.GetErrorHandlingLevel() + " | ");
+        result.Append(string.Join(", ", ManageAccessHandler.LoadDefaultAccessPageType().Values.Select(e => e.Name + " " + e.Access)));
+        Site.Result(result.ToString());
+    }
+
+    [Fact]
+    public void BehindTheLicenceTheCategoryAndSettingsClassesKeepWhatTheTabsSave()
+    {
+        string[] result = Site.Run(Path.Combine(folder, "site", "App_Data"), RunCategoryAndSettingsTabs).Split(new[] { " | " }, StringSplitOptions.None);
+
+        Assert.Contains("Lake blocks", result[0]);
+        Assert.Contains("Forest blocks", result[0]);
+        Assert.DoesNotContain("Shared lake blocks", result[0]);
+        Assert.Contains("Shared lake blocks", result[1]);
+        Assert.Equal("[ExtensionSys] Text", result[2]);
+        Assert.Equal("False", result[3]);
+        Assert.Equal("WebAdmins Lake guides", result[4]);
+        Assert.Equal("WriteLog", result[5]);
+        // A posted entry joins the stored ones, or replaces the stored entry of its name.
+        Assert.Equal("WebEditors Read, Create, Lake guides Read, Create", result[6]);
+    }
 }
