@@ -140,7 +140,7 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
     [Fact]
     public void PageTypesAreMadeAndEditedOnTheirPageAndOneInUseIsNotDeleted()
     {
-        string console, made, empty, duplicate, refused;
+        string console, made, empty, duplicate, refused, deleted;
         string location;
         using (Site.Serve(folder, out string address))
         {
@@ -156,6 +156,8 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
             duplicate = browser.Post(saved, made, "ctl00$MainRegion$PageTypeName", "[ExtensionSys] Standard page", "ctl00$MainRegion$ApplyButton", "Save");
             string standard = edit + "?typeId=" + Regex.Match(made, "name=\"ctl00\\$MainRegion\\$(\\d+)\"[^>]*/>\\[ExtensionSys\\] Standard page<").Groups[1].Value;
             refused = browser.Post(standard, browser.Get(standard), "ctl00$MainRegion$DeletePageTypeButton", "Delete");
+            browser.Post(saved, browser.Get(saved), "ctl00$MainRegion$DeletePageTypeButton", "Delete");
+            deleted = browser.Answer.Headers["Location"];
         }
 
         // The console opens; its tabs need a licence and none is loaded.
@@ -167,6 +169,8 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
         Assert.Contains("There is already a page type named [ExtensionSys] Standard page.", Text(duplicate));
         Assert.Contains("The page type is used by these pages and cannot be deleted:", Text(refused));
         Assert.Contains("About the hotel [5]", Text(refused));
+        // The new page type, in use nowhere, is deleted and the console shown.
+        Assert.StartsWith(Admin + "ExtensionManager.aspx", deleted);
     }
 
     [Fact]

@@ -258,7 +258,7 @@ namespace Galvinia.Extension.UI.Admin
             try
             {
                 PageTypeData.Delete();
-                Response.Redirect("SiteInfo.aspx?refreshframe=true&selectedtabname=PageTypeTab");
+                Response.Redirect("ExtensionManager.aspx?refreshframe=true&selectedtabname=PageTypeTab");
             }
             catch (DataAbstractionException ex)
             {
