@@ -527,7 +527,8 @@ namespace EPiServer.UI
         {
             foreach (Control child in parent.Controls)
             {
-                SystemMessageContainer found = child as SystemMessageContainer ?? Find(child);
+                // HasControls does not make a control build its children (a data list would build them before its view state is read).
+                SystemMessageContainer found = child as SystemMessageContainer ?? (child.HasControls() ? Find(child) : null);
                 if (found != null)
                 {
                     return found;
