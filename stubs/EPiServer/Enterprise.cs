@@ -205,7 +205,7 @@ namespace EPiServer.Enterprise
         internal static PackagePageType Of(DataAbstraction.PageType pageType)
         {
             var item = new PackagePageType { PageType = pageType };
-            item.Definitions.AddRange(pageType.Definitions.Select(d => new PackageDefinition { Definition = d, Type = d.Type }));
+            item.Definitions.AddRange(pageType.Definitions.Select(d => new PackageDefinition { Definition = d, Type = d.Type, Tab = d.Tab }));
             return item;
         }
 
@@ -228,7 +228,15 @@ namespace EPiServer.Enterprise
                 item.Definition.ID = old == null ? -1 : old.ID;
                 item.Definition.PageTypeID = PageType.ID;
                 item.Definition.TypeID = type.ID;
-                item.Definition.TabID = 0;
+                // A definition goes on the tab of the same name here (made when missing); without one it keeps its tab here.
+                var tab = item.Tab == null ? null : DataAbstraction.TabDefinition.Load(item.Tab.Name);
+                if (item.Tab != null && tab == null)
+                {
+                    item.Tab.ID = -1;
+                    item.Tab.Save();
+                    tab = item.Tab;
+                }
+                item.Definition.TabID = tab != null ? tab.ID : old == null ? 0 : old.TabID;
                 item.Definition.Save();
             }
         }
@@ -239,6 +247,8 @@ namespace EPiServer.Enterprise
     {
         public DataAbstraction.PageDefinition Definition;
         public DataAbstraction.PageDefinitionType Type;
+        /// <summary>The tab the property is edited on, if any.</summary>
+        public DataAbstraction.TabDefinition Tab;
     }
 
     /// <summary>Exports the pages below SourceRoots (with the roots) to a package.</summary>
