@@ -63,7 +63,7 @@ public class TransferTests
         var picker = ContentFunctionTypeManager.Create("Function picker", "", "~/Templates/DemoSite/ComposerFunctions/FunctionPicker.ascx", 20, new ContentAreaCollection());
         var type = new PageDefinitionType { DataType = PropertyDataType.LongString, Name = "FunctionPicker", TypeName = typeof(Galvinia.Extension.SpecializedProperties.FunctionPickerProperty).FullName, AssemblyName = "Galvinia.Extension" };
         type.Save();
-        new PageDefinition { PageTypeID = picker.ID, Name = "FunctionPicker", Type = type }.Save();
+        new PageDefinition { PageTypeID = picker.ID, Name = "FunctionPicker", Type = type, Tab = PageTypeManager.LoadExtensionTab() }.Save();
     }
 
     /// <summary>A page under the parent with a text block, a global text block (when asked) and a function picker that picks the text block.</summary>
@@ -104,12 +104,14 @@ public class TransferTests
         Func<PageData, string> where = p => p.PageName + " under " + DataFactory.Instance.GetPage(p.ParentLink).PageName;
         var blocks = structure.ContentAreas.SelectMany(a => a.ContentFunctions).Select(f => find(f.Guid)).ToList();
         FunctionPickerData picker = FunctionPickerData.Deserialize((string)blocks.Last()["FunctionPicker"]);
+        ContentFunctionData pickerBlock = structure.ContentAreas.SelectMany(a => a.ContentFunctions).Last();
         return string.Join("\n",
             "page: " + page.PageLink.ID + " " + page.PageGuid + " under " + page.ParentLink.ID,
             "shadow: " + where(find(structure.ShadowGuid)) + " under " + DataFactory.Instance.GetPage(DataFactory.Instance.GetPage(find(structure.ShadowGuid).ParentLink).ParentLink).PageName,
             "blocks: " + string.Join("; ", blocks.Select(b => b.PageTypeName + " " + where(b) + " global=" + GlobalFunctionManager.IsGlobalFunction(b))),
             "picker page: " + picker.PageLink.Guid + " = " + find(picker.PageLink.Guid).PageName,
             "picker block: " + picker.FunctionLink.Guid + " = " + (find(picker.FunctionLink.Guid).PageLink.ID == blocks[0].PageLink.ID),
+            "shown: " + (pickerBlock.Load() && pickerBlock.Property["FunctionPicker"] != null),
             "log: " + log);
     }
 
@@ -157,6 +159,8 @@ public class TransferTests
         Assert.DoesNotContain(sourcePicker, imported);
         Assert.DoesNotContain(source.Split('\n').First(l => l.StartsWith("picker block")).Split(' ')[2], imported);
         Assert.Matches(@"picker block: [0-9a-f-]+ = True", imported);
+        // The block's control reads its properties on the add-on's tab, where the import keeps them.
+        Assert.Contains("shown: True", imported);
     }
 
     private static void MirrorTree()
