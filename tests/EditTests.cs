@@ -64,6 +64,12 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Func<string, int> block = type => (int)pages.First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] " + type && Property(v, "PageName").StartsWith("CF__4_"))).Element("ID");
         ContentFunctionData.Load(new ContentFunctionReference(block("Text"))).SaveAsGlobal("Welcome text", "The hotel's welcome", true);
         ContentFunctionData.Load(new ContentFunctionReference(block("Horizontal line"))).SaveAsGlobal("Thin line", "A line between blocks", true);
+        // A personalization block and two text blocks for its containers, made on the sight page (7) as the palette's drop makes them.
+        Func<string, int> type = name => (int)XDocument.Load(Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "cms-store.xml")).Root.Descendants("PageType").First(t => (string)t.Element("Name") == "[ExtensionSys] " + name).Element("ID");
+        System.Reflection.Assembly.LoadFrom(Path.Combine(Site.Root, "002_GalviniaExtensionUI", "bin", "Debug", "net48", "Galvinia.Extension.UI.dll"));
+        ContentFunctionData.Create(new PageReference(7), type("Personalization"));
+        ContentFunctionData.Create(new PageReference(7), type("Text"));
+        ContentFunctionData.Create(new PageReference(7), type("Text"));
     }
 
     private readonly EditSite site;
@@ -430,6 +436,67 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.DoesNotContain("hiddenPageStruct", visitor);
         Assert.DoesNotContain("btnSave", visitor);
         Assert.Contains("hiddenPageStruct", editor);
+    }
+
+    /// <summary>The newest links ("id_wid") of the block pages of a type made for a page, and the type's id.</summary>
+    private List<string> Blocks(string type, int page, out int typeId)
+    {
+        XElement root = XDocument.Parse(site.Store).Root;
+        typeId = (int)root.Descendants("PageType").First(t => (string)t.Element("Name") == "[ExtensionSys] " + type).Element("ID");
+        return root.Element("PageRecords").Elements("PageRecord").Select(p => p.Element("Versions").Elements("VersionRecord").Last())
+            .Where(v => Property(v, "PageTypeName") == "[ExtensionSys] " + type && Property(v, "PageName").StartsWith("CF__" + page + "_")).Select(v => Property(v, "PageLink")).ToList();
+    }
+
+    private static XElement Cf(string link, int typeId, string kind, string file, Guid container, params object[] areas)
+    {
+        string[] ids = link.Split('_');
+        return new XElement("cf", new XAttribute("index", 0), new XAttribute("guid", Guid.NewGuid()), new XAttribute("vgcid", container), new XAttribute("pid", ids[0]), new XAttribute("wid", ids[1]),
+            new XAttribute("remoteSite", ""), new XElement("a", new XAttribute("href", file + "?id=" + ids[0]), typeId + "|" + kind + "|" + link), areas);
+    }
+
+    [Fact]
+    public void APersonalizationBlockShowsEachVisitorGroupItsContent()
+    {
+        var editor = new Browser(site.Address, "editor");
+        var headings = new[] { "Evening tours for editors", "Welcome to the lighthouse" };
+        List<string> texts = Blocks("Text", 7, out int text);
+        for (int i = 0; i < 2; i++)
+        {
+            string dialog = UI + "PropertyEdit.aspx?pid=" + texts[i].Split('_')[0];
+            string form = editor.Get(dialog);
+            editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$Heading$Value", headings[i], SubmitName(form, "Save"), "Save"));
+        }
+        texts = Blocks("Text", 7, out text);
+        Guid editors = Guid.NewGuid(), others = Guid.NewGuid();
+        string block = UI + "PropertyEdit.aspx?pid=" + Blocks("Personalization", 7, out int personalization)[0].Split('_')[0];
+        string dialogForm = editor.Get(block);
+        string holder = Regex.Match(dialogForm, "name=\"([^\"]*PersonalizationContainerHolder)\"").Groups[1].Value;
+        string containers = "[{\"ContainerID\":\"" + editors + "\",\"IsDefaultContent\":false,\"VisitorGroupList\":[{\"VisitorGroupID\":\"\",\"VisitorGroupName\":\"WebEditors\"}]},"
+            + "{\"ContainerID\":\"" + others + "\",\"IsDefaultContent\":true,\"VisitorGroupList\":[]},{\"ContainerID\":\"" + Guid.NewGuid() + "\",\"IsDefaultContent\":false}]";
+        editor.Post(block, Browser.Form(dialogForm, holder, containers, SubmitName(dialogForm, "Save"), "Save"));
+        string stored = Property(Versions(int.Parse(Blocks("Personalization", 7, out _)[0].Split('_')[0])).Last(), "PersonalizationData");
+        // The block placed in the sight page's main area, a text block in each of its containers; saved and published from the toolbar.
+        string edit = "/Templates/DemoSite/Pages/Sight.aspx?id=7&DE_VM=8";
+        string page = editor.Get(edit);
+        XDocument structure = XDocument.Parse(Field(page, "ctl00$hiddenPageStruct"));
+        const string textFile = "~/Templates/DemoSite/ComposerFunctions/Text.ascx";
+        structure.Root.Elements("ca").Single(a => (string)a.Attribute("id") == "MainArea").AddFirst(Cf(Blocks("Personalization", 7, out _)[0], personalization, "Personalization",
+            "~/Galvinia/Plugin/Extension/UI/Edit/Controls/Personalization/PersonalizationFunction.ascx", Guid.Empty,
+            new XElement("ca", new XAttribute("desc", "Personalization"), new XAttribute("id", "PersonalizationArea"), Cf(texts[0], text, "Content", textFile, editors), Cf(texts[1], text, "Content", textFile, others))));
+        string publish = Regex.Match(page, "id=\"(\\w+_btnSaveAndPublish)\"").Groups[1].Value.Replace('_', '$');
+        editor.Post(edit, Browser.Form(page, "ctl00$hiddenPageStruct", structure.ToString(), "ctl00$hiddenExtensionPageDirty", "True", "__EVENTTARGET", publish));
+        string published = editor.Location;
+        string visitor = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Sight.aspx?id=7");
+        string member = editor.Get("/Templates/DemoSite/Pages/Sight.aspx?id=7");
+
+        // The dialog keeps the containers for a group or the default, and drops the empty one.
+        Assert.Contains("\"VisitorGroupName\":\"WebEditors\"", stored);
+        Assert.Equal(2, Regex.Matches(stored, "ContainerID").Count);
+        Assert.Contains("issaved=true", published);
+        Assert.Contains(headings[1], visitor);
+        Assert.DoesNotContain(headings[0], visitor);
+        Assert.Contains(headings[0], member);
+        Assert.DoesNotContain(headings[1], member);
     }
 
     /// <summary>A structure of two areas, one block holding a nested area, written and read back by the add-on's serializer.</summary>
