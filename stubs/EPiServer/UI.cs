@@ -678,7 +678,7 @@ namespace EPiServer.UI.Admin.MasterPages
 namespace EPiServer.UI.Edit
 {
     /// <summary>The page that edits a page's properties; CompareToLanguageSelection names a language to show beside.</summary>
-    public class EditPanel : SystemPageBase
+    public partial class EditPanel : SystemPageBase
     {
         public LanguageList CompareToLanguageSelection { get; } = new LanguageList();
     }
