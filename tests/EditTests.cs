@@ -499,6 +499,25 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.DoesNotContain(headings[1], member);
     }
 
+    [Fact]
+    public void TheEditPanelShowsTheAddOnsPropertyControlsAndSavesThePage()
+    {
+        var editor = new Browser(site.Address, "editor");
+        const string panel = "/UI/Edit/EditPanel.aspx?id=10";
+        string form = editor.Get(panel);
+        string block = editor.Get("/UI/Edit/EditPanel.aspx?id=" + Block("Text"));
+        string before = Areas(Field(editor.Get("/Templates/DemoSite/Pages/ActivityProduct.aspx?id=10&DE_VM=8"), "ctl00$hiddenPageStruct"));
+        editor.Post(panel, Browser.Form(form, "Heading$Value", "A guided hike to the falls", "Save", "Save"));
+        string page = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/ActivityProduct.aspx?id=10");
+        string after = Areas(Field(editor.Get("/Templates/DemoSite/Pages/ActivityProduct.aspx?id=10&DE_VM=8"), "ctl00$hiddenPageStruct"));
+
+        // The page's blocks are edited in the on-page editor that the page property's control frames.
+        Assert.Matches("<iframe src=\"[^\"]*ActivityProduct\\.aspx\\?id=10_\\d+[^\"]*DE_VM=8", form);
+        Assert.Contains("name=\"ExtensionContentFunctionProperty$Value\"", block);
+        Assert.Contains("A guided hike to the falls", page);
+        Assert.Equal(Regex.Replace(before, "_\\d+", ""), Regex.Replace(after, "_\\d+", ""));
+    }
+
     /// <summary>A structure of two areas, one block holding a nested area, written and read back by the add-on's serializer.</summary>
     private static void RoundTripStructure()
     {
