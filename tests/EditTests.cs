@@ -369,8 +369,8 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Equal("1 2", string.Join(" ", Browser.Form(saved).AllKeys.Where(k => k.Contains("mal_p_3_") && !k.EndsWith("save")).Select(k => Browser.Form(saved)[k])));
         Assert.Matches("^/Templates/DemoSite/Pages/Start\\.aspx\\?id=\\d+_\\d+", created);
         Assert.Matches("<title>\\s*Lake page", page);
-        // The new page has its own copies of the template's blocks, placed in the same areas.
-        Func<string, string> kinds = structure => Regex.Replace(Areas(structure), "\\|[\\w_]+\\|[\\d_]+", "");
+        // The new page has its own copies of the template's blocks, placed in the same areas (by kind: the installer's structures name the block types by the ids of the site they were exported from).
+        Func<string, string> kinds = structure => Regex.Replace(Areas(structure), "\\d+\\|(\\w+)\\|[\\d_]+", "$1");
         Assert.Equal(kinds(Field(start, "ctl00$hiddenPageStruct")), kinds(Field(page, "ctl00$hiddenPageStruct")));
     }
 
