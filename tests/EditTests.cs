@@ -50,7 +50,8 @@ public class EditTests : IClassFixture<EditTests.EditSite>
 
     /// <summary>
     /// What an administrator sets before editors start: the page properties editors may change in
-    /// the page properties dialog, two visitor groups, and the start page's image block made global.
+    /// the page properties dialog, two visitor groups, the start page's image block made global, and a
+    /// form with postings in the about page's form block.
     /// </summary>
     private static void Prepare()
     {
@@ -70,6 +71,17 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         ContentFunctionData.Create(new PageReference(7), type("Personalization"));
         ContentFunctionData.Create(new PageReference(7), type("Text"));
         ContentFunctionData.Create(new PageReference(7), type("Text"));
+        // A booking form with three postings, chosen in the form block of the about page (5).
+        var form = new EPiServer.XForms.XForm { Id = Guid.NewGuid(), FormName = "Booking request", Document = "<input name=\"Guest\" /><input name=\"Nights\" />" };
+        Func<Type, DynamicDataStore> store = t => DynamicDataStoreFactory.Instance.GetStore(t) ?? DynamicDataStoreFactory.Instance.CreateStore(t);
+        store(form.GetType()).Save(form);
+        PageData formBlock = DataFactory.Instance.GetPage(new PageReference((int)pages.First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] Form" && Property(v, "PageName").StartsWith("CF__"))).Element("ID"))).CreateWritableClone();
+        formBlock["FormSelector"] = form.Id.ToString();
+        DataFactory.Instance.Save(formBlock, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
+        foreach (var guest in new[] { "Anna|2|2026-01-10", "Bert|3|2026-02-10", "Carl|1|2026-03-10" }.Select(g => g.Split('|')))
+        {
+            store(typeof(EPiServer.XForms.XFormData)).Save(new EPiServer.XForms.XFormData { Id = Guid.NewGuid(), FormId = form.Id, PageGuid = formBlock.PageGuid, UserName = "visitor", DatePosted = DateTime.Parse(guest[2]).AddHours(12), DataXml = "<instance><Guest>" + guest[0] + "</Guest><Nights>" + guest[1] + "</Nights></instance>" });
+        }
     }
 
     private readonly EditSite site;
@@ -516,6 +528,43 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Contains("name=\"ExtensionContentFunctionProperty$Value\"", block);
         Assert.Contains("A guided hike to the falls", page);
         Assert.Equal(Regex.Replace(before, "_\\d+", ""), Regex.Replace(after, "_\\d+", ""));
+    }
+
+    /// <summary>The page's form fields with every row of the postings grid checked.</summary>
+    private static NameValueCollection Checked(string page, params string[] fields)
+    {
+        NameValueCollection form = Browser.Form(page, fields);
+        foreach (Match row in Regex.Matches(page, "<tr[^>]*>(?:(?!</tr>).)*name=\"([^\"]+chkGridRow)\"(?:(?!</tr>).)*</tr>", RegexOptions.Singleline))
+        {
+            form[row.Groups[1].Value] = "on";
+        }
+        return form;
+    }
+
+    private static string Input(string page, string id)
+    {
+        return Regex.Match(page, "name=\"([^\"]*\\$" + id + "[^\"]*)\"").Groups[1].Value;
+    }
+
+    [Fact]
+    public void ThePostingsTabSearchesDeletesAndExportsTheFormBlocksPostings()
+    {
+        var editor = new Browser(site.Address, "editor");
+        const string panel = "/UI/Edit/EditPanel.aspx?id=5";
+        string tab = editor.Get(panel);
+        string found = editor.Post(panel, Browser.Form(tab, Input(tab, "BeginDate"), "2026-02-01", SubmitName(tab, "Search"), "Search"));
+        string bert = Regex.Match(found, "<tr[^>]*>(?:(?!</tr>).)*name=\"([^\"]+chkGridRow)\"(?:(?!</tr>).)*Bert", RegexOptions.Singleline).Groups[1].Value;
+        string left = editor.Post(panel, Browser.Form(found, bert, "on", SubmitName(found, "Delete selected"), "Delete selected"));
+        string all = editor.Post(panel, Browser.Form(left, Input(left, "BeginDate"), "", SubmitName(left, "Search"), "Search"));
+        string file = editor.Post(panel, Checked(all, SubmitName(all, "Export as XML"), "Export as XML"));
+
+        Assert.Contains("Booking request", tab);
+        Assert.Contains("<p>2 postings</p>", found);
+        Assert.Contains("Carl", found);
+        Assert.DoesNotContain("Anna", found);
+        Assert.Contains("<p>1 postings</p>", left);
+        Assert.DoesNotContain("Bert", left);
+        Assert.Equal(new[] { "Anna 2", "Carl 1" }, XDocument.Parse(file).Root.Elements().Select(r => r.Element("Guest").Value + " " + r.Element("Nights").Value));
     }
 
     /// <summary>A structure of two areas, one block holding a nested area, written and read back by the add-on's serializer.</summary>

@@ -232,6 +232,7 @@ namespace EPiServer.Core
 {
     /// <summary>A form chosen for a page: the form's id.</summary>
     [Serializable]
+    [EPiServer.PlugIn.PageDefinitionTypePlugIn]
     public class PropertyXForm : PropertyString
     {
         /// <summary>The stored form, or null.</summary>
@@ -246,8 +247,8 @@ namespace EPiServer.Web.WebControls
 {
     /// <summary>
     /// The postings of the form that the property PropertyName of the page PageLink holds, made
-    /// between BeginDate and EndDate on that page (AllPages: on any page), as a table: PostingID,
-    /// DatePosted, User and a column per field.
+    /// between BeginDate and EndDate on that page (AllPages: on any page), as a table: ID (the
+    /// posting's number in the list), PostingID, DatePosted, User and a column per field.
     /// </summary>
     public class XFormPostings : Control
     {
@@ -295,6 +296,7 @@ namespace EPiServer.Web.WebControls
                     return _posts;
                 }
                 _posts = new DataTable("Posts");
+                _posts.Columns.Add("ID", typeof(int));
                 _posts.Columns.Add("PostingID");
                 _posts.Columns.Add("DatePosted", typeof(DateTime));
                 _posts.Columns.Add("User");
@@ -311,6 +313,7 @@ namespace EPiServer.Web.WebControls
                 foreach (XFormData posting in form.GetPostedData(BeginDate, EndDate, AllPages || page == null ? Guid.Empty : page.PageGuid))
                 {
                     DataRow row = _posts.NewRow();
+                    row["ID"] = _posts.Rows.Count + 1;
                     row["PostingID"] = posting.Id.ToString();
                     row["DatePosted"] = posting.DatePosted;
                     row["User"] = posting.UserName;
