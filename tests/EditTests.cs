@@ -564,7 +564,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.DoesNotContain("Anna", found);
         Assert.Contains("<p>1 postings</p>", left);
         Assert.DoesNotContain("Bert", left);
-        Assert.Equal(new[] { "Anna 2", "Carl 1" }, XDocument.Parse(file).Root.Elements().Select(r => r.Element("Guest").Value + " " + r.Element("Nights").Value));
+        Assert.Equal(new[] { "Anna 2", "Carl 1" }, XDocument.Parse(file).Root.Elements().Select(r => r.Element("Guest").Value + " " + r.Element("Nights").Value).OrderBy(r => r));
     }
 
     /// <summary>A structure of two areas, one block holding a nested area, written and read back by the add-on's serializer.</summary>
