@@ -411,6 +411,45 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     }
 
     [Fact]
+    public void TheGlobalBlocksInformationTabListsThePagesUsingIt()
+    {
+        var admin = new Browser(site.Address, "admin");
+        Match global = Regex.Match(admin.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "name=\"Thin line\".*?typeid=\"(\\d+)\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
+        string edit = UI + "EditGlobalFunction.aspx?id=4&pid=" + global.Groups[2].Value + "&wid=" + global.Groups[3].Value + "&DE_VM=8";
+        string unused = admin.Get(edit);
+        // The palette's drop of the global block into the contact page's first area, published from the toolbar.
+        string contact = "/Templates/DemoSite/Pages/Contact.aspx?id=12&DE_VM=8";
+        string page = admin.Get(contact);
+        XDocument structure = XDocument.Parse(Field(page, "ctl00$hiddenPageStruct"));
+        string file = (string)XDocument.Parse(site.Store).Root.Descendants("PageType").Single(t => (string)t.Element("ID") == global.Groups[1].Value).Element("FileName");
+        structure.Root.Element("ca").Add(Cf(global.Groups[2].Value + "_" + global.Groups[3].Value, int.Parse(global.Groups[1].Value), "Global", file, Guid.Empty));
+        admin.Post(contact, Browser.Form(page, "ctl00$hiddenPageStruct", structure.ToString(), "ctl00$hiddenExtensionPageDirty", "True", "__EVENTTARGET", "ctl00$ctl06$btnSaveAndPublish"));
+        string used = admin.Get(edit);
+        string view = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Contact.aspx?id=12");
+
+        Assert.Contains(">Information<", unused);
+        Assert.Contains("No page uses this global block.", unused);
+        Assert.Contains("<hr class=\"dottedLine\" />", view);
+        Assert.Matches("<a href=\"[^\"]*Contact\\.aspx\\?id=12", used);
+    }
+
+    [Fact]
+    public void TheVersionsTabListsThePagesVersionsAndMarksTheOpenOne()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string page = NewestStartPage(editor, out string link);
+        XElement versions = XElement.Parse(Regex.Match(page, "<script type=\"text/xml\" id=\"VersionListVersions\">(.*?)</script>", RegexOptions.Singleline).Groups[1].Value);
+        string current = versions.Elements("Version").Single(v => (string)v.Element("Current") == "True").Element("Link").Value;
+        string published = editor.Get(versions.Elements("Version").Single(v => (string)v.Element("Status") == "Published").Element("Link").Value);
+
+        Assert.Matches(">Versions \\(\\d+\\)<", page);
+        Assert.Subset(new HashSet<string>(Versions(4).Select(v => "id=" + Property(v, "PageLink") + "&")), new HashSet<string>(versions.Elements("Version").Select(v => Regex.Match(v.Element("Link").Value, "id=4_\\d+&").Value)));
+        Assert.Contains(Regex.Match(link, "id=4_\\d+").Value + "&", current);
+        Assert.Equal(HttpStatusCode.OK, editor.Status);
+        Assert.Contains("btnSaveAndPublish", published);
+    }
+
+    [Fact]
     public void AFunctionPickerPicksABlockOfAnotherPageAndTheReportListsIt()
     {
         var editor = new Browser(site.Address, "editor");

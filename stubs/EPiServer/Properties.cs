@@ -362,13 +362,17 @@ namespace EPiServer.SpecializedProperties
         /// <summary>The page that the property belongs to.</summary>
         public PageReference PageLink { get { return OwnerLink; } }
 
-        /// <summary>The permanent GUIDs of the pages that the markup links to ("/link/GUID").</summary>
+        /// <summary>The permanent GUIDs of the pages that the markup links to ("/link/GUID", or this store's addresses "?id=N").</summary>
         public IList<Guid> ReferencedPermanentLinkIds
         {
             get
             {
-                return System.Text.RegularExpressions.Regex.Matches(ToString(), @"/link/(?<id>[0-9a-fA-F]{32}|[0-9a-fA-F-]{36})")
-                    .Cast<System.Text.RegularExpressions.Match>().Select(m => new Guid(m.Groups["id"].Value)).Distinct().ToList();
+                var found = System.Text.RegularExpressions.Regex.Matches(ToString(), @"/link/(?<guid>[0-9a-fA-F]{32}|[0-9a-fA-F-]{36})|[?&]id=(?<id>\d+)").Cast<System.Text.RegularExpressions.Match>();
+                lock (Store.Instance)
+                {
+                    return found.Select(m => m.Groups["guid"].Success ? new Guid(m.Groups["guid"].Value) : Store.Instance.Node(int.Parse(m.Groups["id"].Value))?.Versions.Select(v => v.PageGuid).FirstOrDefault() ?? Guid.Empty)
+                        .Where(g => g != Guid.Empty).Distinct().ToList();
+                }
             }
         }
 

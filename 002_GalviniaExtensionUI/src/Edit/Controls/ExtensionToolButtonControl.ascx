@@ -1,4 +1,5 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="Galvinia.Extension.UI.Edit.Controls.ExtensionToolButtonControl" %>
+<%@ Register TagPrefix="Extension" TagName="FunctionBar" Src="FunctionBar.ascx" %>
 <asp:PlaceHolder ID="messageContainer" runat="server"><div><asp:Literal ID="message" runat="server" /></div></asp:PlaceHolder>
 <div>
     <span id="SaveContainer" runat="server">
@@ -43,3 +44,4 @@
         <asp:LinkButton ID="btnPageSettings" runat="server" OnClientClick='<%# "window.open(\"" + ResolveUrl("~/Galvinia/Plugin/Extension/UI/Edit/PagePropertyEditor.aspx?pid=" + CurrentPageID) + "\"); return false;" %>' Text='<%# TranslateText("PageSettings") %>' />
     </span>
 </div>
+<Extension:FunctionBar ID="functionBar" runat="server" />
