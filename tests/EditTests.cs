@@ -308,6 +308,24 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     }
 
     [Fact]
+    public void TheImagePickerSavesTheImagePickedInAFolder()
+    {
+        Directory.CreateDirectory(Path.Combine(site.Folder, "site", "Global"));
+        File.WriteAllText(Path.Combine(site.Folder, "site", "Global", "lake.gif"), "GIF89a");
+        var editor = new Browser(site.Address, "editor");
+        string image = UI + "PropertyEdit.aspx?pid=" + Block("Image");
+        string form = editor.Get(image);
+        // The picker's script fills its hidden boxes with the clicked image's name and the folder's path in the tree.
+        editor.Post(image, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$ImageUrl$ctl19", "lake.gif", "ctl00$MainRegion$commonPropertyForm$ImageUrl$ctl20", "site/Global", SubmitName(form, "Save"), "Save"));
+        HttpStatusCode status = editor.Status;
+        string again = editor.Get(image);
+
+        Assert.Contains(">Global</a>", form);
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Equal("/Global/lake.gif", Field(again, "ctl00$MainRegion$commonPropertyForm$ImageUrl$ctl06"));
+    }
+
+    [Fact]
     public void ThePaletteFeedListsBlocksGlobalBlocksAndTemplatesAndDeletesATemplate()
     {
         var admin = new Browser(site.Address, "admin");
@@ -327,6 +345,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Contains("name=\"Content blocks\"", feed);
         Assert.Contains("<contentfunction name=\"[ExtensionSys] Text\"", feed);
         Assert.Contains("name=\"Layout blocks\"", feed);
+        Assert.Matches("name=\"Personalization blocks\"[^>]*><contentfunction name=\"\\[ExtensionSys\\] Personalization\"[^>]*IsPersonalization=\"1\"", feed);
         Assert.Matches("categorytype=\"global\"[^>]*>.*Welcome text", feed);
         Assert.Contains("categorytype=\"clipboard\"", feed);
         Assert.Contains("categorytype=\"recyclebin\"", feed);

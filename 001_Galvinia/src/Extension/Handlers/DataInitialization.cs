@@ -37,15 +37,6 @@ namespace Galvinia.Extension.Handlers
 
                 // Each step is guarded by its own flag so a completed step never reruns on later
                 // startups, even if another step still needs to run.
-                if (!SettingFactory.Instance.Setting.IsPersonalizationDataImported)
-                {
-                    ImportPersonalizationData(context, HttpContext.Current);
-                    // The flag is set even when the import logged an error and returned, so a
-                    // missing file or null HttpContext is not retried on the next startup.
-                    SettingFactory.Instance.Setting.IsPersonalizationDataImported = true;
-                    changed = true;
-                }
-                
                 if (!SettingFactory.Instance.Setting.IsComposerAdminsConfigured)
                 {
                     SetupComposerGroup();
@@ -57,6 +48,15 @@ namespace Galvinia.Extension.Handlers
                 {
                     SetupDefaultAccessRights();
                     SettingFactory.Instance.Setting.IsDefaultAccessRightConfigured = true;
+                    changed = true;
+                }
+
+                if (!SettingFactory.Instance.Setting.IsPersonalizationDataImported)
+                {
+                    ImportPersonalizationData(context, HttpContext.Current);
+                    // The flag is set even when the import logged an error and returned, so a
+                    // missing file or null HttpContext is not retried on the next startup.
+                    SettingFactory.Instance.Setting.IsPersonalizationDataImported = true;
                     changed = true;
                 }
 

@@ -122,8 +122,9 @@ namespace EPiServer.DemoSite.ComposerFunctions.Image
             _hiddenImageNameTextBox.Attributes.Add("style", "display:none;");
             _hiddenPathTextBox.Attributes.Add("style", "display:none;");
 
-            //create grid;
-            _imageGrid = new DataList();
+            //create grid; it is bound again on each load, so it keeps no view state (Mono's DataList
+            //fails rebuilding items from a view state that holds no item count).
+            _imageGrid = new DataList { EnableViewState = false };
 
             //Image area
             HtmlTableCell imageArea = new HtmlTableCell();
