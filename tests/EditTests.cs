@@ -409,10 +409,16 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     public void AGlobalBlockIsRenamedAndANameInUseIsRefused()
     {
         var editor = new Browser(site.Address, "editor");
-        Match global = Regex.Match(editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "name=\"Welcome text\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
-        string query = "?id=4&pid=" + global.Groups[1].Value + "&wid=" + global.Groups[2].Value;
-        string opened = editor.Get(UI + "EditGlobalFunction.aspx" + query);
-        HttpStatusCode openedStatus = editor.Status;
+        string palette = editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en");
+        Match global = Regex.Match(palette, "name=\"Welcome text\".*?urlToEdit=\"([^\"]+)\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
+        string query = "?id=4&pid=" + global.Groups[2].Value + "&wid=" + global.Groups[3].Value;
+        // The palette's edit link passes through the edit UI's view-mode transfer to the global block edit page.
+        var admin = new Browser(site.Address, "admin");
+        admin.Get(WebUtility.HtmlDecode(global.Groups[1].Value));
+        string editPage = admin.Location;
+        string opened = admin.Get(editPage);
+        HttpStatusCode openedStatus = admin.Status;
+        string refused = editor.Get(editPage);
         string dialog = UI + "GlobalFunctionPropertyEditor.aspx" + query;
         string form = editor.Get(dialog);
         string name = Field(form, "ctl00$MainRegion$txtGlobalFunctionName");
@@ -421,7 +427,9 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         string feed = editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en");
 
         Assert.Equal(HttpStatusCode.OK, openedStatus);
-        Assert.Contains("fid", opened);
+        Assert.Contains("Editing \"Welcome text\"", opened);
+        Assert.Contains("btnSaveAndViewGlobalFunction", opened);
+        Assert.Contains("You may not edit global blocks.", refused);
         Assert.Equal("Welcome text", name);
         Assert.Contains("A global block of that name already exists.", taken);
         Assert.DoesNotContain("GlobalFunctionPropertySaveCompleteEvent", taken);
@@ -433,8 +441,10 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     public void TheGlobalBlocksInformationTabListsThePagesUsingIt()
     {
         var admin = new Browser(site.Address, "admin");
-        Match global = Regex.Match(admin.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "name=\"Thin line\".*?typeid=\"(\\d+)\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
-        string edit = UI + "EditGlobalFunction.aspx?id=4&pid=" + global.Groups[2].Value + "&wid=" + global.Groups[3].Value + "&DE_VM=8";
+        string feed = admin.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en");
+        Match global = Regex.Match(feed, "name=\"Thin line\".*?typeid=\"(\\d+)\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
+        admin.Get(WebUtility.HtmlDecode(Regex.Match(feed, "name=\"Thin line\"[^>]*urlToEdit=\"([^\"]+)\"").Groups[1].Value));
+        string edit = admin.Location;
         string unused = admin.Get(edit);
         // The palette's drop of the global block into the contact page's first area, published from the toolbar.
         string contact = "/Templates/DemoSite/Pages/Contact.aspx?id=12&DE_VM=8";

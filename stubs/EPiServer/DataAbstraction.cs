@@ -130,6 +130,7 @@ namespace EPiServer.DataAbstraction
                 var data = Store.Instance.Data;
                 if (ID <= 0)
                 {
+                    while (data.PageTypes.Any(t => t.ID == data.LastPageTypeId + 1)) data.LastPageTypeId++;
                     ID = ++data.LastPageTypeId;
                 }
                 if (GUID == Guid.Empty)
@@ -280,6 +281,7 @@ namespace EPiServer.DataAbstraction
                 var data = Store.Instance.Data;
                 if (ID <= 0)
                 {
+                    while (data.Definitions.Any(d => d.ID == data.LastDefinitionId + 1)) data.LastDefinitionId++;
                     ID = ++data.LastDefinitionId;
                     if (FieldOrder == 0)
                     {

@@ -224,6 +224,8 @@ namespace EPiServer
             DateTime now = DateTime.Now;
             if (node == null)
             {
+                // Ids that the seed store gave out of turn are skipped.
+                while (Pages.ContainsKey(Data.LastPageId + 1)) Data.LastPageId++;
                 node = new PageNode { ID = ++Data.LastPageId, ParentID = page.ParentLink == null ? 0 : page.ParentLink.ID, ACL = page.ACL.Copy() };
                 if (node.ACL.Count == 0 && Node(node.ParentID) != null)
                 {
