@@ -65,6 +65,11 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Func<string, int> block = type => (int)pages.First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] " + type && Property(v, "PageName").StartsWith("CF__4_"))).Element("ID");
         ContentFunctionData.Load(new ContentFunctionReference(block("Text"))).SaveAsGlobal("Welcome text", "The hotel's welcome", true);
         ContentFunctionData.Load(new ContentFunctionReference(block("Horizontal line"))).SaveAsGlobal("Thin line", "A line between blocks", true);
+        // A dynamic property for blocks that pages of one type show in one of their areas, as an administrator defines it in the CMS.
+        new EPiServer.DataAbstraction.PageDefinition { PageTypeID = 0, Name = "DynamicBlocks", EditCaption = "Dynamic blocks", TypeID = 102 }.Save();
+        // The sight page type's main area registered as a content area property, as the page type's "re-register content areas" leaves it.
+        typeof(PageTypeManager).GetMethod("AddContentAreaProperty", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .Invoke(null, new object[] { EPiServer.DataAbstraction.PageType.Load("[ExtensionSys] Sight page"), "MainArea", "Main" });
         // A personalization block and two text blocks for its containers, made on the sight page (7) as the palette's drop makes them.
         Func<string, int> type = name => (int)XDocument.Load(Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "cms-store.xml")).Root.Descendants("PageType").First(t => (string)t.Element("Name") == "[ExtensionSys] " + name).Element("ID");
         System.Reflection.Assembly.LoadFrom(Path.Combine(Site.Root, "002_GalviniaExtensionUI", "bin", "Debug", "net48", "Galvinia.Extension.UI.dll"));
@@ -460,6 +465,30 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Contains("No page uses this global block.", unused);
         Assert.Contains("<hr class=\"dottedLine\" />", view);
         Assert.Matches("<a href=\"[^\"]*Contact\\.aspx\\?id=12", used);
+    }
+
+    [Fact]
+    public void ADynamicBlockShowsInTheChosenAreaOfPagesOfTheChosenTypeBelow()
+    {
+        var editor = new Browser(site.Address, "editor");
+        const string dialog = "/UI/Edit/EditPanel.aspx?id=4&dynamic=true";
+        string form = editor.Get(dialog);
+        Func<string, string, string> select = (page, list) => Regex.Match(page, "name=\"([^\"]*\\$" + list + ")\"").Groups[1].Value;
+        Func<string, string, string> option = (page, text) => Regex.Match(page, "<option (?:selected=\"selected\" )?value=\"([^\"]+)\">(?:\\[ExtensionSys\\] )?" + text + "</option>").Groups[1].Value;
+        string typeList = select(form, "PageTypeList");
+        // Choosing the page type posts back and fills the list of its areas.
+        string chosen = editor.Post(dialog, Browser.Form(form, typeList, option(form, "Sight page"), "__EVENTTARGET", typeList));
+        string area = Regex.Match(chosen, "<select name=\"[^\"]*ContentAreaList\"[^>]*>\\s*<option[^>]*>-</option>\\s*<option value=\"([^\"]+)\"").Groups[1].Value;
+        editor.Post(dialog, Browser.Form(chosen, typeList, option(form, "Sight page"), select(chosen, "ContentAreaList"), area,
+            select(chosen, "GlobalFunctionPositionList"), "Top", select(chosen, "GlobalFunctionList"), option(chosen, "Thin line"), "Save", "Save"));
+        string again = editor.Get(dialog);
+        string sight = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Sight.aspx?id=7");
+        string about = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Standard.aspx?id=5");
+
+        Assert.NotEqual("", area);
+        Assert.Contains("<option selected=\"selected\" value=\"" + area + "\">", again);
+        Assert.Contains("<hr class=\"dottedLine\" />", sight);
+        Assert.DoesNotContain("<hr class=\"dottedLine\" />", about);
     }
 
     [Fact]

@@ -731,7 +731,7 @@ namespace EPiServer.DataAbstraction
                 data.DynamicProperties.RemoveAll(r => r.PageID == PageLink.ID && r.Name == PropertyValue.Name);
                 if (!PropertyValue.IsNull)
                 {
-                    data.DynamicProperties.Add(new DynamicPropertyRecord { PageID = PageLink.ID, Name = PropertyValue.Name, Value = PropertyValue.ToString() });
+                    data.DynamicProperties.Add(new DynamicPropertyRecord { PageID = PageLink.ID, Name = PropertyValue.Name, Value = PropertyValue.Value.ToString() });
                 }
                 Store.Instance.Save();
             }

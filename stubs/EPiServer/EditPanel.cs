@@ -1,6 +1,7 @@
 // Stand-in for the CMS's edit panel (Settings.UIUrl + "Edit/EditPanel.aspx?id=", registered in
 // web.config): a plain form of a page's properties with their edit controls, saved on post, and
-// the edit panel's plug-in controls (areas EditPanel and PageEditGenericTab) below it as tabs.
+// the edit panel's plug-in controls (areas EditPanel and PageEditGenericTab) below it as tabs; with
+// ?dynamic=true the dynamic properties dialog (the page's own values of the dynamic properties).
 using System;
 using System.Linq;
 using System.Web;
@@ -8,6 +9,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using EPiServer.Core;
+using EPiServer.DataAbstraction;
 using EPiServer.PlugIn;
 using EPiServer.Security;
 
@@ -34,7 +36,11 @@ namespace EPiServer.UI.Edit
             Controls.Add(new LiteralControl("<html><head><title>" + HttpUtility.HtmlEncode(CurrentPage.PageName) + "</title></head><body>"));
             Controls.Add(_form);
             Controls.Add(new LiteralControl("</body></html>"));
-            foreach (PropertyData property in CurrentPage.Property.Cast<PropertyData>().Where(p => p.PageDefinitionID > 0 && p.DisplayEditUI).ToList())
+            // With ?dynamic=true it is the host's dynamic properties dialog: the page's own values of the dynamic properties.
+            bool dynamic = Request.QueryString["dynamic"] == "true";
+            var dynamics = PageDefinition.ListDynamic().Select(d => DynamicProperty.Load(CurrentPageLink, d.Name)).ToList();
+            dynamics.ForEach(d => { if (d.Status != DynamicPropertyStatus.Defined) d.PropertyValue.Value = null; });
+            foreach (PropertyData property in dynamic ? dynamics.Select(d => d.PropertyValue).ToList() : CurrentPage.Property.Cast<PropertyData>().Where(p => p.PageDefinitionID > 0 && p.DisplayEditUI && !p.IsDynamicProperty).ToList())
             {
                 IPropertyControl control = property.CreatePropertyControl();
                 if (control == null)
@@ -53,6 +59,11 @@ namespace EPiServer.UI.Edit
             save.Click += delegate
             {
                 PrepareForSave();
+                if (dynamic)
+                {
+                    dynamics.ForEach(d => d.Save());
+                    return;
+                }
                 SavePageHandler.RequestedSaveAction = EPiServer.DataAccess.SaveAction.Publish | EPiServer.DataAccess.SaveAction.ForceNewVersion;
                 SavePage();
             };

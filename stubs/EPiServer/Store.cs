@@ -193,6 +193,14 @@ namespace EPiServer
             {
                 AddTypeProperties(copy, pageType);
             }
+            // The dynamic properties, with the value the page has or inherits.
+            foreach (PageDefinition definition in PageDefinition.ListDynamic().Where(d => d.Type != null))
+            {
+                PropertyData value = DynamicProperty.Load(copy.PageLink, definition.Name).PropertyValue;
+                value.IsDynamicProperty = true;
+                copy.Property.Remove(definition.Name);
+                copy.Property.Add(value);
+            }
             copy.ACL = Node(stored.PageLink.ID).ACL.Copy();
             copy.ACL.PageLink = new PageReference(stored.PageLink.ID);
             foreach (var property in copy.Property)
