@@ -443,6 +443,26 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     }
 
     [Fact]
+    public void AGlobalBlocksContentIsEditedOnItsEditPage()
+    {
+        var admin = new Browser(site.Address, "admin");
+        Match global = Regex.Match(admin.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en"), "name=\"Welcome (?:text|words)\"[^>]*typeid=\"(\\d+)\"[^>]*urlToEdit=\"([^\"]+)\".*?globalpid=\"(\\d+)\" globalwid=\"(\\d+)\"");
+        admin.Get(WebUtility.HtmlDecode(global.Groups[2].Value));
+        string editPage = admin.Location;
+        // The block dialog of the global block on its edit page, posted with the block as the on-page editor holds it.
+        string file = (string)XDocument.Parse(site.Store).Root.Descendants("PageType").Single(t => (string)t.Element("ID") == global.Groups[1].Value).Element("FileName");
+        XElement block = Cf(global.Groups[3].Value + "_" + global.Groups[4].Value, int.Parse(global.Groups[1].Value), "Global", file, Guid.Empty);
+        block.SetAttributeValue("guid", Property(Versions(int.Parse(global.Groups[3].Value)).First(), "PageGUID"));
+        string dialog = UI + "PropertyEdit.aspx?pid=" + global.Groups[3].Value + "&editingglobal=true";
+        string form = admin.Get(dialog);
+        string saved = admin.Post(dialog, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$Heading$Value", "Welcome, walkers", "ctl00$MainRegion$oInputFunctionStruct", block.ToString(), SubmitName(form, "Save"), "Save"));
+        string again = admin.Get(editPage);
+
+        Assert.Contains("PropertySaveCompleteEvent", saved);
+        Assert.Contains("Welcome, walkers", again);
+    }
+
+    [Fact]
     public void TheGlobalBlocksInformationTabListsThePagesUsingIt()
     {
         var admin = new Browser(site.Address, "admin");

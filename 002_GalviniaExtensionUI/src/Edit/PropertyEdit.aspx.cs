@@ -363,7 +363,7 @@ namespace Galvinia.Extension.UI.Edit
 
                 if (isGlobal)
                 {
-                    cfs = Request["cfs"];
+                    cfs = oInputFunctionStruct.Value;
                     ctFunction = Serializer.Deserialize<ContentFunctionData>(cfs);
                     ctFunction.MakeWritable();
                     ctFunction.Note = txtNote.Text.Trim();
