@@ -100,23 +100,7 @@ public class AdminTests : IClassFixture<AdminTests.SetUpSite>
 
         private string Send(string path, string contentType, byte[] body)
         {
-            var request = (HttpWebRequest)WebRequest.Create(address + path);
-            request.CookieContainer = cookies;
-            request.AllowAutoRedirect = false;
-            if (body != null)
-            {
-                request.Method = "POST";
-                request.ContentType = contentType;
-                using (var stream = request.GetRequestStream()) { stream.Write(body, 0, body.Length); }
-            }
-            try
-            {
-                Answer = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                Answer = (HttpWebResponse)e.Response;
-            }
+            Answer = Site.Send(address + path, cookies, false, contentType, body);
             using (var reader = new StreamReader(Answer.GetResponseStream())) { return reader.ReadToEnd(); }
         }
     }

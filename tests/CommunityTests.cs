@@ -70,23 +70,7 @@ public class CommunityTests : IClassFixture<CommunitySite>
 
         public string Send(string path, string contentType, byte[] body)
         {
-            var request = (HttpWebRequest)WebRequest.Create(path.StartsWith("http") ? path : _address + path);
-            request.CookieContainer = _cookies;
-            if (body != null)
-            {
-                request.Method = "POST";
-                request.ContentType = contentType;
-                using (var stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
-            }
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
+            HttpWebResponse response = Site.Send(path.StartsWith("http") ? path : _address + path, _cookies, true, contentType, body);
             using (response)
             using (var reader = new StreamReader(response.GetResponseStream()))
             {

@@ -117,20 +117,8 @@ public class EditTests : IClassFixture<EditTests.EditSite>
 
         private string Send(string path, NameValueCollection form)
         {
-            var request = (HttpWebRequest)WebRequest.Create(path.StartsWith("http") ? path : _address + path);
-            request.CookieContainer = _jar;
-            request.AllowAutoRedirect = false;
-            request.Timeout = 300000;
-            if (form != null)
-            {
-                byte[] body = Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => Uri.EscapeDataString(k) + "=" + Uri.EscapeDataString(form[k] ?? ""))));
-                request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                using (var stream = request.GetRequestStream()) { stream.Write(body, 0, body.Length); }
-            }
-            HttpWebResponse answer;
-            try { answer = (HttpWebResponse)request.GetResponse(); }
-            catch (WebException e) when (e.Response != null) { answer = (HttpWebResponse)e.Response; }
+            byte[] body = form == null ? null : Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => Uri.EscapeDataString(k) + "=" + Uri.EscapeDataString(form[k] ?? ""))));
+            HttpWebResponse answer = Site.Send(path.StartsWith("http") ? path : _address + path, _jar, false, "application/x-www-form-urlencoded", body);
             Status = answer.StatusCode;
             Location = answer.Headers["Location"];
             using (var reader = new StreamReader(answer.GetResponseStream())) { return reader.ReadToEnd(); }

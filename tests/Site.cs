@@ -55,6 +55,23 @@ public static class Site
         new InitializationEngine(HostType.WebApplication).Initialize();
     }
 
+    /// <summary>Sends a request with the browser's cookies (a body makes it a POST); an error status answers with its page.</summary>
+    public static HttpWebResponse Send(string url, CookieContainer cookies, bool followRedirects, string contentType, byte[] body)
+    {
+        var request = (HttpWebRequest)WebRequest.Create(url);
+        request.CookieContainer = cookies;
+        request.AllowAutoRedirect = followRedirects;
+        request.Timeout = 300000;
+        if (body != null)
+        {
+            request.Method = "POST";
+            request.ContentType = contentType;
+            using (var stream = request.GetRequestStream()) { stream.Write(body, 0, body.Length); }
+        }
+        try { return (HttpWebResponse)request.GetResponse(); }
+        catch (WebException e) when (e.Response != null) { return (HttpWebResponse)e.Response; }
+    }
+
     /// <summary>
     /// Starts the site with the start command (already built) in the folder, waits until the
     /// application answers (nginx answers 502 until then), and stops it when disposed.
