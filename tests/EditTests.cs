@@ -94,62 +94,6 @@ public class EditTests : IClassFixture<EditTests.EditSite>
 
     public EditTests(EditSite site) { this.site = site; }
 
-    /// <summary>A signed-in browser: keeps the sign-in cookie, does not follow redirects.</summary>
-    private sealed class Browser
-    {
-        private readonly CookieContainer _jar = new CookieContainer();
-        private readonly string _address;
-        public HttpStatusCode Status;
-        public string Location;
-
-        public Browser(string address, string user)
-        {
-            _address = address;
-            if (user != null)
-            {
-                Post("/Login.aspx", new NameValueCollection { { "username", user }, { "password", user } });
-            }
-        }
-
-        public string Get(string path) { return Send(path, null); }
-
-        public string Post(string path, NameValueCollection form) { return Send(path, form); }
-
-        private string Send(string path, NameValueCollection form)
-        {
-            byte[] body = form == null ? null : Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => Uri.EscapeDataString(k) + "=" + Uri.EscapeDataString(form[k] ?? ""))));
-            HttpWebResponse answer = Site.Send(path.StartsWith("http") ? path : _address + path, _jar, false, "application/x-www-form-urlencoded", body);
-            Status = answer.StatusCode;
-            Location = answer.Headers["Location"];
-            using (var reader = new StreamReader(answer.GetResponseStream())) { return reader.ReadToEnd(); }
-        }
-
-        /// <summary>The page's form fields as the browser posts them (checked boxes, first or selected options), with the given ones.</summary>
-        public static NameValueCollection Form(string page, params string[] fields)
-        {
-            var form = new NameValueCollection();
-            foreach (Match input in Regex.Matches(page, "<input\\b[^<]*>"))
-            {
-                var attributes = Regex.Matches(input.Value, "(\\w+)=\"([^\"]*)\"").Cast<Match>().GroupBy(a => a.Groups[1].Value).ToDictionary(a => a.Key, a => WebUtility.HtmlDecode(a.First().Groups[2].Value));
-                string type = attributes.ContainsKey("type") ? attributes["type"] : "text";
-                if (!attributes.ContainsKey("name") || type == "submit" || type == "button" || type == "image" || ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")))
-                {
-                    continue;
-                }
-                form[attributes["name"]] = attributes.ContainsKey("value") ? attributes["value"] : type == "checkbox" ? "on" : "";
-            }
-            foreach (Match area in Regex.Matches(page, "<textarea[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-            {
-                form[WebUtility.HtmlDecode(area.Groups[1].Value)] = WebUtility.HtmlDecode(area.Groups[2].Value).TrimStart('\r', '\n');
-            }
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                form[fields[i]] = fields[i + 1];
-            }
-            return form;
-        }
-    }
-
     private static string Field(string page, string name)
     {
         return Browser.Form(page)[name];
@@ -284,8 +228,12 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         string text = UI + "PropertyEdit.aspx?pid=" + Block("Text");
         string form = editor.Get(text);
         string tabs = string.Join(" ", Regex.Matches(form, "GalviniaTabStrip_Select[^>]*>([^<]+)<").Cast<Match>().Select(m => m.Groups[1].Value));
-        editor.Post(text, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$Heading$Value", "Welcome to the lake",
+        string saved = editor.Post(text, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$Heading$Value", "Welcome to the lake",
             "ctl00$MainRegion$advancedPropertyForm$PageStopPublish$Value", "2030-01-01T00:00:00", "ctl00$MainRegion$txtNote", "Shorter for the summer", SubmitName(form, "Save"), "Save"));
+        // The on-page editor names the block's saved version in the page's structure (PropertySaveCompleteEvent) and publishes the page.
+        string start = editor.Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+        string structure = Regex.Replace(Field(start, "ctl00$hiddenPageStruct"), "pid=\"" + Block("Text") + "\" wid=\"\\d+\"", "pid=\"" + Block("Text") + "\" wid=\"" + Regex.Match(saved, "WorkPageID:(\\d+)").Groups[1].Value + "\"");
+        editor.Post("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8", Browser.Form(start, "ctl00$hiddenPageStruct", structure, "ctl00$hiddenExtensionPageDirty", "True", "__EVENTTARGET", "ctl00$ctl06$btnSaveAndPublish"));
         string again = editor.Get(text);
         string image = editor.Get(UI + "PropertyEdit.aspx?pid=" + Block("YouTube"));
         string page = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Start.aspx?id=4");

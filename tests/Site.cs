@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using EPiServer.Framework.Initialization;
 
@@ -124,5 +128,78 @@ public static class Site
     public static void Result(string text)
     {
         AppDomain.CurrentDomain.SetData("result", text);
+    }
+}
+
+/// <summary>A signed-in browser: keeps the sign-in cookie, does not follow redirects.</summary>
+public sealed class Browser
+{
+    private readonly CookieContainer _jar = new CookieContainer();
+    private readonly string _address;
+    public HttpStatusCode Status;
+    public string Location;
+
+    public Browser(string address, string user)
+    {
+        _address = address;
+        if (user != null)
+        {
+            Post("/Login.aspx", new NameValueCollection { { "username", user }, { "password", user } });
+        }
+    }
+
+    public string Get(string path) { return Send(path, null); }
+
+    public string Post(string path, NameValueCollection form) { return Send(path, form); }
+
+    /// <summary>Posts the fields as multipart data with the text as the file of the field "package".</summary>
+    public string Upload(string path, string file, params string[] fields)
+    {
+        string boundary = "----" + Guid.NewGuid().ToString("N");
+        var body = new StringBuilder();
+        for (int i = 0; i < fields.Length; i += 2)
+        {
+            body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fields[i] + "\"\r\n\r\n" + fields[i + 1] + "\r\n");
+        }
+        body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"package\"; filename=\"package.episerverdata\"\r\n\r\n" + file + "\r\n--" + boundary + "--\r\n");
+        return Send(path, "multipart/form-data; boundary=" + boundary, Encoding.UTF8.GetBytes(body.ToString()));
+    }
+
+    private string Send(string path, NameValueCollection form)
+    {
+        return Send(path, "application/x-www-form-urlencoded", form == null ? null : Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => Uri.EscapeDataString(k) + "=" + Uri.EscapeDataString(form[k] ?? "")))));
+    }
+
+    private string Send(string path, string contentType, byte[] body)
+    {
+        HttpWebResponse answer = Site.Send(path.StartsWith("http") ? path : _address + path, _jar, false, contentType, body);
+        Status = answer.StatusCode;
+        Location = answer.Headers["Location"];
+        using (var reader = new StreamReader(answer.GetResponseStream())) { return reader.ReadToEnd(); }
+    }
+
+    /// <summary>The page's form fields as the browser posts them (checked boxes, first or selected options), with the given ones.</summary>
+    public static NameValueCollection Form(string page, params string[] fields)
+    {
+        var form = new NameValueCollection();
+        foreach (Match input in Regex.Matches(page, "<input\\b[^<]*>"))
+        {
+            var attributes = Regex.Matches(input.Value, "(\\w+)=\"([^\"]*)\"").Cast<Match>().GroupBy(a => a.Groups[1].Value).ToDictionary(a => a.Key, a => WebUtility.HtmlDecode(a.First().Groups[2].Value));
+            string type = attributes.ContainsKey("type") ? attributes["type"] : "text";
+            if (!attributes.ContainsKey("name") || type == "submit" || type == "button" || type == "image" || ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")))
+            {
+                continue;
+            }
+            form[attributes["name"]] = attributes.ContainsKey("value") ? attributes["value"] : type == "checkbox" ? "on" : "";
+        }
+        foreach (Match area in Regex.Matches(page, "<textarea[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+        {
+            form[WebUtility.HtmlDecode(area.Groups[1].Value)] = WebUtility.HtmlDecode(area.Groups[2].Value).TrimStart('\r', '\n');
+        }
+        for (int i = 0; i < fields.Length; i += 2)
+        {
+            form[fields[i]] = fields[i + 1];
+        }
+        return form;
     }
 }

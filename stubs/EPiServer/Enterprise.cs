@@ -118,7 +118,7 @@ namespace EPiServer.Core.Transfer
         }
 
         /// <summary>Saves the page: over the page of the same GUID when there is one here, else as a new page under
-    /// its parent (under the root when its parent is not here: the caller moves it).</summary>
+    /// its parent (under the root when its parent is not here: the caller moves it), of the page type here of the package's name.</summary>
         public PageReference Import(TransferPageData page, Security.AccessLevel access)
         {
             var values = page.RawPageData.Property.ToDictionary(p => p.Name, StringComparer.OrdinalIgnoreCase);
@@ -133,7 +133,7 @@ namespace EPiServer.Core.Transfer
             PageData target = PageReference.IsNullOrEmpty(existing)
                 ? DataFactory.Instance.GetDefaultPageData(Store.Instance.Pages.ContainsKey(parent.ID) ? parent : PageReference.RootPage, DataAbstraction.PageType.Load(values["PageTypeName"].Value).ID)
                 : DataFactory.Instance.GetPage(existing).CreateWritableClone();
-            foreach (RawProperty property in page.RawPageData.Property.Where(p => !p.IsNull && target.Property[p.Name] != null && p.Name != "PageLink" && p.Name != "PageParentLink" && p.Name != "PageWorkStatus"))
+            foreach (RawProperty property in page.RawPageData.Property.Where(p => !p.IsNull && target.Property[p.Name] != null && p.Name != "PageLink" && p.Name != "PageParentLink" && p.Name != "PageWorkStatus" && p.Name != "PageTypeID"))
             {
                 target.Property[property.Name].ParseToSelf(property.Value);
             }

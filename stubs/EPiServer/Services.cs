@@ -763,19 +763,14 @@ namespace EPiServer.DataAccess
         SkipValidation = 512
     }
 
-    /// <summary>Direct database access, as the CMS's own SQL Server database is reached; it is not to be had here.</summary>
+    /// <summary>Direct access to the CMS's database, which here is the stand-in's store: a command runs a stored procedure on it (see StoreCommand).</summary>
     public abstract class DataAccessBase
     {
         protected T Execute<T>(Func<T> action) { return action(); }
 
         protected IDbCommand CreateCommand(string storedProcedure)
         {
-            var connection = new System.Data.SqlClient.SqlConnection(ConfigurationManager.ConnectionStrings[Configuration.Settings.Instance.ConnectionStringName].ConnectionString);
-            connection.Open();
-            IDbCommand command = connection.CreateCommand();
-            command.CommandType = CommandType.StoredProcedure;
-            command.CommandText = storedProcedure;
-            return command;
+            return new StoreCommand { CommandType = CommandType.StoredProcedure, CommandText = storedProcedure };
         }
     }
 
