@@ -134,11 +134,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         return (string)version.Element("Properties").Elements("PropertyRecord").FirstOrDefault(p => (string)p.Attribute("Name") == name)?.Element("Value");
     }
 
-    /// <summary>
-    /// The start page in the on-page editor at its newest version that names its blocks' pages, as
-    /// the version list links it. (The published version the installer leaves names its blocks by
-    /// their package links only; viewing the page makes versions that name the blocks' pages.)
-    /// </summary>
+    /// <summary>The start page in the on-page editor at its newest version that names its blocks' pages, as the version list links it.</summary>
     private string NewestStartPage(Browser browser, out string link)
     {
         browser.Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
