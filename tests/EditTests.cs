@@ -635,6 +635,21 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Equal(Regex.Replace(before, "_\\d+", ""), Regex.Replace(after, "_\\d+", ""));
     }
 
+    [Fact]
+    public void AMapPlacedInAPagesTextShowsOnThePageAndReopens()
+    {
+        var editor = new Browser(site.Address, "editor");
+        const string panel = "/UI/Edit/EditPanel.aspx?id=56";
+        const string map = "EPiServer.DemoSite.DynamicContents.MapDynamicContent, EPiServer.DemoSite";
+        string chosen = editor.Post(panel, Browser.Form(editor.Get(panel), "__EVENTTARGET", "MainBody_DynamicContent", "MainBody_DynamicContent", map));
+        editor.Post(panel, Browser.Form(chosen, "MainBody_DynamicContent", map, "MainBody_DynamicContent0$Address", "Lake Road 1", "MainBody_DynamicContent0$MapWidth", "400", "MainBody_DynamicContent0$MapHeight", "tall", "Save", "Save"));
+        string page = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/OrdinaryPage.aspx?id=56");
+        string reopened = editor.Get(panel);
+
+        Assert.Contains("<p>Take the lake road.</p><div class=\"map\" style=\"width:400px;height:0px\" data-address=\"Lake Road 1\"", page);
+        Assert.Equal("Lake Road 1", Field(reopened, "MainBody_DynamicContent0$Address"));
+    }
+
     /// <summary>The page's form fields with every row of the postings grid checked.</summary>
     private static NameValueCollection Checked(string page, params string[] fields)
     {

@@ -1,6 +1,6 @@
 // Stand-in for the CMS's property controls and edit helpers (EPiServer.Web.PropertyControls,
 // EPiServer.Web.WebControls, EPiServer.Editor, EPiServer.DynamicContent, EPiServer.Filters, EPiServer.Shell): plain controls
-// that show a property's value, or a text box to edit it, a page list and a property view.
+// that show a property's value (XHTML text with its dynamic content items), or a text box to edit it, a page list and a property view.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -40,6 +40,30 @@ namespace EPiServer.DynamicContent
         PropertyDataCollection Properties { get; }
         string State { get; set; }
         bool RendersWithControl { get; }
+    }
+
+    /// <summary>
+    /// The stand-in's own markup of a dynamic content item in a text property: an empty element that
+    /// names the plug-in's type and holds its State, &lt;div data-dynamiccontent="type, assembly" data-state="state"&gt;&lt;/div&gt;.
+    /// </summary>
+    internal static class DynamicContentMarkup
+    {
+        internal static readonly System.Text.RegularExpressions.Regex Item = new System.Text.RegularExpressions.Regex("<div data-dynamiccontent=\"([^\"]*)\" data-state=\"([^\"]*)\"></div>");
+
+        /// <summary>The item's plug-in, given its State (an empty State is none).</summary>
+        internal static IDynamicContent Create(System.Text.RegularExpressions.Match item)
+        {
+            var content = (IDynamicContent)Activator.CreateInstance(Type.GetType(System.Web.HttpUtility.HtmlDecode(item.Groups[1].Value), true));
+            content.State = item.Groups[2].Value.Length == 0 ? null : System.Web.HttpUtility.HtmlDecode(item.Groups[2].Value);
+            return content;
+        }
+
+        internal static string Markup(IDynamicContent content)
+        {
+            Type type = content.GetType();
+            return "<div data-dynamiccontent=\"" + System.Web.HttpUtility.HtmlAttributeEncode(type.FullName + ", " + type.Assembly.GetName().Name)
+                + "\" data-state=\"" + System.Web.HttpUtility.HtmlAttributeEncode(content.State) + "\"></div>";
+        }
     }
 }
 
@@ -202,6 +226,24 @@ namespace EPiServer.Web.PropertyControls
     public class PropertyStringControl : PropertyTextBoxControl { }
 
     public class PropertyLongStringControl : PropertyTextBoxControl { }
+
+    /// <summary>Shows XHTML text; each dynamic content item in it shows through its plug-in (its control when it renders with one, else its markup).</summary>
+    public class PropertyXhtmlStringControl : PropertyLongStringControl
+    {
+        public override void CreateDefaultControls()
+        {
+            string text = PropertyData.ToWebString();
+            int at = 0;
+            foreach (System.Text.RegularExpressions.Match item in DynamicContent.DynamicContentMarkup.Item.Matches(text))
+            {
+                Controls.Add(new LiteralControl(text.Substring(at, item.Index - at)));
+                DynamicContent.IDynamicContent content = DynamicContent.DynamicContentMarkup.Create(item);
+                Controls.Add(content.RendersWithControl ? content.GetControl(Page as PageBase) : new LiteralControl(content.Render(Page as PageBase)));
+                at = item.Index + item.Length;
+            }
+            Controls.Add(new LiteralControl(text.Substring(at)));
+        }
+    }
 }
 
 namespace EPiServer.Core

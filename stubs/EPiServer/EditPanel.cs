@@ -2,6 +2,7 @@
 // web.config): a plain form of a page's properties with their edit controls, saved on post, and
 // the edit panel's plug-in controls (areas EditPanel and PageEditGenericTab) below it as tabs; with
 // ?dynamic=true the dynamic properties dialog (the page's own values of the dynamic properties).
+// A text (XHTML) property offers the dynamic content plug-ins, each item edited through its plug-in's Url control.
 using System;
 using System.Linq;
 using System.Web;
@@ -10,6 +11,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
+using EPiServer.DynamicContent;
 using EPiServer.PlugIn;
 using EPiServer.Security;
 
@@ -18,6 +20,7 @@ namespace EPiServer.UI.Edit
     public partial class EditPanel
     {
         private HtmlForm _form;
+        private readonly System.Collections.Generic.List<Action> _dynamicContentSaves = new System.Collections.Generic.List<Action>();
 
         /// <summary>Builds the form when served as the panel itself: each property the page's type defines, then the plug-in tabs.</summary>
         protected override void OnInit(EventArgs e)
@@ -54,11 +57,16 @@ namespace EPiServer.UI.Edit
                 _form.Controls.Add(new LiteralControl("<div class=\"property\"><label>" + HttpUtility.HtmlEncode(property.EditCaption ?? property.Name) + "</label> "));
                 _form.Controls.Add((Control)control);
                 _form.Controls.Add(new LiteralControl("</div>"));
+                if (control is EPiServer.Web.PropertyControls.PropertyXhtmlStringControl)
+                {
+                    AddDynamicContent(property);
+                }
             }
             var save = new Button { ID = "Save", Text = "Save" };
             save.Click += delegate
             {
                 PrepareForSave();
+                _dynamicContentSaves.ForEach(s => s());
                 if (dynamic)
                 {
                     dynamics.ForEach(d => d.Save());
@@ -94,6 +102,44 @@ namespace EPiServer.UI.Edit
                     _form.Controls.Remove(heading);
                     _form.Controls.Remove(plugIn);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A text property's dynamic content: the DynamicContent plug-ins to choose from, and the Url control of each
+        /// item in the text and of the one chosen, given the item as Content. On Save each control stores its input
+        /// (SaveValue) and the item's State goes back in its place in the text, a new item at its end.
+        /// </summary>
+        private void AddDynamicContent(PropertyData property)
+        {
+            Func<Type, GuiPlugInAttribute> plugIn = t => (GuiPlugInAttribute)t.GetCustomAttributes(typeof(GuiPlugInAttribute), false)[0];
+            var choose = new DropDownList { ID = property.Name + "_DynamicContent", AutoPostBack = true };
+            choose.Items.Add(string.Empty);
+            var plugIns = PlugInLocator.FindTypes(t => t.IsDefined(typeof(GuiPlugInAttribute), false) && (plugIn(t).Area & PlugInArea.DynamicContent) != 0).OrderBy(t => t.FullName).ToList();
+            plugIns.ForEach(t => choose.Items.Add(new ListItem(plugIn(t).DisplayName ?? t.Name, t.FullName + ", " + t.Assembly.GetName().Name)));
+            _form.Controls.Add(choose);
+            var items = DynamicContentMarkup.Item.Matches(property.ToString()).Cast<System.Text.RegularExpressions.Match>().Select(DynamicContentMarkup.Create).ToList();
+            Type chosen = plugIns.FirstOrDefault(t => t.FullName + ", " + t.Assembly.GetName().Name == Request.Form[choose.UniqueID]);
+            if (chosen != null)
+            {
+                items.Add((IDynamicContent)Activator.CreateInstance(chosen));
+            }
+            for (int i = 0; i < items.Count; i++)
+            {
+                int index = i;
+                IDynamicContent content = items[i];
+                Control edit = LoadControl(Cased(plugIn(content.GetType()).Url));
+                edit.ID = choose.ID + i;
+                edit.GetType().GetProperty("Content").SetValue(edit, content);
+                _form.Controls.Add(edit);
+                _dynamicContentSaves.Add(delegate
+                {
+                    edit.GetType().GetMethod("SaveValue").Invoke(edit, null);
+                    string text = property.ToString();
+                    var found = DynamicContentMarkup.Item.Matches(text);
+                    property.Value = index < found.Count ? text.Remove(found[index].Index, found[index].Length).Insert(found[index].Index, DynamicContentMarkup.Markup(content)) : text + DynamicContentMarkup.Markup(content);
+                    choose.SelectedIndex = 0;
+                });
             }
         }
 

@@ -358,6 +358,7 @@ namespace EPiServer.SpecializedProperties
         public override EditorToolOption EditorToolOptions { get; set; } = EditorToolOption.All;
         public override object Value { get { return base.Value; } set { base.Value = value == null ? null : ParseToXhtmlString(value.ToString()); } }
         public virtual string ParseToXhtmlString(string unparsedString) { return unparsedString; }
+        public override IPropertyControl CreatePropertyControl() { return new Web.PropertyControls.PropertyXhtmlStringControl(); }
 
         /// <summary>The page that the property belongs to.</summary>
         public PageReference PageLink { get { return OwnerLink; } }
