@@ -355,6 +355,7 @@ public class CommunityTests : IClassFixture<CommunitySite>
         string Post(Visitor who, string type, string id, string body) => who.Call("CommunityComment", "PostComment", "{'entityType':'" + type + "','entityID':'" + id + "','header':'Re','body':'" + body + "'}");
         string anonymous = Post(new Visitor(_site.Address), "BlogEntry", entry.ToString(), "Hello?");
         string badEntity = Post(owner, "BlogEntry", "soup", "Which entry?");
+        string noEntry = Post(owner, "BlogEntry", "99999", "Which soup?");
         Post(owner, "BlogEntry", entry.ToString(), "Add pepper.");
         Post(owner, "Image", image, "Crusty.");
         Post(owner, "PageEntity", product, "Is there a kitchen?");
@@ -368,6 +369,7 @@ public class CommunityTests : IClassFixture<CommunitySite>
 
         Assert.Contains("\"IsSuccess\":false", anonymous);
         Assert.Contains("\"IsSuccess\":false", badEntity);
+        Assert.Contains("ArgumentNullException", noEntry);
         Assert.Contains("Add pepper.", onEntry);
         Assert.Contains("Crusty.", onImage);
         Assert.Contains("Is there a kitchen?", onProduct);

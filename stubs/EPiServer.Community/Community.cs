@@ -150,6 +150,7 @@ namespace EPiServer.Community.Blog
 
         public EntryComment AddEntryComment(EntryComment comment)
         {
+            EntityValidator.ValidateIsCommittedEntity(comment.Entry, "entry");
             Store.EnsureSaved(comment.Author);
             return Comments.Add(comment);
         }

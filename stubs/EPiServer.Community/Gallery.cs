@@ -189,6 +189,7 @@ namespace EPiServer.Community.ImageGallery
 
         public ImageComment AddImageComment(ImageComment comment)
         {
+            EntityValidator.ValidateIsCommittedEntity(comment.Image, "image");
             Store.EnsureSaved(comment.Author);
             return _comments.Add(comment);
         }
