@@ -22,7 +22,13 @@ namespace Galvinia.Extension.UI.Edit
         protected void Page_Load(object sender, EventArgs e)
         {
             AnalyseParam();
-            if (isValid)
+            // A block dropped from the palette: made on the page being edited, answered as the <cf>
+            // element that the structure posted on Save then holds.
+            if (isValid && Request["typeid"] != null)
+            {
+                Response.Write(ContentFunctionData.Create(new PageReference(pid, wid), int.Parse(Request["typeid"])));
+            }
+            else if (isValid)
             {
                 DataProcess();
             }
