@@ -46,7 +46,7 @@ namespace Galvinia.Extension.UI.Edit
         protected Label lblDescription;
 
         private AccessControl _accessControl;
-        private UsingInPages _usedInPages;
+        private PagesUsingGlobalFunction _usedInPages;
         private PageData _currentPage;
         private PageReference _currentLink;
         private bool _isGlobalFunction = false;
@@ -97,12 +97,6 @@ namespace Galvinia.Extension.UI.Edit
             if (CurrentPage == null) return;
 
             _accessControl.SetACL(CurrentPage.ACL);
-
-            if (_usedInPages != null)
-            {
-                PageDataCollection usedPages = ContentFunctionDataManager.UsedInPages(CurrentPage.PageLink);
-                _usedInPages.DataSource = usedPages;
-            }
 
             base.DataBind();
         }
@@ -220,7 +214,8 @@ namespace Galvinia.Extension.UI.Edit
                 }
 
                 // The pages that use the shared function are listed on the last tab.
-                _usedInPages = LoadControl("Controls/UsingInPages.ascx") as UsingInPages;
+                _usedInPages = LoadControl("Controls/PagesUsingGlobalFunction.ascx") as PagesUsingGlobalFunction;
+                _usedInPages.GlobalFunction = _contentFunction;
                 oPageView6.Controls.Add(_usedInPages);
             }
         }

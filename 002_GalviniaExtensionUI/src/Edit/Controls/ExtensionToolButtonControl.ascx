@@ -1,5 +1,6 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="Galvinia.Extension.UI.Edit.Controls.ExtensionToolButtonControl" %>
 <%@ Register TagPrefix="Extension" TagName="FunctionBar" Src="FunctionBar.ascx" %>
+<%@ Register TagPrefix="Extension" TagName="GlobalBlockDialog" Src="GlobalBlockDialog.ascx" %>
 <asp:PlaceHolder ID="messageContainer" runat="server"><div><asp:Literal ID="message" runat="server" /></div></asp:PlaceHolder>
 <div>
     <span id="SaveContainer" runat="server">
@@ -9,7 +10,7 @@
         <asp:LinkButton ID="btnSaveAndView" runat="server" OnClick="SaveAndView_Click" OnPreRender="Button_PreRender" Text='<%# TranslateText("SaveAndView") %>' />
     </span>
     <span id="SaveAndViewGlobalFunctionContainer" runat="server">
-        <asp:LinkButton ID="btnSaveAndViewGlobalFunction" runat="server" OnClick="SaveAndView_Click" OnPreRender="Button_PreRender" Text='<%# TranslateText("SaveAndView") %>' OnClientClick='<%# IsGlobalFunctionInUsed() ? "return confirm(\"" + TranslateText("GlobalFunctionInUseConfirm") + "\");" : "" %>' />
+        <asp:LinkButton ID="btnSaveAndViewGlobalFunction" runat="server" OnClick="Save_Click" OnPreRender="Button_PreRender" Text='<%# TranslateText("SaveAndView") %>' OnClientClick='<%# IsGlobalFunctionInUsed() ? "return confirm(\"" + TranslateText("GlobalFunctionInUseConfirm") + "\");" : "" %>' />
     </span>
     <span id="SaveAndPublishContainer" runat="server">
         <asp:LinkButton ID="btnSaveAndPublish" runat="server" OnClick="Publish_Click" OnPreRender="Button_PreRender" Text='<%# TranslateText("SaveAndPublish") %>' />
@@ -45,3 +46,4 @@
     </span>
 </div>
 <Extension:FunctionBar ID="functionBar" runat="server" />
+<Extension:GlobalBlockDialog ID="globalBlockDialog" runat="server" />

@@ -1,4 +1,5 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="Galvinia.Extension.UI.Edit.Controls.GlobalBlockDialog" %>
+<%@ Register TagPrefix="EPiServerUI" Namespace="EPiServer.UI.WebControls" Assembly="EPiServer" %>
 <%@ Register TagPrefix="ComponentArt" Namespace="Galvinia.ComponentArt.Web.UI" Assembly="Galvinia.ComponentArt.Web.UI" %>
 <ComponentArt:Dialog ID="oDialog" runat="server">
     <span id="SpanTitle" runat="server"></span>
@@ -38,4 +39,5 @@
             </asp:Repeater>
         </ComponentArt:PageView>
     </ComponentArt:MultiPage>
+    <EPiServerUI:ToolButton runat="server" Text="Save" OnClick="Save_Click" />
 </ComponentArt:Dialog>

@@ -4,10 +4,12 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using EPiServer.Core;
 using EPiServer.DataAbstraction;
 
 using Galvinia.Extension.Common;
 using Galvinia.Extension.Controllers;
+using Galvinia.Extension.Core;
 using Galvinia.ComponentArt.Web.UI;
 
 namespace Galvinia.Extension.UI.Edit.Controls
@@ -100,6 +102,24 @@ namespace Galvinia.Extension.UI.Edit.Controls
             }
 
             this.oTabStrip.SelectedTab = oTabStrip.Tabs[0];
+        }
+
+        /// <summary>
+        /// Saves the block chosen on the page (its structure as the on-page editor holds it, and the
+        /// page it is on, in the hidden fields) as a global block with the dialog's values.
+        /// </summary>
+        protected void Save_Click(object sender, EventArgs e)
+        {
+            string name = txtGlobalFunctionName.Text.Trim();
+            if (GlobalFunctionManager.IsExist(name))
+            {
+                GlobalFunctionNameExisted.IsValid = false;
+                GlobalFunctionNameExisted.ErrorMessage = TranslateText("GlobalFuncNameExisted");
+                return;
+            }
+            ContentFunctionData block = Serializer.Deserialize<ContentFunctionData>(oInputPageStruct.Value);
+            block.ExtensionPageLink = PageReference.Parse(oInputPageReference.Value);
+            GlobalFunctionManager.CreateGlobalFunction(block, name, txtGlobalFunctionDesc.Text.Trim(), chkVisible.Checked, string.Empty, Request.Form["GlobalBlockCategory"]);
         }
 
         #region Utilities
