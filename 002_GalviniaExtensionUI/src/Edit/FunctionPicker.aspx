@@ -12,7 +12,7 @@
         <asp:TreeView ID="pageTree" runat="server" />
         <asp:TreeView ID="functionTree" runat="server" />
         <input type="button" id="selectButton" value="OK" disabled="disabled"
-            onclick="window.returnValue = { page: selectedPage, pageName: selectedPageName, func: selectedFunction, functionName: selectedFunctionName }; window.close();" />
+            onclick="window.returnValue = [selectedPage, selectedPageName, selectedFunction || '', selectedFunctionName].join('|'); window.close();" />
     </form>
 </body>
 </html>
