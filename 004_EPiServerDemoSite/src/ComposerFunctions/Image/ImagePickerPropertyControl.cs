@@ -158,16 +158,15 @@ namespace EPiServer.DemoSite.ComposerFunctions.Image
                 SimpleImage currentImage = Serializer.Deserialize<SimpleImage>(ImagePickerProperty.Value.ToString());
                 if (currentImage != null)
                 {
-                    _hiddenImageNameTextBox.Text = currentImage.Name;
                     if (!String.IsNullOrEmpty(currentImage.ParentFolderValuePath))
                     {
                         TreeNode node = _folderTree.FindNode(currentImage.ParentFolderValuePath);
                         if (node != null)
                         {
 
-                            // Only the Selected flag is set here, so SelectedNodeChanged does not
-                            // run for this restore; the grid is filled directly by BindImages
-                            // instead.
+                            // Mono raises SelectedNodeChanged for this restore (it clears the image
+                            // name, so the name is set after); the grid is filled directly by
+                            // BindImages.
                             node.Selected = true;
                             node.Select();
                             _hiddenPathTextBox.Text = node.ValuePath;
@@ -175,6 +174,7 @@ namespace EPiServer.DemoSite.ComposerFunctions.Image
                             BindImages(node.DataPath);
                         }
                     }
+                    _hiddenImageNameTextBox.Text = currentImage.Name;
                 }
             }
 

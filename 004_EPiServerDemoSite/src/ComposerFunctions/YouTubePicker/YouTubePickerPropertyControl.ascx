@@ -1,2 +1,2 @@
 <%@ Control Language="C#" %>
-<input type="text" id="youtubePickerSelectedUrl" runat="server" />
+<input type="text" id="youtubePickerSelectedUrl" runat="server" value='<%# ((EPiServer.Core.IPropertyControl)Parent).PropertyData %>' />
