@@ -18,7 +18,7 @@ namespace Galvinia.Extension.Core
     /// it is shown on and the view mode before it renders; its ExtensionContentArea controls are
     /// the content areas that can hold other blocks.
     /// </summary>
-    public class BaseContentFunction : UserControl, IFunctionSource
+    public class BaseContentFunction : UserControl, IFunctionSource, IPageSource
     {
         private static readonly Logger logger = new Logger(typeof(BaseContentFunction));
         private string _message;
@@ -37,6 +37,19 @@ namespace Galvinia.Extension.Core
         /// The page that the block is shown on.
         /// </summary>
         public PageData CurrentPage { get; set; }
+
+        /// <summary>
+        /// The host's controls inside the block (a form, whose postings are kept under the page
+        /// that holds it) see the block's own page.
+        /// </summary>
+        PageData IPageSource.CurrentPage
+        {
+            get { return ContentFunctionData == null ? CurrentPage : ContentFunctionData.FunctionPageData; }
+        }
+
+        PageDataCollection IPageSource.GetChildren(PageReference pageLink) { return DataFactory.Instance.GetChildren(pageLink); }
+
+        PageData IPageSource.GetPage(PageReference pageLink) { return DataFactory.Instance.GetPage(pageLink); }
 
         public ExtensionGeneric.ViewMode ViewMode { get; set; }
 
