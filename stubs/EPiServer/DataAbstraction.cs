@@ -87,14 +87,15 @@ namespace EPiServer.DataAbstraction
                     }
                     else
                     {
-                        AccessEntries.ForEach(r => _acl.Add(new AccessControlEntry(r.Name, r.Access, r.EntityType)));
+                        Array.ForEach(AccessEntries, r => _acl.Add(new AccessControlEntry(r.Name, r.Access, r.EntityType)));
                     }
                 }
                 return _acl;
             }
         }
 
-        public List<AceRecord> AccessEntries { get; set; }
+        /// <summary>The stored entries; an array, so that a type stored with none reads back as null (a list would read back empty).</summary>
+        public AceRecord[] AccessEntries { get; set; }
 
         /// <summary>The types that pages of this type may have as children and that the user may create.</summary>
         public IList<PageType> FilterAllowedChildTypes(IEnumerable<PageType> pageTypes, System.Security.Principal.IPrincipal user)
@@ -139,7 +140,7 @@ namespace EPiServer.DataAbstraction
                 }
                 if (_acl != null)
                 {
-                    AccessEntries = _acl.Values.Select(e => new AceRecord { Name = e.Name, Access = e.Access, EntityType = e.EntityType }).ToList();
+                    AccessEntries = _acl.Values.Select(e => new AceRecord { Name = e.Name, Access = e.Access, EntityType = e.EntityType }).ToArray();
                 }
                 data.PageTypes.RemoveAll(t => t.ID == ID);
                 data.PageTypes.Add(this);

@@ -1,7 +1,8 @@
 // Stand-in for the CMS's edit panel (Settings.UIUrl + "Edit/EditPanel.aspx?id=", registered in
 // web.config): a plain form of a page's properties with their edit controls, saved on post, and
 // the edit panel's plug-in controls (areas EditPanel and PageEditGenericTab) below it as tabs; with
-// ?dynamic=true the dynamic properties dialog (the page's own values of the dynamic properties).
+// ?dynamic=true the dynamic properties dialog (the page's own values of the dynamic properties);
+// with ?parent=N&type=T a new page of the type under the parent.
 using System;
 using System.Linq;
 using System.Web;
@@ -27,11 +28,14 @@ namespace EPiServer.UI.Edit
             {
                 return;
             }
-            if (!CurrentPage.GetSecurityDescriptor().HasAccess(PrincipalInfo.CurrentPrincipal, AccessLevel.Edit))
+            // With ?parent=N&type=T (the new page dialog's links) a new page of the type under the parent, saved as a page of its own.
+            PageReference parent;
+            bool create = PageReference.TryParse(Request.QueryString["parent"], out parent);
+            CurrentPage = create ? DataFactory.Instance.GetDefaultPageData(parent, int.Parse(Request.QueryString["type"])) : CurrentPage.CreateWritableClone();
+            if (!CurrentPage.GetSecurityDescriptor().HasAccess(PrincipalInfo.CurrentPrincipal, create ? AccessLevel.Create : AccessLevel.Edit))
             {
                 throw new HttpException(403, "No edit access to page " + CurrentPageLink);
             }
-            CurrentPage = CurrentPage.CreateWritableClone();
             _form = new HtmlForm { ID = "aspnetForm" };
             Controls.Add(new LiteralControl("<html><head><title>" + HttpUtility.HtmlEncode(CurrentPage.PageName) + "</title></head><body>"));
             Controls.Add(_form);
@@ -40,7 +44,7 @@ namespace EPiServer.UI.Edit
             bool dynamic = Request.QueryString["dynamic"] == "true";
             var dynamics = PageDefinition.ListDynamic().Select(d => DynamicProperty.Load(CurrentPageLink, d.Name)).ToList();
             dynamics.ForEach(d => { if (d.Status != DynamicPropertyStatus.Defined) d.PropertyValue.Value = null; });
-            foreach (PropertyData property in dynamic ? dynamics.Select(d => d.PropertyValue).ToList() : CurrentPage.Property.Cast<PropertyData>().Where(p => p.PageDefinitionID > 0 && p.DisplayEditUI && !p.IsDynamicProperty).ToList())
+            foreach (PropertyData property in dynamic ? dynamics.Select(d => d.PropertyValue).ToList() : CurrentPage.Property.Cast<PropertyData>().Where(p => (p.PageDefinitionID > 0 || p.Name == "PageName") && p.DisplayEditUI && !p.IsDynamicProperty).ToList())
             {
                 IPropertyControl control = property.CreatePropertyControl();
                 if (control == null)
@@ -59,6 +63,10 @@ namespace EPiServer.UI.Edit
             save.Click += delegate
             {
                 PrepareForSave();
+                if (!IsValid)
+                {
+                    return;
+                }
                 if (dynamic)
                 {
                     dynamics.ForEach(d => d.Save());
@@ -66,7 +74,12 @@ namespace EPiServer.UI.Edit
                 }
                 SavePageHandler.RequestedSaveAction = EPiServer.DataAccess.SaveAction.Publish | EPiServer.DataAccess.SaveAction.ForceNewVersion;
                 SavePage();
+                if (create)
+                {
+                    Response.Redirect("EditPanel.aspx?id=" + CurrentPage.PageLink.ID);
+                }
             };
+            _form.Controls.Add(new ValidationSummary());
             _form.Controls.Add(save);
             AddPlugIns();
         }

@@ -136,7 +136,10 @@ namespace EPiServer.Security
                 {
                     throw new PageNotFoundException(PageLink);
                 }
-                node.ACL = Copy();
+                // Changed in place: the pages read before hold this list.
+                var entries = Values.ToList();
+                node.ACL.Clear();
+                entries.ForEach(node.ACL.Add);
                 Store.Instance.Save();
             }
         }

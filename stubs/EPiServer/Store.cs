@@ -201,7 +201,8 @@ namespace EPiServer
                 copy.Property.Remove(definition.Name);
                 copy.Property.Add(value);
             }
-            copy.ACL = Node(stored.PageLink.ID).ACL.Copy();
+            // The page's own list (access belongs to the page, not to a version), so a page read earlier answers with its current access.
+            copy.ACL = Node(stored.PageLink.ID).ACL;
             copy.ACL.PageLink = new PageReference(stored.PageLink.ID);
             foreach (var property in copy.Property)
             {

@@ -12,7 +12,7 @@
     </asp:PlaceHolder>
     <asp:PlaceHolder ID="extensionPageTypeHolder" runat="server">
         <h3><asp:Label ID="lblExtensionPageType" runat="server" /></h3>
-        <asp:DataGrid ID="ExtensionPageTypeList" runat="server" AutoGenerateColumns="false" ShowHeader="false">
+        <asp:DataGrid ID="ExtensionPageTypeList" runat="server" AutoGenerateColumns="false" ShowHeader="false" EnableViewState="false">
             <Columns>
                 <asp:TemplateColumn>
                     <ItemTemplate><%# Server.HtmlEncode(TranslateName((EPiServer.DataAbstraction.PageType)Container.DataItem)) %></ItemTemplate>
@@ -25,7 +25,7 @@
     </asp:PlaceHolder>
     <asp:PlaceHolder ID="standardPageTypeHolder" runat="server">
         <h3><asp:Label ID="lblStandardPageType" runat="server" /></h3>
-        <asp:DataGrid ID="StandardPageTypeList" runat="server" AutoGenerateColumns="false" ShowHeader="false">
+        <asp:DataGrid ID="StandardPageTypeList" runat="server" AutoGenerateColumns="false" ShowHeader="false" EnableViewState="false">
             <Columns>
                 <asp:TemplateColumn>
                     <ItemTemplate><%# Server.HtmlEncode(TranslateName((EPiServer.DataAbstraction.PageType)Container.DataItem)) %></ItemTemplate>
