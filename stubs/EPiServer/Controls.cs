@@ -162,14 +162,12 @@ namespace EPiServer.Web.PropertyControls
             CopyWebAttributes(target);
         }
 
-        /// <summary>Shows the message as a failed validation of the edit form.</summary>
+        /// <summary>Shows the message as a failed validation of the edit form (one that validating the page again keeps).</summary>
         public void AddErrorValidator(string message)
         {
-            var validator = new CustomValidator { ErrorMessage = message, IsValid = false, ValidationGroup = ValidationGroup, Display = ValidatorDisplay.None };
-            Controls.Add(validator);
             if (Page != null)
             {
-                Page.Validators.Add(validator);
+                Page.Validators.Add(new WebControls.StaticValidator(message));
             }
         }
     }
@@ -193,9 +191,22 @@ namespace EPiServer.Web.PropertyControls
             _textBox.Text = PropertyData.ToString();
         }
 
+        /// <summary>A required value left empty, or text the property cannot read, is a failed validation.</summary>
         public override void ApplyEditChanges()
         {
-            PropertyData.ParseToSelf(_textBox.Text);
+            if (PropertyData.IsRequired && string.IsNullOrWhiteSpace(_textBox.Text))
+            {
+                AddErrorValidator(string.Format(LanguageManager.Instance.Translate("/validation/required"), PropertyData.TranslateDisplayName()));
+                return;
+            }
+            try
+            {
+                PropertyData.ParseToSelf(_textBox.Text);
+            }
+            catch (FormatException)
+            {
+                AddErrorValidator(string.Format(LanguageManager.Instance.Translate("/validation/invalidvalue"), PropertyData.TranslateDisplayName(), _textBox.Text));
+            }
         }
     }
 

@@ -270,7 +270,7 @@ namespace EPiServer.Core
         {
             yield return new PropertyPageReference { Name = "PageLink" };
             yield return new PropertyPageReference { Name = "PageParentLink" };
-            yield return new PropertyString { Name = "PageName" };
+            yield return new PropertyString { Name = "PageName", IsRequired = true };
             yield return new PropertyNumber { Name = "PageTypeID" };
             yield return new PropertyString { Name = "PageTypeName" };
             yield return new PropertyGuid { Name = "PageGUID" };
