@@ -65,6 +65,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Func<string, int> block = type => (int)pages.First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] " + type && Property(v, "PageName").StartsWith("CF__4_"))).Element("ID");
         ContentFunctionData.Load(new ContentFunctionReference(block("Text"))).SaveAsGlobal("Welcome text", "The hotel's welcome", true);
         ContentFunctionData.Load(new ContentFunctionReference(block("Horizontal line"))).SaveAsGlobal("Thin line", "A line between blocks", true);
+        CategoryManager.CreateExtensionCategory("Lake blocks", "Global blocks about the lake", CategoryManager.GetGlobalBlockRootCategory());
         // A dynamic property for blocks that pages of one type show in one of their areas, as an administrator defines it in the CMS.
         new EPiServer.DataAbstraction.PageDefinition { PageTypeID = 0, Name = "DynamicBlocks", EditCaption = "Dynamic blocks", TypeID = 102 }.Save();
         // The sight page type's main area registered as a content area property, as the page type's "re-register content areas" leaves it.
@@ -262,6 +263,26 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     }
 
     [Fact]
+    public void ABlockMadeOnThePageIsPlacedAndPublished()
+    {
+        var editor = new Browser(site.Address, "editor");
+        const string edit = "/Templates/DemoSite/Pages/Sight.aspx?id=7&DE_VM=8";
+        string page = editor.Get(edit);
+        XDocument structure = XDocument.Parse(Field(page, "ctl00$hiddenPageStruct"));
+        Blocks("Horizontal line", 4, out int line);
+        // The palette's drop: the block is made on the page being edited; the structure that the toolbar posts then holds it.
+        string made = editor.Post(UI + "SaveExtensionPage.aspx", new NameValueCollection { { "pid", (string)structure.Root.Attribute("pid") }, { "wid", (string)structure.Root.Attribute("wid") }, { "typeid", line.ToString() } });
+        XElement block = XDocument.Parse(made).Root;
+        structure.Root.Elements("ca").Single(a => (string)a.Attribute("id") == "BannerArea").Add(block);
+        string publish = Regex.Match(page, "id=\"(\\w+_btnSaveAndPublish)\"").Groups[1].Value.Replace('_', '$');
+        editor.Post(edit, Browser.Form(page, "ctl00$hiddenPageStruct", structure.ToString(), "ctl00$hiddenExtensionPageDirty", "True", "__EVENTTARGET", publish));
+        string view = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Sight.aspx?id=7");
+
+        Assert.Equal("[ExtensionSys] Horizontal line", Property(Versions(int.Parse((string)block.Attribute("pid"))).Last(), "PageTypeName"));
+        Assert.Contains("<hr class=\"\" />", view);
+    }
+
+    [Fact]
     public void ThePagePropertiesDialogRenamesThePage()
     {
         var editor = new Browser(site.Address, "editor");
@@ -275,6 +296,27 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Contains("PagePropertySaveCompleteEvent", done);
         Assert.Contains("PageName:\"Write to us\"", done);
         Assert.Matches("<title>\\s*Write to us", page);
+    }
+
+    [Fact]
+    public void ValuesTheDialogsCannotTakeAreReportedAndNotSaved()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string block = UI + "PropertyEdit.aspx?pid=" + Block("Teaser");
+        string form = editor.Get(block);
+        string date = editor.Post(block, Browser.Form(form, "ctl00$MainRegion$advancedPropertyForm$PageStopPublish$Value", "next tuesday", SubmitName(form, "Save"), "Save"));
+        HttpStatusCode dateStatus = editor.Status;
+        string dialog = UI + "PagePropertyEditor.aspx?pid=11";
+        form = editor.Get(dialog);
+        string name = editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$PageName$Value", "", SubmitName(form, "Save"), "Save"));
+        string page = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/ConferenceProduct.aspx?id=11");
+
+        Assert.Equal(HttpStatusCode.OK, dateStatus);
+        Assert.Contains("The value next tuesday of PageStopPublish is not valid.", date);
+        Assert.DoesNotContain("PropertySaveCompleteEvent", date);
+        Assert.Contains("PageName is required.", name);
+        Assert.DoesNotContain("PagePropertySaveCompleteEvent", name);
+        Assert.Matches("<title>\\s*Meeting room", page);
     }
 
     [Fact]
@@ -396,6 +438,53 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         // The new page has its own copies of the template's blocks, placed in the same areas (by kind: the installer's structures name the block types by the ids of the site they were exported from).
         Func<string, string> kinds = structure => Regex.Replace(Areas(structure), "\\d+\\|(\\w+)\\|[\\d_]+", "$1");
         Assert.Equal(kinds(Field(start, "ctl00$hiddenPageStruct")), kinds(Field(page, "ctl00$hiddenPageStruct")));
+        // The copy of the template's first block keeps its rights.
+        string copied = (string)XDocument.Parse(Field(page, "ctl00$hiddenPageStruct")).Descendants("cf").First().Attribute("pid");
+        Assert.Equal("Read Create", XDocument.Parse(site.Store).Root.Element("PageRecords").Elements("PageRecord").Single(r => (string)r.Element("ID") == copied)
+            .Element("Acl").Elements("AceRecord").Single(a => (string)a.Element("Name") == "WebEditors").Element("Access").Value);
+    }
+
+    [Fact]
+    public void ANewPageOfAPageTypeIsMadeInTheEditPanel()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string types = editor.Get(UI + "ExtensionNewPage.aspx?id=4&mode=createpage");
+        string panel = WebUtility.HtmlDecode(Regex.Match(types, "href=\"([^\"]*EditPanel\\.aspx\\?parent=4[^\"]*)\"[^>]*>Create</a>\\s*</td>\\s*<td>\\[ExtensionSys\\] Standard page").Groups[1].Value);
+        string form = editor.Get(panel);
+        editor.Post(panel, Browser.Form(form, "PageName$Value", "Lake walks", "Heading$Value", "Walks along the lake", "Save", "Save"));
+        string made = editor.Location;
+        string page = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Standard.aspx?id=" + Regex.Match(made, "id=(\\d+)").Groups[1].Value);
+
+        Assert.Matches("EditPanel\\.aspx\\?id=\\d+$", made);
+        Assert.Matches("<title>\\s*Lake walks", page);
+        Assert.Contains("Walks along the lake", page);
+    }
+
+    [Fact]
+    public void TheToolbarsDialogSavesABlockAsAGlobalBlockInItsCategory()
+    {
+        var editor = new Browser(site.Address, "editor");
+        const string edit = "/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8";
+        string page = editor.Get(edit);
+        // The dialog's hidden fields as the on-page editor fills them: the chosen block as the structure holds it, and its page.
+        string text = Blocks("Text", 4, out int type).Last();
+        const string dialog = "ctl00$ctl06$globalBlockDialog$";
+        string category = Regex.Match(page, "name=\"GlobalBlockCategory\" value=\"(\\d+)\" /> Lake blocks").Groups[1].Value;
+        XElement block = Cf(text, type, "Content", "~/Templates/DemoSite/ComposerFunctions/Text.ascx", Guid.Empty);
+        block.SetAttributeValue("guid", Property(Versions(int.Parse(text.Split('_')[0])).First(), "PageGUID"));
+        NameValueCollection fields = Browser.Form(page, dialog + "oInputPageStruct", block.ToString(),
+            dialog + "oInputPageReference", "4", dialog + "txtGlobalFunctionName", "Lakeside text", dialog + "txtGlobalFunctionDesc", "Shared from the start page",
+            dialog + "chkVisible", "on", "GlobalBlockCategory", category, SubmitName(page, "Save"), "Save");
+        editor.Post(edit, fields);
+        string twice = editor.Post(edit, fields);
+        string feed = editor.Get(UI + "LoadFunctionBar.aspx?pageid=4&epslanguage=en");
+        string used = editor.Get(UI + "PropertyEdit.aspx?pid=" + Regex.Match(feed, "name=\"Lakeside text\".*?globalpid=\"(\\d+)\"").Groups[1].Value);
+
+        Assert.NotEqual("", category);
+        Assert.Contains("A global block of that name already exists.", twice);
+        Assert.Matches("name=\"Lake blocks\"[^>]*>\\s*<contentfunction name=\"Lakeside text\" [^>]*description=\"Shared from the start page\"[^>]*isVisibleInMenu=\"1\"", feed);
+        Assert.Contains(">Used in pages<", used);
+        Assert.Contains("No page uses this global block.", used);
     }
 
     [Fact]
@@ -445,9 +534,16 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         string form = admin.Get(dialog);
         string saved = admin.Post(dialog, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$Heading$Value", "Welcome, walkers", "ctl00$MainRegion$oInputFunctionStruct", block.ToString(), SubmitName(form, "Save"), "Save"));
         string again = admin.Get(editPage);
+        // The toolbar's visible "Save and view" saves the block that the edit page holds and shows it.
+        XDocument structure = XDocument.Parse(Field(again, "hiddenPageStruct"));
+        structure.Root.Element("ca").Add(block);
+        admin.Post(editPage, Browser.Form(again, "hiddenPageStruct", structure.ToString(), "hiddenExtensionPageDirty", "True", "__EVENTTARGET", Regex.Match(again, "__doPostBack\\(&#39;([^&]*btnSaveAndViewGlobalFunction)").Groups[1].Value));
+        string viewed = admin.Location;
 
         Assert.Contains("PropertySaveCompleteEvent", saved);
         Assert.Contains("Welcome, walkers", again);
+        Assert.Contains("issaved=true&pid=" + global.Groups[3].Value, viewed);
+        Assert.Contains("Welcome, walkers", admin.Get(viewed));
     }
 
     [Fact]
@@ -549,10 +645,13 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     {
         string visitor = new Browser(site.Address, null).Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
         string editor = new Browser(site.Address, "editor").Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=8");
+        var anonymous = new Browser(site.Address, null);
+        anonymous.Post(UI + "SaveExtensionPage.aspx", new NameValueCollection { { "pid", "4" }, { "wid", "4" }, { "pss", "<page />" } });
 
         Assert.DoesNotContain("hiddenPageStruct", visitor);
         Assert.DoesNotContain("btnSave", visitor);
         Assert.Contains("hiddenPageStruct", editor);
+        Assert.StartsWith("/Login.aspx?ReturnUrl=", new Uri(new Uri(site.Address), anonymous.Location).PathAndQuery);
     }
 
     /// <summary>The newest links ("id_wid") of the block pages of a type made for a page, and the type's id.</summary>
@@ -670,6 +769,28 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Contains("<p>1 postings</p>", left);
         Assert.DoesNotContain("Bert", left);
         Assert.Equal(new[] { "Anna 2", "Carl 1" }, XDocument.Parse(file).Root.Elements().Select(r => r.Element("Guest").Value + " " + r.Element("Nights").Value).OrderBy(r => r));
+    }
+
+    [Fact]
+    public void AVisitorsPostingsOfAFormBlockAreFoundInThePostingsTab()
+    {
+        const string about = "/Templates/DemoSite/Pages/Standard.aspx?id=5";
+        foreach (string guest in new[] { "Dora", "Emil" })
+        {
+            var visitor = new Browser(site.Address, null);
+            string form = visitor.Get(about);
+            visitor.Post(about, Browser.Form(form, "Guest", guest, "Nights", "2", SubmitName(form, "Send"), "Send"));
+        }
+        var editor = new Browser(site.Address, "editor");
+        const string panel = "/UI/Edit/EditPanel.aspx?id=5";
+        string tab = editor.Get(panel);
+        string found = editor.Post(panel, Browser.Form(tab, Input(tab, "BeginDate"), DateTime.Today.ToString("yyyy-MM-dd"), Input(tab, "EndDate"), DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), SubmitName(tab, "Search"), "Search"));
+        // The test's postings go again, so that the other test of the tab finds its own alone.
+        editor.Post(panel, Checked(found, SubmitName(found, "Delete selected"), "Delete selected"));
+
+        Assert.Contains("<p>2 postings</p>", found);
+        Assert.Contains("Dora", found);
+        Assert.Contains("Emil", found);
     }
 
     /// <summary>A structure of two areas, one block holding a nested area, written and read back by the add-on's serializer.</summary>
