@@ -18,8 +18,12 @@ public class SiteTests
     {
         Site.Open();
         PageData start = DataFactory.Instance.GetPage(PageReference.StartPage);
+        // The global blocks of the start page's site: in the global block container below its shadow page in the add-on's data container (3).
+        PageData shadow = DataFactory.Instance.GetChildren(new PageReference(3)).Single(p => p.PageName == "S_" + start.PageLink.ID);
+        PageData globals = DataFactory.Instance.GetChildren(shadow.PageLink).Single(p => p.PageName == "[Global function container]");
         Site.Result(start.PageName + " | " + PageType.Load(start.PageTypeID).FileName + " | " +
-            string.Join(", ", DataFactory.Instance.GetChildren(start.PageLink).Select(p => p.PageName)) + " | clubs: " +
+            string.Join(", ", DataFactory.Instance.GetChildren(start.PageLink).Select(p => p.PageName)) + " | global blocks: " +
+            string.Join(", ", DataFactory.Instance.GetChildren(globals.PageLink).Select(p => p.PageName)) + " | clubs: " +
             string.Join(", ", ClubHandler.Instance.GetClubs(EntityStatus.Approved, ClubHideStatus.All, null, 1, 10, out int count).Select(c => c.Header + " of " + c.Owner.UserName)));
     }
 
@@ -27,7 +31,7 @@ public class SiteTests
     public void SetupOnANewSiteImportsTheContentAndMakesItsStartPageTheSites()
     {
         string site = Path.Combine(Path.GetTempPath(), "out-" + Guid.NewGuid());
-        string again, home, about;
+        string again, home, about, contact;
         HttpStatusCode missing;
         using (Site.Serve(site, out string address))
         {
@@ -48,6 +52,7 @@ public class SiteTests
             }
             home = client.DownloadString(address + "/");
             about = client.DownloadString(address + "/Templates/DemoSite/Pages/Standard.aspx?id=5");
+            contact = client.DownloadString(address + "/Templates/DemoSite/Pages/Contact.aspx?id=12");
             try
             {
                 client.DownloadString(address + "/Templates/DemoSite/Pages/Standard.aspx?id=999");
@@ -68,6 +73,8 @@ public class SiteTests
 
         Assert.StartsWith("Overlook | /Templates/DemoSite/Pages/Start.aspx | ", start);
         Assert.Contains("Contact us", start);
+        // Step 2 moved the setup data's global block from the global blocks of the start page that step 1 ran under (the root) to the new start page's.
+        Assert.Contains(" | global blocks: Opening hours | ", start);
         // The community data, imported through 006 before the site restarted, is still there.
         Assert.EndsWith(" | clubs: Hiking club of emma", start);
         Assert.StartsWith("Redirect", again);
@@ -90,5 +97,9 @@ public class SiteTests
         // A function picker on another page shows the start page's text block; a form block its heading.
         Assert.Contains("Welcome to the Overlook", about);
         Assert.Contains("Tell us about your stay", about);
+        // Every page has the logo and the footer of the start page's dynamic properties; the contact page shows the global block.
+        Assert.Contains("<img src=\"/Templates/DemoSite/Styles/Images/logo.png\"", about);
+        Assert.Contains("<h3>Rooms and activities</h3>", contact);
+        Assert.Contains("<span>Opening hours</span>", contact);
     }
 }

@@ -46,6 +46,8 @@ public class TransferTests
     private static void StartSetUpSite()
     {
         Site.Start();
+        // The page types name a property type of the site's own (the community category selector).
+        System.Reflection.Assembly.LoadFrom(Path.Combine(Site.Root, "004_EPiServerDemoSite", "bin", "Debug", "net48", "EPiServer.DemoSite.dll"));
         Import(new DataImporter(), Setup("Overlook.PageTypes.episerverdata"), PageReference.RootPage);
         Import(new DataImporter(), Setup("Overlook.episerverdata"), PageReference.RootPage);
         EPiServer.Configuration.Settings.Instance.PageStartId = DataFactory.Instance.GetChildren(PageReference.RootPage).First(p => p.PageTypeName == "[ExtensionSys] Start page").PageLink.ID;

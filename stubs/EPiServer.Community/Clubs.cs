@@ -155,7 +155,8 @@ namespace EPiServer.Community.Club
 
     public partial class Club
     {
-        public SecurityStatus SecurityStatus { get; set; }
+        /// <summary>Who sees the club and may join it; a club is public unless made otherwise.</summary>
+        public SecurityStatus SecurityStatus { get; set; } = SecurityStatus.Public;
 
         /// <summary>Whether the user is the club's owner or an approved member.</summary>
         public bool IsClubMember(IUser user)

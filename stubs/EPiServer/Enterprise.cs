@@ -179,11 +179,15 @@ namespace EPiServer.Enterprise
 
     /// <summary>A page to export, with how many levels below it go along (int.MaxValue: all).</summary>
 
-    /// <summary>The package file: page types with their properties, the exported pages, each with its parent, and the data of the registered handlers.</summary>
+    /// <summary>The package file: tabs, categories (each with the categories below it), page types with their properties, dynamic
+    /// property definitions, the exported pages, each with its parent, and the data of the registered handlers.</summary>
     [Serializable]
     public class TransferPackage
     {
+        public List<DataAbstraction.TabDefinition> Tabs = new List<DataAbstraction.TabDefinition>();
+        public List<DataAbstraction.Category> Categories = new List<DataAbstraction.Category>();
         public List<PackagePageType> PageTypes = new List<PackagePageType>();
+        public List<PackageDefinition> DynamicProperties = new List<PackageDefinition>();
         public List<PackagePage> Pages = new List<PackagePage>();
         public List<string> HandlerData = new List<string>();
     }
@@ -209,12 +213,17 @@ namespace EPiServer.Enterprise
             return item;
         }
 
-        /// <summary>Saves the page type over the one of the same name here (or as a new one), and its definitions over those of the same name.</summary>
+        /// <summary>Saves the page type over the one of the same name here (or as a new one), and its definitions over those of the same name.
+        /// Without a page type, the definitions are those of dynamic properties (page type 0).</summary>
         internal void Import()
         {
-            var existing = DataAbstraction.PageType.Load(PageType.Name);
-            PageType.ID = existing == null ? -1 : existing.ID;
-            PageType.Save();
+            if (PageType != null)
+            {
+                var existing = DataAbstraction.PageType.Load(PageType.Name);
+                PageType.ID = existing == null ? -1 : existing.ID;
+                PageType.Save();
+            }
+            int pageTypeID = PageType == null ? 0 : PageType.ID;
             foreach (var item in Definitions)
             {
                 var type = DataAbstraction.PageDefinitionType.Load(item.Type.DataType, item.Type.TypeName, item.Type.AssemblyName);
@@ -224,9 +233,9 @@ namespace EPiServer.Enterprise
                     item.Type.Save();
                     type = item.Type;
                 }
-                var old = PageType.Definitions.FirstOrDefault(d => d.Name == item.Definition.Name);
+                var old = DataAbstraction.PageDefinition.List(pageTypeID).FirstOrDefault(d => d.Name == item.Definition.Name);
                 item.Definition.ID = old == null ? -1 : old.ID;
-                item.Definition.PageTypeID = PageType.ID;
+                item.Definition.PageTypeID = pageTypeID;
                 item.Definition.TypeID = type.ID;
                 // A definition goes on the tab of the same name here (made when missing); without one it keeps its tab here.
                 var tab = item.Tab == null ? null : DataAbstraction.TabDefinition.Load(item.Tab.Name);
@@ -358,7 +367,15 @@ namespace EPiServer.Enterprise
         public virtual void Import(Stream stream)
         {
             var package = (TransferPackage)new XmlSerializer(typeof(TransferPackage)).Deserialize(stream);
+            foreach (var tab in package.Tabs)
+            {
+                var existing = DataAbstraction.TabDefinition.Load(tab.Name);
+                tab.ID = existing == null ? -1 : existing.ID;
+                tab.Save();
+            }
+            ImportCategories(package.Categories, DataAbstraction.Category.GetRoot());
             package.PageTypes.ForEach(t => t.Import());
+            new PackagePageType { Definitions = package.DynamicProperties }.Import();
             // Each page of the package is in the map before any is made: a handler that meets a link to
             // a page not yet made gives it its new guid there, and the page is made with that guid.
             foreach (var packagePage in package.Pages)
@@ -410,6 +427,22 @@ namespace EPiServer.Enterprise
             }
         }
 
+        /// <summary>Makes each category (and those below it) under the parent unless one of its name is there, and lists it in Categories.</summary>
+        private void ImportCategories(List<DataAbstraction.Category> categories, DataAbstraction.Category parent)
+        {
+            foreach (var category in categories)
+            {
+                var here = parent.Categories.FirstOrDefault(c => c.Name == category.Name);
+                if (here == null)
+                {
+                    here = new DataAbstraction.Category(category.Name, category.Description) { Parent = parent, Available = category.Available, Selectable = category.Selectable, SortOrder = category.SortOrder };
+                    here.Save();
+                }
+                Categories.Add(here);
+                ImportCategories(category.Categories, here);
+            }
+        }
+
         private void ImportPage(PackagePage packagePage)
         {
             Guid mappedParent;
@@ -442,6 +475,16 @@ namespace EPiServer.Enterprise
                 Guid mapped;
                 page.PageGuid = KeepIdentity || created != null ? sourceGuid : LinkGuidMap.TryGetValue(sourceGuid, out mapped) ? mapped : Guid.Empty;
                 created = DataFactory.Instance.Save(page, SaveAction.Publish);
+                // A value of a dynamic property (one the page's type does not define) is the page's own value of it.
+                foreach (RawProperty property in raw.Property.Where(p => !p.IsNull && page.Property[p.Name] == null))
+                {
+                    var dynamic = DataAbstraction.DynamicProperty.Load(created, property.Name);
+                    if (dynamic != null)
+                    {
+                        dynamic.PropertyValue.ParseToSelf(KeepIdentity ? property.Value : MapLinks(property.Value));
+                        dynamic.Save();
+                    }
+                }
                 LinkGuidMap[sourceGuid] = DataFactory.Instance.GetPage(created).PageGuid;
                 if (SourceRoots.Count == 0 || parent == DestinationRoot)
                 {

@@ -31,8 +31,10 @@ namespace EPiServer.DemoSite.CustomProperties
 
         public override void CreateEditControls()
         {
+            // With an ID, as Mono's list box renders no name (so posts no choice) without one.
             _list = new ListBox
             {
+                ID = "Interests",
                 SelectionMode = ListSelectionMode.Multiple,
             };
 

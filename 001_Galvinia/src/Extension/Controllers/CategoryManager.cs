@@ -53,8 +53,10 @@ namespace Galvinia.Extension.Controllers
                 }
                 else
                 {
-                    // A new entry starts with an empty description and no function type IDs.
-                    extCats.Add(new ExtensionCategory(cat.ID, string.Empty, new List<int>()));
+                    // A new entry starts with an empty description and no function type IDs, and
+                    // carries its category's name, as entries loaded from storage do (an import
+                    // finds the categories of its global blocks by name).
+                    extCats.Add(new ExtensionCategory(cat.ID, string.Empty, new List<int>()) { Name = cat.Name });
                 }
             }
             CategoryManager.ExtensionCategories = extCats;
