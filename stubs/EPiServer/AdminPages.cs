@@ -65,8 +65,15 @@ namespace EPiServer.UI.Admin
             }
         }
 
+        /// <summary>The form that uploads a package to import under a page, after what came of the import when it was posted.</summary>
+        protected static string ImportForm(HttpRequest request, DataImporter importer, string caption)
+        {
+            return (request.Form["import"] != null ? Import(request, importer) : "")
+                + Field(caption, "package", "file") + Field("Under page id", "destination", "text") + "<input type=\"submit\" name=\"import\" value=\"Import\" />";
+        }
+
         /// <summary>Imports the uploaded package under the page the form names and tells what came of it.</summary>
-        protected static string Import(HttpRequest request, DataImporter importer)
+        private static string Import(HttpRequest request, DataImporter importer)
         {
             HttpPostedFile file = request.Files["package"];
             if (file == null || file.ContentLength == 0)
@@ -108,8 +115,7 @@ namespace EPiServer.UI.Admin
     {
         protected override string Process(HttpRequest request, HttpResponse response)
         {
-            return "<h1>Import</h1>" + (request.Form["import"] != null ? Import(request, new DataImporter()) : "")
-                + Field("Package", "package", "file") + Field("Under page id", "destination", "text") + "<input type=\"submit\" name=\"import\" value=\"Import\" />";
+            return "<h1>Import</h1>" + ImportForm(request, new DataImporter(), "Package");
         }
     }
 
@@ -126,8 +132,7 @@ namespace EPiServer.UI.Admin
                 return null;
             }
             return "<h1>Mirroring</h1>" + Field("Page id", "page", "text") + "<input type=\"submit\" name=\"mirror\" value=\"Run job\" />"
-                + (request.Form["import"] != null ? Import(request, new MirroringDataImporter()) : "")
-                + Field("Mirroring package", "package", "file") + Field("Under page id", "destination", "text") + "<input type=\"submit\" name=\"import\" value=\"Import\" />";
+                + ImportForm(request, new MirroringDataImporter(), "Mirroring package");
         }
     }
 
