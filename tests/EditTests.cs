@@ -50,8 +50,8 @@ public class EditTests : IClassFixture<EditTests.EditSite>
 
     /// <summary>
     /// What an administrator sets before editors start: the page properties editors may change in
-    /// the page properties dialog, two visitor groups, the start page's image block made global, and a
-    /// form with postings in the about page's form block.
+    /// the page properties dialog, two visitor groups, the start page's image block made global, a
+    /// form with postings in the about page's form block, and the newsletter page closed to visitors.
     /// </summary>
     private static void Prepare()
     {
@@ -88,6 +88,10 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         {
             store(typeof(EPiServer.XForms.XFormData)).Save(new EPiServer.XForms.XFormData { Id = Guid.NewGuid(), FormId = form.Id, PageGuid = formBlock.PageGuid, UserName = "visitor", DatePosted = DateTime.Parse(guest[2]).AddHours(12), DataXml = "<instance><Guest>" + guest[0] + "</Guest><Nights>" + guest[1] + "</Nights></instance>" });
         }
+        // The newsletter page's (55) rights give Everyone no read, as an administrator sets them in the CMS.
+        EPiServer.Security.AccessControlList closed = DataFactory.Instance.GetPage(new PageReference(55)).ACL.CreateWritableClone();
+        closed.Remove("Everyone");
+        new EPiServer.Security.PageAccessControlList(new PageReference(55), closed).Save();
     }
 
     private readonly EditSite site;
@@ -429,6 +433,78 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Matches("name=\"Lake blocks\"[^>]*>\\s*<contentfunction name=\"Lakeside text\" [^>]*description=\"Shared from the start page\"[^>]*isVisibleInMenu=\"1\"", feed);
         Assert.Contains(">Used in pages<", used);
         Assert.Contains("No page uses this global block.", used);
+    }
+
+    /// <summary>Saves the page as a template of the name, with its structure as its on-page editor posts it, and makes a new page of it under the start page; the new page's address.</summary>
+    private static string NewPageFromTemplate(Browser admin, string edit, int id, string name)
+    {
+        string save = UI + "TemplatePropertyEditor.aspx?id=" + id + "&tid=" + id + "&saveastemplate=true";
+        string form = admin.Get(save);
+        admin.Post(save, Browser.Form(form, "ctl00$MainRegion$txtTemplateName", name, "ctl00$MainRegion$chkEnabled", "on",
+            "ctl00$MainRegion$oInputPageStruct", Field(admin.Get(edit), "ctl00$hiddenPageStruct"), "ctl00$MainRegion$oInputPageReference", id.ToString(), SubmitName(form, "Save"), "Save"));
+        string create = UI + "ExtensionNewPage.aspx?id=4";
+        string choose = admin.Get(create);
+        string made = admin.Post(create, Browser.Form(choose, "__EVENTTARGET", Regex.Match(choose, "__doPostBack\\(&#39;([^&]+)&#39;[^>]*>" + name + "<").Groups[1].Value));
+        return Regex.Match(made, "UpdateCreatedPageLink:([^']+)'").Groups[1].Value;
+    }
+
+    [Fact]
+    public void ABlockMadeGlobalStaysSharedWhenItsPageIsSavedAsATemplateAndAPageIsMadeFromIt()
+    {
+        var editor = new Browser(site.Address, "editor");
+        var admin = new Browser(site.Address, "admin");
+        const string edit = "/Templates/DemoSite/Pages/Sight.aspx?id=7&DE_VM=8";
+        string page = editor.Get(edit);
+        // A text block dropped on the lighthouse page and published with it, then made global with the toolbar's dialog.
+        XDocument dropped = XDocument.Parse(Field(page, "ctl00$hiddenPageStruct"));
+        Blocks("Text", 4, out int text);
+        string made = editor.Post(UI + "SaveExtensionPage.aspx", new NameValueCollection { { "pid", "7" }, { "wid", (string)dropped.Root.Attribute("wid") }, { "typeid", text.ToString() } });
+        dropped.Root.Elements("ca").Single(a => (string)a.Attribute("id") == "MainArea").Add(XElement.Parse(made));
+        editor.Post(edit, Browser.Form(page, "ctl00$hiddenPageStruct", dropped.ToString(), "ctl00$hiddenExtensionPageDirty", "True", "__EVENTTARGET", "ctl00$ctl06$btnSaveAndPublish"));
+        page = editor.Get(edit);
+        const string dialog = "ctl00$ctl06$globalBlockDialog$";
+        editor.Post(edit, Browser.Form(page, dialog + "oInputPageStruct", made, dialog + "oInputPageReference", "7", dialog + "txtGlobalFunctionName", "Lighthouse words",
+            dialog + "chkVisible", "on", "GlobalBlockCategory", Regex.Match(page, "name=\"GlobalBlockCategory\" value=\"(\\d+)\" /> Lake blocks").Groups[1].Value, SubmitName(page, "Save"), "Save"));
+        string structure = Field(admin.Get(edit), "ctl00$hiddenPageStruct");
+        string created = NewPageFromTemplate(admin, edit, 7, "Lighthouse page");
+        Match template = Regex.Match(admin.Get(UI + "LoadFunctionBar.aspx?pageid=7&epslanguage=en"), "<template name=\"Lighthouse page\"[^>]* pid=\"(\\d+)\"");
+        string stored = Property(Versions(int.Parse(template.Groups[1].Value)).Last(), "ExtensionPageProperty");
+        string copied = Field(admin.Get(created + "&DE_VM=8"), "ctl00$hiddenPageStruct");
+        string feed = editor.Get(UI + "LoadFunctionBar.aspx?pageid=7&epslanguage=en");
+        Func<string, IEnumerable<string>> blocks = xml => Regex.Matches(xml, "<cf [^>]*pid=\"(\\d+)\"").Cast<Match>().Select(m => m.Groups[1].Value);
+        string global = Regex.Match(feed, "name=\"Lighthouse words\".*?globalpid=\"(\\d+)\"").Groups[1].Value;
+
+        Assert.NotEqual("", global);
+        // The template and the new page hold copies of the lighthouse's blocks, none of them global.
+        Assert.DoesNotContain("|Global|", stored);
+        Assert.DoesNotContain("|Global|", copied);
+        Assert.Equal(blocks(structure).Count(), blocks(copied).Count());
+        Assert.Empty(blocks(copied).Intersect(blocks(structure).Concat(blocks(stored)).Concat(new[] { global })));
+    }
+
+    [Fact]
+    public void AVisitorSeesOnlyPublishedPagesThatTheyMayRead()
+    {
+        var admin = new Browser(site.Address, "admin");
+        var editor = new Browser(site.Address, "editor");
+        var visitor = new Browser(site.Address, null);
+        // A page made from a template has only a checked-out version until it is published.
+        string draft = NewPageFromTemplate(admin, "/Templates/DemoSite/Pages/Standard.aspx?id=5&DE_VM=8", 5, "About page");
+        string address = "/Templates/DemoSite/Pages/Standard.aspx?id=" + Regex.Match(draft, "id=(\\d+)").Groups[1].Value;
+        visitor.Get(address);
+        string unpublished = visitor.Location;
+        string edited = editor.Get(draft + "&DE_VM=8");
+        editor.Post(draft + "&DE_VM=8", Browser.Form(edited, "__EVENTTARGET", "ctl00$ctl06$btnSaveAndPublish"));
+        string published = visitor.Get(address);
+        visitor.Get("/Templates/DemoSite/Pages/Newsletter.aspx?id=55");
+        string closed = visitor.Location;
+        string shown = editor.Get("/Templates/DemoSite/Pages/Newsletter.aspx?id=55");
+
+        Assert.StartsWith("/Login.aspx?ReturnUrl=", unpublished);
+        Assert.Matches("<title>\\s*About page", edited);
+        Assert.Matches("<title>\\s*About page", published);
+        Assert.StartsWith("/Login.aspx?ReturnUrl=", closed);
+        Assert.Matches("<title>\\s*Summer newsletter", shown);
     }
 
     [Fact]

@@ -406,6 +406,31 @@ namespace EPiServer
     {
         public TemplatePage() { }
         public TemplatePage(int enable, int disable) : base(enable, disable) { }
+
+        /// <summary>
+        /// Sends a visitor to sign in unless they may read the current page and it is published; one who
+        /// may edit it also sees its drafts and versions. An address naming no stored page is left to the page.
+        /// </summary>
+        protected override void OnPreInit(EventArgs e)
+        {
+            base.OnPreInit(e);
+            PageData page;
+            try
+            {
+                page = CurrentPage;
+            }
+            catch (PageNotFoundException)
+            {
+                return;
+            }
+            if (page != null && (!page.QueryDistinctAccess(Security.AccessLevel.Read)
+                || !page.CheckPublishedStatus(PagePublishedStatus.Published) && !page.QueryDistinctAccess(Security.AccessLevel.Edit)))
+            {
+                // Forms authentication sends a request answered 401 to sign in, with its address to come back to.
+                Response.StatusCode = 401;
+                Response.End();
+            }
+        }
     }
 
     public class SimplePage : PageBase { }
