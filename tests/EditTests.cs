@@ -552,7 +552,9 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         block.SetAttributeValue("guid", Property(Versions(int.Parse(global.Groups[3].Value)).First(), "PageGUID"));
         string dialog = UI + "PropertyEdit.aspx?pid=" + global.Groups[3].Value + "&editingglobal=true";
         string form = admin.Get(dialog);
-        string saved = admin.Post(dialog, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$Heading$Value", "Welcome, walkers", "ctl00$MainRegion$oInputFunctionStruct", block.ToString(), SubmitName(form, "Save"), "Save"));
+        string saved = admin.Post(dialog, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$Heading$Value", "Welcome, walkers", "ctl00$MainRegion$txtNote", "Winter hours",
+            "ctl00$MainRegion$oInputFunctionStruct", block.ToString(), SubmitName(form, "Save"), "Save"));
+        string note = Field(admin.Get(dialog), "ctl00$MainRegion$txtNote");
         string again = admin.Get(editPage);
         // The toolbar's visible "Save and view" saves the block that the edit page holds and shows it.
         XDocument structure = XDocument.Parse(Field(again, "hiddenPageStruct"));
@@ -561,6 +563,7 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         string viewed = admin.Location;
 
         Assert.Contains("PropertySaveCompleteEvent", saved);
+        Assert.Equal("Winter hours", note.Trim());
         Assert.Contains("Welcome, walkers", again);
         Assert.Contains("issaved=true&pid=" + global.Groups[3].Value, viewed);
         Assert.Contains("Welcome, walkers", admin.Get(viewed));

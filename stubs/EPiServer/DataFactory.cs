@@ -316,7 +316,7 @@ namespace EPiServer
                 {
                     throw new AccessDeniedException();
                 }
-                saved = Store.SaveVersion(page.CreateWritableClone(), action);
+                saved = Store.SaveVersion(Store.CopyAnew(page), action);
                 Store.Save();
                 saved = Store.ReadOnlyCopy(saved);
             }

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using EPiServer.Core.Transfer;
 using EPiServer.Editor;
 
@@ -99,24 +98,9 @@ namespace EPiServer.Core
             return string.IsNullOrEmpty(value);
         }
 
-        /// <summary>
-        /// A writable copy that shares no state with this property, as one read back from the store: a new
-        /// property of its type given the fields that the CMS's own property types declare (a plug-in's
-        /// type rebuilds what it parses from the value, such as cached settings, on its own).
-        /// </summary>
         public virtual PropertyData Copy()
         {
-            var copy = (PropertyData)Activator.CreateInstance(GetType(), true);
-            for (Type type = GetType(); type != typeof(object); type = type.BaseType)
-            {
-                if (type.Assembly == typeof(PropertyData).Assembly)
-                {
-                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        field.SetValue(copy, field.GetValue(this));
-                    }
-                }
-            }
+            var copy = (PropertyData)MemberwiseClone();
             copy.IsReadOnly = false;
             return copy;
         }

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Serialization;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
@@ -187,7 +188,7 @@ namespace EPiServer
         /// <summary>A read-only copy of a stored version, with the page's access list and every property its page type now defines.</summary>
         public PageData ReadOnlyCopy(PageData stored)
         {
-            PageData copy = stored.CreateWritableClone();
+            PageData copy = CopyAnew(stored);
             PageType pageType = PageType.Load(copy.PageTypeID);
             if (pageType != null)
             {
@@ -209,6 +210,33 @@ namespace EPiServer
                 property.OwnerLink = copy.PageLink;
             }
             copy.MakeReadOnly();
+            return copy;
+        }
+
+        /// <summary>
+        /// A writable copy that shares no state with the page, as one read back from the store's file: each
+        /// property is made anew with the fields that the CMS's own property types declare (a plug-in's type
+        /// rebuilds what it parses from the value, such as cached settings, on its own).
+        /// </summary>
+        public PageData CopyAnew(PageData page)
+        {
+            PageData copy = page.CreateWritableClone();
+            foreach (PropertyData property in copy.Property.ToList())
+            {
+                var anew = (PropertyData)Activator.CreateInstance(property.GetType(), true);
+                for (Type type = property.GetType(); type != typeof(object); type = type.BaseType)
+                {
+                    if (type.Assembly == typeof(PropertyData).Assembly)
+                    {
+                        foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        {
+                            field.SetValue(anew, field.GetValue(property));
+                        }
+                    }
+                }
+                // Add puts it in place of the copy at the end; taken in turn, the properties keep their order.
+                copy.Property.Add(anew);
+            }
             return copy;
         }
 
