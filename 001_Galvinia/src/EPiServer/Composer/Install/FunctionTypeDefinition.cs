@@ -199,6 +199,16 @@ namespace EPiServer.Composer.Install
                 StatusLog.Add(statusMessage);
                 return false;
             }
+            foreach (var property in FunctionType.Properties)
+            {
+                if (!Utils.PageDefinitionTypes.Any(p => p.Name == property.PageDefinitionType))
+                {
+                    statusMessage = string.Format("{0} {1}. {2}", TranslateText("InvalidData"), property.PageDefinitionType, TranslateText("ImportingFailed"));
+                    logger.Error(statusMessage);
+                    StatusLog.Add(statusMessage);
+                    return false;
+                }
+            }
             var contentAreas = FunctionType.GetAvailableContentAreas();
             #region Create new function type
 
@@ -206,14 +216,13 @@ namespace EPiServer.Composer.Install
             var newPageType = ContentFunctionTypeManager.Create(this.ExportedTypeName, this.FunctionType.Description,
                                                                 this.FunctionType.FileName, this.FunctionType.SortOrder,
                                                                 contentAreas);
-            // This dereferences newPageType before the null check below, so a failed Create throws
-            // here rather than returning false.
-            CacheManager.Remove(ExtensionCacheManager.GetListPageDefinitionCacheKey(newPageType.ID));
+            // A failed Create returns false before newPageType is used.
             if (newPageType == null)
             {
                 logger.Error("Error when creating new function type");
                 return false;
             }
+            CacheManager.Remove(ExtensionCacheManager.GetListPageDefinitionCacheKey(newPageType.ID));
             #endregion
 
             #region Add Page properties
@@ -223,8 +232,8 @@ namespace EPiServer.Composer.Install
             {
                 logger.Debug(string.Format("{0};{1}", property.Name, property.PageDefinitionType));
                 var pdtList = Utils.PageDefinitionTypes;
-                // The property type is matched by name; if the target site has no type with that
-                // name, pdt is null and the next line throws.
+                // The property type is matched by name; every name was checked to exist on the
+                // target site before the type was created.
                 var pdt =
                     pdtList.Where(p => p.Name == property.PageDefinitionType).FirstOrDefault();
                 property.PropertyDataType = pdt.DataType;
