@@ -207,6 +207,7 @@ namespace Galvinia.Extension.Cache
         {
             // Besides the page-type and page-definition keys, the entry depends on this cache's
             // namespace marker, so clearing the namespace evicts it too.
+            this.CreateLocalCacheDependency();
             CacheDependency dependencies = new CacheDependency(null, new string[] { _masterCacheKey1, _masterCacheKey2, "Composer::DynamicDefinition::" });
             this.Insert(this.GetPageKey(pageLink), properties, dependencies);
         }
