@@ -72,6 +72,10 @@ namespace Galvinia.Extension.Common
             }
 
             PermanentPageLinkMap m = PermanentLinkMapStore.Find(pageRef);
+            if (m == null)
+            {
+                return Guid.Empty;
+            }
             logger.Debug(string.Format("Find GUID for {0} : {1}", pageRef.ToString(), m.Guid.ToString()));
             return m.Guid;
         }
