@@ -41,6 +41,8 @@ namespace Galvinia.Extension.Controllers
             var cats = rootCat.GetList() as CategoryCollection;
             var extCats = new ExtensionCategoryCollection();
             extCats.RootCategoryID = CategoryManager.ExtensionCategories.RootCategoryID;
+            extCats.LayoutContentBlockRootCategoryID = CategoryManager.ExtensionCategories.LayoutContentBlockRootCategoryID;
+            extCats.GlobalBlockRootCategoryID = CategoryManager.ExtensionCategories.GlobalBlockRootCategoryID;
             // Entries whose category no longer appears under the root are dropped, while
             // categories with no entry get an empty one, so the stored list matches the real
             // categories.
@@ -315,20 +317,22 @@ namespace Galvinia.Extension.Controllers
             if (rootCat == null || functionRoot == null || rootCat.ID == functionRoot.ID)
                 return;
             UpgradeCategoryRecursive(rootCat,functionRoot);
+            CategoryManager.SaveExtensionCategoryCollection();
         }
 
         public static void MoveRootExtension(Category newRoot)
         {
             if (newRoot == null)
                 return;
-            // Finding the current root assumes the stored root ID still exists, because
-            // currentRoot is used without a null check.
+            // When the stored root ID no longer exists there is nothing to move, and the new
+            // root is simply stored.
             var currentRoot = Category.Find(CategoryManager.ExtensionCategories.RootCategoryID);
 
-            if (currentRoot.ID == newRoot.ID)
+            if (currentRoot != null && currentRoot.ID == newRoot.ID)
                 return;
 
-            MoveCategoryRecursive(currentRoot, newRoot);
+            if (currentRoot != null)
+                MoveCategoryRecursive(currentRoot, newRoot);
             // The stored root ID is changed only after the subtree has been moved.
             CategoryManager.ExtensionCategories.RootCategoryID = newRoot.ID;
             CategoryManager.SaveExtensionCategoryCollection();
