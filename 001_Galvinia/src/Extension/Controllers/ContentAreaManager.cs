@@ -56,8 +56,10 @@ namespace Galvinia.Extension.Controllers
                 // not picked up.
                 if (fie.FieldType.FullName == contentAreaType.FullName)
                 {
-                    // A field that is still null at this point is added as a null entry.
-                    list.Add(fie.GetValue(extensionControl) as ExtensionContentArea);
+                    // A field that is still null at this point is skipped.
+                    var area = fie.GetValue(extensionControl) as ExtensionContentArea;
+                    if (area != null)
+                        list.Add(area);
                 }
             }
                 return list;
