@@ -2111,8 +2111,8 @@ namespace Galvinia.Extension.Controllers
 
                 CopyPageStructAndFunctions(sourcePageLink, target);
 
-                // This saves the clone taken before the extension data was written, so it may
-                // overwrite the data just stored with the property value from the earlier read.
+                // The page is read again, so the save keeps the extension data just stored.
+                page = DataFactory.Instance.GetPage(target).CreateWritableClone();
                 DataFactory.Instance.Save(page, SaveAction.Save | SaveAction.ForceCurrentVersion);
             }
 
