@@ -121,7 +121,7 @@ namespace Galvinia.Extension.Controllers
             // Fills the new template with the source page's content before the settings are
             // written; the link it returns is replaced by the one from UpdateTemplatePage.
             PageReference referenceLink = PageDataManager.CreateLanguageBranch(pageData.PageLink, pageData.LanguageBranch, savedPage, newPage.MasterLanguageBranch, true);
-            referenceLink = UpdateTemplatePage(newPage, name, desc, iconUrl, enabled);
+            referenceLink = UpdateTemplatePage(DataFactory.Instance.GetPage(referenceLink), name, desc, iconUrl, enabled);
             ExtensionCacheManager.Instance.FunctionBarCache.ClearLocal();
             return referenceLink;
         }
@@ -172,10 +172,10 @@ namespace Galvinia.Extension.Controllers
             PageData templateData = DataFactory.Instance.GetPage(templateLink);
             PageData newData = DataFactory.Instance.GetPage(newLink);
             string name = RemoveTemplatePrefix(templateData.PageName);
-            newData = newData.CreateWritableClone();
             // Resets the copy's template settings so the new page is not itself treated as a
             // template.
             ClearTemplateStatus(newData.PageLink);
+            newData = DataFactory.Instance.GetPage(newLink).CreateWritableClone();
             newData.PageName = name;
             newData["PageStartPublish"] = DateTime.Now;
             newData["PageCreated"] = DateTime.Now;
