@@ -105,9 +105,10 @@ namespace Galvinia.Extension.Core
 
             //create a new shadow page
             PageReference r = ShadowPageManager.Instance.NewShadowPage(this.PageLink);
-            // Only the shadow page ID is kept. ShadowGuid is resolved lazily from this ID on first
-            // read.
+            // The shadow page ID and link are kept. ShadowGuid is resolved lazily from this ID on
+            // first read.
             this.ShadowPageID = r.ID;
+            _shadowPageLink = r;
 
             //load content area from the page property
             _contentAreas = ContentAreaManager.GetAvailableContentAreasViaProperty(page.PageTypeID, this);
@@ -633,6 +634,7 @@ namespace Galvinia.Extension.Core
         {
             // Clears the local IDs but keeps the guids, so IsExported becomes true and links can
             // be resolved by guid on import.
+            _shadowGuid = this.ShadowGuid;
             this.ShadowPageID = 0;
 
             this.PageID = 0;
@@ -735,6 +737,7 @@ namespace Galvinia.Extension.Core
             {
                 shadowPageRef = PageDataManager.ResolvePageVersion(shadowPageRef);
                 this.ShadowPageID = shadowPageRef.ID;
+                _shadowPageLink = shadowPageRef;
             }
             else
             {
