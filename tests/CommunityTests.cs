@@ -181,6 +181,8 @@ public class CommunityTests : IClassFixture<CommunitySite>
         string badMail = eve.Call("CommunityProfile", "SaveProfile", "{'name':'Eve Lund','email':'eve-at-example','birthDate':'1991-05-06','gender':'Female','location':'Shore'}");
         string interests = eve.Call("CommunityProfile", "SaveInterests", "{'interests':'Sailing, Birds'}");
         string page = eve.Get("/");
+        // A member without edit rights asks for a version in the on-page preview.
+        string version = eve.Get("/Templates/DemoSite/Pages/Start.aspx?id=4&DE_VM=16&DE_LNK=4");
         string loggedOut = eve.PostBack("/", "ctl00$CommunityBar$logOutButton");
         string reset = new Visitor(_site.Address).Call("CommunityProfile", "ResetPassword", "{'email':'eve@example.org','enableSsl':false}");
         string mail = _site.Mails().Last(m => m.Contains("To: eve@example.org") && m.Contains("new password"));
@@ -196,6 +198,7 @@ public class CommunityTests : IClassFixture<CommunitySite>
         Assert.Equal("\"Sailing, Birds\"", interests);
         Assert.Contains("class=\"userName\">Eve Lund<", page);
         Assert.Contains(">Sailing, Birds</textarea>", page);
+        Assert.DoesNotContain("hiddenPageStruct", version);
         Assert.Contains("class=\"loginPanel\"", loggedOut);
         Assert.Contains("\"IsSuccess\":true", reset);
         Assert.Contains("The user name or password is wrong.", new Visitor(_site.Address).LogIn("eve@example.org", "eve-pw"));

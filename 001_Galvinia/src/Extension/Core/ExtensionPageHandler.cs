@@ -139,10 +139,11 @@ namespace Galvinia.Extension.Core
 
                 _logger.Debug("Current extension page viewmode=" + _viewMode);
 
-                // Edit modes need edit access; without it the request falls back to normal mode
-                // and is never treated as an edit request.
+                // Edit and specific-version modes need edit access; without it the request falls
+                // back to normal mode and is never treated as an edit request.
                 if ((_viewMode == ExtensionGeneric.ViewMode.ExtensionEditMode ||
-                    _viewMode == ExtensionGeneric.ViewMode.ExtensionEditOnPageMode))
+                    _viewMode == ExtensionGeneric.ViewMode.ExtensionEditOnPageMode ||
+                    IsSpecificVersionViewMode))
                     if (!PrincipalInfo.HasEditAccess)
                         _viewMode = ExtensionGeneric.ViewMode.ExtensionNormalMode;
 
