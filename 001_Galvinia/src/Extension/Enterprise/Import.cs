@@ -228,15 +228,15 @@ namespace Galvinia.Extension.Enterprise
                     logger.Debug("Importing Extension content function property");
                     var functionPropertyStruct = Serializer.Deserialize<FunctionPropertyStruct>(property.Value);
                     // Categories are keyed by the new GUID so CompleteImport can find them by
-                    // PageGuid; a missing map entry throws, and so does a second entry for the
-                    // same GUID.
+                    // PageGuid; a missing map entry throws, and a second entry for the
+                    // same GUID replaces the first.
                     if (functionPropertyStruct.Categories != null)
                     {
                         if (_globalFunctionCategoriesMapping == null)
                         {
                             _globalFunctionCategoriesMapping = new Dictionary<Guid, string[]>();
                         }
-                        _globalFunctionCategoriesMapping.Add(guidMap[functionPropertyStruct.FunctionData.Guid], functionPropertyStruct.Categories);
+                        _globalFunctionCategoriesMapping[guidMap[functionPropertyStruct.FunctionData.Guid]] = functionPropertyStruct.Categories;
                     }
                     functionPropertyStruct.FunctionData.ToImportableData(ref guidMap);                    
                     property.Value = Serializer.Serialize<FunctionPropertyStruct>(functionPropertyStruct);
