@@ -22,7 +22,7 @@ namespace Galvinia.Extension.Enterprise
                 cmd.CommandTimeout= 120;
                 object result = cmd.ExecuteScalar();
                 // A null scalar is reported as zero pages completed.
-                if (result != null)
+                if (result != null && result != System.DBNull.Value)
                 {
                     return (int)result;
                 }
