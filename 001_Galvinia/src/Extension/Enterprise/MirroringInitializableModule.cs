@@ -408,6 +408,17 @@ namespace Galvinia.Extension.Enterprise
                         // fixes its IDs and categories, even though the page itself is left to the
                         // mirroring service.
                         this._importedPages.Add(contentFunctionPageGuid);
+
+                        // Keep the cached category details so CompleteImport can assign them.
+                        if (contentFunction.Categories != null)
+                        {
+                            if (this._globalFunctionCategoriesMapping == null)
+                            {
+                                this._globalFunctionCategoriesMapping = new Dictionary<Guid, string[]>();
+                            }
+
+                            this._globalFunctionCategoriesMapping[contentFunctionPageGuid] = contentFunction.Categories;
+                        }
                         return;
                     }
                 }
@@ -462,9 +473,9 @@ namespace Galvinia.Extension.Enterprise
 
                             // The key is the target-side GUID from the link map, so CompleteImport
                             // can look the categories up by the imported page's PageGuid.
-                            // Dictionary.Add throws if the same global function appears twice in
-                            // one import, and the indexer throws if its GUID is not in the map.
-                            this._globalFunctionCategoriesMapping.Add(guidMap[contentFunctionProperty.FunctionData.Guid], contentFunctionProperty.Categories);
+                            // A second entry for the same global function replaces the first, and
+                            // the link map's indexer throws if its GUID is not in the map.
+                            this._globalFunctionCategoriesMapping[guidMap[contentFunctionProperty.FunctionData.Guid]] = contentFunctionProperty.Categories;
                         }
 
                         contentFunctionProperty.FunctionData.ToImportableData(ref guidMap);
