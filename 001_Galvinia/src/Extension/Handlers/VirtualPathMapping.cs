@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Threading;
 using System.Web;
 using System.Web.UI;
 using EPiServer.Configuration;
@@ -13,9 +14,9 @@ namespace Galvinia.Extension.Handlers
     {
         void IHttpHandler.ProcessRequest(HttpContext context)
         {
+            IHttpHandler page = null;
             try
             {
-                IHttpHandler page;
                 // The match is a case-insensitive substring test on the full URL, so query strings
                 // and host names do not stop it from matching.
                 var newPage = string.Concat(Settings.Instance.UIUrl, "edit/newpage.aspx").ToLower();
@@ -28,8 +29,8 @@ namespace Galvinia.Extension.Handlers
                 }
                 else
                 {
-                    page = PageParser.GetCompiledPageInstance(context.Request.Url.AbsoluteUri,
-                                                              context.Request.Url.AbsolutePath, context);
+                    page = PageParser.GetCompiledPageInstance(context.Request.Url.AbsolutePath,
+                                                              context.Server.MapPath(context.Request.Url.AbsolutePath), context);
                 }
                 // The context's current handler is replaced before running the page so that code
                 // reading HttpContext.CurrentHandler sees the compiled page, not this mapping
@@ -37,11 +38,19 @@ namespace Galvinia.Extension.Handlers
                 UpdateHttpHandler(context, page);
                 page.ProcessRequest(context);
             }
+            catch (ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
-                // Any failure, including a page that cannot be compiled, is logged and turned into
-                // a 404 response.
+                // A page that cannot be compiled is logged and turned into a 404 response; errors
+                // raised by the page itself are logged and passed on.
                 logger.Error("Error while loading ExtensionNewPage.aspx", ex);
+                if (page != null)
+                {
+                    throw;
+                }
                 FileNotFound(context);
             }
         }
