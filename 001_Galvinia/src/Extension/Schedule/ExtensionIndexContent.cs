@@ -21,21 +21,26 @@ namespace Galvinia.Extension.Schedule
 		{
 			string result = string.Empty;
 			// This static flag stops a second run from starting while one is in progress. It is
-			// not locked, and it is only reset when indexing completes, so an exception would
-			// leave it set to true.
+			// not locked, and it is reset when the run ends, whether or not indexing succeeds.
 			if (IsRunning)
 			{
 				result += Globalization.TranslateText("/Galvinia/Plugin/Extension/ScheduleJobs/Indexing/running", "en");
 				return result;
 			}
 			IsRunning = true;
-			PageData rootPage = DataFactory.Instance.GetPage(PageReference.StartPage);
-			IndexPage(rootPage);
-			result = string.Format(CultureInfo.InvariantCulture, Globalization.TranslateText("/Galvinia/Plugin/Extension/ScheduleJobs/Indexing/result", "en"), _pageCount);
-			IsRunning = false;
-			// The counter is static and shared across runs, so it is reset after the result string
-			// has been built.
-			_pageCount = 0;
+			try
+			{
+				PageData rootPage = DataFactory.Instance.GetPage(PageReference.StartPage);
+				IndexPage(rootPage);
+				result = string.Format(CultureInfo.InvariantCulture, Globalization.TranslateText("/Galvinia/Plugin/Extension/ScheduleJobs/Indexing/result", "en"), _pageCount);
+			}
+			finally
+			{
+				IsRunning = false;
+				// The counter is static and shared across runs, so it is reset after the result string
+				// has been built.
+				_pageCount = 0;
+			}
 			return result;
 		}
 
