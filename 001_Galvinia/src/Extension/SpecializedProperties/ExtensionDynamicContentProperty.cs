@@ -119,10 +119,9 @@ namespace Galvinia.Extension.SpecializedProperties
                                                     , System.Type.EmptyTypes, null);
                 return (EPiServer.Core.IPropertyControl)construcInfo.Invoke(new object[0]);
             }
-            catch (EPiServerException e)
+            catch (Exception e)
             {
-                // Only EPiServerException falls back to the default control; any other exception
-                // propagates to the caller.
+                // Any failure to resolve or construct the control falls back to the default control.
                 logger.Warn("while trying to load " + controlTypeName, e);
                 return base.CreatePropertyControl();
             }

@@ -28,8 +28,7 @@ namespace Galvinia.Extension.SpecializedProperties
             // without a compile-time reference to the UI assembly.
             string controlName = "Galvinia.Extension.UI.ExtensionPagePropertyControl, Galvinia.Extension.UI";
 
-            // Only EPiServerException falls back to the base control. Type.GetType returns null
-            // for an unknown name, and the NullReferenceException that follows is not caught here.
+            // Any failure to resolve or construct the control falls back to the base control.
             try
             {
                 Type ctrlType = System.Type.GetType(controlName);
@@ -38,7 +37,7 @@ namespace Galvinia.Extension.SpecializedProperties
                 var ctrlConst = ctrlType.GetConstructor(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, System.Type.EmptyTypes, null);
                 return (IPropertyControl)ctrlConst.Invoke(new object[0]);
             }
-            catch (EPiServerException ex)
+            catch (Exception ex)
             {
                 logger.Warn("while trying to load " + controlName, ex);
                 return base.CreatePropertyControl();
