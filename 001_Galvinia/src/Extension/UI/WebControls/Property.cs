@@ -497,9 +497,9 @@ namespace Galvinia.Extension.UI.WebControls
                     this._currentPage = this.GetCurrentPageData();
                     if (_currentPage == null)
                     {
-                        // Throws rather than rendering, so a missing page context fails loudly
-                        // here instead of showing the Render error text.
-                        throw new InvalidOperationException("ContentFunctionData could not be established");
+                        // With no page resolved nothing more is set up here, and Render shows its
+                        // error text instead.
+                        return;
                     }
                 }
                 bool editable = false;
