@@ -224,7 +224,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
                 hyp.ToolTip = Globalization.TranslateText("/admin/security/notselectedinfo", false);
             }
 
-            hyp.Text = UserOrGroupName;
+            hyp.Text = HttpUtility.HtmlEncode(UserOrGroupName);
 
             HtmlInputHidden hidden = new HtmlInputHidden();
             hidden.Value = UserOrGroupName;

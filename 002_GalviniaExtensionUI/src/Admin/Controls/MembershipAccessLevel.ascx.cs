@@ -198,7 +198,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
             var userOrGroup = new HyperLink();
             userOrGroup.ID = string.Format("name_{0}", identifier);
             userOrGroup.ToolTip = Globalization.TranslateText("/admin/security/notselectedinfo",false);
-            userOrGroup.Text = UserOrGroupName;
+            userOrGroup.Text = System.Web.HttpUtility.HtmlEncode(UserOrGroupName);
             var HiddenUserOrGroupName = new HtmlInputHidden();
             HiddenUserOrGroupName.Value = UserOrGroupName;
             // LoadPostData looks up the posted name through this ID, prefixed by the naming
