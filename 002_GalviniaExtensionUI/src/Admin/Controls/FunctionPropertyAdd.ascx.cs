@@ -69,9 +69,8 @@ namespace Galvinia.Extension.UI.Admin.Controls
 
             // Confirm message script
             string deleteConfirm = Globalization.TranslateText("Extension/UI/Admin/ExtensionManager/FunctionTypeSettings/DeletePropertyConfirm");
-            // The translated text goes into a JavaScript string literal without encoding, so a
-            // quote in the translation would break the script.
-            actionButtons.DeleteButton.OnClientClick = "return Util.Confirm('" + deleteConfirm + "','" + inputHiddenDelete.ClientID + "')";
+            // The translated text goes into a JavaScript string literal, so it is encoded first.
+            actionButtons.DeleteButton.OnClientClick = "return Util.Confirm('" + deleteConfirm.ToJavaScriptEncoded() + "','" + inputHiddenDelete.ClientID + "')";
 
             //==[GUI Validations]== 
             // enable validations
@@ -161,13 +160,19 @@ namespace Galvinia.Extension.UI.Admin.Controls
             var availableDefinition = PageDefinitionType.List().Where(p => !_hiddenDefinitions.Contains(p.TypeName));
 
             // The dropdown is rebuilt on every load, postbacks included, so items are cleared
-            // first to avoid duplicates.
+            // first to avoid duplicates. The current selection is kept across the rebuild.
+            string selectedValue = this.cmbFunctionProperty.SelectedValue;
             this.cmbFunctionProperty.Items.Clear();
             ListItem item;
             foreach (PageDefinitionType propertyDefinition in availableDefinition)
             {
                 item = new ListItem(propertyDefinition.LocalizedName, propertyDefinition.ID.ToString());
                 this.cmbFunctionProperty.Items.Add(item);
+            }
+            ListItem selectedItem = this.cmbFunctionProperty.Items.FindByValue(selectedValue);
+            if (selectedItem != null)
+            {
+                this.cmbFunctionProperty.SelectedIndex = this.cmbFunctionProperty.Items.IndexOf(selectedItem);
             }
         }
 
