@@ -163,10 +163,10 @@ namespace Galvinia.Extension.UI.Admin.Controls
         {
             // Index 0 is the placeholder, so only a real selection (1 or more) is carried over the
             // rebuild.
-            int selectedIndex = 0;
+            string selectedValue = null;
             if (cmbPageTypes.SelectedIndex >= 1)
             {
-                selectedIndex = cmbPageTypes.SelectedIndex;
+                selectedValue = cmbPageTypes.SelectedValue;
             }
 
             cmbPageTypes.Items.Clear();
@@ -184,9 +184,10 @@ namespace Galvinia.Extension.UI.Admin.Controls
             cmbPageTypes.Items.Insert(0, new ListItem(TranslateText("PageTypeSettings/SelectPageType"), "0"));
 
             // resotre select index
-            if (selectedIndex >= 1 && selectedIndex < cmbPageTypes.Items.Count)
+            ListItem selectedItem = selectedValue == null ? null : cmbPageTypes.Items.FindByValue(selectedValue);
+            if (selectedItem != null)
             {
-                cmbPageTypes.SelectedIndex = selectedIndex;
+                cmbPageTypes.SelectedIndex = cmbPageTypes.Items.IndexOf(selectedItem);
             }
         }
 
