@@ -139,9 +139,9 @@ namespace Galvinia.Extension.UI.Admin.Controls
             var pageTypeRules = this.FindControl("pageTypeRules") as PageTypeRules;
 
             // Rules are saved only for a page type that already existed before this save.
-            if (!isInsert)
+            if (!isInsert && !pageTypeRules.SaveRules())
             {
-                pageTypeRules.SaveRules();
+                return false;
             }
 
             //Clear cache so the system pageTreeView can use the new list immediately.

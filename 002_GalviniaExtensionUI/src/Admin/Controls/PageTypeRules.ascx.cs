@@ -29,6 +29,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
 
         protected UpdatePanel updatePanelListControl;
         protected PageTypeAdd pageTypeAddControl;
+        private bool rulesSaveFailed;
         
         protected override void OnPreRender(EventArgs e)
         {
@@ -57,8 +58,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
                 List<ContentAreaData> oContentAreaDataList = ContentAreaManager.GetAvailableContentAreasViaProperty(oPageType);
                 
                 // If no areas are found through properties, the areas are found another way.
-                // SaveRules only clears areas found through properties, so rules for areas found
-                // the other way are added again but never removed.
+                // SaveRules clears the areas found the same way before adding checked rules.
                 if (oContentAreaDataList.Count == 0)
                 {
                     oContentAreaDataList = ContentAreaManager.GetAvailableContentAreas(oPageType);
@@ -197,6 +197,10 @@ namespace Galvinia.Extension.UI.Admin.Controls
         void actionButtons_Save(object sender, EventArgs e)
         {
             SaveRules();
+            if (rulesSaveFailed)
+            {
+                return;
+            }
             this.PageTypeAdd.Visible = false;
             this.actionButtons_Cancel(this, null);
         }
@@ -243,7 +247,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
         }
 
         // storing the changed
-        public void SaveRules()
+        public bool SaveRules()
         {
             int current_page_type_id = this.CurrentPageTypeID;
             var oPageType = EPiServer.DataAbstraction.PageType.Load(current_page_type_id);
@@ -254,6 +258,10 @@ namespace Galvinia.Extension.UI.Admin.Controls
                     var rulescollection = RuleContentAreaManager.XMLRuleContentAreaList();
 
                     IList<ContentAreaData> oContentAreaDataList = ContentAreaManager.GetAvailableContentAreasViaProperty(oPageType);
+                    if (oContentAreaDataList.Count == 0)
+                    {
+                        oContentAreaDataList = ContentAreaManager.GetAvailableContentAreas(oPageType);
+                    }
                     
                     foreach (ContentAreaData oContentAreaData in oContentAreaDataList)
                     {
@@ -282,8 +290,10 @@ namespace Galvinia.Extension.UI.Admin.Controls
                 catch (Exception exception)
                 {
                     logger.Error(exception.Message, exception);
+                    rulesSaveFailed = true;
                 }
             }
+            return !rulesSaveFailed;
         }
         #endregion
 
