@@ -279,7 +279,7 @@ namespace Galvinia.Extension.UI.Admin
                         pd = DataFactory.Instance.GetPage(pageId);
                         // Each blocking page is listed with a link that opens it in edit mode in
                         // the top window.
-                        sb.AppendFormat("<a href=\"javascript:window.open('{0}','_top');\">{1} [{2}]</a><br>", ResolveUrlFromUI("edit/default.aspx?id=" + pageId.ToString()), pd.PageName, pageId.ToString());
+                        sb.AppendFormat("<a href=\"javascript:window.open('{0}','_top');\">{1} [{2}]</a><br>", ResolveUrlFromUI("edit/default.aspx?id=" + pageId.ToString()), HttpUtility.HtmlEncode(pd.PageName), pageId.ToString());
                     }
                     SystemMessageContainer.Message = sb.ToString();
                 }
