@@ -105,7 +105,7 @@ namespace EPiServer.Composer
                 // This local shadows the templateList field, so the field must be reached as
                 // this.templateList below.
                 var templateList = Galvinia.Extension.Controllers.TemplateManager.List();
-                foreach (var fun in globalFunctions)
+                foreach (var fun in globalFunctions ?? new List<ContentFunctionData>())
                 {
                     globalFunctionList.Items.Add(new ListItem(fun.GlobalFunction.Name.ToHtmlEncoded(), fun.ContentFunctionLink.ToString()));
                 }
