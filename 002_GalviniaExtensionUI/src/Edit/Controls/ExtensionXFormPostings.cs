@@ -98,7 +98,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
                 foreach (XmlNode node in posting.Data.GetElementsByTagName("instance")[0].ChildNodes) 
                 {
                     string controlName = node.LocalName;
-                    if (controlName.Equals(POSTINGID_COLUMN) || controlName.Equals(ID_COLUMN) || controlName.Equals(DATEPOSTED_COLUMN) || controlName.Equals(USER_COLUMN)) 
+                    if (controlName.Equals(POSTINGID_COLUMN, StringComparison.OrdinalIgnoreCase) || controlName.Equals(ID_COLUMN, StringComparison.OrdinalIgnoreCase) || controlName.Equals(DATEPOSTED_COLUMN, StringComparison.OrdinalIgnoreCase) || controlName.Equals(USER_COLUMN, StringComparison.OrdinalIgnoreCase)) 
                     {
                         controlName += SYSTEM_COLUMS_EXTENSION;
                     }
