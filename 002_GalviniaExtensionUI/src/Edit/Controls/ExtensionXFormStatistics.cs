@@ -53,7 +53,9 @@ namespace Galvinia.Extension.UI.Edit.Controls
         public virtual void Clear()
         {
             _statistics = null;
+            _numberOfVotes = 0;
             Controls.Clear();
+            ChildControlsCreated = false;
         }
 
         protected override void CreateChildControls()
@@ -347,9 +349,9 @@ namespace Galvinia.Extension.UI.Edit.Controls
         {
             get
             {
-                // Once _functionLink is null or empty, the getter returns an empty reference, so
-                // the ViewState restore branch after it cannot run.
-                if (ViewState["FunctionLink"] == null || PageReference.IsNullOrEmpty((PageReference)_functionLink))
+                // When neither _functionLink nor ViewState holds a link, the getter returns an
+                // empty reference; otherwise a missing field is restored from ViewState.
+                if (ViewState["FunctionLink"] == null && PageReference.IsNullOrEmpty((PageReference)_functionLink))
                 {
                     _functionLink = new ContentFunctionReference(PageReference.EmptyReference);
 
