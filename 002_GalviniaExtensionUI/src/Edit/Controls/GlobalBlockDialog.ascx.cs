@@ -78,8 +78,8 @@ namespace Galvinia.Extension.UI.Edit.Controls
 
         private void BuildTabStrip()
         {
-            // These names are already translated, and each one is passed through TranslateText
-            // again when the tab is built.
+            // These names are already translated, and each one is used as it is when the tab
+            // is built.
             string[] tabNames = new string[] { TranslateText("Information"), TranslateText("Categories") };
             // The strip is rebuilt on every request, postbacks included, so it is cleared first to
             // avoid duplicate tabs.
@@ -91,7 +91,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
             foreach (string tabName in tabNames)
             {
                 tab = new TabStripTab();
-                tab.Text = TranslateText(tabName);
+                tab.Text = tabName;
                 // Tab IDs are the zero-based position, "0" and "1", which keeps them matched with
                 // the MultiPage order.
                 tab.ID = i.ToString();
