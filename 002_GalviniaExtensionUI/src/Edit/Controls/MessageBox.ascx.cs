@@ -46,8 +46,8 @@ namespace Galvinia.Extension.UI.Edit.Controls
         /// <param name="e"></param>
         protected void Page_Load(object sender, System.EventArgs e)
         {
-            // Runs on every load, so text set through the properties before Load is overwritten by
-            // the translated defaults.
+            // Runs on every load and fills in the translated defaults only where no text has been
+            // set through the properties.
             UpdateUI();
         }
 
@@ -56,8 +56,10 @@ namespace Galvinia.Extension.UI.Edit.Controls
         /// </summary>
         private void UpdateUI()
         {
-            spnTitle.InnerHtml = TranslateText("Title");
-            spnValue.InnerHtml = TranslateText("Value");
+            if (String.IsNullOrEmpty(spnTitle.InnerHtml))
+                spnTitle.InnerHtml = TranslateText("Title");
+            if (String.IsNullOrEmpty(spnValue.InnerHtml))
+                spnValue.InnerHtml = TranslateText("Value");
         }
 
         /// <summary>
