@@ -29,6 +29,7 @@ namespace Galvinia.Extension.UI.Edit
         }
         override protected void OnInit(EventArgs e)
         {
+            base.OnInit(e);
         }
     }
 }
