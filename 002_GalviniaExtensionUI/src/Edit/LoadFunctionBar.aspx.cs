@@ -61,7 +61,7 @@ namespace Galvinia.Extension.UI.Edit
         /// <param name="e"></param>
         protected void Page_Load(object sender, EventArgs e)
         {
-            if (Request["action"] != null && Request["action"].ToUpperInvariant().Equals("DELETE"))
+            if (Request["action"] != null && Request["action"].ToUpperInvariant().Equals("DELETE") && DefaultAccessManager.IsExtensionAdmin())
                 if (Request["pageid"] != null)
                 {
                     int pageId = int.Parse(Request["pageid"]);

@@ -327,6 +327,8 @@ namespace Galvinia.Extension.UI.Edit
         /// </summary>
         protected void Delete_Click(object sender, EventArgs args)
         {
+            if (!DefaultAccessManager.IsExtensionAdmin())
+                return;
             TemplateManager.DeleteTemplate(_currentPageLink);
 
             string saveOnUrl = UriSupport.AbsoluteUrlFromUIBySettings("edit/");
