@@ -245,8 +245,8 @@ namespace Galvinia.Extension.UI.Edit
         {
             SpecializedExtensionCommonData commonData = PageDataManager.LoadSpecializedCommonData(PageReference.StartPage);
 
-            // This throws if the start page has no common data or no allowed list.
-            string[] arrayProperties = commonData.AllowedPropertiesForEdit.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries); ;
+            // An empty list is used if the start page has no common data or no allowed list.
+            string[] arrayProperties = (commonData == null || string.IsNullOrEmpty(commonData.AllowedPropertiesForEdit)) ? new string[0] : commonData.AllowedPropertiesForEdit.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries); ;
             List<string> listProProperties = new List<string>(arrayProperties);
 
             // Only the one tab is ever built, so this loop runs once.
