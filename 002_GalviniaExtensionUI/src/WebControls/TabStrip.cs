@@ -123,8 +123,8 @@ namespace Galvinia.Extension.UI.WebControls
                 _clearSelection = value;
                 if (value)
                 {
-                    // Clearing resets the stored index to 0, so no selection survives.
-                    SelectedTab = 0;
+                    // Clearing sets the stored index to -1, which matches no tab, so no selection survives.
+                    SelectedTab = -1;
                 }
             }
         }
