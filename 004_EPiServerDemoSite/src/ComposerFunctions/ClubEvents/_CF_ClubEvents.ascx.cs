@@ -161,9 +161,9 @@ namespace EPiServer.DemoSite.ComposerFunctions.ClubEvents
 			{
 				var propertyData = ContentFunctionData.Property[ClubEvents.ShowAllEventsProperty];
 				bool showAllEvents;
-				// Any value that parses as a boolean, including "false", shows the link; only a
-				// missing or unparsable value returns the "hidden" class.
-				if (propertyData != null && !string.IsNullOrEmpty(propertyData.ToString()) && Boolean.TryParse(propertyData.ToString(), out showAllEvents))
+				// A value that parses as true shows the link; a missing, unparsable or false
+				// value returns the "hidden" class.
+				if (propertyData != null && !string.IsNullOrEmpty(propertyData.ToString()) && Boolean.TryParse(propertyData.ToString(), out showAllEvents) && showAllEvents)
 					return string.Empty;
 				return "hidden";
 			}
