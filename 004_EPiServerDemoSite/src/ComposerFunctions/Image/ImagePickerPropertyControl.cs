@@ -352,9 +352,8 @@ namespace EPiServer.DemoSite.ComposerFunctions.Image
 
             PageData pageData = (PageSource.CurrentPage as PageData).CreateWritableClone();
             PropertyData hiddenImageUrl = pageData.Property[HiddenImageUrlPropertyName];
-            // The mirror property is written only when it already holds a value; an empty one is
-            // never filled here.
-            if (hiddenImageUrl != null && !hiddenImageUrl.IsNull)
+            // The mirror property is written whenever the page type defines it.
+            if (hiddenImageUrl != null)
             {
                 hiddenImageUrl.Value = imageData.Url;
                 // Saves the page directly as the current version without an access check,
@@ -418,13 +417,12 @@ namespace EPiServer.DemoSite.ComposerFunctions.Image
                 string folderPath = ((SimpleImage)item.DataItem).ParentFolderValuePath;
 
                 _nameAndImageDiv.Attributes.Add("class", ClassName);
-                // Values go into single-quoted JavaScript strings without escaping, so a quote in
-                // a file or folder name breaks the script.
+                // Values are encoded for single-quoted JavaScript strings.
                 _nameAndImageDiv.Attributes.Add("onclick", String.Format(@"$('." + ClassName + "').css('background-color', '#FBFBFB');" + @"
                                             this.style.backgroundColor='#d1d1d1';" + @"
                                             $('#' + " + HiddenPathClientId + ").val('{0}');" + @"
                                             $('#' + " + HiddenImageNameClientId + ").val('{1}');" + @"
-                                            $('#' + " + SelectedPathLabelClientId + ").val('{2}');", folderPath, boundLabel.Text, ((SimpleImage)item.DataItem).Url));
+                                            $('#' + " + SelectedPathLabelClientId + ").val('{2}');", HttpUtility.JavaScriptStringEncode(folderPath), HttpUtility.JavaScriptStringEncode(boundLabel.Text), HttpUtility.JavaScriptStringEncode(((SimpleImage)item.DataItem).Url)));
             }
 
             public void ImageBinding(object sender, EventArgs e)
