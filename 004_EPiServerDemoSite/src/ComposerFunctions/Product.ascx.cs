@@ -40,7 +40,14 @@ namespace EPiServer.DemoSite.ComposerFunctions
                 // each use of ProductPage costs a fetch.
                 if (_productPageRef != null && !_productPageRef.IsNull)
                 {
-                    _productData = DataFactory.Instance.GetPage(_productPageRef.PageLink);
+                    try
+                    {
+                        _productData = DataFactory.Instance.GetPage(_productPageRef.PageLink);
+                    }
+                    catch (PageNotFoundException)
+                    {
+                        _productData = null;
+                    }
                 }
 
                 return _productData;

@@ -123,7 +123,14 @@ namespace EPiServer.DemoSite.ComposerFunctions.RelatedActivities
 			// A fixed product page takes priority over the club and category lookups.
 			if (!PageReference.IsNullOrEmpty(this.ProductPage))
 			{
-				this.BindProducts(new PageDataCollection { DataFactory.Instance.GetPage(this.ProductPage) });
+				try
+				{
+					this.BindProducts(new PageDataCollection { DataFactory.Instance.GetPage(this.ProductPage) });
+				}
+				catch (PageNotFoundException)
+				{
+					this.BindProducts(new PageDataCollection());
+				}
 			}
 			else
 			{

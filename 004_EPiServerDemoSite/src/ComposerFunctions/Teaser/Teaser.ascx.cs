@@ -50,8 +50,19 @@ namespace EPiServer.DemoSite.ComposerFunctions.Teaser
                         return EmptyLink;
                     }
 
-                    PageData page = DataFactory.Instance.GetPage(pageReference);
-                    return page.LinkURL;
+                    try
+                    {
+                        PageData page = DataFactory.Instance.GetPage(pageReference);
+                        return page.LinkURL;
+                    }
+                    catch (PageNotFoundException)
+                    {
+                        return EmptyLink;
+                    }
+                    catch (AccessDeniedException)
+                    {
+                        return EmptyLink;
+                    }
                 }
 
                 return EmptyLink;
