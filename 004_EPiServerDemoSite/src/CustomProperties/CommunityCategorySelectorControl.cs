@@ -29,14 +29,21 @@ namespace EPiServer.DemoSite.CustomProperties
             var parentCategory = CategoryHandler.Instance.GetCategory(LanguageManager.Instance.Translate("/general/defaultcategoryname",CultureInfo.CurrentCulture));
             if (parentCategory == null)
             {
-                return;
+                // Keep the stored value selectable so that saving does not replace it.
+                var storedCategory = CategorySelector.Value as string;
+                if (!string.IsNullOrEmpty(storedCategory) && ListCategory.Items.FindByValue(storedCategory) == null)
+                {
+                    ListCategory.Items.Add(new ListItem(storedCategory, storedCategory));
+                }
             }
-
-            var categories = CategoryHandler.Instance.GetCategories(parentCategory);
-            foreach (ListItem item in categories.Select(category =>
-            new ListItem { Text = category.Name, Value = category.ID.ToString(CultureInfo.InvariantCulture) }))
+            else
             {
-                ListCategory.Items.Add(item);
+                var categories = CategoryHandler.Instance.GetCategories(parentCategory);
+                foreach (ListItem item in categories.Select(category =>
+                new ListItem { Text = category.Name, Value = category.ID.ToString(CultureInfo.InvariantCulture) }))
+                {
+                    ListCategory.Items.Add(item);
+                }
             }
 
             ListCategory.CssClass = "episize240";
