@@ -264,6 +264,17 @@ public class EditTests : IClassFixture<EditTests.EditSite>
     }
 
     [Fact]
+    public void TheBlockDialogShowsTheSavedInterestsSelected()
+    {
+        var editor = new Browser(site.Address, "editor");
+        string dialog = UI + "PropertyEdit.aspx?pid=" + Block("Interest based layout");
+        string form = editor.Get(dialog);
+        editor.Post(dialog, Browser.Form(form, "ctl00$MainRegion$commonPropertyForm$InterestSelector$Interests", "Sailing", SubmitName(form, "Save"), "Save"));
+
+        Assert.Contains("<option selected=\"selected\" value=\"Sailing\">", editor.Get(dialog));
+    }
+
+    [Fact]
     public void TheBlockDialogSavesContentSchedulingAndNoteAndReadsThemBack()
     {
         var editor = new Browser(site.Address, "editor");

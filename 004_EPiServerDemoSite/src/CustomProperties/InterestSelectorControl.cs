@@ -52,8 +52,8 @@ namespace EPiServer.DemoSite.CustomProperties
 
         protected override void OnPreRender(System.EventArgs e)
         {
-            // Stored interests are preselected only in page edit, by exact match on item text.
-            if (RenderType == RenderType.OnPageEdit)
+            // Stored interests are preselected in edit and page edit, by exact match on item text.
+            if (RenderType == RenderType.OnPageEdit || RenderType == RenderType.Edit)
             {
                 var listItems = from ListItem li
                        in _list.Items
