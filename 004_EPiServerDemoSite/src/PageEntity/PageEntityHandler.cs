@@ -89,6 +89,7 @@ namespace EPiServer.DemoSite.PageEntity
 
             // remove from cache
             CacheHandler.Instance.RemoveCachedObject(pageEntity);
+            CacheHandler.Instance.RemoveCachedObject(new string[] { "PageEntity", PAGE_ENTITY_LIST_CACHE_KEY });
         }
     }
 }
