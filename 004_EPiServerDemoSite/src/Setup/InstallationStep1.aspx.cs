@@ -108,8 +108,11 @@ namespace EPiServer.DemoSite.Setup
                 SetPageStartIdToImportedPage();
                 // This sets the flag and the success marker together; any exception thrown before
                 // this line leaves both false, so nothing is saved.
-                isStep1Success = SettingFactory.Instance.Setting.IsInstallationProcessStep1Completed = true;
-                _logger.Info("Installation Step1 completed");
+                if (oldGlobalFunctionContainerID > 0)
+                {
+                    isStep1Success = SettingFactory.Instance.Setting.IsInstallationProcessStep1Completed = true;
+                    _logger.Info("Installation Step1 completed");
+                }
             }
             finally
             {
