@@ -103,7 +103,7 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
     public void BookingSearchesProductsBooksAndMailsTheReceiptWithTheClubLink()
     {
         HttpWebResponse answer;
-        string redirect, found, none, booked, failed, mail, registered, newsletter;
+        string redirect, spaRedirect, found, none, booked, failed, mail, registered, newsletter;
         using (Site.Serve(folder, out string address))
         {
             string rooms = address + "/Templates/DemoSite/Pages/Booking.aspx?id=" + id[0];
@@ -111,6 +111,9 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
             Send(rooms, Desktop, PostBack(filter, "__EVENTTARGET", "BookingFilter$btnGo", "BookingFilter$txtCheckInDate", "06/01/2026",
                 "BookingFilter$txtCheckOutDate", "06/05/2026", "BookingFilter$ddlAdults", "2", "BookingFilter$ddlChildren", "1"), out answer);
             redirect = answer.Headers["Location"];
+            string spa = address + "/Templates/DemoSite/Pages/Booking.aspx?id=" + id[2];
+            Send(spa, Desktop, PostBack(Send(spa, Desktop, null, out answer), "__EVENTTARGET", "BookingFilter$btnGo", "BookingFilter$txtCheckInDate", "07/01/2026"), out answer);
+            spaRedirect = answer.Headers["Location"];
             found = Send(redirect, Desktop, null, out answer);
             none = Send(rooms + "&checkindate=01/10/2028&checkoutdate=01/12/2028&adults=3&children=2", Desktop, null, out answer);
             string conference = Send(address + "/Templates/DemoSite/Pages/Booking.aspx?id=" + id[1] + "&checkindate=09/10/2026&checkoutdate=09/11/2026&adults=11-20", Desktop, null, out answer);
@@ -137,6 +140,8 @@ public class BookingTests : IClassFixture<BookingTests.BookingSite>
 
         // The filter sends the search to the booking page, with one slash after the host.
         Assert.Matches("^http://127\\.0\\.0\\.1:\\d+/Templates/DemoSite/Pages/Booking\\.aspx\\?id=" + id[0] + "&checkindate=06/01/2026&checkoutdate=06/05/2026&adults=2&children=1$", redirect);
+        // A single-date booking takes the check-in date for both dates.
+        Assert.Contains("checkindate=07/01/2026&checkoutdate=07/01/2026&", spaRedirect);
         Assert.Contains("Lake view room", found);
         Assert.DoesNotContain("Meeting room", found);
         Assert.Contains("Nothing is available", none);

@@ -146,8 +146,9 @@ namespace EPiServer.DemoSite.UserControls
             var bookingType = (Page as Booking).BookingType;
             var checkInDate = txtCheckInDate.Text;
             var checkOutDate = txtCheckOutDate.Text;
-            // Activities have a single date, so both dates in the query take the check-in value.
-            if(bookingType == BookingType.Activity)
+            // Types other than accommodation and conference have a single date, so both dates in
+            // the query take the check-in value.
+            if(bookingType != BookingType.Accommodation && bookingType != BookingType.Conference)
                 checkInDate = checkOutDate = txtCheckInDate.Text;
 
             PageData destinationPage = null;
