@@ -187,7 +187,7 @@ namespace EPiServer.DemoSite.UserControls.ClubUserControls
             images.ToList().ForEach(image =>
                                         {
                                             output += string.Format("<div class='newsFeedUserImage' imageId='{2}'><img class='newsFeedPhoto' src='{0}' alt='{1}' title='{1}' /></div>",
-                                                                    image.Url, image.Title, image.ID);
+                                                                    image.Url, System.Web.HttpUtility.HtmlAttributeEncode(image.Title), image.ID);
                                         });
             return output;
         }
