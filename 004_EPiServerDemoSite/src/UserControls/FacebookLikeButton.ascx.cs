@@ -74,12 +74,12 @@ namespace EPiServer.DemoSite.UserControls
 			// are dropped later, so unset start page settings add no tag.
 			var openGraphProperties = new string[,]
 			{
-			    {"og:title", productPage.Heading},
+			    {"og:title", productPage != null ? productPage.Heading : null},
 			    {"og:type", startPage.GetPropertyValueString("OG_Type")},
 			    {"og:url", PageUrl},
 			    {"og:image", UriSupport.Combine(siteUrl.ToString(), imageUrl)},
 			    {"og:site_name", Settings.Instance.SiteDisplayName},
-			    {"og:description", productPage.MainBody.ToHtmlEncoded()},
+			    {"og:description", productPage != null ? productPage.MainBody.ToHtmlEncoded() : null},
 			    {"fb:admins", startPage.GetPropertyValueString("FB_Admins")},
 			    {"fb:app_id", startPage.GetPropertyValueString("FB_AppId")}
 			};
