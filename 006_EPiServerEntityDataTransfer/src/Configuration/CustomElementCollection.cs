@@ -38,8 +38,8 @@ namespace EPiServer.EntityDataTransfer.Configuration
 
 		public bool Contains(string key)
 		{
-			// This checks an element name, not a provider key.
-			return IsElementName(key);
+			// This looks up the element by its provider key.
+			return BaseGet(key) != null;
 		}
 
         public void Remove(string key)
