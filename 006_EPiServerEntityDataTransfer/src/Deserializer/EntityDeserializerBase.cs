@@ -113,8 +113,11 @@ namespace EPiServer.EntityDataTransfer.Deserializer
                 // entries.
                 IAttribute existingAttribute = validAttributes[entryItem.Key];
 
-                // Make sure to only apply the source attribute value if it's allowed by the current target choices.
-                var actualAttributeValues = GetExistingChoiceValue(existingAttribute)
+                // Make sure to only apply the source attribute value if it's allowed by the current target choices, when any are defined.
+                var existingChoices = GetExistingChoiceValue(existingAttribute).ToList();
+                var actualAttributeValues = existingChoices.Count == 0
+                                            ? entryItem.Value.ToList()
+                                            : existingChoices
                                             .Intersect(entryItem.Value)
                                             .ToList();
 
