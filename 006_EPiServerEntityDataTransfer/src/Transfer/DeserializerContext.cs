@@ -198,6 +198,12 @@ namespace EPiServer.EntityDataTransfer.Transfer
             Guid originalIdentity = new Guid(Reader.ReadUniqueId());
             string entityType = Reader.ReadEntityType();
 
+            // An entity already deserialized through a reference is not deserialized again.
+            if (EntityAlreadyPublished(originalIdentity))
+            {
+                return _identityMap[originalIdentity];
+            }
+
             IEntityDeserializer deserializer = _deserializerConfiguration.GetDeserializer(entityType);
             if (deserializer == null)
             {
@@ -205,8 +211,8 @@ namespace EPiServer.EntityDataTransfer.Transfer
             }
 
             // The identity is reserved before deserializing so that a reference back to it fails
-            // clearly instead of recursing. A second definition with the same identity makes Add
-            // throw.
+            // clearly instead of recursing. A second definition met while the first is still
+            // being deserialized makes Add throw.
             ReserveEntity(originalIdentity);
 
             _targetEntities.Push(targetEntity);
