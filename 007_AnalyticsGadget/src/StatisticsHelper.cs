@@ -107,8 +107,8 @@ namespace AnalyticsGadget
                 {
                     dimensions += ",";
                 }
-                // Lower-cases the enum name, so BrowserVersion becomes "ga:browserversion".
-                dimensions += "ga:" + dt.ToString().ToLower();
+                // Lower-cases the first letter of the enum name, so BrowserVersion becomes "ga:browserVersion".
+                dimensions += "ga:" + dt.ToString().Substring(0, 1).ToLower() + dt.ToString().Substring(1);
             }
             metric = "ga:" + query.Metric.ToString().ToLower();
 

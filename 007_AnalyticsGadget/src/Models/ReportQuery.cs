@@ -37,12 +37,12 @@ namespace AnalyticsGadget.Models
         public int MaxRecords { get; set; }
 
         /// <summary>
-        /// Sort fields are stored as the lowercased enum name, e.g. DimensionType.Browser becomes
-        /// "browser".
+        /// Dimension sort fields are stored as the enum name with its first letter lower-cased,
+        /// e.g. DimensionType.BrowserVersion becomes "browserVersion".
         /// </summary>
         public void AddSortBy(DimensionType dimension, SortDirection direction)
         {
-            AddSortBy(dimension.ToString().ToLower(), direction);
+            AddSortBy(dimension.ToString().Substring(0, 1).ToLower() + dimension.ToString().Substring(1), direction);
         }
 
         public void AddSortBy(MetricType metric, SortDirection direction)

@@ -110,7 +110,7 @@ namespace EPiServer.DemoSite.Gadgets.Controllers.Analytics
                     dimensions += ",";
                 }
 
-                dimensions += "ga:" + dimension.ToString().ToLower();
+                dimensions += "ga:" + dimension.ToString().Substring(0, 1).ToLower() + dimension.ToString().Substring(1);
             }
 
             metrics = "ga:" + query.Metric.ToString().ToLower();

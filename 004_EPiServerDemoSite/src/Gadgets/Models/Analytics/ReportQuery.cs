@@ -51,8 +51,8 @@ namespace EPiServer.DemoSite.Gadgets.Models.Analytics
 
         public void AddSortBy(DimensionType dimension, SortDirection direction)
         {
-            // Stores the lower-cased enum name; the helper adds the "ga:" prefix.
-            AddSortBy(dimension.ToString().ToLower(), direction);     
+            // Stores the enum name with its first letter lower-cased; the helper adds the "ga:" prefix.
+            AddSortBy(dimension.ToString().Substring(0, 1).ToLower() + dimension.ToString().Substring(1), direction);     
         }
 
         public void AddSortBy(MetricType metric, SortDirection direction)
