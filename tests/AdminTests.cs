@@ -11,7 +11,7 @@ using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
 using Xunit;
 
-// Administering the add-on (issue 9) over HTTP as an administrator, on a site set up by its installer.
+// Administering the add-on over HTTP as an administrator, on a site set up by its installer.
 // The console's tabs (page types, categories, settings) need a licence and are not loaded; the jobs
 // run on the pages of their own that the add-on has: ExtensionEditPageType and Install.
 public class AdminTests : IClassFixture<AdminTests.SetUpSite>

@@ -16,7 +16,7 @@ using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 using Xunit;
 
-// Booking, newsletter, mobile site, map and housekeeping (issue 11) on a site set up by its installer.
+// Booking, newsletter, mobile site, map and housekeeping on a site set up by its installer.
 public class BookingTests : IClassFixture<BookingTests.BookingSite>
 {
     /// <summary>One set-up site for the tests of this class.</summary>

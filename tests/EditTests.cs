@@ -19,7 +19,7 @@ using Galvinia.Extension.Core.Personalization;
 using StoredGroup = EPiServer.Personalization.VisitorGroups.VisitorGroup;
 using Xunit;
 
-// Editing pages built of blocks (issue 8): the add-on's edit screens (002 Edit/*) on a site set up
+// Editing pages built of blocks: the add-on's edit screens (002 Edit/*) on a site set up
 // by its installer, run over HTTP by a signed-in editor as the screens' own forms post.
 public class EditTests : IClassFixture<EditTests.EditSite>
 {

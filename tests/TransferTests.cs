@@ -19,7 +19,7 @@ using Galvinia.Extension.Controllers;
 using Galvinia.Extension.Core;
 using Xunit;
 
-// Export, import and mirroring of pages built of blocks, and the scheduled jobs (J16, J18, D16): through the
+// Export, import and mirroring of pages built of blocks, and the scheduled jobs: through the
 // CMS stand-in's admin pages, from a site set up by its installer to a second new site; the rules of the
 // add-on's transfer handlers in sites of their own domain (see Site).
 public class TransferTests : IClassFixture<TransferTests.Sites>
