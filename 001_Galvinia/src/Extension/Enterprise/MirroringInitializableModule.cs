@@ -759,9 +759,9 @@ namespace Galvinia.Extension.Enterprise
         }
 
         /// <summary>
-        /// Iterates the XROM document to find elements with specific name
+        /// Iterates the XML document to find elements with specific name
         /// </summary>
-        /// <param name="reader">XROM document reader</param>
+        /// <param name="reader">XML document reader</param>
         /// <param name="nodeName">Element name to be iterated</param>
         /// <returns>returns XML element with specific name</returns>
         private static IEnumerable<System.Xml.XmlTextReader> ReadElements(System.Xml.XmlTextReader reader, string nodeName)
