@@ -223,19 +223,19 @@ namespace EPiServer.EntityDataTransfer.Transfer
         {
             // The collection element is opened only once the first item arrives, so an empty
             // collection writes nothing; the caller still writes the surrounding property.
-            bool first = false;
+            bool collectionOpened = false;
             foreach (var item in collection)
             {
                 //the collection might be empty
-                if (first == false)
+                if (collectionOpened == false)
                 {
                     Stream.OpenCollection();
-                    first = true;
+                    collectionOpened = true;
                 }
                 Serialize(item);
             }
 
-            if (first == true)
+            if (collectionOpened == true)
             {
                 Stream.CloseCollection();
             }
@@ -259,15 +259,15 @@ namespace EPiServer.EntityDataTransfer.Transfer
             Stream.OpenProperty(name);
             if (collection != null)
             {
-                bool first = false;
+                bool collectionOpened = false;
                 // Each item is cast to T, so an item of another type throws InvalidCastException
                 // part way through writing.
                 foreach (T data in collection)
                 {
                     //nothing to serialize?
-                    if (first == false)
+                    if (collectionOpened == false)
                     {
-                        first = true;
+                        collectionOpened = true;
                         Stream.OpenCollection();
                     }
 
@@ -276,7 +276,7 @@ namespace EPiServer.EntityDataTransfer.Transfer
                     Stream.CloseData();
                 }
 
-                if (first == true)
+                if (collectionOpened == true)
                 {
                     Stream.CloseCollection();
                 }
