@@ -733,7 +733,7 @@ namespace EPiServer.DemoSite.Services
 
         protected string GetInvitationLink(string userName, int clubId)
         {
-            string hashNumber = string.Format("{0}{1}{2}", userName, clubId, "EPiServer.DemoSite.SECURITY_SEED");
+            string codeSource = string.Format("{0}{1}{2}", userName, clubId, "EPiServer.DemoSite.SECURITY_SEED");
             Club club = ClubHandler.Instance.GetClub(clubId);
             PageData parent = DataFactory.Instance.GetPage(PageReference.StartPage);
 
@@ -745,7 +745,7 @@ namespace EPiServer.DemoSite.Services
                 string joinClubLink = UriSupport.AbsoluteUrlFromUIBySettings(pageData.LinkURL);
                 joinClubLink = UriSupport.AddQueryString(joinClubLink, "username", userName);
                 joinClubLink = UriSupport.AddQueryString(joinClubLink, "clubid", clubId.ToString());
-                joinClubLink = UriSupport.AddQueryString(joinClubLink, "code", hashNumber.GetMD5Hash());
+                joinClubLink = UriSupport.AddQueryString(joinClubLink, "code", codeSource.GetMD5Hash());
                 var builder = new UrlBuilder(joinClubLink);
 
                 if (UrlRewriteProvider.IsFurlEnabled)

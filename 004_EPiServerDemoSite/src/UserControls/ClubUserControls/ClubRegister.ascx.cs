@@ -183,9 +183,9 @@ namespace EPiServer.DemoSite.UserControls.ClubUserControls
                
         protected bool IsValidLink()
         {
-            string qsToEncrypt = string.Format("{0}{1}{2}", Email.Text, ClubName, "EPiServer.DemoSite.SECURITY_SEED");
-            string decryptedResult = qsToEncrypt.GetMD5Hash();
-            return (!string.IsNullOrEmpty(SecurityCode) && SecurityCode.Equals(decryptedResult, StringComparison.Ordinal));
+            string codeSource = string.Format("{0}{1}{2}", Email.Text, ClubName, "EPiServer.DemoSite.SECURITY_SEED");
+            string expectedCode = codeSource.GetMD5Hash();
+            return (!string.IsNullOrEmpty(SecurityCode) && SecurityCode.Equals(expectedCode, StringComparison.Ordinal));
         }
 
         private string GetRedirectLink(int clubId)
