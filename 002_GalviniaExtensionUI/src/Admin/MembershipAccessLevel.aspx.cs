@@ -147,15 +147,13 @@ namespace Galvinia.Extension.UI.Admin
             switch (AccessType)
             {
                 case GenericTypes.MALArea.FunctionTypeDefinition:
-                    var calFunction = ManageAccessHandler.GetACLOfFunctionType(Id);
-                    acl = calFunction;
+                    acl = ManageAccessHandler.GetACLOfFunctionType(Id);
                     // The result of this Load is not used; only the access list above is.
                     Core.ContentFunctionType.Load(Id);
                     break;
 
                 case GenericTypes.MALArea.PageTypeDefinition:
-                    var calPage = ManageAccessHandler.GetACLOfPageType(Id);
-                    acl = calPage;
+                    acl = ManageAccessHandler.GetACLOfPageType(Id);
                     EPiServer.DataAbstraction.PageType.Load(Id);
                     break;
 
