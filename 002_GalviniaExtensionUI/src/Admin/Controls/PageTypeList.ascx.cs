@@ -139,15 +139,15 @@ namespace Galvinia.Extension.UI.Admin.Controls
         {            
             // The editor is found by ID anywhere below this control. If it is not found, nothing
             // happens.
-            PageTypeAdd ctro = this.FindControlRecursive("pageTypeAdd") as PageTypeAdd;           
-            if (ctro != null)
+            PageTypeAdd pageTypeAddControl = this.FindControlRecursive("pageTypeAdd") as PageTypeAdd;           
+            if (pageTypeAddControl != null)
             {                
-                ctro.CurrentPageTypeID = pageTypeID;
+                pageTypeAddControl.CurrentPageTypeID = pageTypeID;
                 // Each edit or create starts on the first tab before binding, so the heading
                 // matches the chosen id.
-                ctro.SetFirstLookTab();                
-                ctro.DataBind();
-                ctro.Visible = true;
+                pageTypeAddControl.SetFirstLookTab();                
+                pageTypeAddControl.DataBind();
+                pageTypeAddControl.Visible = true;
                 this.pageTypeListPanel.Visible = false;                
             }
         }
