@@ -472,7 +472,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
       // AddChild.
       int i = int.Parse(e.CommandArgument.ToString());
       CategoryCollection categories = CategoryManager.GetListExtensionCategory();
-      Category p, category2 = null;
+      Category p, neighbour = null;
       string commandName = e.CommandName;
       if (commandName != null)
       {
@@ -484,24 +484,24 @@ namespace Galvinia.Extension.UI.Admin.Controls
           // with a neighbour under the same parent.
           var parentIndex = p.Parent.Categories.IndexOf(p);
           int indent = p.Indent;
-          foreach (Category category3 in p.Parent.Categories)
+          foreach (Category sibling in p.Parent.Categories)
           {
             // Find the category above or below.
-            if ((category3.Indent == indent) && p.Parent.Categories.IndexOf(category3) == parentIndex - 1)
+            if ((sibling.Indent == indent) && p.Parent.Categories.IndexOf(sibling) == parentIndex - 1)
             {
-              category2 = category3;
+              neighbour = sibling;
               break;
             }
           }
-          if (category2 != null)
+          if (neighbour != null)
           {
             // The two categories swap their SortOrder values, and both are saved, so the pair
             // keeps distinct order values.
-            int num3 = p.SortOrder;
-            p.SortOrder = category2.SortOrder;
-            category2.SortOrder = num3;
+            int sortOrder = p.SortOrder;
+            p.SortOrder = neighbour.SortOrder;
+            neighbour.SortOrder = sortOrder;
             p.Save();
-            category2.Save();
+            neighbour.Save();
             Grid.DataSource = CategoryManager.GetListExtensionCategory();
             Grid.DataBind();
           }
@@ -515,22 +515,22 @@ namespace Galvinia.Extension.UI.Admin.Controls
           p = categories[GetCorrectItemIndex(i)];
           var parentIndex = p.Parent.Categories.IndexOf(p);
           int indent = p.Indent;
-          foreach (Category category3 in p.Parent.Categories)
+          foreach (Category sibling in p.Parent.Categories)
           {
             // Find the category above or below.
-            if ((category3.Indent == indent) && p.Parent.Categories.IndexOf(category3) == parentIndex + 1)
+            if ((sibling.Indent == indent) && p.Parent.Categories.IndexOf(sibling) == parentIndex + 1)
             {
-              category2 = category3;
+              neighbour = sibling;
               break;
             }
           }
-          if (category2 != null)
+          if (neighbour != null)
           {
-            int num3 = p.SortOrder;
-            p.SortOrder = category2.SortOrder;
-            category2.SortOrder = num3;
+            int sortOrder = p.SortOrder;
+            p.SortOrder = neighbour.SortOrder;
+            neighbour.SortOrder = sortOrder;
             p.Save();
-            category2.Save();
+            neighbour.Save();
             Grid.DataSource = CategoryManager.GetListExtensionCategory();
             Grid.DataBind();
           }
@@ -561,7 +561,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
     {
       int i = int.Parse(e.CommandArgument.ToString());
       CategoryCollection categories = CategoryManager.GetListGlobalFunctionCategory();
-      Category p, category2 = null;
+      Category p, neighbour = null;
       string commandName = e.CommandName;
       if (commandName != null)
       {
@@ -571,22 +571,22 @@ namespace Galvinia.Extension.UI.Admin.Controls
           p = categories[GetCorrectItemIndex(i)];
           var parentIndex = p.Parent.Categories.IndexOf(p);
           int indent = p.Indent;
-          foreach (Category category3 in p.Parent.Categories)
+          foreach (Category sibling in p.Parent.Categories)
           {
             // Find the category above or below.
-            if ((category3.Indent == indent) && p.Parent.Categories.IndexOf(category3) == parentIndex - 1)
+            if ((sibling.Indent == indent) && p.Parent.Categories.IndexOf(sibling) == parentIndex - 1)
             {
-              category2 = category3;
+              neighbour = sibling;
               break;
             }
           }
-          if (category2 != null)
+          if (neighbour != null)
           {
-            int num3 = p.SortOrder;
-            p.SortOrder = category2.SortOrder;
-            category2.SortOrder = num3;
+            int sortOrder = p.SortOrder;
+            p.SortOrder = neighbour.SortOrder;
+            neighbour.SortOrder = sortOrder;
             p.Save();
-            category2.Save();
+            neighbour.Save();
             GlobalCategoryGrid.DataSource = CategoryManager.GetListGlobalFunctionCategory();
             GlobalCategoryGrid.DataBind();
           }
@@ -599,22 +599,22 @@ namespace Galvinia.Extension.UI.Admin.Controls
           p = categories[GetCorrectItemIndex(i)];
           var parentIndex = p.Parent.Categories.IndexOf(p);
           int indent = p.Indent;
-          foreach (Category category3 in p.Parent.Categories)
+          foreach (Category sibling in p.Parent.Categories)
           {
             // Find the category above or below.
-            if ((category3.Indent == indent) && p.Parent.Categories.IndexOf(category3) == parentIndex + 1)
+            if ((sibling.Indent == indent) && p.Parent.Categories.IndexOf(sibling) == parentIndex + 1)
             {
-              category2 = category3;
+              neighbour = sibling;
               break;
             }
           }
-          if (category2 != null)
+          if (neighbour != null)
           {
-            int num3 = p.SortOrder;
-            p.SortOrder = category2.SortOrder;
-            category2.SortOrder = num3;
+            int sortOrder = p.SortOrder;
+            p.SortOrder = neighbour.SortOrder;
+            neighbour.SortOrder = sortOrder;
             p.Save();
-            category2.Save();
+            neighbour.Save();
             GlobalCategoryGrid.DataSource = CategoryManager.GetListGlobalFunctionCategory();
             GlobalCategoryGrid.DataBind();
           }
