@@ -394,11 +394,11 @@ namespace EPiServer.DemoSite.Services
             updateEvent.RegistrationEndDate = eventEndDate;
             updateEvent.Body = eventDescription;
 
-            if (updateEvent.Categories.Count == 0 || updateEvent.Categories[0].ID != Convert.ToInt32(categoryId))
+            if (updateEvent.Categories.Count == 0 || updateEvent.Categories[0].ID != categoryId)
             {
                 updateEvent.Categories.Clear();
 
-                Category category = CategoryHandler.Instance.GetCategory(Convert.ToInt32(categoryId)) as Category;
+                Category category = CategoryHandler.Instance.GetCategory(categoryId) as Category;
                 if (category != null)
                 {
                     updateEvent.Categories.Add(category);

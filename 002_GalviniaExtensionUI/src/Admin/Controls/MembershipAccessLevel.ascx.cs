@@ -270,7 +270,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
             var currentEntry = 0;
             foreach (AccessLevel access in mal.AccessLevelValues)
             {
-                accessLevels.AppendFormat(((MembershipAccessLevel)mal).ClientID + "_Wrapper.EPiAccessLevelArray[{0}] = {1};", currentEntry, (int)access);
+                accessLevels.AppendFormat(mal.ClientID + "_Wrapper.EPiAccessLevelArray[{0}] = {1};", currentEntry, (int)access);
                 currentEntry++;
             }
 

@@ -274,9 +274,8 @@ namespace Galvinia.Extension.UI.Admin.Controls
                 {
                     // Convert.ToInt32 throws on a value that is not a number, and the catch below
                     // reports it. The page type is converted before its name is updated.
-                    string v = cmbPageTypes.SelectedValue;
-                    int pageTypeID = Convert.ToInt32(v);
-                    PageTypeManager.ConvertToExtensionPageType(Convert.ToInt32(pageTypeID), true);
+                    int pageTypeID = Convert.ToInt32(cmbPageTypes.SelectedValue);
+                    PageTypeManager.ConvertToExtensionPageType(pageTypeID, true);
                     
                     if (!PageTypeManager.UpdateNameAndDescription(name, description, pageTypeID))
                     {

@@ -154,7 +154,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
             // the stored defaults.
             if (_parent != null)
             {
-                ((ExtensionSettings)_parent).RebindNotPostBackControl((UserControl)this);
+                ((ExtensionSettings)_parent).RebindNotPostBackControl(this);
             }
         }
 

@@ -125,7 +125,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
             malPage.RenderAcl = ManageAccessHandler.LoadDefaultAccessPageType();
             if (_parent != null)
             {
-                ((ExtensionSettings)_parent).RebindNotPostBackControl((UserControl)this);
+                ((ExtensionSettings)_parent).RebindNotPostBackControl(this);
             }
         }
         /// <summary>

@@ -351,13 +351,13 @@ namespace Galvinia.Extension.UI.Edit.Controls
             {
                 // When neither _functionLink nor ViewState holds a link, the getter returns an
                 // empty reference; otherwise a missing field is restored from ViewState.
-                if (ViewState["FunctionLink"] == null && PageReference.IsNullOrEmpty((PageReference)_functionLink))
+                if (ViewState["FunctionLink"] == null && PageReference.IsNullOrEmpty(_functionLink))
                 {
                     _functionLink = new ContentFunctionReference(PageReference.EmptyReference);
 
                     return _functionLink;
                 }
-                else if (PageReference.IsNullOrEmpty((PageReference)_functionLink))
+                else if (PageReference.IsNullOrEmpty(_functionLink))
                 {
                     _functionLink = new ContentFunctionReference((string)ViewState["FunctionLink"]);
                 }
@@ -366,7 +366,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
             }
             set
             {
-                ViewState["FunctionLink"] = ((object)value).ToString();
+                ViewState["FunctionLink"] = value.ToString();
                 _functionLink = value;
                 Clear();
             }
@@ -398,7 +398,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
             {
                 // The function source is loaded only when a function link is set. Otherwise
                 // Property falls back to PageSource.
-                if (_functionSource == null && !PageReference.IsNullOrEmpty((PageReference)FunctionLink))
+                if (_functionSource == null && !PageReference.IsNullOrEmpty(FunctionLink))
                 {
                     _functionSource = ContentFunctionData.Load(PageLink, FunctionLink);
                 }

@@ -47,7 +47,7 @@ namespace EPiServer.DemoSite.UserControls.ClubUserControls
                     int eventId = 0;
                     if (int.TryParse(Request.Params["ClubEventId"], out eventId))
                     {
-                        currentEvent = CalendarHandler.Instance.GetEvent(Convert.ToInt32(eventId));
+                        currentEvent = CalendarHandler.Instance.GetEvent(eventId);
                     }
                 }
 
