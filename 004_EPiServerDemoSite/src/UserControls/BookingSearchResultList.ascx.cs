@@ -365,8 +365,7 @@ namespace EPiServer.DemoSite.UserControls
         /// <returns></returns>
         protected string GetSelectedDatesString()
         {
-            var selectedValue = ParamCheckinDate;
-            return selectedValue.ToString(_displayDateFormat, CultureInfo.CurrentCulture) + "|" +
+            return ParamCheckinDate.ToString(_displayDateFormat, CultureInfo.CurrentCulture) + "|" +
                 ParamCheckOutDate.ToString(_displayDateFormat, CultureInfo.CurrentCulture);
         }
 

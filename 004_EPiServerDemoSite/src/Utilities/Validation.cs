@@ -65,8 +65,7 @@ namespace EPiServer.DemoSite.Utilities
             if ((firstAtPos <= 0) || firstAtPos != lastAtPos || firstAtPos >= (email.Length - 1))
                 return false;
 
-            var check = Regex.IsMatch(email, @"(\w+)@(\w+)\.(\w+)");
-            return check;
+            return Regex.IsMatch(email, @"(\w+)@(\w+)\.(\w+)");
         }
 
         public string[] ParseEmailAddress(string sEmail)

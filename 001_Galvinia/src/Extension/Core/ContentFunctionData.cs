@@ -412,8 +412,7 @@ namespace Galvinia.Extension.Core
 
 		internal PropertyBoolean GetNeverUsedProperty()
 		{
-			PropertyBoolean b = FunctionPageData.Property["NeverUsedProperty"] as PropertyBoolean;
-			return b;
+			return FunctionPageData.Property["NeverUsedProperty"] as PropertyBoolean;
 		}
 
 		internal void SetRequiredXhtmlProperties()

@@ -275,8 +275,7 @@ namespace Galvinia.Extension.Enterprise
         /// <returns>Returns all file extensions found the dependent pages</returns>
         protected virtual IEnumerable<string> FindFileDependency(PageReference pageRef)
         {
-            var resources = new HashSet<string>();
-            return resources;
+            return new HashSet<string>();
         }
 
         /// <summary>

@@ -103,8 +103,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
         {
             // The checkbox state is stored only when OK is clicked; Cancel leaves Status
             // unchanged.
-            bool state = chkPrompt.Checked;
-            Status = state;
+            Status = chkPrompt.Checked;
         }
 
         #endregion

@@ -30,8 +30,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
             HtmlInputCheckBox input = new HtmlInputCheckBox();
             // The level value is passed to the script so it can tell which box was clicked.
             input.Attributes.Add("OnClick", string.Format(eMAL.ClientID + "_Wrapper.highlightRow('{0}', true, '{1}');", key, (int)access));
-            int access2 = (int)access;
-            input.Attributes.Add("ondblclick", string.Format("return " + eMAL.ClientID + "_Wrapper.SecEnableAccess('{0}_p_{1}',{2},{1});", new object[] { eMAL.NamingContainer.ClientID, key, access2.ToString() }));
+            input.Attributes.Add("ondblclick", string.Format("return " + eMAL.ClientID + "_Wrapper.SecEnableAccess('{0}_p_{1}',{2},{1});", new object[] { eMAL.NamingContainer.ClientID, key, ((int)access).ToString() }));
             input.Value = ((int)access).ToString();
             input.Checked = selected;
             // The name must keep the "_p_<key>_<level>" shape, because LoadPostData splits it on

@@ -93,8 +93,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
 
         private void LoadData()
         {
-            int currentFunctionPageTypeID = CurrentFunctionPageTypeID;
-            PageType existingPageType = PageType.Load(currentFunctionPageTypeID);
+            PageType existingPageType = PageType.Load(CurrentFunctionPageTypeID);
             // With no type loaded, the form is reset and Delete is disabled, since there is
             // nothing to delete yet.
             if (existingPageType == null)

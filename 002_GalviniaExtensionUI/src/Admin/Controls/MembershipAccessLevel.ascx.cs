@@ -218,8 +218,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
         /// <returns></returns>
         private static HtmlTableCell CreateCell()
         {
-            var cell = new HtmlTableCell();
-            return cell;
+            return new HtmlTableCell();
         }
 
         /// <summary>

@@ -155,8 +155,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
             // example "~/ui/" becomes "/ui/edit/default.aspx?id=5".
             string uiUrl = EPiServer.Configuration.Settings.Instance.UIUrl.ToString();
             uiUrl = uiUrl.TrimStart('~');
-            string result = string.Format("{0}edit/default.aspx?id={1}", uiUrl, page.ID);
-            return result;
+            return string.Format("{0}edit/default.aspx?id={1}", uiUrl, page.ID);
         }
 
         public bool DeleteCurrentPage()
@@ -236,8 +235,7 @@ namespace Galvinia.Extension.UI.Admin.Controls
             criterias.Add(criteria3);
 
             // The search starts at the root page, so the whole page tree is checked.
-            var pageDataCollection = DataFactory.Instance.FindPagesWithCriteria(PageReference.RootPage, criterias);            
-            return pageDataCollection;
+            return DataFactory.Instance.FindPagesWithCriteria(PageReference.RootPage, criterias);
         }
 
         private void SetDeletePageTypeWarning()

@@ -81,8 +81,7 @@ namespace Galvinia.Extension.UI.Edit.Controls
                 // empty string.
                 if (_versions != null && _pageLink != null)
                 {
-                    string data = VersionListHandler.GenerateXml(_versions, _pageLink, displayMode, false);
-                    return data;
+                    return VersionListHandler.GenerateXml(_versions, _pageLink, displayMode, false);
                 }
                 return string.Empty;
             }

@@ -199,8 +199,7 @@ namespace EPiServer.DemoSite.UserControls.ClubUserControls
                 return string.Empty;
             }
 
-            string output = string.Format("<a href='{0}' title='{1}'>{1}</a>", clubNewsFeedItem.PageLink, clubNewsFeedItem.PageName);
-            return output;
+            return string.Format("<a href='{0}' title='{1}'>{1}</a>", clubNewsFeedItem.PageLink, clubNewsFeedItem.PageName);
         }
     }
 }

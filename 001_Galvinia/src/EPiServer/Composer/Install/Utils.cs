@@ -23,8 +23,7 @@ namespace EPiServer.Composer.Install
         public static PageDefinition GetPageDefinition(int pageTypeId, string name)
         {
             var definitions = PageDefinition.List(pageTypeId);
-            var pageDefinition = definitions.Where(pd => pd.Name == name).FirstOrDefault();
-            return pageDefinition;
+            return definitions.Where(pd => pd.Name == name).FirstOrDefault();
         }
 
         /// <summary>
