@@ -253,7 +253,7 @@ namespace Galvinia.Extension.Core
 			if (_propertyCollectionFacade == null)
 			{
 				// Double-checked lock: the facade is built only once even when several threads
-				// read Property at the same time.
+				// read Property at the same time, and is published only when it is complete.
 				lock (lockObj)
 				{
 					if (_propertyCollectionFacade == null)
@@ -261,7 +261,7 @@ namespace Galvinia.Extension.Core
 						TabDefinition tab = PageTypeManager.LoadExtensionTab();
 						PropertyDataCollection explicitFunctionProperties = FunctionPageData.Property;
 
-						_propertyCollectionFacade = new PropertyDataCollection();
+						PropertyDataCollection facade = new PropertyDataCollection();
 
 						// Only properties on the extension tab are exposed through the facade.
 						// Extension-internal function properties and duplicate names are left out.
@@ -273,9 +273,10 @@ namespace Galvinia.Extension.Core
 						foreach (PropertyData property in customFunctionProperties)
 						{
 							var def = pageDefinitionList.FirstOrDefault(p => p.ID == property.PageDefinitionID);
-							if (def != null && !ContentFunctionTypeManager.IsExtensionFunctionProperty(def) && !_propertyCollectionFacade.ExistsLocally(property.Name))
-								_propertyCollectionFacade.Add(property);
+							if (def != null && !ContentFunctionTypeManager.IsExtensionFunctionProperty(def) && !facade.ExistsLocally(property.Name))
+								facade.Add(property);
 						}
+						_propertyCollectionFacade = facade;
 					}
 				}
 			}
@@ -1417,12 +1418,13 @@ namespace Galvinia.Extension.Core
 		{
 			try
 			{
-				Load(PageReference.EmptyReference, new ContentFunctionReference(functionLink));
+				ContentFunctionData cfData = Load(PageReference.EmptyReference, new ContentFunctionReference(functionLink));
+				OnDeleting(cfData);
 				// The page is deleted without an access check, and the global function cache is
 				// cleared afterwards.
 				DataFactory.Instance.Delete(functionLink, true, AccessLevel.NoAccess);
 				Global.CacheManager.GlobalFunctionCache.Clear();
-				OnDeleted(null);
+				OnDeleted(cfData);
 			}
 			catch (Exception e)
 			{
@@ -1507,10 +1509,6 @@ namespace Galvinia.Extension.Core
 
 		public bool HasAccess(PageData page, AccessLevel level, IPrincipal principal)
 		{
-			// Read access is always granted here, whatever the principal.
-			if (level == AccessLevel.Read)
-				return true;
-
 			bool success = HasAccess(principal, level);
 			if (success)
 				return true;
