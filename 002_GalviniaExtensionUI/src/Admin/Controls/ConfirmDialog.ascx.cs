@@ -94,8 +94,8 @@ namespace Galvinia.Extension.UI.Admin.Controls
         #region Eventhandlers
         protected void Page_Load(object sender, EventArgs e)
         {
-                // Runs on every load, so texts set through Title, Value or ConfirmMessage before
-                // Load are overwritten with the translated defaults.
+                // Runs on every load; texts that the host set through Title, Value or
+                // ConfirmMessage are kept, the others get the translated defaults.
                 UpdateUI();
         }
 
@@ -112,9 +112,12 @@ namespace Galvinia.Extension.UI.Admin.Controls
 
         private void UpdateUI()
         {
-            spnTitle.InnerHtml = TranslateText("Title");
-            spnValue.InnerHtml = TranslateText("Value");
-            spnMessage.InnerHtml= TranslateText("ConfirmMessage");
+            if (String.IsNullOrEmpty(Title))
+                spnTitle.InnerHtml = TranslateText("Title");
+            if (String.IsNullOrEmpty(Value))
+                spnValue.InnerHtml = TranslateText("Value");
+            if (String.IsNullOrEmpty(ConfirmMessage))
+                spnMessage.InnerHtml= TranslateText("ConfirmMessage");
         }
 
         private string GetOnShowClientClick()

@@ -171,11 +171,10 @@ namespace Galvinia.Extension.UI.Admin.Controls
             }
 
             SaveAccessFunctionType(accessControlListDeleteAllDeleteAll);
-            // Throws if no personalization function type exists, since FirstOrDefault then returns
-            // null.
-            malFun.RenderAcl =
-                   ManageAccessHandler.GetACLOfFunctionType(this.PersonalizationFunctionTypes.FirstOrDefault().
-                                                                                              FunctionTypeID);
+            if (this.PersonalizationFunctionTypes.Count() > 0)
+                malFun.RenderAcl =
+                       ManageAccessHandler.GetACLOfFunctionType(this.PersonalizationFunctionTypes.FirstOrDefault().
+                                                                                                  FunctionTypeID);
             if (_parent != null)
             {
                 ((ExtensionSettings)_parent).RebindNotPostBackControl(this);

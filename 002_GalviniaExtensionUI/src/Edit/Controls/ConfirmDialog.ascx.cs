@@ -72,8 +72,8 @@ namespace Galvinia.Extension.UI.Edit.Controls
         /// <param name="e"></param>
         protected void Page_Load(object sender, System.EventArgs e)
         {
-            // Runs on every load, so text assigned through the properties before Load is
-            // overwritten by the translated defaults.
+            // Runs on every load; text that the host assigned through the properties is kept,
+            // the rest gets the translated defaults.
             UpdateUI();
         }
         #endregion
@@ -85,9 +85,12 @@ namespace Galvinia.Extension.UI.Edit.Controls
         /// </summary>
         private void UpdateUI()
         {
-            spnTitle.InnerHtml = TranslateText("Title");
-            spnValue.InnerHtml = TranslateText("Value");
-            chkPrompt.Text = TranslateText("ConfirmMessage");
+            if (String.IsNullOrEmpty(Title))
+                spnTitle.InnerHtml = TranslateText("Title");
+            if (String.IsNullOrEmpty(Value))
+                spnValue.InnerHtml = TranslateText("Value");
+            if (String.IsNullOrEmpty(ConfirmMessage))
+                chkPrompt.Text = TranslateText("ConfirmMessage");
             // The dialog always shows the error icon, whatever the message.
             imgIcon.Src = UriSupport.ResolveUrlBySettings("~/Galvinia/Plugin/Extension/UI/Images/Dialog/error.png");
         }
