@@ -88,6 +88,10 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         {
             store(typeof(EPiServer.XForms.XFormData)).Save(new EPiServer.XForms.XFormData { Id = Guid.NewGuid(), FormId = form.Id, PageGuid = formBlock.PageGuid, UserName = "visitor", DatePosted = DateTime.Parse(guest[2]).AddHours(12), DataXml = "<instance><Guest>" + guest[0] + "</Guest><Nights>" + guest[1] + "</Nights></instance>" });
         }
+        // The about page's Twitter search block asks for a query with quotes.
+        PageData twitter = DataFactory.Instance.GetPage(new PageReference((int)pages.First(p => p.Element("Versions").Elements("VersionRecord").Any(v => Property(v, "PageTypeName") == "[ExtensionSys] Twitter search")).Element("ID"))).CreateWritableClone();
+        twitter["Query"] = "Ann's \"lake\" hotel";
+        DataFactory.Instance.Save(twitter, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
         // The newsletter page's (55) rights give Everyone no read, as an administrator sets them in the CMS.
         EPiServer.Security.AccessControlList closed = DataFactory.Instance.GetPage(new PageReference(55)).ACL.CreateWritableClone();
         closed.Remove("Everyone");
@@ -840,6 +844,19 @@ public class EditTests : IClassFixture<EditTests.EditSite>
         Assert.Contains("<p>2 postings</p>", found);
         Assert.Contains("Dora", found);
         Assert.Contains("Emil", found);
+    }
+
+    [Fact]
+    public void TheTwitterBlockWritesItsQueryEncodedIntoItsScriptOnEveryRequest()
+    {
+        const string about = "/Templates/DemoSite/Pages/Standard.aspx?id=5";
+        var visitor = new Browser(site.Address, null);
+        string page = visitor.Get(about);
+        string postback = visitor.Post(about, Browser.Form(page));
+
+        Assert.Contains("q: 'Ann\\u0027s \\\"lake\\\" hotel'", page);
+        Assert.Contains("data-query=\"Ann&#39;s &quot;lake&quot; hotel\"", page);
+        Assert.Contains("getTweetData('", postback);
     }
 
     /// <summary>A structure of two areas, one block holding a nested area, written and read back by the add-on's serializer.</summary>

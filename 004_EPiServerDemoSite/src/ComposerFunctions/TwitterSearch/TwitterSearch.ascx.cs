@@ -101,11 +101,9 @@ namespace EPiServer.DemoSite.ComposerFunctions.TwitterSearch
         }
         protected override void OnLoad(EventArgs e)
         {
-            if (!Page.IsPostBack)
-            {
-                // Registered once per control, keyed by ClientID, and only on the first request.
-                Page.ClientScript.RegisterClientScriptBlock(GetType(), this.ClientID.ToString(), RegisterClientScriptRenderTweets());
-            }
+            // Registered once per control, keyed by ClientID, on every request: a postback's
+            // answer shows the placeholder too.
+            Page.ClientScript.RegisterClientScriptBlock(GetType(), this.ClientID.ToString(), RegisterClientScriptRenderTweets());
             base.OnLoad(e);
             phTweet.Visible = !string.IsNullOrEmpty(TwitterSearchURL) && EnableRunning;
         }
@@ -128,9 +126,11 @@ namespace EPiServer.DemoSite.ComposerFunctions.TwitterSearch
 
             StringBuilder script = new StringBuilder();
             script.Append("<script type='text/javascript'>");
-            // URL and query are placed into the script as quoted literals without escaping, so a
-            // quote in either ends the string.
-            script.Append("'" + TwitterSearchURL + "';" + "var ITEM_PER_PAGE" + TwitterSearchContentRendred + " = " + ItemPerPage + ";" + "var repeatHandler" + TwitterSearchContentRendred + ";" + "var FLAG_runningJSONPError" + TwitterSearchContentRendred + " = false; " + "jQuery(document).ready(function () {" + "getTweetData('" + TwitterSearchURL + "', " + "   {" + "       rpp: " + ItemPerPage + "," + "       q: '" + Query + "'," + "       callback: 'renderTweets" + TwitterSearchContentRendred + " '" + "   });" + "if (!repeatHandler" + TwitterSearchContentRendred + " && !FLAG_runningJSONPError" + TwitterSearchContentRendred + ") { " + "    " + "repeatHandler" + TwitterSearchContentRendred + " = setInterval(function () {" + "       getTweetData(" + "'" + TwitterSearchURL + "'" + ", " + "           {" + "       rpp: " + ItemPerPage + "," + "       q: '" + Query + "'," + "       callback: 'renderTweets" + TwitterSearchContentRendred + " '" + "           }); " + "    }," + PoolingInterval + ");" + "}" + "});");
+            // URL and query are placed into the script as quoted literals, encoded for a
+            // JavaScript string.
+            string url = HttpUtility.JavaScriptStringEncode(TwitterSearchURL);
+            string query = HttpUtility.JavaScriptStringEncode(Query);
+            script.Append("'" + url + "';" + "var ITEM_PER_PAGE" + TwitterSearchContentRendred + " = " + ItemPerPage + ";" + "var repeatHandler" + TwitterSearchContentRendred + ";" + "var FLAG_runningJSONPError" + TwitterSearchContentRendred + " = false; " + "jQuery(document).ready(function () {" + "getTweetData('" + url + "', " + "   {" + "       rpp: " + ItemPerPage + "," + "       q: '" + query + "'," + "       callback: 'renderTweets" + TwitterSearchContentRendred + " '" + "   });" + "if (!repeatHandler" + TwitterSearchContentRendred + " && !FLAG_runningJSONPError" + TwitterSearchContentRendred + ") { " + "    " + "repeatHandler" + TwitterSearchContentRendred + " = setInterval(function () {" + "       getTweetData(" + "'" + url + "'" + ", " + "           {" + "       rpp: " + ItemPerPage + "," + "       q: '" + query + "'," + "       callback: 'renderTweets" + TwitterSearchContentRendred + " '" + "           }); " + "    }," + PoolingInterval + ");" + "}" + "});");
             script.Append("function renderTweets" + TwitterSearchContentRendred + "(data){");
             script.Append("try{");
             script.Append("jQuery('");
