@@ -289,6 +289,12 @@ public class CommunityTests : IClassFixture<CommunitySite>
         int night = Id(owner.Call("ClubService", "SaveEvent", Event(-1, "Star night", "2027-02-12")), "EventID");
         string moved = owner.Call("ClubService", "SaveEvent", Event(night, "Star night", "2027-02-13"));
         int other = Id(owner.Call("ClubService", "SaveEvent", Event(-1, "Moon night", "2027-03-01")), "EventID");
+        // The owner of another club names this club's event with his own club.
+        var rival = new Visitor(_site.Address);
+        int rivalClub = NewClub(rival, "rex@example.org", "Comet hunters");
+        string hijacked = rival.Call("ClubService", "SaveEvent", Event(night, "Comet night", "2027-02-14").Replace("'clubId':" + club, "'clubId':" + rivalClub));
+        string peeked = rival.Call("ClubService", "LoadEvent", "{'clubId':" + rivalClub + ",'eventId':" + night + "}");
+        string taken = rival.Call("ClubService", "RemoveEvent", "{'clubId':" + rivalClub + ",'eventId':" + night + "}");
         owner.Call("ClubService", "AttendRegistration", "{'clubId':" + club + ",'eventId':" + night + "}");
         string attended = member.Call("ClubService", "AttendRegistration", "{'clubId':" + club + ",'eventId':" + night + "}");
         string loaded = member.Call("ClubService", "LoadEvent", "{'clubId':" + club + ",'eventId':" + night + "}");
@@ -298,6 +304,7 @@ public class CommunityTests : IClassFixture<CommunitySite>
 
         Assert.Contains("The date or time is not valid.", badDate);
         Assert.Contains("Saturday, February 13, 2027", moved);
+        Assert.All(new[] { hijacked, peeked, taken }, answer => Assert.Contains("\"IsSuccess\":false", answer));
         Assert.Contains("\"DisplayName\":\"mo \"", attended);
         Assert.Contains("\"PeriodTime\":\"21:00 - 23:30\"", loaded);
         Assert.Contains("\"IsAttended\":true", loaded);

@@ -344,7 +344,7 @@ namespace EPiServer.DemoSite.Services
             if (eventId > 0) // update event
             {
                 Event existed = CalendarHandler.Instance.GetEvent(eventId);
-                if (existed != null)
+                if (existed != null && existed.Calendar.ID == currentClub.Calendar.ID)
                 {
                     Event updatedEvent = UpdateEvent(existed, eventTitle, eventDescription, startDate, endDate, hostedBy, location, categoryId);
                     return new ClubEvent { IsSuccess = true, Items = new List<ClubEventItem> { updatedEvent.ToEventItem(CurrentUser, currentClub, true) } };
@@ -431,7 +431,7 @@ namespace EPiServer.DemoSite.Services
 
             Event currentEvent = CalendarHandler.Instance.GetEvent(eventId);
 
-            if (currentEvent != null)
+            if (currentEvent != null && currentEvent.Calendar.ID == currentClub.Calendar.ID)
             {
                 return new ClubEvent { IsSuccess = true, Items = new List<ClubEventItem> { currentEvent.ToEventItem(CurrentUser, currentClub, false) } };
             }
@@ -484,7 +484,7 @@ namespace EPiServer.DemoSite.Services
 
             Event currentEvent = CalendarHandler.Instance.GetEvent(eventId);
 
-            if (currentEvent != null)
+            if (currentEvent != null && currentEvent.Calendar.ID == currentClub.Calendar.ID)
             {
                 CalendarHandler.Instance.RemoveEvent(currentEvent);
                 return new ClubEvent { IsSuccess = true, Items = new List<ClubEventItem> { new ClubEventItem { EventID = eventId } } };
